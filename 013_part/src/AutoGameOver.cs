@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class AutoGameOver : MonoBehaviour
+{
+    public Image gameOverImage;
+}

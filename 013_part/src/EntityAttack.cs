@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class EntityAttack : MonoBehaviour
+{
+    public void Attack()
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EntityHealth : MonoBehaviour
+{
+    public void TakeDamage(int damage)
+    {
+
+    }
+}

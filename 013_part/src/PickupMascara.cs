@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PickupMascara : MonoBehaviour
+{
+    public Sprite maskSprite;
+
+    public GameObject dropPrefab;
+}

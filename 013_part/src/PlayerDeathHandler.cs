@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PlayerDeathHandler : MonoBehaviour
+{
+    public void Die()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+public interface IItemSpot
+{
+    /// <summary>
+    /// Runs the spot's logic.
+    /// </summary>
+    void Execute();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Only stores a force value; applying it happens elsewhere.
+/// </summary>
+public class BounceBack : MonoBehaviour
+{
+    public float force;
+}

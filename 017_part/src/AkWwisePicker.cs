@@ -1,0 +1,36 @@
+using UnityEditor;
+using UnityEngine;
+
+public class AkWwisePicker : EditorWindow
+{
+    [MenuItem("Window/Wwise Picker", false, 2300)]
+    public static void InitPickerWindow()
+    {
+    }
+
+    /// <summary>
+    /// Because this is static, every instance of this window shares one tree view. It is null until
+    /// assigned.
+    /// </summary>
+    public static AkWwiseTreeView m_treeView = null;
+    
+    public void OnEnable()
+    {
+    }
+
+    public void OnDisable()
+    {
+    }
+
+    public static void Refresh(bool ignoreIfWaapi = false)
+    {
+    }
+
+    public void RequestRepaint()
+    {
+	}
+
+    public void OnGUI()
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A place where an item can be used.
+/// </summary>
+public interface IItemSpot
+{
+    void Execute();
+}

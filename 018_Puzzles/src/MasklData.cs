@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no behaviour.
+/// </summary>
+public class MasklData : MonoBehaviour
+{
+    /// <summary>
+    /// No setup or per-frame work yet.
+    /// </summary>
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,10 @@
+namespace Puzzles.Rooms
+{
+	/// <summary>
+	/// A room with no setup of its own beyond its state.
+	/// </summary>
+	public class ElderRoom : RoomBase
+	{
+		public override RoomState RoomState => RoomState.ElderHoodRoom;
+	}
+}

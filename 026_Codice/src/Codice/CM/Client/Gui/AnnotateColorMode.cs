@@ -1,0 +1,11 @@
+namespace Codice.CM.Client.Gui
+{
+    /// <summary>
+    /// Criterion used to color annotation lines.
+    /// </summary>
+    public enum AnnotateColorMode
+    {
+        ColorByDate,
+        ColorByAuthor
+    }
+}

@@ -1,0 +1,25 @@
+using Codice.CM.Common;
+using Codice.CM.Common.AttributeChecker;
+using Codice.Client.Common;
+
+namespace Codice.Client.BaseCommands.Find
+{
+    /// <summary>
+    /// Adapts SpecResolver to IObjectSpecResolver so find queries can turn an ObjectSpec into an
+    /// object id.
+    /// </summary>
+    internal class FindSpecResolver : IObjectSpecResolver
+    {
+        internal FindSpecResolver(RepositoryInfo repInfo)
+        {
+            mResolver = new SpecResolver(repInfo);
+        }
+
+        long IObjectSpecResolver.GetObjectId(ObjectSpec spec)
+        {
+            return mResolver.GetObjectIdFromSpec(spec);
+        }
+
+        readonly SpecResolver mResolver;
+    }
+}

@@ -1,0 +1,32 @@
+using Codice.CM.Common;
+using Codice.Client.BaseCommands.Merge;
+using Codice.Client.Commands;
+using Codice.Client.Common;
+
+namespace Codice.Client.BaseCommands.Update.UpdateMerge
+{
+    internal static class UpdateMergeSourceBuilder
+    {
+        internal static MergeSource Build(
+            WorkspaceInfo wkInfo,
+            MountPoint mount,
+            long srcCsetId,
+            long dstCsetId)
+        {
+            // The merge source pairs the two changesets with the workspace's current changes for
+            // this mount, so local edits take part in the update merge; no earlier conflict
+            // resolutions are carried in.
+            return new MergeSource
+            {
+                dstCsetId = dstCsetId,
+                srcCsetId = srcCsetId,
+                wkChanges = ForMountPoint.GetWkChanges(
+                    wkInfo,
+                    mount,
+                    CmConnection.Get().GetWorkspaceTreeHandler()),
+                repInfo = RepositorySpecResolverProvider.Get().GetRepInfo(mount.RepSpec),
+                PreviousSolvedConflicts = null
+            };
+        }
+    }
+}

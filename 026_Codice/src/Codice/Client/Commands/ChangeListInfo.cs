@@ -1,0 +1,14 @@
+using System;
+
+using Codice.CM.Common.Checkin;
+
+namespace Codice.Client.Commands
+{
+    public class ChangeListInfo
+    {
+        public string Name;
+        public string Description;
+        public bool IsPersistent;
+        public ChangeListType Type;
+    }
+}

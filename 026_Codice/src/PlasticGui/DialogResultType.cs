@@ -1,0 +1,8 @@
+namespace PlasticGui
+{
+    public enum DialogResultType
+    {
+        Cancel,
+        OK
+    }
+}

@@ -1,0 +1,10 @@
+namespace PlasticGui.Gluon
+{
+    public interface IWorkspaceStatusChangeListener
+    {
+        /// <summary>
+        /// Only a notification: it carries no details of what changed.
+        /// </summary>
+        void OnWorkspaceStatusChanged();
+    }
+}

@@ -1,0 +1,12 @@
+using PlasticGui;
+
+namespace PlasticGui
+{
+    public interface IRefreshView
+    {
+        /// <summary>
+        /// Refreshes whichever view matches viewType.
+        /// </summary>
+        void ForType(ViewType viewType);
+    }
+}

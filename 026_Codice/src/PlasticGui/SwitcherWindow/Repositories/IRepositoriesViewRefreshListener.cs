@@ -1,0 +1,10 @@
+namespace PlasticGui.SwitcherWindow.Repositories
+{
+    public interface IRepositoriesViewRefreshListener
+    {
+        /// <summary>
+        /// Called after the repositories view finishes a refresh.
+        /// </summary>
+        void OnViewRefreshed();
+    }
+}

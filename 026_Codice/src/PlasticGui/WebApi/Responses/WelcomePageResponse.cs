@@ -1,0 +1,18 @@
+using PlasticGui.WebApi;
+
+using Unity.Plastic.Newtonsoft.Json;
+
+namespace PlasticGui.WebApi.Responses
+{
+    /// <summary>
+    /// Reply carrying the welcome page address, or an error.
+    /// </summary>
+    public class WelcomePageResponse
+    {
+        [JsonProperty("url")]
+        public string Url { get; set; }
+
+        [JsonProperty("error")]
+        public ErrorResponse.ErrorFields Error { get; set; }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+
+namespace PlasticPipe.PlasticProtocol.Messages
+{
+    /// <summary>
+    /// Request to look up repository info by RepId.
+    /// </summary>
+    public class GetRepositoryInfoByRepIdMessage : INetworkMessage
+    {
+        public byte Version = 0;
+
+        public RepId RepId;
+
+        public void Serialize(PlasticBinaryWriter writer)
+        {
+            MethodVersion.Serialize(writer, Version);
+
+            SerializedObjectManager.SerializeRepId(RepId, writer);
+        }
+
+        public void Deserialize(PlasticBinaryReader reader)
+        {
+            Version = MethodVersion.DeserializeCheckVersionZero(reader);
+
+            RepId = SerializedObjectManager.DeserializeRepId(reader);
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+
+namespace PlasticPipe.PlasticProtocol.Messages
+{
+    /// <summary>
+    /// Request to roll back the transaction identified by the TrId GUID.
+    /// </summary>
+    public class RepRollbackTransactionMessage : INetworkMessage
+    {
+        public byte Version = 0;
+
+        public Guid TrId;
+
+        public void Serialize(PlasticBinaryWriter writer)
+        {
+            MethodVersion.Serialize(writer, Version);
+
+            SerializedObjectManager.SerializeGUID(TrId, writer);
+        }
+
+        public void Deserialize(PlasticBinaryReader reader)
+        {
+            Version = MethodVersion.DeserializeCheckVersionZero(reader);
+
+            TrId = SerializedObjectManager.DeserializeGUID(reader);
+        }
+    }
+}

@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+
+using Unity.Plastic.Antlr3.Runtime;
+
+/// <summary>
+/// Token stream that makes the parser skip tokens whose type was registered with Hide, while the
+/// inner stream still keeps them so a tree walker can read them back.
+/// </summary>
+public class TokenStreamWithHiddenTokens : ITokenStream
+{
+    ITokenStream mInnerStream;
+    List<int> mHiddenTokenIds = new List<int>();
+
+    internal TokenStreamWithHiddenTokens(ITokenStream innerStream)
+    {
+        mInnerStream = innerStream;
+    }
+
+    internal void Hide(int tokenId)
+    {
+        mHiddenTokenIds.Add(tokenId);
+    }
+
+    internal List<IToken> GetHiddenTokensAfter(IToken token)
+    {
+        List<IToken> result;
+
+        result = new List<IToken>();
+
+        // Walks forward from the given token for as long as each next token has a hidden type. The
+        // first non-hidden token ends the loop and is not added.
+        while( GetNextHiddenToken(ref token))
+            result.Add(token);
+
+        return result;
+    }
+
+    bool GetNextHiddenToken(ref IToken token)
+    {
+        int tokenIndex;
+
+        // A null token means start before the first token, so index -1 + 1 reads token 0.
+        tokenIndex = token == null ? -1 : token.TokenIndex;
+        token = mInnerStream.Get(tokenIndex + 1);
+
+        return mHiddenTokenIds.Contains(token.Type);
+    }
+
+    int ITokenStream.Range
+    {
+        get { return mInnerStream.Range; }
+    }
+
+    ITokenSource ITokenStream.TokenSource
+    {
+        get { return mInnerStream.TokenSource; }
+    }
+
+    int IIntStream.Index
+    {
+        get { return ((IIntStream)mInnerStream).Index; }
+    }
+
+    int IIntStream.Count
+    {
+        get { return ((IIntStream)mInnerStream).Count; }
+    }
+
+    string IIntStream.SourceName
+    {
+        get { return ((IIntStream)mInnerStream).SourceName; }
+    }
+
+    void IIntStream.Consume()
+    {
+        ((IIntStream)mInnerStream).Consume();
+    }
+
+    IToken ITokenStream.Get(int i)
+    {
+        return mInnerStream.Get(i);
+    }
+
+    /// <summary>
+    /// Lookahead consumes hidden tokens in the inner stream until a visible one sits at position i.
+    /// This moves the stream as a side effect of peeking.
+    /// </summary>
+    int IIntStream.LA(int i)
+    {
+        int type;
+
+        if (i < 0)
+            return ((IIntStream)mInnerStream).LA(i);
+
+        for (;;)
+        {
+            type = ((IIntStream)mInnerStream).LA(i);
+
+            if (!mHiddenTokenIds.Contains(type))
+                return type;
+
+            ((IIntStream)mInnerStream).Consume();
+        }
+    }
+
+    IToken ITokenStream.LT(int k)
+    {
+        // Negative k looks backwards, and already consumed tokens are returned as they are, hidden
+        // or not.
+        if (k < 0)
+            return mInnerStream.LT(k);
+
+        for (;;)
+        {
+            IToken token;
+
+            token = mInnerStream.LT(k);
+
+            if (!mHiddenTokenIds.Contains(token.Type))
+                return token;
+
+            ((IIntStream)mInnerStream).Consume();
+        }
+    }
+
+
+    int IIntStream.Mark()
+    {
+        return ((IIntStream)mInnerStream).Mark();
+    }
+
+    void IIntStream.Release(int marker)
+    {
+        ((IIntStream)mInnerStream).Release(marker);
+    }
+
+    void IIntStream.Rewind(int marker)
+    {
+        ((IIntStream)mInnerStream).Rewind(marker);
+    }
+
+    void IIntStream.Rewind()
+    {
+        ((IIntStream)mInnerStream).Rewind();
+    }
+
+    void IIntStream.Seek(int index)
+    {
+        ((IIntStream)mInnerStream).Seek(index);
+    }
+
+    string ITokenStream.ToString(int start, int stop)
+    {
+        return mInnerStream.ToString(start, stop);
+    }
+
+    string ITokenStream.ToString(IToken start, IToken stop)
+    {
+        return mInnerStream.ToString(start, stop);
+    }
+}

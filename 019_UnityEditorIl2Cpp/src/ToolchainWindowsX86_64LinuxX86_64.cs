@@ -4,7 +4,7 @@ namespace UnityEditor.Il2Cpp;
 
 public class ToolchainWindowsX86_64LinuxX86_64 : SysrootLinuxX86_64
 {
-    public override string Name => name;
+    public override string Name => base.Name;
     public override string HostPlatform => "Win";
     public override string HostArch => "x86_64";
     public override string TargetPlatform => "Linux";

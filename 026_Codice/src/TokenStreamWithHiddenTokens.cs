@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Unity.Plastic.Antlr3.Runtime;
+using Antlr.Runtime;
 
 /// <summary>
 /// Token stream that makes the parser skip tokens whose type was registered with Hide, while the

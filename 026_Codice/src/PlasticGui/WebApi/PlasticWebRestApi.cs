@@ -16,7 +16,7 @@ using CodiceApp.EventTracking;
 using CodiceApp.EventTracking.EventSender;
 using PlasticPipe;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace PlasticGui.WebApi
 {

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using Codice.CM.Common;
 using Codice.LogWrapper;
 using Codice.Utils;
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Codice.CM.Triggers
 {

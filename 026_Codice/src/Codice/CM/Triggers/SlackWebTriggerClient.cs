@@ -4,7 +4,7 @@ using System.Net;
 
 using Codice.CM.Common;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Codice.CM.Triggers
 {

@@ -6,7 +6,7 @@ using System.Net;
 using Codice.CM.Common;
 using Codice.CM.Triggers;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Codice.CM.Triggers
 {

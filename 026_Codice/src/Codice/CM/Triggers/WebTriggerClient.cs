@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 
 using Codice.CM.Common;
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Codice.CM.Triggers
 {

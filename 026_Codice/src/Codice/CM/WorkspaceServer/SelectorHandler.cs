@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Unity.Plastic.Antlr3.Runtime;
+using Antlr.Runtime;
 
 using Codice.Client.Commands;
 using Codice.Client.Commands.Protocol;

@@ -1,6 +1,6 @@
 using System;
 
-using Unity.Plastic.Antlr3.Runtime;
+using Antlr.Runtime;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Selectors;

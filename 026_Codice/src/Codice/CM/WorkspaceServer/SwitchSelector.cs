@@ -4,8 +4,8 @@ using System.IO;
 using Codice.CM.Common.Selectors;
 using Codice.Client.Selector;
 
-using Unity.Plastic.Antlr3.Runtime;
-using Unity.Plastic.Antlr3.Runtime.Tree;
+using Antlr.Runtime;
+using Antlr.Runtime.Tree;
 
 namespace Codice.CM.WorkspaceServer
 {

@@ -14,7 +14,7 @@ namespace Codice.Client.BaseCommands
 
   using System;
   using System.Diagnostics;
-  using Unity.Plastic.Antlr3.Runtime;
+  using Antlr.Runtime;
   using Codice.CM.Common;
   using Stack = System.Collections.Generic.Stack<object>;
   using IList = System.Collections.IList;

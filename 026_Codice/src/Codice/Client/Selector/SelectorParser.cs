@@ -1,11 +1,11 @@
 namespace Codice.Client.Selector
 {
-    using Unity.Plastic.Antlr3.Runtime;
+    using Antlr.Runtime;
 
     /** <summary>A parser for selector configuration files</summary> */
     [System.CodeDom.Compiler.GeneratedCode("ANTLR", "3.5.1")]
     [System.CLSCompliant(false)]
-    public class SelectorParser : Unity.Plastic.Antlr3.Runtime.Parser
+    public class SelectorParser : Antlr.Runtime.Parser
     {
         public const int EOF = -1;
         public const int BASELINE = 4;
@@ -36,8 +36,8 @@ namespace Codice.Client.Selector
         public const int SMARTBRANCH = 29;
         public const int WS = 30;
 
-        public SelectorParser(Unity.Plastic.Antlr3.Runtime.ITokenStream input)
-            : this(input, new Unity.Plastic.Antlr3.Runtime.RecognizerSharedState())
+        public SelectorParser(Antlr.Runtime.ITokenStream input)
+            : this(input, new Antlr.Runtime.RecognizerSharedState())
         {
         }
 
@@ -45,16 +45,16 @@ namespace Codice.Client.Selector
         public Codice.CM.Common.Selectors.WorkspaceSelector mWorkspaceSelector = null;
         public string Errors = string.Empty;
 
-        public SelectorParser(Unity.Plastic.Antlr3.Runtime.ITokenStream input, Unity.Plastic.Antlr3.Runtime.RecognizerSharedState state)
+        public SelectorParser(Antlr.Runtime.ITokenStream input, Antlr.Runtime.RecognizerSharedState state)
             : base(input, state)
         {
-            Unity.Plastic.Antlr3.Runtime.Tree.ITreeAdaptor treeAdaptor = null;
-            this.adaptor = treeAdaptor != null ? treeAdaptor : new Unity.Plastic.Antlr3.Runtime.Tree.CommonTreeAdaptor();
+            Antlr.Runtime.Tree.ITreeAdaptor treeAdaptor = null;
+            this.adaptor = treeAdaptor != null ? treeAdaptor : new Antlr.Runtime.Tree.CommonTreeAdaptor();
         }
 
-        private Unity.Plastic.Antlr3.Runtime.Tree.ITreeAdaptor adaptor;
+        private Antlr.Runtime.Tree.ITreeAdaptor adaptor;
 
-        public Unity.Plastic.Antlr3.Runtime.Tree.ITreeAdaptor TreeAdaptor
+        public Antlr.Runtime.Tree.ITreeAdaptor TreeAdaptor
         {
             get
             {
@@ -102,23 +102,23 @@ namespace Codice.Client.Selector
          * to get the WorkspaceSelector, instead of the returned tree.
          */
         [GrammarRule("selector")]
-        public Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> selector()
+        public Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> selector()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken EOF2 = null;
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositoryrule1 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree EOF2_tree = null;
+            Antlr.Runtime.IToken EOF2 = null;
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositoryrule1 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
+            Antlr.Runtime.Tree.CommonTree EOF2_tree = null;
 
             try
             {
                 // Selector.g3:72:2: ( ( repositoryrule )+ EOF )
                 // Selector.g3:72:4: ( repositoryrule )+ EOF
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
                     // Selector.g3:72:4: ( repositoryrule )+
                     int cnt1 = 0;
@@ -171,8 +171,8 @@ namespace Codice.Client.Selector
                     {
                     }
 
-                    EOF2 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, EOF, Follow._EOF_in_selector100);
-                    EOF2_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(EOF2);
+                    EOF2 = (Antlr.Runtime.IToken)this.Match(input, EOF, Follow._EOF_in_selector100);
+                    EOF2_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(EOF2);
                     adaptor.AddChild(root_0, EOF2_tree);
 
 
@@ -180,16 +180,16 @@ namespace Codice.Client.Selector
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -205,20 +205,20 @@ namespace Codice.Client.Selector
         // Selector.g3:74:1: repositoryrule : repositoryhead ( repositorymountrule )? ( repositoryrootrule )? repositorybody ;
 
         [GrammarRule("repositoryrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositoryrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositoryrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositoryhead3 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositoryhead3 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositorymountrule4 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositorymountrule4 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositoryrootrule5 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositoryrootrule5 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositorybody6 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositorybody6 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
 
             try
@@ -226,7 +226,7 @@ namespace Codice.Client.Selector
                 // Selector.g3:75:2: ( repositoryhead ( repositorymountrule )? ( repositoryrootrule )? repositorybody )
                 // Selector.g3:75:4: repositoryhead ( repositorymountrule )? ( repositoryrootrule )? repositorybody
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
                     PushFollow(Follow._repositoryhead_in_repositoryrule121);
                     repositoryhead3 = repositoryhead();
@@ -293,16 +293,16 @@ namespace Codice.Client.Selector
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -318,30 +318,30 @@ namespace Codice.Client.Selector
         // Selector.g3:79:1: repositoryhead : ( REP | REPOSITORY ) NAME ;
 
         [GrammarRule("repositoryhead")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositoryhead()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositoryhead()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken set7 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME8 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree set7_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME8_tree = null;
+            Antlr.Runtime.IToken set7 = null;
+            Antlr.Runtime.IToken NAME8 = null;
+            Antlr.Runtime.Tree.CommonTree set7_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME8_tree = null;
 
             try
             {
                 // Selector.g3:80:2: ( ( REP | REPOSITORY ) NAME )
                 // Selector.g3:80:4: ( REP | REPOSITORY ) NAME
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    set7 = (Unity.Plastic.Antlr3.Runtime.IToken)input.LT(1);
+                    set7 = (Antlr.Runtime.IToken)input.LT(1);
                     if ((input.LA(1) >= REP && input.LA(1) <= REPOSITORY))
                     {
                         input.Consume();
-                        adaptor.AddChild(root_0, (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(set7));
+                        adaptor.AddChild(root_0, (Antlr.Runtime.Tree.CommonTree)adaptor.Create(set7));
                         state.errorRecovery = false;
                     }
                     else
@@ -350,24 +350,24 @@ namespace Codice.Client.Selector
                         throw mse;
                     }
 
-                    NAME8 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_repositoryhead160);
-                    NAME8_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME8);
+                    NAME8 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_repositoryhead160);
+                    NAME8_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME8);
                     adaptor.AddChild(root_0, NAME8_tree);
 
                     mBuilder.CreateRepositorySelector(RQ((NAME8 != null ? NAME8.Text : null)));
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -383,47 +383,47 @@ namespace Codice.Client.Selector
         // Selector.g3:82:1: repositorymountrule : MOUNT NAME ;
 
         [GrammarRule("repositorymountrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositorymountrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositorymountrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken MOUNT9 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME10 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree MOUNT9_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME10_tree = null;
+            Antlr.Runtime.IToken MOUNT9 = null;
+            Antlr.Runtime.IToken NAME10 = null;
+            Antlr.Runtime.Tree.CommonTree MOUNT9_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME10_tree = null;
 
             try
             {
                 // Selector.g3:83:2: ( MOUNT NAME )
                 // Selector.g3:83:4: MOUNT NAME
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    MOUNT9 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, MOUNT, Follow._MOUNT_in_repositorymountrule181);
-                    MOUNT9_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(MOUNT9);
+                    MOUNT9 = (Antlr.Runtime.IToken)this.Match(input, MOUNT, Follow._MOUNT_in_repositorymountrule181);
+                    MOUNT9_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(MOUNT9);
                     adaptor.AddChild(root_0, MOUNT9_tree);
 
-                    NAME10 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_repositorymountrule185);
-                    NAME10_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME10);
+                    NAME10 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_repositorymountrule185);
+                    NAME10_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME10);
                     adaptor.AddChild(root_0, NAME10_tree);
 
                     mBuilder.GetCurrentRepositorySelector().mount = RQ((NAME10 != null ? NAME10.Text : null));
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -439,47 +439,47 @@ namespace Codice.Client.Selector
         // Selector.g3:85:1: repositoryrootrule : ROOT NAME ;
 
         [GrammarRule("repositoryrootrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositoryrootrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositoryrootrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken ROOT11 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME12 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree ROOT11_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME12_tree = null;
+            Antlr.Runtime.IToken ROOT11 = null;
+            Antlr.Runtime.IToken NAME12 = null;
+            Antlr.Runtime.Tree.CommonTree ROOT11_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME12_tree = null;
 
             try
             {
                 // Selector.g3:86:2: ( ROOT NAME )
                 // Selector.g3:86:4: ROOT NAME
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    ROOT11 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, ROOT, Follow._ROOT_in_repositoryrootrule206);
-                    ROOT11_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(ROOT11);
+                    ROOT11 = (Antlr.Runtime.IToken)this.Match(input, ROOT, Follow._ROOT_in_repositoryrootrule206);
+                    ROOT11_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(ROOT11);
                     adaptor.AddChild(root_0, ROOT11_tree);
 
-                    NAME12 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_repositoryrootrule210);
-                    NAME12_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME12);
+                    NAME12 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_repositoryrootrule210);
+                    NAME12_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME12);
                     adaptor.AddChild(root_0, NAME12_tree);
 
                     mBuilder.GetCurrentRepositorySelector().root = RQ((NAME12 != null ? NAME12.Text : null));
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -495,16 +495,16 @@ namespace Codice.Client.Selector
         // Selector.g3:89:1: repositorybody : ( pathrule itembody )+ ;
 
         [GrammarRule("repositorybody")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> repositorybody()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> repositorybody()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> pathrule13 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> pathrule13 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> itembody14 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> itembody14 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
 
             try
@@ -512,7 +512,7 @@ namespace Codice.Client.Selector
                 // Selector.g3:90:2: ( ( pathrule itembody )+ )
                 // Selector.g3:90:4: ( pathrule itembody )+
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
                     // Selector.g3:90:4: ( pathrule itembody )+
                     int cnt4 = 0;
@@ -571,16 +571,16 @@ namespace Codice.Client.Selector
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -596,33 +596,33 @@ namespace Codice.Client.Selector
         // Selector.g3:94:1: pathrule : PATH NAME ( NORECURSIVE )? ;
 
         [GrammarRule("pathrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> pathrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> pathrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken PATH15 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME16 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NORECURSIVE17 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree PATH15_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME16_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NORECURSIVE17_tree = null;
+            Antlr.Runtime.IToken PATH15 = null;
+            Antlr.Runtime.IToken NAME16 = null;
+            Antlr.Runtime.IToken NORECURSIVE17 = null;
+            Antlr.Runtime.Tree.CommonTree PATH15_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME16_tree = null;
+            Antlr.Runtime.Tree.CommonTree NORECURSIVE17_tree = null;
 
             try
             {
                 // Selector.g3:95:2: ( PATH NAME ( NORECURSIVE )? )
                 // Selector.g3:95:4: PATH NAME ( NORECURSIVE )?
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    PATH15 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, PATH, Follow._PATH_in_pathrule255);
-                    PATH15_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(PATH15);
+                    PATH15 = (Antlr.Runtime.IToken)this.Match(input, PATH, Follow._PATH_in_pathrule255);
+                    PATH15_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(PATH15);
                     adaptor.AddChild(root_0, PATH15_tree);
 
-                    NAME16 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_pathrule259);
-                    NAME16_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME16);
+                    NAME16 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_pathrule259);
+                    NAME16_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME16);
                     adaptor.AddChild(root_0, NAME16_tree);
 
                     mBuilder.CreateItemSelector(RQ((NAME16 != null ? NAME16.Text : null)));
@@ -639,8 +639,8 @@ namespace Codice.Client.Selector
                         case 1:
                             // Selector.g3:97:5: NORECURSIVE
                             {
-                                NORECURSIVE17 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NORECURSIVE, Follow._NORECURSIVE_in_pathrule272);
-                                NORECURSIVE17_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NORECURSIVE17);
+                                NORECURSIVE17 = (Antlr.Runtime.IToken)this.Match(input, NORECURSIVE, Follow._NORECURSIVE_in_pathrule272);
+                                NORECURSIVE17_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NORECURSIVE17);
                                 adaptor.AddChild(root_0, NORECURSIVE17_tree);
 
                                 mBuilder.GetCurrentItemSelector().recursive = false;
@@ -652,16 +652,16 @@ namespace Codice.Client.Selector
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -677,26 +677,26 @@ namespace Codice.Client.Selector
         // Selector.g3:100:1: itembody : ( ( branchrule ( labelrule )? | labelrule ) ( checkoutrule )? | shelverule | taskperbranchrule | smartbranchrule );
 
         [GrammarRule("itembody")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> itembody()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> itembody()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> branchrule18 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> branchrule18 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> labelrule19 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> labelrule19 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> labelrule20 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> labelrule20 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> checkoutrule21 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> checkoutrule21 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> shelverule22 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> shelverule22 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> taskperbranchrule23 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> taskperbranchrule23 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> smartbranchrule24 = default(Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>);
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> smartbranchrule24 = default(Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>);
 
 
             try
@@ -742,7 +742,7 @@ namespace Codice.Client.Selector
                     case 1:
                         // Selector.g3:101:4: ( branchrule ( labelrule )? | labelrule ) ( checkoutrule )?
                         {
-                            root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                            root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
                             // Selector.g3:101:4: ( branchrule ( labelrule )? | labelrule )
                             int alt7 = 2;
@@ -841,7 +841,7 @@ namespace Codice.Client.Selector
                     case 2:
                         // Selector.g3:110:4: shelverule
                         {
-                            root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                            root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
                             PushFollow(Follow._shelverule_in_itembody330);
                             shelverule22 = shelverule();
@@ -854,7 +854,7 @@ namespace Codice.Client.Selector
                     case 3:
                         // Selector.g3:112:4: taskperbranchrule
                         {
-                            root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                            root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
                             PushFollow(Follow._taskperbranchrule_in_itembody342);
                             taskperbranchrule23 = taskperbranchrule();
@@ -867,7 +867,7 @@ namespace Codice.Client.Selector
                     case 4:
                         // Selector.g3:113:4: smartbranchrule
                         {
-                            root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                            root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
                             PushFollow(Follow._smartbranchrule_in_itembody354);
                             smartbranchrule24 = smartbranchrule();
@@ -881,15 +881,15 @@ namespace Codice.Client.Selector
                 }
                 retval.Stop = input.LT(-1);
 
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -905,42 +905,42 @@ namespace Codice.Client.Selector
         // Selector.g3:115:1: branchrule : ( BR | BRANCH ) NAME ( ( REVNO NAME ) | ( CHANGESET NAME ) )? ( CUTINHERITANCE NAME )? ;
 
         [GrammarRule("branchrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> branchrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> branchrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken set25 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME26 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken REVNO27 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME28 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken CHANGESET29 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME30 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken CUTINHERITANCE31 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME32 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree set25_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME26_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree REVNO27_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME28_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree CHANGESET29_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME30_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree CUTINHERITANCE31_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME32_tree = null;
+            Antlr.Runtime.IToken set25 = null;
+            Antlr.Runtime.IToken NAME26 = null;
+            Antlr.Runtime.IToken REVNO27 = null;
+            Antlr.Runtime.IToken NAME28 = null;
+            Antlr.Runtime.IToken CHANGESET29 = null;
+            Antlr.Runtime.IToken NAME30 = null;
+            Antlr.Runtime.IToken CUTINHERITANCE31 = null;
+            Antlr.Runtime.IToken NAME32 = null;
+            Antlr.Runtime.Tree.CommonTree set25_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME26_tree = null;
+            Antlr.Runtime.Tree.CommonTree REVNO27_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME28_tree = null;
+            Antlr.Runtime.Tree.CommonTree CHANGESET29_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME30_tree = null;
+            Antlr.Runtime.Tree.CommonTree CUTINHERITANCE31_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME32_tree = null;
 
             try
             {
                 // Selector.g3:116:2: ( ( BR | BRANCH ) NAME ( ( REVNO NAME ) | ( CHANGESET NAME ) )? ( CUTINHERITANCE NAME )? )
                 // Selector.g3:116:4: ( BR | BRANCH ) NAME ( ( REVNO NAME ) | ( CHANGESET NAME ) )? ( CUTINHERITANCE NAME )?
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    set25 = (Unity.Plastic.Antlr3.Runtime.IToken)input.LT(1);
+                    set25 = (Antlr.Runtime.IToken)input.LT(1);
                     if ((input.LA(1) >= BR && input.LA(1) <= BRANCH))
                     {
                         input.Consume();
-                        adaptor.AddChild(root_0, (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(set25));
+                        adaptor.AddChild(root_0, (Antlr.Runtime.Tree.CommonTree)adaptor.Create(set25));
                         state.errorRecovery = false;
                     }
                     else
@@ -949,8 +949,8 @@ namespace Codice.Client.Selector
                         throw mse;
                     }
 
-                    NAME26 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule383);
-                    NAME26_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME26);
+                    NAME26 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule383);
+                    NAME26_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME26);
                     adaptor.AddChild(root_0, NAME26_tree);
 
                     mBuilder.CreateBranchSelector(RQ((NAME26 != null ? NAME26.Text : null)));
@@ -974,12 +974,12 @@ namespace Codice.Client.Selector
                                 // Selector.g3:119:3: ( REVNO NAME )
                                 // Selector.g3:120:3: REVNO NAME
                                 {
-                                    REVNO27 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, REVNO, Follow._REVNO_in_branchrule398);
-                                    REVNO27_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(REVNO27);
+                                    REVNO27 = (Antlr.Runtime.IToken)this.Match(input, REVNO, Follow._REVNO_in_branchrule398);
+                                    REVNO27_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(REVNO27);
                                     adaptor.AddChild(root_0, REVNO27_tree);
 
-                                    NAME28 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule402);
-                                    NAME28_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME28);
+                                    NAME28 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule402);
+                                    NAME28_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME28);
                                     adaptor.AddChild(root_0, NAME28_tree);
 
                                     mBuilder.GetCurrentItemSelector().branch.revno = RQ((NAME28 != null ? NAME28.Text : null));
@@ -993,12 +993,12 @@ namespace Codice.Client.Selector
                                 // Selector.g3:126:5: ( CHANGESET NAME )
                                 // Selector.g3:127:3: CHANGESET NAME
                                 {
-                                    CHANGESET29 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, CHANGESET, Follow._CHANGESET_in_branchrule422);
-                                    CHANGESET29_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(CHANGESET29);
+                                    CHANGESET29 = (Antlr.Runtime.IToken)this.Match(input, CHANGESET, Follow._CHANGESET_in_branchrule422);
+                                    CHANGESET29_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(CHANGESET29);
                                     adaptor.AddChild(root_0, CHANGESET29_tree);
 
-                                    NAME30 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule426);
-                                    NAME30_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME30);
+                                    NAME30 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule426);
+                                    NAME30_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME30);
                                     adaptor.AddChild(root_0, NAME30_tree);
 
                                     mBuilder.GetCurrentItemSelector().branch.changeset = RQ((NAME30 != null ? NAME30.Text : null));
@@ -1021,12 +1021,12 @@ namespace Codice.Client.Selector
                         case 1:
                             // Selector.g3:134:3: CUTINHERITANCE NAME
                             {
-                                CUTINHERITANCE31 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, CUTINHERITANCE, Follow._CUTINHERITANCE_in_branchrule445);
-                                CUTINHERITANCE31_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(CUTINHERITANCE31);
+                                CUTINHERITANCE31 = (Antlr.Runtime.IToken)this.Match(input, CUTINHERITANCE, Follow._CUTINHERITANCE_in_branchrule445);
+                                CUTINHERITANCE31_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(CUTINHERITANCE31);
                                 adaptor.AddChild(root_0, CUTINHERITANCE31_tree);
 
-                                NAME32 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule449);
-                                NAME32_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME32);
+                                NAME32 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_branchrule449);
+                                NAME32_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME32);
                                 adaptor.AddChild(root_0, NAME32_tree);
 
                                 mBuilder.GetCurrentItemSelector().branch.cutInheritance = RQ((NAME32 != null ? NAME32.Text : null));
@@ -1038,16 +1038,16 @@ namespace Codice.Client.Selector
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -1063,30 +1063,30 @@ namespace Codice.Client.Selector
         // Selector.g3:140:1: labelrule : ( LABEL | LB ) NAME ;
 
         [GrammarRule("labelrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> labelrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> labelrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken set33 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME34 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree set33_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME34_tree = null;
+            Antlr.Runtime.IToken set33 = null;
+            Antlr.Runtime.IToken NAME34 = null;
+            Antlr.Runtime.Tree.CommonTree set33_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME34_tree = null;
 
             try
             {
                 // Selector.g3:141:2: ( ( LABEL | LB ) NAME )
                 // Selector.g3:141:4: ( LABEL | LB ) NAME
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    set33 = (Unity.Plastic.Antlr3.Runtime.IToken)input.LT(1);
+                    set33 = (Antlr.Runtime.IToken)input.LT(1);
                     if ((input.LA(1) >= LABEL && input.LA(1) <= LB))
                     {
                         input.Consume();
-                        adaptor.AddChild(root_0, (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(set33));
+                        adaptor.AddChild(root_0, (Antlr.Runtime.Tree.CommonTree)adaptor.Create(set33));
                         state.errorRecovery = false;
                     }
                     else
@@ -1095,24 +1095,24 @@ namespace Codice.Client.Selector
                         throw mse;
                     }
 
-                    NAME34 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_labelrule482);
-                    NAME34_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME34);
+                    NAME34 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_labelrule482);
+                    NAME34_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME34);
                     adaptor.AddChild(root_0, NAME34_tree);
 
                     mBuilder.CreateLabelSelector(RQ((NAME34 != null ? NAME34.Text : null)));
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -1128,30 +1128,30 @@ namespace Codice.Client.Selector
         // Selector.g3:146:1: shelverule : ( SH | SHELVE ) NAME ;
 
         [GrammarRule("shelverule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> shelverule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> shelverule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken set35 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME36 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree set35_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME36_tree = null;
+            Antlr.Runtime.IToken set35 = null;
+            Antlr.Runtime.IToken NAME36 = null;
+            Antlr.Runtime.Tree.CommonTree set35_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME36_tree = null;
 
             try
             {
                 // Selector.g3:147:2: ( ( SH | SHELVE ) NAME )
                 // Selector.g3:147:4: ( SH | SHELVE ) NAME
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    set35 = (Unity.Plastic.Antlr3.Runtime.IToken)input.LT(1);
+                    set35 = (Antlr.Runtime.IToken)input.LT(1);
                     if ((input.LA(1) >= SH && input.LA(1) <= SHELVE))
                     {
                         input.Consume();
-                        adaptor.AddChild(root_0, (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(set35));
+                        adaptor.AddChild(root_0, (Antlr.Runtime.Tree.CommonTree)adaptor.Create(set35));
                         state.errorRecovery = false;
                     }
                     else
@@ -1160,24 +1160,24 @@ namespace Codice.Client.Selector
                         throw mse;
                     }
 
-                    NAME36 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_shelverule511);
-                    NAME36_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME36);
+                    NAME36 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_shelverule511);
+                    NAME36_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME36);
                     adaptor.AddChild(root_0, NAME36_tree);
 
                     mBuilder.CreateShelveSelector(RQ((NAME36 != null ? NAME36.Text : null)));
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -1193,30 +1193,30 @@ namespace Codice.Client.Selector
         // Selector.g3:152:1: checkoutrule : ( CHECKOUT | CO ) NAME ;
 
         [GrammarRule("checkoutrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> checkoutrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> checkoutrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken set37 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME38 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree set37_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME38_tree = null;
+            Antlr.Runtime.IToken set37 = null;
+            Antlr.Runtime.IToken NAME38 = null;
+            Antlr.Runtime.Tree.CommonTree set37_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME38_tree = null;
 
             try
             {
                 // Selector.g3:153:2: ( ( CHECKOUT | CO ) NAME )
                 // Selector.g3:153:4: ( CHECKOUT | CO ) NAME
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    set37 = (Unity.Plastic.Antlr3.Runtime.IToken)input.LT(1);
+                    set37 = (Antlr.Runtime.IToken)input.LT(1);
                     if ((input.LA(1) >= CHECKOUT && input.LA(1) <= CO))
                     {
                         input.Consume();
-                        adaptor.AddChild(root_0, (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(set37));
+                        adaptor.AddChild(root_0, (Antlr.Runtime.Tree.CommonTree)adaptor.Create(set37));
                         state.errorRecovery = false;
                     }
                     else
@@ -1225,24 +1225,24 @@ namespace Codice.Client.Selector
                         throw mse;
                     }
 
-                    NAME38 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_checkoutrule540);
-                    NAME38_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME38);
+                    NAME38 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_checkoutrule540);
+                    NAME38_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME38);
                     adaptor.AddChild(root_0, NAME38_tree);
 
                     mBuilder.CreateCheckoutBranch(RQ((NAME38 != null ? NAME38.Text : null)));
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -1258,35 +1258,35 @@ namespace Codice.Client.Selector
         // Selector.g3:156:1: taskperbranchrule : BRANCHPERTASK NAME ( BASELINE NAME )? ;
 
         [GrammarRule("taskperbranchrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> taskperbranchrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> taskperbranchrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken BRANCHPERTASK39 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME40 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken BASELINE41 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME42 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree BRANCHPERTASK39_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME40_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree BASELINE41_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME42_tree = null;
+            Antlr.Runtime.IToken BRANCHPERTASK39 = null;
+            Antlr.Runtime.IToken NAME40 = null;
+            Antlr.Runtime.IToken BASELINE41 = null;
+            Antlr.Runtime.IToken NAME42 = null;
+            Antlr.Runtime.Tree.CommonTree BRANCHPERTASK39_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME40_tree = null;
+            Antlr.Runtime.Tree.CommonTree BASELINE41_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME42_tree = null;
 
             try
             {
                 // Selector.g3:157:2: ( BRANCHPERTASK NAME ( BASELINE NAME )? )
                 // Selector.g3:157:4: BRANCHPERTASK NAME ( BASELINE NAME )?
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    BRANCHPERTASK39 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, BRANCHPERTASK, Follow._BRANCHPERTASK_in_taskperbranchrule559);
-                    BRANCHPERTASK39_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(BRANCHPERTASK39);
+                    BRANCHPERTASK39 = (Antlr.Runtime.IToken)this.Match(input, BRANCHPERTASK, Follow._BRANCHPERTASK_in_taskperbranchrule559);
+                    BRANCHPERTASK39_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(BRANCHPERTASK39);
                     adaptor.AddChild(root_0, BRANCHPERTASK39_tree);
 
-                    NAME40 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_taskperbranchrule563);
-                    NAME40_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME40);
+                    NAME40 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_taskperbranchrule563);
+                    NAME40_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME40);
                     adaptor.AddChild(root_0, NAME40_tree);
 
                     string branchName = RQ((NAME40 != null ? NAME40.Text : null));
@@ -1306,12 +1306,12 @@ namespace Codice.Client.Selector
                         case 1:
                             // Selector.g3:159:5: BASELINE NAME
                             {
-                                BASELINE41 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, BASELINE, Follow._BASELINE_in_taskperbranchrule582);
-                                BASELINE41_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(BASELINE41);
+                                BASELINE41 = (Antlr.Runtime.IToken)this.Match(input, BASELINE, Follow._BASELINE_in_taskperbranchrule582);
+                                BASELINE41_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(BASELINE41);
                                 adaptor.AddChild(root_0, BASELINE41_tree);
 
-                                NAME42 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_taskperbranchrule586);
-                                NAME42_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME42);
+                                NAME42 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_taskperbranchrule586);
+                                NAME42_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME42);
                                 adaptor.AddChild(root_0, NAME42_tree);
 
                                 mBuilder.CreateLabelSelector(RQ((NAME42 != null ? NAME42.Text : null)));
@@ -1323,16 +1323,16 @@ namespace Codice.Client.Selector
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -1348,39 +1348,39 @@ namespace Codice.Client.Selector
         // Selector.g3:165:1: smartbranchrule : SMARTBRANCH NAME ( ( CHANGESET NAME ) | ( LABEL NAME ) )? ;
 
         [GrammarRule("smartbranchrule")]
-        private Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> smartbranchrule()
+        private Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> smartbranchrule()
         {
-            Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken> retval = new Unity.Plastic.Antlr3.Runtime.AstParserRuleReturnScope<Unity.Plastic.Antlr3.Runtime.Tree.CommonTree, Unity.Plastic.Antlr3.Runtime.IToken>();
+            Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken> retval = new Antlr.Runtime.AstParserRuleReturnScope<Antlr.Runtime.Tree.CommonTree, Antlr.Runtime.IToken>();
             retval.Start = input.LT(1);
 
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree root_0 = null;
+            Antlr.Runtime.Tree.CommonTree root_0 = null;
 
-            Unity.Plastic.Antlr3.Runtime.IToken SMARTBRANCH43 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME44 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken CHANGESET45 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME46 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken LABEL47 = null;
-            Unity.Plastic.Antlr3.Runtime.IToken NAME48 = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree SMARTBRANCH43_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME44_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree CHANGESET45_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME46_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree LABEL47_tree = null;
-            Unity.Plastic.Antlr3.Runtime.Tree.CommonTree NAME48_tree = null;
+            Antlr.Runtime.IToken SMARTBRANCH43 = null;
+            Antlr.Runtime.IToken NAME44 = null;
+            Antlr.Runtime.IToken CHANGESET45 = null;
+            Antlr.Runtime.IToken NAME46 = null;
+            Antlr.Runtime.IToken LABEL47 = null;
+            Antlr.Runtime.IToken NAME48 = null;
+            Antlr.Runtime.Tree.CommonTree SMARTBRANCH43_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME44_tree = null;
+            Antlr.Runtime.Tree.CommonTree CHANGESET45_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME46_tree = null;
+            Antlr.Runtime.Tree.CommonTree LABEL47_tree = null;
+            Antlr.Runtime.Tree.CommonTree NAME48_tree = null;
 
             try
             {
                 // Selector.g3:166:2: ( SMARTBRANCH NAME ( ( CHANGESET NAME ) | ( LABEL NAME ) )? )
                 // Selector.g3:166:4: SMARTBRANCH NAME ( ( CHANGESET NAME ) | ( LABEL NAME ) )?
                 {
-                    root_0 = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Nil();
+                    root_0 = (Antlr.Runtime.Tree.CommonTree)adaptor.Nil();
 
-                    SMARTBRANCH43 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, SMARTBRANCH, Follow._SMARTBRANCH_in_smartbranchrule611);
-                    SMARTBRANCH43_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(SMARTBRANCH43);
+                    SMARTBRANCH43 = (Antlr.Runtime.IToken)this.Match(input, SMARTBRANCH, Follow._SMARTBRANCH_in_smartbranchrule611);
+                    SMARTBRANCH43_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(SMARTBRANCH43);
                     adaptor.AddChild(root_0, SMARTBRANCH43_tree);
 
-                    NAME44 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_smartbranchrule615);
-                    NAME44_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME44);
+                    NAME44 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_smartbranchrule615);
+                    NAME44_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME44);
                     adaptor.AddChild(root_0, NAME44_tree);
 
                     string branch = RQ((NAME44 != null ? NAME44.Text : null));
@@ -1405,12 +1405,12 @@ namespace Codice.Client.Selector
                                 // Selector.g3:169:3: ( CHANGESET NAME )
                                 // Selector.g3:170:3: CHANGESET NAME
                                 {
-                                    CHANGESET45 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, CHANGESET, Follow._CHANGESET_in_smartbranchrule639);
-                                    CHANGESET45_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(CHANGESET45);
+                                    CHANGESET45 = (Antlr.Runtime.IToken)this.Match(input, CHANGESET, Follow._CHANGESET_in_smartbranchrule639);
+                                    CHANGESET45_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(CHANGESET45);
                                     adaptor.AddChild(root_0, CHANGESET45_tree);
 
-                                    NAME46 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_smartbranchrule643);
-                                    NAME46_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME46);
+                                    NAME46 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_smartbranchrule643);
+                                    NAME46_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME46);
                                     adaptor.AddChild(root_0, NAME46_tree);
 
                                     mBuilder.GetCurrentItemSelector().branch.changeset = RQ((NAME46 != null ? NAME46.Text : null));
@@ -1424,12 +1424,12 @@ namespace Codice.Client.Selector
                                 // Selector.g3:174:5: ( LABEL NAME )
                                 // Selector.g3:175:3: LABEL NAME
                                 {
-                                    LABEL47 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, LABEL, Follow._LABEL_in_smartbranchrule662);
-                                    LABEL47_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(LABEL47);
+                                    LABEL47 = (Antlr.Runtime.IToken)this.Match(input, LABEL, Follow._LABEL_in_smartbranchrule662);
+                                    LABEL47_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(LABEL47);
                                     adaptor.AddChild(root_0, LABEL47_tree);
 
-                                    NAME48 = (Unity.Plastic.Antlr3.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_smartbranchrule666);
-                                    NAME48_tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.Create(NAME48);
+                                    NAME48 = (Antlr.Runtime.IToken)this.Match(input, NAME, Follow._NAME_in_smartbranchrule666);
+                                    NAME48_tree = (Antlr.Runtime.Tree.CommonTree)adaptor.Create(NAME48);
                                     adaptor.AddChild(root_0, NAME48_tree);
 
                                     mBuilder.CreateLabelSelector(RQ((NAME48 != null ? NAME48.Text : null)));
@@ -1444,16 +1444,16 @@ namespace Codice.Client.Selector
 
                     retval.Stop = input.LT(-1);
 
-                    retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
-                    adaptor.SetTokenBoundaries(retval.Tree, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Stop);
+                    retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.RulePostProcessing(root_0);
+                    adaptor.SetTokenBoundaries(retval.Tree, (Antlr.Runtime.IToken)retval.Start, (Antlr.Runtime.IToken)retval.Stop);
                 }
 
             }
-            catch (Unity.Plastic.Antlr3.Runtime.RecognitionException re)
+            catch (Antlr.Runtime.RecognitionException re)
             {
                 ReportError(re);
                 Recover(input, re);
-                retval.Tree = (Unity.Plastic.Antlr3.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Unity.Plastic.Antlr3.Runtime.IToken)retval.Start, input.LT(-1), re);
+                retval.Tree = (Antlr.Runtime.Tree.CommonTree)adaptor.ErrorNode(input, (Antlr.Runtime.IToken)retval.Start, input.LT(-1), re);
 
             }
             finally
@@ -1501,294 +1501,294 @@ namespace Codice.Client.Selector
 
         private static class Follow
         {
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _repositoryrule_in_selector97;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _EOF_in_selector100;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _repositoryhead_in_repositoryrule121;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _repositorymountrule_in_repositoryrule123;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _repositoryrootrule_in_repositoryrule126;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _repositorybody_in_repositoryrule129;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _set_in_repositoryhead150;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_repositoryhead160;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _MOUNT_in_repositorymountrule181;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_repositorymountrule185;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _ROOT_in_repositoryrootrule206;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_repositoryrootrule210;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _pathrule_in_repositorybody232;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _itembody_in_repositorybody234;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _PATH_in_pathrule255;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_pathrule259;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NORECURSIVE_in_pathrule272;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _branchrule_in_itembody299;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _labelrule_in_itembody302;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _labelrule_in_itembody310;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _checkoutrule_in_itembody315;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _shelverule_in_itembody330;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _taskperbranchrule_in_itembody342;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _smartbranchrule_in_itembody354;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _set_in_branchrule373;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_branchrule383;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _REVNO_in_branchrule398;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_branchrule402;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _CHANGESET_in_branchrule422;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_branchrule426;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _CUTINHERITANCE_in_branchrule445;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_branchrule449;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _set_in_labelrule472;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_labelrule482;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _set_in_shelverule501;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_shelverule511;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _set_in_checkoutrule530;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_checkoutrule540;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _BRANCHPERTASK_in_taskperbranchrule559;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_taskperbranchrule563;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _BASELINE_in_taskperbranchrule582;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_taskperbranchrule586;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _SMARTBRANCH_in_smartbranchrule611;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_smartbranchrule615;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _CHANGESET_in_smartbranchrule639;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_smartbranchrule643;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _LABEL_in_smartbranchrule662;
-            public static readonly Unity.Plastic.Antlr3.Runtime.BitSet _NAME_in_smartbranchrule666;
+            public static readonly Antlr.Runtime.BitSet _repositoryrule_in_selector97;
+            public static readonly Antlr.Runtime.BitSet _EOF_in_selector100;
+            public static readonly Antlr.Runtime.BitSet _repositoryhead_in_repositoryrule121;
+            public static readonly Antlr.Runtime.BitSet _repositorymountrule_in_repositoryrule123;
+            public static readonly Antlr.Runtime.BitSet _repositoryrootrule_in_repositoryrule126;
+            public static readonly Antlr.Runtime.BitSet _repositorybody_in_repositoryrule129;
+            public static readonly Antlr.Runtime.BitSet _set_in_repositoryhead150;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_repositoryhead160;
+            public static readonly Antlr.Runtime.BitSet _MOUNT_in_repositorymountrule181;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_repositorymountrule185;
+            public static readonly Antlr.Runtime.BitSet _ROOT_in_repositoryrootrule206;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_repositoryrootrule210;
+            public static readonly Antlr.Runtime.BitSet _pathrule_in_repositorybody232;
+            public static readonly Antlr.Runtime.BitSet _itembody_in_repositorybody234;
+            public static readonly Antlr.Runtime.BitSet _PATH_in_pathrule255;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_pathrule259;
+            public static readonly Antlr.Runtime.BitSet _NORECURSIVE_in_pathrule272;
+            public static readonly Antlr.Runtime.BitSet _branchrule_in_itembody299;
+            public static readonly Antlr.Runtime.BitSet _labelrule_in_itembody302;
+            public static readonly Antlr.Runtime.BitSet _labelrule_in_itembody310;
+            public static readonly Antlr.Runtime.BitSet _checkoutrule_in_itembody315;
+            public static readonly Antlr.Runtime.BitSet _shelverule_in_itembody330;
+            public static readonly Antlr.Runtime.BitSet _taskperbranchrule_in_itembody342;
+            public static readonly Antlr.Runtime.BitSet _smartbranchrule_in_itembody354;
+            public static readonly Antlr.Runtime.BitSet _set_in_branchrule373;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_branchrule383;
+            public static readonly Antlr.Runtime.BitSet _REVNO_in_branchrule398;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_branchrule402;
+            public static readonly Antlr.Runtime.BitSet _CHANGESET_in_branchrule422;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_branchrule426;
+            public static readonly Antlr.Runtime.BitSet _CUTINHERITANCE_in_branchrule445;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_branchrule449;
+            public static readonly Antlr.Runtime.BitSet _set_in_labelrule472;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_labelrule482;
+            public static readonly Antlr.Runtime.BitSet _set_in_shelverule501;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_shelverule511;
+            public static readonly Antlr.Runtime.BitSet _set_in_checkoutrule530;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_checkoutrule540;
+            public static readonly Antlr.Runtime.BitSet _BRANCHPERTASK_in_taskperbranchrule559;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_taskperbranchrule563;
+            public static readonly Antlr.Runtime.BitSet _BASELINE_in_taskperbranchrule582;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_taskperbranchrule586;
+            public static readonly Antlr.Runtime.BitSet _SMARTBRANCH_in_smartbranchrule611;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_smartbranchrule615;
+            public static readonly Antlr.Runtime.BitSet _CHANGESET_in_smartbranchrule639;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_smartbranchrule643;
+            public static readonly Antlr.Runtime.BitSet _LABEL_in_smartbranchrule662;
+            public static readonly Antlr.Runtime.BitSet _NAME_in_smartbranchrule666;
             static Follow()
             {
                 {
                     ulong[] data = new ulong[1];
-                    _repositoryrule_in_selector97 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _repositoryrule_in_selector97 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _EOF_in_selector100 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _EOF_in_selector100 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 71565312UL;
-                    _repositoryhead_in_repositoryrule121 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _repositoryhead_in_repositoryrule121 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 71303168UL;
-                    _repositorymountrule_in_repositoryrule123 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _repositorymountrule_in_repositoryrule123 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 4194304UL;
-                    _repositoryrootrule_in_repositoryrule126 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _repositoryrootrule_in_repositoryrule126 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _repositorybody_in_repositoryrule129 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _repositorybody_in_repositoryrule129 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _set_in_repositoryhead150 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _set_in_repositoryhead150 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_repositoryhead160 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_repositoryhead160 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _MOUNT_in_repositorymountrule181 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _MOUNT_in_repositorymountrule181 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_repositorymountrule185 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_repositorymountrule185 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _ROOT_in_repositoryrootrule206 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _ROOT_in_repositoryrootrule206 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_repositoryrootrule210 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_repositoryrootrule210 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 939720928UL;
-                    _pathrule_in_repositorybody232 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _pathrule_in_repositorybody232 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 4194306UL;
-                    _itembody_in_repositorybody234 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _itembody_in_repositorybody234 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _PATH_in_pathrule255 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _PATH_in_pathrule255 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2097154UL;
-                    _NAME_in_pathrule259 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_pathrule259 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NORECURSIVE_in_pathrule272 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NORECURSIVE_in_pathrule272 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 198146UL;
-                    _branchrule_in_itembody299 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _branchrule_in_itembody299 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 1538UL;
-                    _labelrule_in_itembody302 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _labelrule_in_itembody302 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 1538UL;
-                    _labelrule_in_itembody310 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _labelrule_in_itembody310 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _checkoutrule_in_itembody315 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _checkoutrule_in_itembody315 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _shelverule_in_itembody330 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _shelverule_in_itembody330 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _taskperbranchrule_in_itembody342 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _taskperbranchrule_in_itembody342 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _smartbranchrule_in_itembody354 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _smartbranchrule_in_itembody354 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _set_in_branchrule373 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _set_in_branchrule373 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 33558786UL;
-                    _NAME_in_branchrule383 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_branchrule383 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _REVNO_in_branchrule398 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _REVNO_in_branchrule398 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 4098UL;
-                    _NAME_in_branchrule402 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_branchrule402 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _CHANGESET_in_branchrule422 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _CHANGESET_in_branchrule422 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 4098UL;
-                    _NAME_in_branchrule426 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_branchrule426 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _CUTINHERITANCE_in_branchrule445 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _CUTINHERITANCE_in_branchrule445 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_branchrule449 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_branchrule449 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _set_in_labelrule472 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _set_in_labelrule472 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_labelrule482 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_labelrule482 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _set_in_shelverule501 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _set_in_shelverule501 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_shelverule511 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_shelverule511 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _set_in_checkoutrule530 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _set_in_checkoutrule530 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_checkoutrule540 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_checkoutrule540 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _BRANCHPERTASK_in_taskperbranchrule559 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _BRANCHPERTASK_in_taskperbranchrule559 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 18UL;
-                    _NAME_in_taskperbranchrule563 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_taskperbranchrule563 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _BASELINE_in_taskperbranchrule582 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _BASELINE_in_taskperbranchrule582 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_taskperbranchrule586 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_taskperbranchrule586 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _SMARTBRANCH_in_smartbranchrule611 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _SMARTBRANCH_in_smartbranchrule611 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 65794UL;
-                    _NAME_in_smartbranchrule615 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_smartbranchrule615 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _CHANGESET_in_smartbranchrule639 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _CHANGESET_in_smartbranchrule639 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_smartbranchrule643 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_smartbranchrule643 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 524288UL;
-                    _LABEL_in_smartbranchrule662 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _LABEL_in_smartbranchrule662 = new Antlr.Runtime.BitSet(data);
                 }
                 {
                     ulong[] data = new ulong[1];
                     data[0] = 2UL;
-                    _NAME_in_smartbranchrule666 = new Unity.Plastic.Antlr3.Runtime.BitSet(data);
+                    _NAME_in_smartbranchrule666 = new Antlr.Runtime.BitSet(data);
                 }
             }
         }

@@ -4,16 +4,16 @@
 
 namespace Codice.Client.Selector {
 
-using Unity.Plastic.Antlr3.Runtime;
-using Unity.Plastic.Antlr3.Runtime.Tree;
+using Antlr.Runtime;
+using Antlr.Runtime.Tree;
 
 using Codice;
 using System.Collections;
 using System.Text;
-using CommonTree = Unity.Plastic.Antlr3.Runtime.Tree.CommonTree;
+using CommonTree = Antlr.Runtime.Tree.CommonTree;
 [System.CodeDom.Compiler.GeneratedCodeAttribute("ANTLR", "3.5.1")]
 [System.CLSCompliant(false)]
-public class SelectorTreeWalker : Unity.Plastic.Antlr3.Runtime.Tree.TreeParser {
+public class SelectorTreeWalker : Antlr.Runtime.Tree.TreeParser {
 	internal static readonly string[] tokenNames = new string[] {
 		"<invalid>", "<EOR>", "<DOWN>", "<UP>", "BASELINE", "BR", "BRANCH", "BRANCHPERTASK", "CHANGESET", "CHECKOUT", "CO", "COMMENT", "CUTINHERITANCE", "DIGIT", "ID", "INT", "LABEL", "LB", "MOUNT", "NAME", "NL", "NORECURSIVE", "PATH", "REP", "REPOSITORY", "REVNO", "ROOT", "SH", "SHELVE", "SMARTBRANCH", "WS"
 	};

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace PlasticGui.Help.NewVersions
 {

@@ -1,5 +1,5 @@
 using PlasticGui.WebApi.Responses;
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace PlasticGui.WebApi.Responses
 {

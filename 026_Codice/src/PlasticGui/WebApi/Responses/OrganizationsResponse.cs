@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace PlasticGui.WebApi.Responses
 {

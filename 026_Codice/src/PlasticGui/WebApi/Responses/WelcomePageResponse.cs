@@ -1,6 +1,6 @@
 using PlasticGui.WebApi;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace PlasticGui.WebApi.Responses
 {

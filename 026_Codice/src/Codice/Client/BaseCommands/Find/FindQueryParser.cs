@@ -1,4 +1,4 @@
-using Unity.Plastic.Antlr3.Runtime;
+using Antlr.Runtime;
 
 using Codice.CM.Common;
 

@@ -9,7 +9,7 @@ using PlasticPipe;
 using PlasticPipe.Client;
 using PlasticPipe.PlasticProtocol.Client.ClientTransport;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Codice.Client.Common.Connection
 {

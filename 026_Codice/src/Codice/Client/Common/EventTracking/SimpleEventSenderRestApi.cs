@@ -7,7 +7,7 @@ using Codice.LogWrapper;
 
 using CodiceApp.EventTracking;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Codice.Client.Common.EventTracking
 {

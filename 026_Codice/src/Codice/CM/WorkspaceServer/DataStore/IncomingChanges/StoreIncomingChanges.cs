@@ -13,7 +13,7 @@ using Codice.CM.Interfaces;
 using Codice.Client.Common;
 using Codice.LogWrapper;
 
-using Unity.Plastic.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace Codice.CM.WorkspaceServer.DataStore.IncomingChanges
 {

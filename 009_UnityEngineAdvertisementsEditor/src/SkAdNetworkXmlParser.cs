@@ -35,9 +35,9 @@ namespace UnityEngine.Advertisements.Editor {
 
                     if (node.Name == "array") {
                         foreach (XmlNode id in node.ChildNodes) {
-                            // Each array item is a dict, and its first child's text is taken as
-                            // the id.
-                            requiredIds.Add(id.FirstChild.InnerText);
+                            // Each array item is a dict holding a key and a string; the string
+                            // is the id.
+                            requiredIds.Add(id.ChildNodes[1].InnerText);
                         }
                     }
                 }

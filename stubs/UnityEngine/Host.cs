@@ -98,7 +98,11 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in Objects.ToArray()) go.destroyed = true;
+            foreach (var go in Objects.ToArray())
+            {
+                go.destroyed = true;
+                foreach (var c in go.components) c.destroyed = true;
+            }
             Objects.Clear();
             Behaviours.Clear();
             PendingDestroy.Clear();

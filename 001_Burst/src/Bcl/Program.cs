@@ -11,7 +11,7 @@ using Burst.Backend;
 using Burst.Compiler.IL;
 using Burst.Compiler.IL.Aot;
 using Burst.Compiler.IL.Helpers;
-using Burst.Options;
+using Mono.Options;
 using Mono.Cecil;
 using Unity.Burst;
 
@@ -30,6 +30,12 @@ namespace Burst.Bcl
 
         static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == Burstc.BurstcOptions.BurstcSwitch)
+            {
+                Burstc.BurstcApp.Start(args.Skip(1).ToArray());
+                return;
+            }
+
             var originalColor = Console.ForegroundColor;
             var timingClock = Stopwatch.StartNew();
             var options = new BclOptions
@@ -46,7 +52,7 @@ namespace Burst.Bcl
             try
             {
                 // Configure command line options
-                options.Configure(args, null);
+                options.Configure(args, optionSet);
 
                 if (options.LogTimings)
                 {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using Burst.Compiler.IL;
 using Burst.Compiler.IL.Server;
-using Burst.Options;
+using Mono.Options;
 using Grpc.Core;
 using System.Threading.Tasks;
 

@@ -4,7 +4,7 @@ using Burst.Compiler.IL;
 using Burst.Compiler.IL.Diagnostics;
 using Burst.Compiler.IL.Helpers;
 using Burst.Compiler.IL.Server;
-using Burst.Options;
+using Mono.Options;
 
 namespace Burst.Burstc
 {

@@ -1,7 +1,7 @@
 using System.IO;
 using Burst.Compiler.IL;
 using Burst.Compiler.IL.Server;
-using Burst.Options;
+using Mono.Options;
 
 namespace Burst.PersistentServer
 {

@@ -1,4 +1,3 @@
-using UnityEditor;
 using UnityEngine;
 
 /// <summary>
@@ -8,6 +7,13 @@ public class InventoryManager : MonoBehaviour
 {
     // vars are referenced in inspector
     public static InventoryManager Instance;
+
+    [SerializeField] private InventorySpot[] spots;
+
+    private void Awake()
+    {
+        Instance = this;
+    }
     
     #region Utilities
 
@@ -16,6 +22,9 @@ public class InventoryManager : MonoBehaviour
     /// </summary>
     public InventorySpot GetFirstEmptySpot()
     {
+        foreach (var spot in spots)
+            if (spot.IsEmpty())
+                return spot;
         return null;
     }
 

@@ -4,6 +4,7 @@ using UnityEngine;
 /// Base for enemy AI: finds the player, stops outside detectionRange, and leaves movement to
 /// subclasses.
 /// </summary>
+[RequireComponent(typeof(Rigidbody))]
 public class EnemyBaseAI : MonoBehaviour
 {
     [Header("Movement")]

@@ -88,7 +88,7 @@ public class MascaraManager : MonoBehaviour
         if (powerUp != null)
         {
             // Asignar la máscara específica usando reflexión
-            var campo = powerUp.GetType().GetField("datosMascara", 
+            var campo = powerUp.GetType().GetField("mascaraData", 
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             if (campo != null)
             {

@@ -10,6 +10,7 @@ public class Readme : ScriptableObject
     public string title;
     public Section[] sections;
     public bool loadedLayout;
+    public bool ImportClicked;
 
     [Serializable]
     public class Section

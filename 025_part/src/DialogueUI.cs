@@ -8,6 +8,11 @@ public class DialogueUI : MonoBehaviour
     public GameObject panel;
     public TextMeshProUGUI dialogueText;
 
+    private void Awake()
+    {
+        Instance = this;
+    }
+
     /// <summary>
     /// Activates the panel before setting the text; the text replaces any earlier dialogue.
     /// </summary>

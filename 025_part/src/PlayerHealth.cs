@@ -5,7 +5,7 @@ public class PlayerHealth : MonoBehaviour
 {
     [Header("Health Settings")]
     public int maxHealth = 3;
-    private int currentHealth;
+    public int currentHealth;
 
     public int CurrentHealth => currentHealth;
 
@@ -38,6 +38,12 @@ public class PlayerHealth : MonoBehaviour
         // Clamp keeps healing from exceeding maxHealth, e.g. 2 + 5 with max 3 gives 3.
         currentHealth = Mathf.Clamp(currentHealth, 0, maxHealth);
 
+        OnHealthChanged?.Invoke(currentHealth, maxHealth);
+    }
+
+    public void ResetHealth()
+    {
+        currentHealth = maxHealth;
         OnHealthChanged?.Invoke(currentHealth, maxHealth);
     }
 }

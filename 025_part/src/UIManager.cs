@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-public class UIManager : MonoBehaviour
+public partial class UIManager : MonoBehaviour
 {
     [Header("Panels")]
     public GameObject pausePanel;

@@ -164,7 +164,6 @@ namespace UnityEngine
             var w = waitingOn;
             if (w == null) return Time.frameCount > startFrame;
             if (w is WaitForSeconds) return Time.time + 1e-5f >= resumeAt;
-            if (w is WaitForSecondsRealtime) return Time.unscaledTime + 1e-5f >= resumeAt;
             if (w is CustomYieldInstruction) return !((CustomYieldInstruction)w).keepWaiting;
             if (w is Coroutine) return ((Coroutine)w).done;
             if (w is AsyncOperation) return ((AsyncOperation)w).isDone;
@@ -189,8 +188,7 @@ namespace UnityEngine
                 waitingOn = y;
                 startFrame = Time.frameCount;
                 if (y is WaitForSeconds) resumeAt = Time.time + ((WaitForSeconds)y).m_Seconds;
-                else if (y is WaitForSecondsRealtime) resumeAt = Time.unscaledTime + ((WaitForSecondsRealtime)y).waitTime;
-                if (y is CustomYieldInstruction && !(y is WaitForSecondsRealtime) && !((CustomYieldInstruction)y).keepWaiting) continue;
+                
                 if (y is Coroutine && ((Coroutine)y).done) continue;
                 return;
             }
@@ -216,9 +214,19 @@ namespace UnityEngine
 
     public partial class WaitForSecondsRealtime : CustomYieldInstruction
     {
+        float until = -1f;
         public float waitTime { get; set; }
         public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting { get { return false; } }
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0f) until = Time.unscaledTime + waitTime;
+                if (Time.unscaledTime + 1e-5f < until) return true;
+                until = -1f;
+                return false;
+            }
+        }
     }
 
     public sealed partial class WaitUntil : CustomYieldInstruction

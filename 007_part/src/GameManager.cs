@@ -1,4 +1,6 @@
+using System.Collections;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using TMPro;
 
 public partial class GameManager : MonoBehaviour
@@ -65,5 +67,12 @@ public partial class GameManager : MonoBehaviour
         PlayerPrefs.Save();
 
         StartCoroutine(EndLevelRoutine());
+    }
+
+    // Espera a música terminar e carrega a cena do fim de jogo.
+    IEnumerator EndLevelRoutine()
+    {
+        yield return new WaitWhile(() => theMusic.isPlaying);
+        SceneManager.LoadScene(sceneToLoad);
     }
 }

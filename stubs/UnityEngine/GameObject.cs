@@ -234,8 +234,9 @@ namespace UnityEngine
                 {
                     var t = (Transform)c;
                     var nt = c is RectTransform ? new RectTransform() : new Transform();
-                    nt.TakeOver(t);
-                    nt.children.Clear();
+                    nt.localPosition = t.localPosition;
+                    nt.localRotation = t.localRotation;
+                    nt.localScale = t.localScale;
                     copy.transformComponent = nt;
                     cc = nt;
                 }

@@ -3,7 +3,8 @@
 // Host API (not part of the engine's API; a program or test drives the stand-in through it):
 //   Host.Step(int frames = 1)        runs frames: Time advances by Host.FrameTime (deltaTime = FrameTime * timeScale);
 //                                    Start once, then FixedUpdate (when timeScale > 0), Update, Invokes, coroutines,
-//                                    LateUpdate on active and enabled behaviours; then Destroy()ed objects go; then
+//                                    LateUpdate on active and enabled behaviours (Invokes also on inactive or disabled
+//                                    ones, coroutines also on disabled ones); then Destroy()ed objects go; then
 //                                    the keys/buttons pressed or released for this frame are cleared.
 //   Host.StepSeconds(float seconds)  steps as many frames as cover the given unscaled time.
 //   Host.Reset()                     drops every object, scene, input, PlayerPrefs, log, time: a fresh process.

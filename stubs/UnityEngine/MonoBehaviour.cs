@@ -40,11 +40,10 @@ namespace UnityEngine
             }
         }
 
+        // Deactivating the object stops its coroutines (disabling the behaviour does not); Invokes go on until destroyed.
         internal override void Deactivated()
         {
-            if (!enabledNotified) return;
-            enabledNotified = false;
-            Call("OnDisable");
+            if (enabledNotified) { enabledNotified = false; Call("OnDisable"); }
             if (!go.activeInHierarchy) StopAllCoroutines();
         }
 
@@ -68,7 +67,6 @@ namespace UnityEngine
 
         internal void RunInvokes()
         {
-            if (go == null || !go.activeInHierarchy) return;
             foreach (var inv in invokes.ToArray())
             {
                 if (destroyed) return;

@@ -64,6 +64,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             var clone = go.CloneTree(map);
             clone.name = go.name + "(Clone)";
+            clone.transform.SetPositionAndRotation(go.transform.position, go.transform.rotation);
             foreach (var pair in map.ToArray()) if (pair.Key is Component) CopyFields((Component)pair.Key, (Component)pair.Value, map);
             if (parent != null) clone.transform.SetParent(parent, worldStays);
             if (position.HasValue) clone.transform.position = position.Value;

@@ -1,8 +1,12 @@
 // Stand-in for the engine's physics (3D and 2D): bodies and colliders keep their state (velocity, forces applied as
 // velocity changes, flags); no solver runs, so nothing moves or collides by itself: the caller sends collision and
-// trigger messages (Host.Send(go, "OnCollisionEnter2D", new Collision2D { ... })). Queries find no colliders.
+// trigger messages (Host.Send(go, "OnCollisionEnter2D", new Collision2D { ... })). Queries (raycasts, sphere/circle
+// casts, overlaps) answer from the enabled colliders of active objects in the layer mask, each shape taken as plain
+// geometry at its Transform: sphere, box (turned with the Transform), capsule, circle; other shapes as their bounds.
+// BoxCast finds nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -98,12 +102,47 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
         public PhysicMaterial material { get; set; }
-        public Vector3 ClosestPoint(Vector3 position) { return bounds.ClosestPoint(position); }
+        public Vector3 ClosestPoint(Vector3 position) { return Closest(position); }
+        internal virtual Vector3 Closest(Vector3 p) { return bounds.ClosestPoint(p); }
+        // Closest point to p of a box (local center and size) turned and scaled with the Transform; p itself inside.
+        internal Vector3 Box(Vector3 p, Vector3 center, Vector3 size)
+        {
+            var rot = transform.rotation;
+            var c = transform.TransformPoint(center);
+            var h = Vector3.Scale(size, transform.lossyScale) * 0.5f;
+            var d = Quaternion.Inverse(rot) * (p - c);
+            return c + rot * new Vector3(Mathf.Clamp(d.x, -Mathf.Abs(h.x), Mathf.Abs(h.x)), Mathf.Clamp(d.y, -Mathf.Abs(h.y), Mathf.Abs(h.y)), Mathf.Clamp(d.z, -Mathf.Abs(h.z), Mathf.Abs(h.z)));
+        }
+        internal static Vector3 Ball(Vector3 p, Vector3 c, float r) { var d = p - c; return d.magnitude <= r ? p : c + d.normalized * r; }
+        internal static float MaxAbs(params float[] axes) { return axes.Max(Mathf.Abs); }
     }
     public partial class PhysicMaterial : Object { public float bounciness { get; set; } public float dynamicFriction { get; set; } public float staticFriction { get; set; } }
-    public partial class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
-    public partial class SphereCollider : Collider { public float radius { get; set; } = 0.5f; public Vector3 center { get; set; } }
-    public partial class CapsuleCollider : Collider { public float radius { get; set; } = 0.5f; public float height { get; set; } = 2f; public Vector3 center { get; set; } }
+    public partial class BoxCollider : Collider
+    {
+        public Vector3 size { get; set; } = Vector3.one;
+        public Vector3 center { get; set; }
+        internal override Vector3 Closest(Vector3 p) { return Box(p, center, size); }
+    }
+    public partial class SphereCollider : Collider
+    {
+        public float radius { get; set; } = 0.5f;
+        public Vector3 center { get; set; }
+        internal override Vector3 Closest(Vector3 p) { var s = transform.lossyScale; return Ball(p, transform.TransformPoint(center), radius * MaxAbs(s.x, s.y, s.z)); }
+    }
+    public partial class CapsuleCollider : Collider
+    {
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public Vector3 center { get; set; }
+        // Along the local y axis: the ball around the nearest point of the segment between the two end centres.
+        internal override Vector3 Closest(Vector3 p)
+        {
+            var s = transform.lossyScale;
+            float r = radius * MaxAbs(s.x, s.z), half = Mathf.Max(0f, height * Mathf.Abs(s.y) / 2f - r);
+            var c = transform.TransformPoint(center);
+            return Ball(p, c + transform.up * Mathf.Clamp(Vector3.Dot(p - c, transform.up), -half, half), r);
+        }
+    }
     public partial class MeshCollider : Collider { public bool convex { get; set; } public Mesh sharedMesh { get; set; } }
     public partial class CharacterController : Collider
     {
@@ -121,6 +160,7 @@ namespace UnityEngine
         public virtual Bounds bounds { get { return new Bounds((Vector3)(Vector2)transform.position + (Vector3)offset, transform.lossyScale); } }
         public bool OverlapPoint(Vector2 point) { return bounds.Contains(new Vector3(point.x, point.y, bounds.center.z)); }
         public bool IsTouching(Collider2D collider) { return bounds.Intersects(collider.bounds); }
+        internal virtual Vector2 Closest(Vector2 p) { return bounds.ClosestPoint(new Vector3(p.x, p.y, bounds.center.z)); }
     }
     public partial class BoxCollider2D : Collider2D
     {
@@ -130,7 +170,9 @@ namespace UnityEngine
     public partial class CircleCollider2D : Collider2D
     {
         public float radius { get; set; } = 0.5f;
-        public override Bounds bounds { get { return new Bounds((Vector3)(Vector2)transform.position + (Vector3)offset, new Vector3(radius * 2, radius * 2, 0)); } }
+        float worldRadius { get { return radius * Mathf.Max(Mathf.Abs(transform.lossyScale.x), Mathf.Abs(transform.lossyScale.y)); } }
+        public override Bounds bounds { get { return new Bounds((Vector3)(Vector2)transform.position + (Vector3)offset, new Vector3(worldRadius * 2, worldRadius * 2, 0)); } }
+        internal override Vector2 Closest(Vector2 p) { return Collider.Ball(p, bounds.center, worldRadius); }
     }
     public enum CapsuleDirection2D { Vertical, Horizontal }
     public partial class CapsuleCollider2D : Collider2D { public Vector2 size { get; set; } = new Vector2(0.5f, 1f); public CapsuleDirection2D direction { get; set; } }
@@ -225,28 +267,64 @@ namespace UnityEngine
         public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Ray ray) { return false; }
-        public static bool Raycast(Ray ray, float maxDistance) { return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = new RaycastHit(); return false; }
-        public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return new RaycastHit[0]; }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -5) { return new RaycastHit[0]; }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius) { return new Collider[0]; }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) { return new Collider[0]; }
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) { return new Collider[0]; }
-        public static bool CheckSphere(Vector3 position, float radius) { return false; }
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask) { return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction) { return Raycast(origin, direction, float.PositiveInfinity); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return Raycast(origin, direction, maxDistance, DefaultRaycastLayers); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) { RaycastHit hit; return Raycast(origin, direction, out hit, maxDistance, layerMask); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(origin, direction, out hitInfo, float.PositiveInfinity); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers); }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { return First(Casts(origin, 0f, direction, maxDistance, layerMask), out hitInfo); }
+        public static bool Raycast(Ray ray) { return Raycast(ray.origin, ray.direction); }
+        public static bool Raycast(Ray ray, float maxDistance) { return Raycast(ray.origin, ray.direction, maxDistance); }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray.origin, ray.direction, out hitInfo); }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance); }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
+        public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray.origin, ray.direction); }
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return RaycastAll(ray.origin, ray.direction, maxDistance); }
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask); }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -5) { return Casts(origin, 0f, direction, maxDistance, layerMask); }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance) { return First(Casts(origin, radius, direction, maxDistance, DefaultRaycastLayers), out hitInfo); }
+        public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, AllLayers); }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) { return Colliders(layerMask).Where(c => (c.Closest(position) - position).magnitude <= radius).ToArray(); }
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) { return Colliders(AllLayers).Where(c => c.bounds.Intersects(new Bounds(center, halfExtents * 2f))).ToArray(); }
+        public static bool CheckSphere(Vector3 position, float radius) { return CheckSphere(position, radius, DefaultRaycastLayers); }
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask) { return OverlapSphere(position, radius, layerMask).Length > 0; }
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
+
+        static IEnumerable<Collider> Colliders(int layerMask) { return Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & 1 << c.gameObject.layer) != 0); }
+
+        static bool First(RaycastHit[] hits, out RaycastHit hitInfo) { hitInfo = hits.FirstOrDefault(); return hits.Length > 0; }
+
+        // Colliders that the ray starts inside are not hit, as in the engine.
+        static RaycastHit[] Casts(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask)
+        {
+            var dir = direction.normalized;
+            var hits = new List<RaycastHit>();
+            foreach (var c in Colliders(layerMask))
+            {
+                float t = Trace(c.Closest, origin, dir, radius, maxDistance);
+                if (t <= 0f) continue;
+                var p = origin + dir * t;
+                var back = p - dir * 1e-3f;
+                hits.Add(new RaycastHit { collider = c, distance = t, point = c.Closest(p), normal = (back - c.Closest(back)).normalized });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
+
+        // Distance along dir at which a ball of the radius first touches the shape given by its closest-point
+        // function (sphere tracing: each step goes as far as the distance left), or -1 when it doesn't within maxDistance.
+        internal static float Trace(Func<Vector3, Vector3> closest, Vector3 origin, Vector3 dir, float radius, float maxDistance)
+        {
+            float t = 0f;
+            for (int i = 0; i < 500 && t <= maxDistance; i++)
+            {
+                var p = origin + dir * t;
+                float d = (closest(p) - p).magnitude - radius;
+                if (d < 1e-4f) return t;
+                if (dir == Vector3.zero) break;
+                t += d;
+            }
+            return -1f;
+        }
     }
 
     public static partial class Physics2D
@@ -254,23 +332,41 @@ namespace UnityEngine
         public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return new RaycastHit2D(); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return new RaycastHit2D(); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) { return new RaycastHit2D(); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return new RaycastHit2D[0]; }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) { return new RaycastHit2D[0]; }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask) { return new RaycastHit2D[0]; }
-        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = -5) { return new RaycastHit2D(); }
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity); }
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return Raycast(origin, direction, distance, DefaultRaycastLayers); }
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) { return RaycastAll(origin, direction, distance, layerMask).FirstOrDefault(); }
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return RaycastAll(origin, direction, float.PositiveInfinity); }
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) { return RaycastAll(origin, direction, distance, DefaultRaycastLayers); }
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask) { return Casts(origin, 0f, direction, distance, layerMask); }
+        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = -5) { return Casts(origin, radius, direction, distance, layerMask).FirstOrDefault(); }
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = -5) { return new RaycastHit2D(); }
-        public static Collider2D OverlapCircle(Vector2 point, float radius) { return null; }
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) { return null; }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return new Collider2D[0]; }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) { return new Collider2D[0]; }
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle) { return null; }
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask) { return null; }
-        public static Collider2D OverlapPoint(Vector2 point) { return null; }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return null; }
+        public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircle(point, radius, DefaultRaycastLayers); }
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) { return OverlapCircleAll(point, radius, layerMask).FirstOrDefault(); }
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, DefaultRaycastLayers); }
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) { return Colliders(layerMask).Where(c => (c.Closest(point) - point).magnitude <= radius).ToArray(); }
+        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle) { return OverlapBox(point, size, angle, DefaultRaycastLayers); }
+        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask) { return Colliders(layerMask).FirstOrDefault(c => c.bounds.Intersects(new Bounds(new Vector3(point.x, point.y, c.bounds.center.z), size))); }
+        public static Collider2D OverlapPoint(Vector2 point) { return OverlapCircle(point, 0f); }
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return OverlapCircle(point, 0f, layerMask); }
         public static void IgnoreCollision(Collider2D a, Collider2D b, bool ignore = true) { }
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
+
+        static IEnumerable<Collider2D> Colliders(int layerMask) { return Object.FindObjectsOfType<Collider2D>().Where(c => c.enabled && (layerMask & 1 << c.gameObject.layer) != 0); }
+
+        // A ray that starts inside a collider hits it at distance 0; a zero direction finds the colliders at the point.
+        static RaycastHit2D[] Casts(Vector2 origin, float radius, Vector2 direction, float distance, int layerMask)
+        {
+            var dir = direction.normalized;
+            var hits = new List<RaycastHit2D>();
+            foreach (var c in Colliders(layerMask))
+            {
+                float t = Physics.Trace(p => c.Closest(p), origin, dir, radius, distance);
+                if (t < 0f) continue;
+                var at = origin + dir * t;
+                var back = at - dir * 1e-3f;
+                hits.Add(new RaycastHit2D { collider = c, distance = t, point = c.Closest(at), normal = (back - c.Closest(back)).normalized });
+            }
+            return hits.OrderBy(h => h.distance).ToArray();
+        }
     }
 }

@@ -35,6 +35,21 @@ public class EscapeRoomTests : Scene
         return c;
     }
 
+    /// <summary>The camera, cursor and InputManager that take the player's clicks and drags.</summary>
+    static void Pointer()
+    {
+        MainCamera();
+        Wake(Add<CursorManager>(Obj("CursorManager")));
+        Wake(Add<InputManager>(Obj("InputManager")));
+    }
+
+    static void Drag(Vector2 from, Vector2 to)
+    {
+        Mouse(from, true);
+        Mouse(to, true);
+        Mouse(to, false);
+    }
+
     [Fact]
     public void KeypadKeepsTheLastDigitsAndTheRightCodeOpensTheSafe()
     {
@@ -82,7 +97,9 @@ public class EscapeRoomTests : Scene
         var rooms = Wake(Add<RoomManager>(Obj("RoomManager"), "rooms", new List<RoomBase>(), "roomAudios", new List<AudioScriptable>()));
         var elderMask = Add<MaskDraggable>(Obj("ElderMask"), "roomState", RoomState.ElderHoodRoom);
         var masks = Wake(Add<MasksManager>(Obj("Masks"), "masks", new[] { elderMask }));
+        Pointer();
         var page = Obj("Page");
+        page.AddComponent<BoxCollider2D>();
         Add<PaperDraggable>(page, "spriteRenderer", page.AddComponent<SpriteRenderer>());
         page.SetActive(true);
         var nudge = Wake(Add<RotationNudgeTween>(Obj("Nudge"), "target", Active("CalendarBody").transform));
@@ -92,14 +109,9 @@ public class EscapeRoomTests : Scene
             "roomManager", rooms, "calendarPapers", new List<GameObject> { page }, "calendarRenderer", calendarSprite,
             "masksManager", masks, "tearablePapersGroup", Obj("Papers"), "nudgeTween", nudge));
         Assert.Same(baby, calendarSprite.sprite);
-        var paper = page.GetComponent<PaperDraggable>();
-        paper.OnDragStart();
-        paper.OnDrag(new Vector2(2f, 0f));
-        paper.OnDragEnd();
+        Drag(Vector2.zero, new Vector2(2f, 0f));
         Assert.False(elderMask.gameObject.activeSelf);
-        paper.OnDragStart();
-        paper.OnDrag(new Vector2(8f, 0f));
-        paper.OnDragEnd();
+        Drag(Vector2.zero, new Vector2(8f, 0f));
         Assert.True(elderMask.gameObject.activeSelf);
     }
 
@@ -125,15 +137,18 @@ public class EscapeRoomTests : Scene
     public void FirstDoorClickShowsTheLocksAndTheTeenMask()
     {
         Audio(out _);
-        var door = Wake(Add<Door>(Obj("Door"), "locks", new Padlock[0]));
+        Pointer();
+        var doorGo = Obj("Door");
+        doorGo.AddComponent<BoxCollider2D>();
+        var door = Wake(Add<Door>(doorGo, "locks", new Padlock[0]));
         var teenMask = Add<MaskDraggable>(Obj("TeenMask"), "roomState", RoomState.TeenHoodRoom);
         var masks = Wake(Add<MasksManager>(Obj("Masks"), "masks", new[] { teenMask }));
         var intro = AudioClip.Create("intro", 1, 1, 44100, false);
         Wake(Add<BabyRoom>(Obj("BabyRoom"), "door", door, "masksManager", masks, "introClip", intro, "holder", Active("Holder")));
         Host.Step();
         Assert.True(door.CanInteract);
-        door.Interact();
-        door.Interact();
+        Click(Vector2.zero);
+        Click(Vector2.zero);
         Assert.False(door.CanInteract);
         Assert.True(teenMask.gameObject.activeSelf);
         Assert.Equal(new[] { intro }, AudioSource.OneShots);
@@ -142,6 +157,7 @@ public class EscapeRoomTests : Scene
     [Fact]
     public void KeyDroppedOnTheChestOpensIt()
     {
+        Pointer();
         var spot = Active("Lock").AddComponent<ItemSpot>();
         var chest = Active("Chest").AddComponent<SpriteRenderer>();
         var mask = Obj("Mask");
@@ -151,15 +167,10 @@ public class EscapeRoomTests : Scene
         Add<ItemDraggable>(key, "itemSpotGameObject", spot.gameObject);
         key.transform.position = new Vector3(5f, 0f, 0f);
         key.SetActive(true);
-        var drag = key.GetComponent<ItemDraggable>();
-        drag.OnDragStart();
-        drag.OnDrag(new Vector2(3f, 0f));
-        drag.OnDragEnd();
+        Drag(new Vector2(5f, 0f), new Vector2(3f, 0f));
         Assert.Equal(new Vector3(5f, 0f, 0f), key.transform.position);
         Assert.False(mask.activeSelf);
-        drag.OnDragStart();
-        drag.OnDrag(new Vector2(0.5f, 0f));
-        drag.OnDragEnd();
+        Drag(new Vector2(5f, 0f), new Vector2(0.5f, 0f));
         Assert.False(key.activeSelf);
         Assert.Equal("open", chest.sprite.name);
         Assert.True(mask.activeSelf);
@@ -186,9 +197,33 @@ public class EscapeRoomTests : Scene
     }
 
     [Fact]
+    public void InventoryItemDroppedBetweenSpotsGoesIntoTheNearestEmptyOne()
+    {
+        InventorySpot Spot(float x)
+        {
+            var go = Obj("Spot");
+            go.transform.position = new Vector3(x, 0f, 0f);
+            go.AddComponent<BoxCollider2D>();
+            return Wake(go.AddComponent<InventorySpot>());
+        }
+        Pointer();
+        var full = Spot(0.3f);
+        full.currentDraggableItem = Obj("Held").AddComponent<ItemDraggable>();
+        var free = Spot(-0.8f);
+        var item = Obj("Item");
+        item.transform.position = new Vector3(5f, 0f, 0f);
+        var drag = Wake(Add<InventoryItemDraggable>(item));
+        Drag(new Vector2(5f, 0f), Vector2.zero);
+        Assert.Same(free.transform, item.transform.parent);
+        Assert.Equal(free.transform.position, item.transform.position);
+        Assert.Same(drag, free.currentItem);
+    }
+
+    [Fact]
     public void MaskOnTheFaceMovesToItsRoom()
     {
         Audio(out var bg);
+        Pointer();
         var baby = Add<BabyRoom>(Obj("BabyRoom"), "holder", Active("BabyHolder"), "door", Wake(Add<Door>(Obj("Door"), "locks", new Padlock[0])));
         var teen = Add<TeenRoom>(Obj("TeenRoom"), "holder", Obj("TeenHolder"));
         var music = AudioClip.Create("teen", 1, 1, 44100, false);
@@ -204,10 +239,7 @@ public class EscapeRoomTests : Scene
         var mask = Add<MaskDraggable>(maskGo, "roomState", RoomState.TeenHoodRoom);
         maskGo.transform.position = new Vector3(3f, 0f, 0f);
         maskGo.SetActive(true);
-        Host.Step();
-        mask.OnDragStart();
-        mask.OnDrag(new Vector2(0.5f, 0f));
-        mask.OnDragEnd();
+        Drag(new Vector2(3f, 0f), new Vector2(0.5f, 0f));
         Assert.Equal(RoomState.TeenHoodRoom, manager.CurrentRoomState);
         Assert.Same(mask, face.currentMaskDraggable);
         Assert.False(baby.Holder.activeSelf);

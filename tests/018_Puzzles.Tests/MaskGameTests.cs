@@ -37,14 +37,23 @@ public class MaskGameTests : Scene
     {
         var player = Obj("Player", "Player");
         var score = Add<PlayerScore>(player);
+        Add<PlayerAttack>(player, "enemyLayer", (LayerMask)(1 << 8));
         player.SetActive(true);
-        var enemy = Obj("Enemy");
-        var health = Add<EnemyHealth>(enemy);
-        enemy.SetActive(true);
-        health.TakeDamage(1);
-        health.TakeDamage(2);
-        Host.Step();
-        Assert.True(enemy == null);
+        EnemyHealth Enemy(float z)
+        {
+            var go = Obj("Enemy");
+            go.layer = 8;
+            go.transform.position = new Vector3(0f, 0f, z);
+            go.AddComponent<BoxCollider>();
+            var health = Add<EnemyHealth>(go);
+            go.SetActive(true);
+            return health;
+        }
+        var ahead = Enemy(1.5f);
+        var behind = Enemy(-1.5f);
+        for (int i = 0; i < 3; i++) Press(KeyCode.Space);
+        Assert.True(ahead == null);
+        Assert.Equal(3, behind.CurrentHealth);
         Assert.Equal(10, score.Score);
     }
 

@@ -2,6 +2,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Valve.VR.InteractionSystem;
 using Xunit;
 
 public class OtherGamesTests : Scene
@@ -80,7 +81,7 @@ public class OtherGamesTests : Scene
     }
 
     [Fact]
-    public void FrogScoresAcrossTheRoadAndLosesALifeToACar()
+    public void FrogScoresAcrossTheRoadAndComesBackAtTheStartAfterACar()
     {
         var frog = Obj("Frog");
         frog.transform.position = new Vector3(0f, -2f, 0f);
@@ -94,6 +95,29 @@ public class OtherGamesTests : Scene
         Host.Send(frog, "OnTriggerEnter2D", car);
         Assert.Equal("Leben: 2", texts[1].text);
         Assert.False(frog.activeSelf);
+        Host.StepSeconds(1.1f);
+        Assert.True(frog.activeSelf);
+        Assert.Equal(new Vector3(0f, -2f, 0f), frog.transform.position);
+    }
+
+    [Fact]
+    public void GloveFingertipTouchingAMaterialPulsesOnceThenOnStroke()
+    {
+        var handGo = Obj("Hand");
+        var skeleton = handGo.AddComponent<HandSkeleton>();
+        var hand = Add<Hand>(handGo, "skeleton", skeleton);
+        Add<Dravavik_Haptics>(handGo, "layerMask", (LayerMask)(-1));
+        skeleton.bonePositions[5] = new Vector3(0f, 0f, 1f);
+        handGo.SetActive(true);
+        var cube = Obj("Cube");
+        cube.transform.position = new Vector3(0f, 0f, 1.5f);
+        cube.AddComponent<BoxCollider>();
+        Add<Dravavik_Haptic_Material>(cube);
+        cube.SetActive(true);
+        Host.Step(3);
+        cube.transform.position += new Vector3(0.03f, 0f, 0f);
+        Host.Step();
+        Assert.Equal(new[] { new Vector3(10000f, 0f, 6f), new Vector3(10000f, 0f, 54f) }, hand.Pulses);
     }
 
     [Fact]
@@ -148,6 +172,26 @@ public class OtherGamesTests : Scene
         Assert.Equal(0.2f, quad.material.color.a);
         toggle.ToggleTray();
         Assert.True(animator.GetBool("IsVisible"));
+    }
+
+    [Fact]
+    public void ClickOnAQuadOpensItsInfoPanelAndAClickBesideClosesIt()
+    {
+        MainCamera();
+        var quad = Obj("Quad", "Quad");
+        quad.transform.position = new Vector3(1f, 0f, 0f);
+        quad.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f);
+        Add<QuadInfo>(quad, "displayText", "Gills");
+        quad.SetActive(true);
+        var panel = Active<Transform>("Panel");
+        Active<TextMeshProUGUI>("Text").transform.SetParent(panel);
+        Active<QuadClickHandler>("Clicks", "infoPanelPrefab", panel.gameObject);
+        Click(new Vector2(1.2f, 0f));
+        var shown = Object.FindObjectsOfType<TextMeshProUGUI>().Single(t => t.transform.parent != panel);
+        Assert.Equal("Gills", shown.text);
+        Assert.True((shown.transform.parent.position - new Vector3(1.205f, 0.005f, 0f)).magnitude < 1e-3f);
+        Click(new Vector2(-3f, 0f));
+        Assert.True(shown == null);
     }
 
     [Fact]

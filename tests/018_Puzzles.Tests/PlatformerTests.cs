@@ -56,14 +56,17 @@ public class PlatformerTests : Scene
     }
 
     [Fact]
-    public void PickupIsTakenOnceThenFloatsAwayAndGoes()
+    public void PickupInReachIsTakenOnceWithTheKeyThenFloatsAwayAndGoes()
     {
+        Add<PlayerInteraction>(Player(out _), "interactableLayer", (LayerMask)(1 << 9));
         var go = Obj("Gem");
+        go.layer = 9;
+        go.transform.position = new Vector3(1f, 0f, 0f);
         var col = go.AddComponent<BoxCollider2D>();
-        var gem = Add<CollectiblePickup>(go);
+        Add<CollectiblePickup>(go);
         go.SetActive(true);
-        gem.Interact();
-        gem.Interact();
+        Press(KeyCode.E);
+        Press(KeyCode.E);
         Assert.False(col.enabled);
         Host.StepSeconds(0.1f);
         Assert.True(go.transform.position.y > 0f && go.transform.localScale.x < 1f);

@@ -61,4 +61,27 @@ public abstract class Scene : IDisposable
         Host.Step();
         Input.SetKey(key, false);
     }
+
+    /// <summary>The main camera, looking along +z from z = -10.</summary>
+    protected static void MainCamera()
+    {
+        var cam = Obj("Main Camera", "MainCamera");
+        cam.AddComponent<Camera>();
+        cam.transform.position = new Vector3(0f, 0f, -10f);
+        cam.SetActive(true);
+    }
+
+    /// <summary>One frame with the pointer over a world point and the left button held or not.</summary>
+    protected static void Mouse(Vector2 at, bool held)
+    {
+        Input.mousePosition = Camera.main.WorldToScreenPoint(at);
+        Input.SetMouseButton(0, held);
+        Host.Step();
+    }
+
+    protected static void Click(Vector2 at)
+    {
+        Mouse(at, true);
+        Mouse(at, false);
+    }
 }

@@ -2,6 +2,7 @@ using System;
 
 using Codice.CM.Common;
 using Codice.Utils;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace PlasticGui
 {

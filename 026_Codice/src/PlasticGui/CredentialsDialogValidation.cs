@@ -1,4 +1,4 @@
-using Codice.Client.Common.Connection.AskCredentialsToUser;
+using static Codice.Client.Common.Connection.AskCredentialsToUser;
 
 using PlasticGui;
 

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-
 using Mono.Unix;
+
 
 using Codice.Client.Common;
 using Codice.CM.Common;
-using Codice.CM.Common.FsNodeReaders;
 using Codice.CM.Common.Replication;
 
 namespace PlasticGui

@@ -8,7 +8,7 @@ namespace PlasticGui
         /// Maps an authentication mode to its localized display name; any unlisted mode gives an
         /// empty string.
         /// </summary>
-        public static string GetWorkingMode(SEIDWorkingMode value)
+        public static string GetWorkingMode(this SEIDWorkingMode value)
         {
             switch (value)
             {

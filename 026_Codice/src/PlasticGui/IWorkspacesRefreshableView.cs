@@ -8,5 +8,7 @@ namespace PlasticGui
         /// Refreshes the workspaces list and then selects wkInfo.
         /// </summary>
         void RefreshAndSelect(WorkspaceInfo wkInfo);
+
+        void Refresh();
     }
 }

@@ -13,35 +13,30 @@ using Codice.Utils;
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Xlink;
 using Codice.CM.Common.Tree;
-using Codice.CM.Common.Tags;
 using Codice.CM.Common.Replication;
-using Codice.CM.Common.Info;
 using Codice.CM.Interfaces;
 
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.Replication;
-using PlasticPipe.PlasticProtocol.Messages.MethodVersion;
+using static PlasticPipe.PlasticProtocol.Messages.MethodVersion;
 
 using PlasticGui.WorkspaceWindow.History;
 using Codice.Client.Commands;
 using Codice.Client.Commands.CheckIn;
 using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
-using Codice.CM.Common.Checkin.Partial;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Commands.Xlinks;
 using Codice.Client.BaseCommands.BranchExplorer;
 
-using Codice.Client.BaseCommands.CheckIn.CodeReview;
 using Codice.Client.Common.Threading;
 using System.Linq;
 using Codice.Client.Common.FsNodeReaders;
-using Codice.Client.BaseCommands.History;
 using Codice.Client.BaseCommands.Acl;
 
+using Codice.Client.BaseCommands.BranchExplorer.ExplorerData;
 using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
 using Codice.Client.BaseCommands.BranchExplorer.Layout;
 
@@ -1170,6 +1165,16 @@ namespace PlasticGui
             impl.SetNotifier(notifier);
             return impl.UpdateToLatest(wkInfo,
                 null, null, flags, mergeController, null);
+        }
+
+        public void PerformUpdateMerge(
+            WorkspaceInfo wkInfo,
+            MergeSource source,
+            MergeResult result,
+            ICmdNotifier notifier)
+        {
+            Codice.Client.BaseCommands.Merge.BuildMerge.ApplyMergeForMerge(wkInfo, notifier).
+                PerformUpdateMerge(source, result);
         }
 
         public IList SelectiveUpdate(

@@ -202,7 +202,7 @@ namespace PlasticGui
         static AnnotateBranchNameMode GetDefaultAnnotateBranchNameMode()
         {
             // Branch names default to the plain name mode, also stored as an int.
-            return AnnotateBranchNameMode.Name;
+            return Codice.CM.Client.Gui.AnnotateBranchNameMode.Name;
         }
 
         static string GetStandardWorkspaceRoot()

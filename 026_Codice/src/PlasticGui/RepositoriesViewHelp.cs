@@ -15,12 +15,12 @@ namespace PlasticGui
             // server and the organization taken from cloudServer.
             if (!isCloud)
             {
-                ShowHelp.ForRepositories(newVersionNotificationControl, guiHelp, unfilteredReposCount,
+                ShowHelp.ForRepositories(guiHelp, unfilteredReposCount,
                     filterText, helpPanel, bFromHelpButton);
                 return;
             }
 
-            ShowHelp.ForCloud(newVersionNotificationControl, guiHelp,
+            ShowHelp.ForCloud(guiHelp,
                 unfilteredReposCount, filterText,
                 ClientConfig.Get().GetDefaultServer(),
                 CloudOrganizationName.GetFromCloudServer(cloudServer),

@@ -20,7 +20,7 @@ namespace Codice.Utils
 
         public static string FromStream(Stream stream, int bytes)
         {
-            byte[] buffer = FlexibleBufferPool.Shared.TakeBuffer(bytes);
+            byte[] buffer = FlexibleBufferPool.Shared.TakeBufferUsingConfiguredWaitTime(bytes);
             try
             {
                 // The pooled buffer may be larger than requested, so only the first "bytes" bytes

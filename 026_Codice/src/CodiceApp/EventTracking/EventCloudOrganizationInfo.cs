@@ -12,9 +12,9 @@ namespace CodiceApp.EventTracking
         /// <summary>
         /// Gives the value TrackEvent writes as server=: "cloud" when true, "local" otherwise.
         /// </summary>
-        public static string GetServerType(bool isCloud)
+        public static string GetServerType(bool isCloudEdition)
         {
-            return isCloud ? SERVERTYPE_CLOUD : SERVERTYPE_LOCAL;
+            return isCloudEdition ? SERVERTYPE_CLOUD : SERVERTYPE_LOCAL;
         }
     }
 }

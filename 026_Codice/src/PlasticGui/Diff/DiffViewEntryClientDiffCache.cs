@@ -72,7 +72,7 @@ namespace PlasticGui.Diff
             // Entries with no revision, unchanged or deleted are adapted directly; others first
             // try an already adapted changed entry.
             if (diff.RevInfo == null
-                || diff.Status == Difference.DiffNodeStatus.Normal
+                || diff.Status == Difference.DiffNodeStatus.None
                 || diff.Status == Difference.DiffNodeStatus.Deleted)
                 return mAdapter.Adapt(mount, diff);
 

@@ -21,7 +21,7 @@ namespace PlasticGui.Diff
                 entry.Right == null)
                 return null;
 
-            RevisionInfo revision = entry.Type == DiffViewEntry.SourceType.IsLeft ?
+            RevisionInfo revision = entry.Type == EnumCodeReviewEntryType.OnlyLeft ?
                 entry.Left.Revision : entry.Right.Revision;
 
             if (revision == null)

@@ -10,7 +10,6 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.BaseCommands.Differences;
 using Codice.Client.Commands;
-using Codice.Client.Commands.FsProtection;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using Codice.Utils;

@@ -7,6 +7,7 @@ using Codice.CM.Common;
 
 using Codice.Client.Common.EventTracking;
 using Codice.Utils;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace PlasticGui.Diff
 {

@@ -6,7 +6,7 @@ using Codice.Client.Commands;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Merge.Difference;
+using static Codice.CM.Common.Merge.Difference;
 
 using Codice.CM.Client.Differences;
 

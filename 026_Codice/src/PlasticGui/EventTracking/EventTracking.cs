@@ -2,7 +2,7 @@ using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
 
 using CodiceApp.EventTracking;
-using CodiceApp.EventTracking.EventSender;
+using static CodiceApp.EventTracking.EventSender;
 using CodiceApp.EventTracking.Plastic;
 using Codice.Utils;
 using Codice.LogWrapper;

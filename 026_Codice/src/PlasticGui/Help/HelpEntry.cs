@@ -138,5 +138,10 @@ namespace PlasticGui.Help
 
         GluonFrustrationFilterEnabled,
         GluonQueryViewsFrustrationCustomQuery,
+
+        GluonWkExplTipHowToLockFiles,
+
+        PlasticNewVersionAvailable,
+        PlasticNewVersionAvailableWithDownloadAction,
     }
 }

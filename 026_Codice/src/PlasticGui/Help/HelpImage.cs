@@ -1,4 +1,3 @@
-using Codice.Client.Common.GuiHelper;
 
 namespace PlasticGui.Help
 {

@@ -13,7 +13,7 @@ using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
 using Codice.LogWrapper;
 using CodiceApp.EventTracking;
-using CodiceApp.EventTracking.EventSender;
+using static CodiceApp.EventTracking.EventSender;
 using PlasticPipe;
 
 using Newtonsoft.Json;

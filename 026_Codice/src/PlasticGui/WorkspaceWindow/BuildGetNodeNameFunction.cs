@@ -3,6 +3,7 @@ using System;
 using Codice.CM.WorkspaceServer.DataStore.IncomingChanges;
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
+using ReportLine = Codice.Client.BaseCommands.ReportLine;
 
 using PlasticGui.WorkspaceWindow.Merge;
 using PlasticGui.WorkspaceWindow.PendingChanges;

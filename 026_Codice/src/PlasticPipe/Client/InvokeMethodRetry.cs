@@ -7,8 +7,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
-using PlasticPipe.PlasticProtocol.Client.CapabilityNegotiation;
-using PlasticPipe.PlasticProtocol.Client.StartSsl;
+using static PlasticPipe.PlasticProtocol.Client.CapabilityNegotiation;
+using static PlasticPipe.PlasticProtocol.Client.StartSsl;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;

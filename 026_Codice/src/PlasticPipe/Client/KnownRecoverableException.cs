@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using PlasticPipe.PlasticProtocol.Client.ClientTransport;
+using static PlasticPipe.PlasticProtocol.Client.ClientTransport;
 
 namespace PlasticPipe.Client
 {

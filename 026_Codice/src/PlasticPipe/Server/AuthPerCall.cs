@@ -1,10 +1,8 @@
 using System.Xml.Serialization;
 
 using Codice;
-using Codice.Logging;
 using Codice.LogWrapper;
 using Codice.CM.Common;
-using Codice.CM.Common.IO;
 
 using PlasticPipe.PlasticProtocol.Messages;
 

@@ -3,7 +3,6 @@ using System.Security.Authentication;
 
 using Codice.CM.Common;
 
-using PlasticPipe.Protocols;
 
 namespace PlasticPipe.Server
 {

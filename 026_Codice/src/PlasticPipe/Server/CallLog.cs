@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Net;
 using System.Security.Authentication;
 
-using Codice.Logging;
 using Codice.LogWrapper;
 using Codice;
 using Codice.CM.Common;
-using Codice.CM.Common.IO;
 using Codice.CM.Common.Serialization;
-using Codice.CM.Common.Triggers;
 using Codice.Utils;
 
 using PlasticPipe.PlasticProtocol.Messages;

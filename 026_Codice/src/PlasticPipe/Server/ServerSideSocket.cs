@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using PlasticPipe.Stream;
 using Codice.LogWrapper;
 
 namespace PlasticPipe.Server

@@ -10,7 +10,7 @@ using Codice.Client.Common;
 using Codice.Client.Common.FsNodeReaders;
 using Codice.Client.Common.FsNodeReaders.Inotify;
 using Codice.Client.Common.FsNodeReaders.Watcher;
-using Codice.Client.Common.FsNodeReaders.WatcherFsNodeReader;
+using static Codice.Client.Common.FsNodeReaders.WatcherFsNodeReader;
 using Codice.CM.Common;
 using Codice.LogWrapper;
 

@@ -7,6 +7,12 @@ namespace Codice.CM.Common
         public const string REVNO_CO = "CO";
 
         /// <summary>
+        /// Id of an object not stored yet. Real ids are at or above it.
+        /// </summary>
+        public const long NullId = -1;
+        public const int NullInt = -1;
+
+        /// <summary>
         /// This fixed GUID marks "no transaction". It is kept apart from IMPLICIT_TRANSACTION,
         /// which is Guid.Empty.
         /// </summary>

@@ -1,4 +1,3 @@
-using Codice.CM.Common.DiffProtocol; 
 
 namespace Codice.CM.Common
 {

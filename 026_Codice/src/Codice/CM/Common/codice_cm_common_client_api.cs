@@ -33,6 +33,7 @@ namespace Codice.CM.Common
         Changeset = 8,
         Shelve = 9,
         User = 10,
+        MergeContributor = 11,
         RemovedRealization = 12,
         MoveRealization = 13,
         ReplicationLog = 14,
@@ -177,7 +178,12 @@ namespace Codice.CM.Common
         /// </summary>
         IntervalCherrypick,
         CherrypickSubtractive,
-        IntervalCherrypickSubtractive
+        IntervalCherrypickSubtractive,
+        /// <summary>
+        /// Not a merge: a pending link of this type tells the server that the check-in comes
+        /// from the game UI.
+        /// </summary>
+        MergeFromCodiceGameUI
     }
 
     public enum EnumTriggerEventType
@@ -366,7 +372,8 @@ namespace Codice.CM.Common
         Enterprise,
         Team,
         Cloud,
-        Dvcs
+        Dvcs,
+        Free
     }
 
     public enum EnumLicenseType

@@ -290,7 +290,7 @@ namespace Codice.CM.SEIDInfo
                 {
                     log.ErrorFormat(
                         "Error trying to solve the SID for {0}. {1}. Retrying with a ad-hoc function",
-                        name, Localization.GetCorrectExceptionMessage(e.Message));
+                        name, Codice.CM.Common.Localization.GetCorrectExceptionMessage(e.Message));
 
                     // The raw SID is copied using the length LookupAccountName reported and parsed
                     // in managed code, as a fallback when the native conversion throws.
@@ -358,7 +358,7 @@ namespace Codice.CM.SEIDInfo
             catch (Exception e)
             {
                 log.ErrorFormat("Error trying to retrieve a SID from {0}. {1}",
-                    sid, Localization.GetCorrectExceptionMessage(e.Message));
+                    sid, Codice.CM.Common.Localization.GetCorrectExceptionMessage(e.Message));
                 return sid;
             }
 

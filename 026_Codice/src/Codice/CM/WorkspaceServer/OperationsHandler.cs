@@ -25,6 +25,8 @@ using Codice.LogWrapper;
 
 namespace Codice.CM.WorkspaceServer
 {
+    using Client = Codice.Client;
+
     /// <summary>
     /// Entry point for workspace operations. Each public operation opens a workspace transaction,
     /// commits it on success, and rolls it back and rethrows on failure, so a partial edit of the

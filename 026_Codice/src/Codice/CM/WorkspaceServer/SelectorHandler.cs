@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Antlr.Runtime;
 
 using Codice.Client.Commands;
-using Codice.Client.Commands.Protocol;
 using Codice.Client.Selector;
 using Codice.Client.Common;
 using Codice.Client.BaseCommands.BranchExplorer;
@@ -17,18 +16,16 @@ using Codice.Utils;
 using Codice.Client.Common.WkTree;
 using Codice.Client.Commands.WkTree;
 using Codice.CM.WorkspaceServer.SelectorSwitcher;
-using Codice.Client.Commands.Wkspec;
 using Codice.Client.Commands.TransformerRule;
-using Codice.Client.Common.Serialization;
-using Codice.Client.Common.Xml.Serialization;
 using Codice.CM.Common.Tree;
 using Codice.CM.WorkspaceServer.Tree;
 using Codice.Client.Commands.Xlinks;
-using Codice.CM.Common.Mount;
 using Codice.Client.Common.EventTracking;
 
 namespace Codice.CM.WorkspaceServer
 {
+    using Commands = Codice.Client.Commands;
+
     /// <summary>
     /// Single entry point for reading, validating, storing and switching a workspace's selector.
     /// Most lookups resolve the selector against the root path "/".

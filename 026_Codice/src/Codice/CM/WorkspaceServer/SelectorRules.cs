@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Selectors;
-using Codice.CM.Common.Mount;
 using Codice.CM.Interfaces;
 using Codice.Client.Commands;
 using Codice.Client.Common;

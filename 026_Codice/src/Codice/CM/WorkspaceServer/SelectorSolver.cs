@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Codice.Client.BaseCommands;
-using Codice.Client.BaseCommands.Transformer;
 using Codice.Client.Commands;
 using Codice.Client.Commands.TransformerRule;
 using Codice.Client.Common;
@@ -17,7 +16,6 @@ using Codice.CM.Common.Selectors;
 using Codice.CM.Common.Tree;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Interfaces;
-using Codice.CM.WorkspaceServer.DataStore.Items;
 using Codice.LogWrapper;
 
 namespace Codice.CM.WorkspaceServer

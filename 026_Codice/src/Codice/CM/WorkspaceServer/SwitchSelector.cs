@@ -76,7 +76,7 @@ namespace Codice.CM.WorkspaceServer
 
             mParser = new SelectorParser(mTokenStreamWithHiddenTokens);
 
-            SelectorParser.selector_return r = mParser.selector();
+            Antlr.Runtime.AstParserRuleReturnScope<CommonTree, IToken> r = mParser.selector();
             mTree = r.Tree;
 
             // Parser errors are collected as a string, so any non-empty text means the parse

@@ -10,6 +10,7 @@ using Codice.Client.Commands.WkTree;
 using Codice.Client.Commands.Xlinks;
 using Codice.Client.Common;
 using Codice.CM.Common;
+using NodeType = Codice.CM.WorkspaceServer.DataStore.NodeType;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Common.Tree;

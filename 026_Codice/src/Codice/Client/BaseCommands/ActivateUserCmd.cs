@@ -75,7 +75,7 @@ namespace Codice.Client.BaseCommands
                 // The user is looked up on the default server, while activation goes to the server
                 // chosen by --server.
                 SEID userSeid = UserInfo.Get().GetSeidFromNameOnDefaultServer(
-                    userName, skipPlanes: false);
+                    userName, bIsGroup: false);
 
                 if (userSeid == null)
                 {

@@ -264,7 +264,7 @@ namespace Codice.Client.BaseCommands
 
             knownRevType = (ItemAttributesChecker.IsBinary(
                 path, bUseFileTypePredictor) ?
-                    EnumRevisionType.enBinary : EnumRevisionType.enText);
+                    EnumRevisionType.enBinaryFile : EnumRevisionType.enTextFile);
 
             if (bHasExtension)
                 mKnownRevisionTypes.Add(extension, knownRevType);

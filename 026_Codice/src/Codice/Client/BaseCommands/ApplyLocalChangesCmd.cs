@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Checkin.Changes;
-using Codice.CM.Common.Checkin.Sync.ChangesApplier;
 using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 
-using Codice.Client.BaseCommands.Archive;
 using Codice.Client.BaseCommands.Download;
 using Codice.Client.Commands;
 using Codice.Client.Common;
@@ -11,7 +10,6 @@ using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Interfaces;
 using Codice.CM.WorkspaceServer;
-using Codice.CM.WorkspaceServer.DataStore.Index;
 using Codice.CM.Common.Tree.Partial;
 
 namespace Codice.Client.BaseCommands

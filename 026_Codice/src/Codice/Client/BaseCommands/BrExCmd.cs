@@ -2,7 +2,6 @@ using Codice.Client.BaseCommands.BranchExplorer;
 using Codice.Client.BaseCommands.BranchExplorer.Layout;
 using Codice.Client.BaseCommands.BranchExplorer.ExplorerTree;
 using Codice.Client.BaseCommands.BranchExplorer.ExplorerData;
-using Codice.Client.BaseCommands.Checkout;
 using Codice.Client.Common;
 using Codice.Client.Commands;
 using Codice.CM.Common;

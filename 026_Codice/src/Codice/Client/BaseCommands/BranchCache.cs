@@ -158,9 +158,9 @@ namespace Codice.Client.BaseCommands
 
         string BuildHash(string name, string server, long brId)
         {
-            // The key uses the server's numeric id from ServerLocator rather than the server
-            // string, e.g. branch 12 in repo "main" on server id 3 gives "12@main@3".
-            int serverId = ServerLocator.Get().GetServerId(server);
+            // The key uses the server's id (a Guid) from ServerLocator rather than the server
+            // string, so two names of one server share entries: "12@main@<server guid>".
+            Guid serverId = ServerLocator.Get().GetServerId(server);
 
             return string.Format("{0}@{1}@{2}", brId, name, serverId);
         }

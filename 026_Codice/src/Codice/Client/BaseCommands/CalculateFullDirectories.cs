@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.Client.Common.GameUI;
-using Codice.Client.Common.TreeGrid;
 using Codice.CM.Common;
 
 namespace Codice.Client.BaseCommands

@@ -109,6 +109,17 @@ namespace Codice.Client.BaseCommands
             return mLocalHash;
         }
 
+        public bool IsMoved()
+        {
+            return ChangeTypesOperator.ContainsAny(ChangeTypes,
+                Codice.Client.Commands.ChangeTypes.LocallyMoved | Codice.Client.Commands.ChangeTypes.Moved);
+        }
+
+        public bool IsPrivate()
+        {
+            return ChangeTypesOperator.AreAllSet(ChangeTypes, Codice.Client.Commands.ChangeTypes.Private);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetStatusStrFromChangedType(bool checkedForChanged)
         {

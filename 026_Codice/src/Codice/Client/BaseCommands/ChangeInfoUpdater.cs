@@ -1,5 +1,3 @@
-using Codice.CM.Common.Checkin.Changes;
-using Codice.CM.Common.Checkin.Sync.ChangesApplier;
 
 namespace Codice.Client.BaseCommands
 {

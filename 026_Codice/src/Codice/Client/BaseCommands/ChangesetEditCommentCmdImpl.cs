@@ -1,4 +1,3 @@
-using Codice.Client.BaseCommands.CheckIn.CodeReview;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;

@@ -7,7 +7,6 @@ using Codice.Client.BaseCommands.Triggers;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;
-using Codice.CM.Common.Info;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Replication;
 using Codice.Utils;
@@ -17,7 +16,6 @@ using System.Collections.Generic;
 using Codice.CM.Common.Selectors;
 using Codice.CM.WorkspaceServer;
 using Codice.Client.BaseCommands.Merge;
-using Codice.Client.BaseCommands.Merge.Directory;
 using Codice.Client.Commands.WkTree;
 
 namespace Codice.Client.BaseCommands

@@ -24,24 +24,24 @@ namespace Codice.Client.BaseCommands
             // Entry order is the order names are listed and printed in, so new rights should be
             // placed deliberately. Names must stay unique because GetPermissionFromName returns
             // the first match.
-            mPermissionNames[0] = new PermissionName(Permissions.CONFIGLOCKS_PERMISSION, "configlocks",
+            mPermissionNames[0] = new PermissionName(Permissions.configlocks, "configlocks",
                                                      BaseCommandsLocalization.GetString(
                                                         BaseCommandsLocalization.Name.Configlocks),
                                                      new Type[] { typeof(RepositoryServerInfo), typeof(RepositoryInfo) });
 
-            mPermissionNames[1] = new PermissionName(Permissions.CHGPERM_PERMISSION, "chgperm",
+            mPermissionNames[1] = new PermissionName(Permissions.chgperm, "chgperm",
                                                      BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.Chgperm),
                                                      new Type[] { typeof(RepositoryServerInfo), typeof(RepositoryInfo), typeof(RepObjectInfo) });
 
-            mPermissionNames[2] = new PermissionName(Permissions.CHGOWNER_PERMISSION, "chgowner",
+            mPermissionNames[2] = new PermissionName(Permissions.chgowner, "chgowner",
                                                      BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.Chgowner),
                                                      new Type[] { typeof(RepositoryServerInfo), typeof(RepositoryInfo), typeof(RepObjectInfo) });
 
             // The type list decides which objects the right is offered for; an object matches if
             // its runtime type is one of these or derives from one.
-            mPermissionNames[3] = new PermissionName(Permissions.VIEW_PERMISSION, "view",
+            mPermissionNames[3] = new PermissionName(Permissions.view, "view",
                                                      BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.View), new Type[] {
                                                            typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
@@ -49,7 +49,7 @@ namespace Codice.Client.BaseCommands
                                                            typeof(CM.Common.AttributeInfo),typeof(CM.Common.LinkInfo),
                                                            typeof(CM.Common.SecuredPathInfo)});
 
-            mPermissionNames[4] = new PermissionName(Permissions.READ_PERMISSION, "read",
+            mPermissionNames[4] = new PermissionName(Permissions.read, "read",
                 BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.Read), new Type[] {
                                                            typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
@@ -57,137 +57,137 @@ namespace Codice.Client.BaseCommands
                                                            typeof(CM.Common.AttributeInfo),typeof(CM.Common.LinkInfo),
                                                            typeof(CM.Common.SecuredPathInfo)});
 
-            mPermissionNames[5] = new PermissionName(Permissions.RENAME_PERMISSION, "rename",
+            mPermissionNames[5] = new PermissionName(Permissions.rename, "rename",
                 BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.Rename), new Type[] {
                                                            typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                            typeof(CM.Common.BranchInfo),typeof(CM.Common.MarkerInfo),
                                                            typeof(CM.Common.AttributeInfo),typeof(CM.Common.LinkInfo)});
 
-            mPermissionNames[6] = new PermissionName(Permissions.CHANGECOMMENT_PERMISSION, "changecomment",
+            mPermissionNames[6] = new PermissionName(Permissions.changecomment, "changecomment",
                 BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.Changecomment), new Type[] {
                                                            typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                            typeof(CM.Common.BranchInfo),typeof(CM.Common.MarkerInfo),
                                                            typeof(CM.Common.AttributeInfo),typeof(CM.Common.LinkInfo)});
 
-            mPermissionNames[7] = new PermissionName(Permissions.MKREPO_PERMISSION, "mkrepository",
+            mPermissionNames[7] = new PermissionName(Permissions.mkrepository, "mkrepository",
                 BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.Mkrepository), new Type[] {
                                                            typeof(CM.Common.RepositoryServerInfo)});
 
-            mPermissionNames[8] = new PermissionName(Permissions.RMREP_PERMISSION, "rmrepository",
+            mPermissionNames[8] = new PermissionName(Permissions.rmrepository, "rmrepository",
                 BaseCommandsLocalization.GetString(
                                                        BaseCommandsLocalization.Name.Rmrepository), new Type[] {
                                                            typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo)});
 
-            mPermissionNames[9] = new PermissionName(Permissions.RMCSET_PERMISSION, "rmchangeset",
+            mPermissionNames[9] = new PermissionName(Permissions.rmchangeset, "rmchangeset",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Rmchangeset),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                             typeof(CM.Common.BranchInfo)});
 
-            mPermissionNames[10] = new PermissionName(Permissions.RMLABEL_PERMISSION, "rmlabel",
+            mPermissionNames[10] = new PermissionName(Permissions.rmlabel, "rmlabel",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Rmlabel),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                             typeof(CM.Common.MarkerInfo)});
 
-            mPermissionNames[11] = new PermissionName(Permissions.RMTRIGGER_PERMISSION, "rmtrigger",
+            mPermissionNames[11] = new PermissionName(Permissions.rmtrigger, "rmtrigger",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Rmtrigger),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                             typeof(CM.Common.TriggerInfo)});
 
-            mPermissionNames[12] = new PermissionName(Permissions.RMATTR_PERMISSION, "rmattr",
+            mPermissionNames[12] = new PermissionName(Permissions.rmattr, "rmattr",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Rmattr),
                                                         new Type[] { typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                                      typeof(CM.Common.BranchInfo),typeof(CM.Common.MarkerInfo),
                                                                      typeof(CM.Common.AttributeInfo),typeof(CM.Common.LinkInfo)});
 
-            mPermissionNames[13] = new PermissionName(Permissions.MKBRANCH_PERMISSION, "mkchildbranch",
+            mPermissionNames[13] = new PermissionName(Permissions.mkchildbranch, "mkchildbranch",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Mkchildbranch),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                             typeof(CM.Common.BranchInfo),typeof(CM.Common.MarkerInfo)});
 
-            mPermissionNames[14] = new PermissionName(Permissions.MKTOPLEVELBRANCH_PERMISSION, "mktop-levelbranch",
+            mPermissionNames[14] = new PermissionName(Permissions.mktoplevelbranch, "mktop-levelbranch",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Mktoplevelbranch),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo)});
 
-            mPermissionNames[15] = new PermissionName(Permissions.MKLABEL_PERMISSION, "mklabel",
+            mPermissionNames[15] = new PermissionName(Permissions.mklabel, "mklabel",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Mklabel),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo)});
 
-            mPermissionNames[16] = new PermissionName(Permissions.MKATTR_PERMISSION, "mkattr", 
+            mPermissionNames[16] = new PermissionName(Permissions.mkattr, "mkattr", 
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Mkattr),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo)});
 
-            mPermissionNames[17] = new PermissionName(Permissions.MKTRIGGER_PERMISSION, "mktrigger",
+            mPermissionNames[17] = new PermissionName(Permissions.mktrigger, "mktrigger",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Mktrigger),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo)});
 
-            mPermissionNames[18] = new PermissionName(Permissions.MERGEFROM_PERMISSION, "mergefrom",
+            mPermissionNames[18] = new PermissionName(Permissions.mergefrom, "mergefrom",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Mergefrom), new Type[] {
                                                         typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                         typeof(CM.Common.BranchInfo),typeof(CM.Common.MarkerInfo)});
 
-            mPermissionNames[19] = new PermissionName(Permissions.APPLYLABEL_PERMISSION, "applylabel",
+            mPermissionNames[19] = new PermissionName(Permissions.applylabel, "applylabel",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Applylabel), new Type[] {
                                                         typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                         typeof(CM.Common.BranchInfo),typeof(CM.Common.MarkerInfo)});
 
-            mPermissionNames[20] = new PermissionName(Permissions.APPLYATTR_PERMISSION, "applyattr",
+            mPermissionNames[20] = new PermissionName(Permissions.applyattr, "applyattr",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Applyattr), new Type[] {
                                                         typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                         typeof(CM.Common.BranchInfo),typeof(CM.Common.MarkerInfo),
                                                         typeof(CM.Common.AttributeInfo),typeof(CM.Common.LinkInfo)});
 
-            mPermissionNames[21] = new PermissionName(Permissions.REPLICATE_READ_PERMISSION, "replicateread",
+            mPermissionNames[21] = new PermissionName(Permissions.replicateread, "replicateread",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Replicateread), new Type[] {
                                                         typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                         typeof(CM.Common.BranchInfo)});
 
-            mPermissionNames[22] = new PermissionName(Permissions.REPLICATE_WRITE_PERMISSION, "replicatewrite",
+            mPermissionNames[22] = new PermissionName(Permissions.replicatewrite, "replicatewrite",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Replicatewrite), new Type[] {
                                                         typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                         typeof(CM.Common.BranchInfo)});
 
-            mPermissionNames[23] = new PermissionName(Permissions.ADD_PERMISSION, "add",
+            mPermissionNames[23] = new PermissionName(Permissions.add, "add",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Add), new Type[] {
                                                         typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                         typeof(CM.Common.BranchInfo),typeof(CM.Common.SecuredPathInfo)});
 
-            mPermissionNames[24] = new PermissionName(Permissions.EDIT_PERMISSION, "change",
+            mPermissionNames[24] = new PermissionName(Permissions.change, "change",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Change),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                             typeof(CM.Common.BranchInfo),typeof(CM.Common.SecuredPathInfo)});
 
-            mPermissionNames[25] = new PermissionName(Permissions.MOVE_PERMISSION, "move",
+            mPermissionNames[25] = new PermissionName(Permissions.move, "move",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Move),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                             typeof(CM.Common.BranchInfo),typeof(CM.Common.SecuredPathInfo)});
 
-            mPermissionNames[26] = new PermissionName(Permissions.DELETE_PERMISSION, "rm",
+            mPermissionNames[26] = new PermissionName(Permissions.rm, "rm",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Rm),
                                                         new Type[] {
                                                             typeof(CM.Common.RepositoryServerInfo),typeof(CM.Common.RepositoryInfo),
                                                             typeof(CM.Common.BranchInfo),typeof(CM.Common.SecuredPathInfo)});
 
-            mPermissionNames[27] = new PermissionName(Permissions.CI_PERMISSION, "ci",
+            mPermissionNames[27] = new PermissionName(Permissions.ci, "ci",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Ci),
                                                         new Type[] { typeof(CM.Common.RepositoryServerInfo),
                                                            typeof(CM.Common.RepositoryInfo),
                                                            typeof(CM.Common.BranchInfo),
                                                            typeof(CM.Common.SecuredPathInfo)});
 
-            mPermissionNames[28] = new PermissionName(Permissions.ADVANCED_QUERY_PERMISSION, "advancedquery",
+            mPermissionNames[28] = new PermissionName(Permissions.advancedquery, "advancedquery",
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Advancedquery),
                                                         new Type[] { typeof(CM.Common.RepositoryServerInfo),
                                                            typeof(CM.Common.RepositoryInfo)});

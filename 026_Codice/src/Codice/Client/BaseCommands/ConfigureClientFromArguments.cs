@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System;
 
 using Codice.CM.Common;
@@ -127,7 +128,7 @@ namespace Codice.Client.BaseCommands
                 if (!ParameterPresent("language", language, out errorMessage))
                     return false;
 
-                string [] languages = Localization.GetAvailableCultures();
+                List<string> languages = Localization.GetAvailableCultures();
                 foreach(string availableLanguage in languages)
                 {
                     // Comparison ignores case, so "EN" and "en" both match a culture id of "en".

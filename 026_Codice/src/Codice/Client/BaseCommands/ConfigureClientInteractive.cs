@@ -1,7 +1,6 @@
 using System;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Mount;
 using Codice.CM.ConfigureHelper;
 using Codice.Client.Commands;
 using Codice.Client.Common;

@@ -408,7 +408,7 @@ namespace Codice.Client.BaseCommands
                 CmConnection.Get().GetItemHandler(repInfo.Server);
 
             return itemHandler.GetLastItemNames(
-                revInfo.RepId, new LongArray(revInfo.ItemId))[0];
+                revInfo.RepId, new LongArray(new long[] { revInfo.ItemId }))[0];
         }
 
         /// <summary>

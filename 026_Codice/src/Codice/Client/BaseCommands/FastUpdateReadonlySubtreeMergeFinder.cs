@@ -3,7 +3,7 @@ using Codice.CM.Common.Merge;
 using Codice.Client.Commands.Merge;
 
 using Codice.Client.Common.Xlinks;
-using FastUpdateCmdImpl;
+using static Codice.Client.BaseCommands.FastUpdateCmdImpl;
 
 namespace Codice.Client.BaseCommands
 {
@@ -30,7 +30,7 @@ namespace Codice.Client.BaseCommands
                     xlinkMergeSource.dstCsetId,
                     xlinkMergeSource.srcCsetId,
                     rootPath,
-                    Merge.DiffModifiers.UseSecuredTrees);
+                    CM.Common.Merge.DiffModifiers.UseSecuredTrees);
 
             // The ancestor is taken as known from the merge source, so the status is set to
             // AncestorCalculated without computing it.

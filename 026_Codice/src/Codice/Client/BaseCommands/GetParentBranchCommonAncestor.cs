@@ -100,7 +100,7 @@ namespace Codice.Client.BaseCommands
                 return false;
 
             // Any other status counts as a failed calculation and makes TryGet return false.
-            return mergeResult.ResultStatus == MergeResultStatus.MergeNeeded
+            return mergeResult.ResultStatus == MergeResultStatus.AncestorCalculated
                 || mergeResult.ResultStatus == MergeResultStatus.MergeNotNeeded
                 || mergeResult.ResultStatus == MergeResultStatus.MergeNotNeededAlreadyConnected;
         }

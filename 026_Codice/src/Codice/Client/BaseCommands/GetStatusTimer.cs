@@ -4,7 +4,6 @@ using Codice.CM.Common;
 using Codice.CM.WorkspaceServer;
 using Codice.Client.Commands;
 using Codice.Client.Common;
-using Errno = Codice.Client.Errno;
 using Codice.Utils;
 using Codice.LogWrapper;
 

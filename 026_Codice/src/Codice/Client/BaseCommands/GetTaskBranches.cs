@@ -5,13 +5,11 @@ using System.Collections.Generic;
 using Codice.Utils;
 
 using Codice.CM.Common;
-using Codice.Client.Commands.GetBranches;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
 using Codice.Client.Common.Connection;
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.Commands.Specs;
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.Commands;
 

@@ -9,7 +9,6 @@ using Codice.Client.Common;
 using Codice.Client.Common.Connection;
 using Codice.Client.Common.EventTracking;
 using Codice.Client.Common.Threading;
-using Codice.Client.Common.Threading.Async;
 using Codice.Client.Commands.CheckIn;
 
 namespace Codice.Client.BaseCommands

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Codice.Client.Commands.Xlinks;
 using Codice.Client.Common;
 using Codice.CM.Common;
+using Codice.CM.Interfaces;
 
 namespace Codice.Client.BaseCommands
 {

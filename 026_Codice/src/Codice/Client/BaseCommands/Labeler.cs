@@ -1,10 +1,6 @@
 using Codice.Client.Commands;
-using Codice.Client.Commands.ApplyLabel;
 using Codice.Client.Common;
-using Codice.Client.Common.TreeGrouping;
 using Codice.CM.Common;
-using Codice.CM.Common.Checkout;
-using Codice.CM.Common.Partial;
 using Codice.CM.Common.Tree;
 using Codice.CM.Interfaces;
 using Codice.Utils;
@@ -147,7 +143,8 @@ namespace Codice.Client.BaseCommands
         static void Notify(ICmdNotifier cmdNotifier, bool bError, string msg, string element)
         {
             cmdNotifier.NotifyMessage(msg);
-            cmdNotifier.DisplayObject(bError, msg, element);
+            // ICmdNotifier displays one object: the labeled element (bError is not passed on).
+            cmdNotifier.DisplayObject(element);
         }
     }
 }

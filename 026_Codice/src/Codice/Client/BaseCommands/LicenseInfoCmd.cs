@@ -147,8 +147,8 @@ namespace Codice.Client.BaseCommands
                 BaseCommandsLocalization.Name.LicensedTo), license.ClientName);
             notifier.NotifyMessage(string.Format(infoLineFormat, licensedTo));
 
-            // Perpetual licenses show "unlimited" instead of an expiration date.
-            string expirationDate = (license.LicenseType == LicenseTypes.Perpetual) ? 
+            // Unlimited (perpetual) licenses show "unlimited" instead of an expiration date.
+            string expirationDate = (license.LicenseType == EnumLicenseType.eltUnlimited) ? 
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.Unlimited) :
                 license.ExpirationDate.ToString();
             expirationDate = string.Format(BaseCommandsLocalization.GetString(

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
+using Codice.Client.BaseCommands.Lock;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;

@@ -105,8 +105,8 @@ namespace Codice.Client.BaseCommands
 
             foreach (LockInfo lockInfo in locks)
             {
-                // Any status other than Owned is printed as retained.
-                BaseCommandsLocalization.Name lockStatus = lockInfo.Status == LockStatus.Owned ?
+                // Any status other than Locked (owned) is printed as retained.
+                BaseCommandsLocalization.Name lockStatus = lockInfo.Status == LockInfo.LockStatus.Locked ?
                     BaseCommandsLocalization.Name.LockStatusOwned :
                     BaseCommandsLocalization.Name.LockStatusRetained;
 

@@ -3,6 +3,7 @@ using Codice.CM.Common;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.Client.Common.Encryption;
+using EncryptionSettings = Codice.CM.Common.Encryption.EncryptionSettings;
 using Codice.LogWrapper;
 using Codice.Utils;
 
@@ -93,8 +94,9 @@ namespace Codice.Client.BaseCommands
             password = CryptoServices.GetEncryptedPassword(password);
 
             // Passwords typed at the prompt always set AES-128 as the encryption type.
-            encryptionSettings = new EncryptionSettings(
-                EnumCompressionType.Aes128, password);
+            encryptionSettings = new EncryptionSettings();
+            encryptionSettings.EncryptionType = EnumCompressionType.Aes128;
+            encryptionSettings.Password = password;
 
             return true;
         }

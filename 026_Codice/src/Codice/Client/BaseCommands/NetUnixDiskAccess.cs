@@ -22,7 +22,7 @@ namespace Codice.Client.BaseCommands
 			else
 			{
 				// A symlink's own mode is read, not its target's.
-				if (LinuxPlatform.IsSymlink(path))
+				if (Platform.IsSymlink(path))
 					fsInfo = new UnixSymbolicLinkInfo(path);
 				else
 					fsInfo = new UnixFileInfo(path);
@@ -36,7 +36,7 @@ namespace Codice.Client.BaseCommands
 			FilePermissions unixPermissions = (FilePermissions)protection;
 
 			// Symlink modes are never set, so the target's permissions stay untouched.
-			if (!bDir && LinuxPlatform.IsSymlink(path))
+			if (!bDir && Platform.IsSymlink(path))
 				return;
 
 			UnixFileSystemInfo fsInfo;

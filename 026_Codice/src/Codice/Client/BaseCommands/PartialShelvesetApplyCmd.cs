@@ -95,7 +95,7 @@ namespace Codice.Client.BaseCommands
             // method come from the arguments.
             result = new MergeResolutionOptions(
                 "forced",
-                MergeContributorType.Workitem,
+                MergeContributorType.MergeContributors,
                 false,
                 false);
 

@@ -13,7 +13,6 @@ using Codice.Client.Common;
 using Codice.Client.Common.WebApi;
 using Codice.Client.Common.Threading;
 using Codice.Client.GameUI;
-using Codice.Client.GameUI.Merge;
 using Codice.Client.GameUI.Update;
 
 namespace Codice.Client.BaseCommands

@@ -126,6 +126,7 @@ namespace Codice.Client.BaseCommands
             PlasticServer plasticServer, SEIDWorkingMode workingMode, IConsoleReader consoleReader)
         {
             Credentials credentials;
+            string authTypeLabel;
 
             // Credential prompting repeats after each CmException for as long as the user answers
             // yes; a no answer returns 1 without saving anything.
@@ -133,7 +134,6 @@ namespace Codice.Client.BaseCommands
             {
                 bool isLabelChangeUserActive;
                 string domain;
-                string authTypeLabel;
 
                 try
                 {

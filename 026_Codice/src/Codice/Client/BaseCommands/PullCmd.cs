@@ -68,7 +68,7 @@ namespace Codice.Client.BaseCommands
             // the next argument.
             if (options.SourceBranch == "hydrate")
             {
-                options.FetchOptions |= FetchOptions.UndoObliterated;
+                options.FetchOptions |= FetchOptions.Hydrate;
                 options.SourceBranch = cla.ReadArgument();
             }
 
@@ -82,7 +82,7 @@ namespace Codice.Client.BaseCommands
                 SEIDTranslator.GetTranslationTable(cla["--trtable"]);
 
             if (cla["--nodata"] != null)
-                options.FetchOptions |= FetchOptions.DontFetchMetaDataInfo;
+                options.FetchOptions |= FetchOptions.NoData;
 
             options.IsPreview = (cla["--preview"] != null);
 

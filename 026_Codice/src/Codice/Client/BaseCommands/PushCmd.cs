@@ -91,7 +91,7 @@ namespace Codice.Client.BaseCommands
             // Security configuration is fetched by default and only left out when --noacl is
             // present.
             if (cla["--noacl"] == null)
-                options.FetchOptions |= FetchOptions.SecurityConfig;
+                options.FetchOptions |= FetchOptions.FetchAcls;
 
             options.IsPreview = cla["--preview"] != null;
 

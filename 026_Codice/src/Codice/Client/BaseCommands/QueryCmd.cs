@@ -70,7 +70,7 @@ namespace Codice.Client.BaseCommands
             }
             else
             {
-                BaseCommands bcmd = BuildBaseCommands();
+                BaseCommandsImpl bcmd = (BaseCommandsImpl)BuildBaseCommands();
                 repInfo = bcmd.GetRepositoryInfo(sRepository);
             }
 

@@ -101,10 +101,10 @@ namespace Codice.Client.BaseCommands
             options.Password = cla["--password"];
 
             if (cla["--noacl"] == null)
-                options.FetchOptions |= FetchOptions.SecurityConfig;
+                options.FetchOptions |= FetchOptions.FetchAcls;
 
             if (cla["--nodata"] != null)
-                options.FetchOptions |= FetchOptions.Metadata;
+                options.FetchOptions |= FetchOptions.NoData;
 
             options.IsClone = cla["--clone"] != null;
 

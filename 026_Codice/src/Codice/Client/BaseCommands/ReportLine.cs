@@ -75,6 +75,16 @@ namespace Codice.Client.BaseCommands
         /// Exception constructors always record Error severity; callers needing Warning or Info use
         /// the severity constructor or the Severity setter.
         /// </summary>
+        public ReportLine(ReportSeverity severity, string errorMessage, string itemPath, bool isFile, bool isUnresolvedXlink, bool isBadPath)
+        {
+            mSeverity = severity;
+            mErrorMessage = errorMessage;
+            mItemPath = itemPath;
+            mbIsFile = isFile;
+            mbIsUnresolvedXlink = isUnresolvedXlink;
+            mbIsBadPath = isBadPath;
+        }
+
         public ReportLine(System.Exception exception, string itemPath, bool isFile, bool isUnresolvedXlink, bool isBadPath)
         {
             mSeverity = ReportSeverity.Error;

@@ -61,7 +61,7 @@ namespace Codice.Client.BaseCommands
             if (server == null)
                 server = ClientConfig.Get().GetDefaultServer();
 
-            IRepositoryCommands repCmds = CmConnection.Get().GetRepositoryHandler(server);
+            Codice.CM.Interfaces.IRepositoryHandler repCmds = CmConnection.Get().GetRepositoryHandler(server);
 
             RepositoryInfo[] repositories = repCmds.GetRepositoryList();
 

@@ -95,13 +95,13 @@ namespace Codice.Client.BaseCommands
         /// </summary>
         string TranslateStatus(int reviewStatusId)
         {
-            if (reviewStatusId == (int)ReviewStatus.UnderReview)
+            if (reviewStatusId == (int)CodeReviewStatus.UnderReview)
                 return BaseCommandsLocalization.GetString(
                     BaseCommandsLocalization.Name.ReviewStatusUnderReview);
-            else if (reviewStatusId == (int)ReviewStatus.Reviewed)
+            else if (reviewStatusId == (int)CodeReviewStatus.Reviewed)
                 return BaseCommandsLocalization.GetString(
                     BaseCommandsLocalization.Name.ReviewStatusReviewed);
-            else if (reviewStatusId == (int)ReviewStatus.ReworkRequired)
+            else if (reviewStatusId == (int)CodeReviewStatus.ReworkRequired)
                 return BaseCommandsLocalization.GetString(
                     BaseCommandsLocalization.Name.ReviewStatusReworkRequired);
             

@@ -666,7 +666,7 @@ namespace Codice.Client.BaseCommands
                     return EnumRevisionType.enSymLink;
 
                 return fileTypeChecker.IsBinary(path, false) ?
-                    EnumRevisionType.enBinary : EnumRevisionType.enText;
+                    EnumRevisionType.enBinaryFile : EnumRevisionType.enTextFile;
             }
         }
 

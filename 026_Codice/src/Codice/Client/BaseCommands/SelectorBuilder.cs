@@ -7,7 +7,6 @@ using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Commands.CheckIn;
 using Codice.Client.BaseCommands.Changelist;
-using Codice.Client.Common.Merge;
 
 using Codice.CM.Client.Differences;
 using Codice.Client.Common.EventTracking;
@@ -17,8 +16,6 @@ using Codice.CM.Common.Merge;
 using Codice.CM.Common.Selectors;
 using Codice.CM.Client.Differences.Merge;
 using Codice.CM.Client.Gui;
-using Codice.CM.Common.Tree.Filters;
-using Codice.CM.Client.Differences.Graph;
 using Codice.Client.Common.Threading;
 using Codice.Utils;
 

@@ -8,7 +8,6 @@ using Codice.Client.BaseCommands.CheckIn;
 using Codice.Client.BaseCommands.Merge;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Mount;
 using Codice.CM.Common.Tree;
 using Codice.CM.Interfaces;
 

@@ -4,6 +4,8 @@ using Codice.Client.Common;
 using Codice.Client.Commands;
 using Codice.Client.BaseCommands.Merge;
 
+using Codice.CM.Common;
+
 namespace Codice.Client.BaseCommands
 {
     /// <summary>
@@ -91,7 +93,7 @@ namespace Codice.Client.BaseCommands
             // encoding and comparison method come from the command line.
             MergeResolutionOptions resolutionOptions = new MergeResolutionOptions(
                 "forced",
-                MergeContributorType.NonGui,
+                MergeContributorType.MergeContributors,
                 false,
                 false);
 

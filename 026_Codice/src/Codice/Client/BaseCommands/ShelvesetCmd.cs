@@ -1,6 +1,8 @@
 using Codice.Client.Common;
 using Codice.Client.Commands;
 
+using Codice.CM.Common;
+
 namespace Codice.Client.BaseCommands
 {
     /// <summary>

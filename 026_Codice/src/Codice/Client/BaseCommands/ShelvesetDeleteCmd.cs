@@ -3,6 +3,8 @@ using log4net;
 using Codice.Client.Common;
 using Codice.Client.Commands;
 
+using Codice.CM.Common;
+
 namespace Codice.Client.BaseCommands
 {
     /// <summary>

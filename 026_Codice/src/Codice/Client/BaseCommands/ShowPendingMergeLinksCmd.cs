@@ -8,7 +8,6 @@ using Codice.CM.Common.Merge;
 
 using Codice.CM.Client.Differences;
 using Codice.CM.Client.Differences.Merge;
-using Codice.Client.Common.Merge;
 
 using Codice.CM.Interfaces;
 

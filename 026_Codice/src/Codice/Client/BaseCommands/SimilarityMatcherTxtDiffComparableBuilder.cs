@@ -20,7 +20,7 @@ namespace Codice.Client.BaseCommands
             // When true, the IgnoreEol method is used; otherwise the comparison is plain text.
             mComparisonMethod = bIgnoreEolAndWhitespaces ? 
                     Codice.CM.Client.Differences.ComparisonMethodTypes.IgnoreEol : 
-                    Codice.CM.Client.Differences.ComparisonMethodTypes.Text;
+                    Codice.CM.Client.Differences.ComparisonMethodTypes.NotIgnore;
         }
 
         internal TextFile BuildDiffComparable(

@@ -5,8 +5,6 @@ using Codice.CM.Common;
 using Codice.Client.Common;
 using Codice.Client.Commands;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.BaseCommands.WkTree;
-using Codice.Client.Common.Progress;
 
 using Codice.LogWrapper;
 

@@ -2,9 +2,7 @@ using Codice.CM.Common;
 using Codice.Client.Common;
 using Codice.Client.Commands;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.Common.Progress;
 using Codice.Client.Commands.WkTree;
-using Codice.Client.BaseCommands.WkTree;
 
 using Codice.LogWrapper;
 

@@ -4,7 +4,7 @@ using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.CM.Common;
 using Codice.Client.Common;
-using Codice.Client.Common.FsReader;
+using static Codice.Client.Common.FsReader;
 
 using Codice.Client.Commands.Tree;
 

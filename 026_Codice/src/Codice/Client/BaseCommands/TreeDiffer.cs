@@ -142,7 +142,7 @@ namespace Codice.Client.BaseCommands
 
             System.Collections.Generic.List<ClientDiff> diffs = diffChangesetCmd.Diff(
                 defaultRepInfo, srcCsetId, dstCsetId,
-                mFlags.ForApplying ? DiffModifiers.IsForApplyChanges : DiffModifiers.None);
+                mFlags.ForApplying ? DiffModifiers.ReturnForApplying : DiffModifiers.None);
 
             // Merge-caused differences can only be removed when a branch is known, so changeset
             // and label diffs are left unchanged.

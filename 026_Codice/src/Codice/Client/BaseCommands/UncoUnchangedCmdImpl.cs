@@ -7,6 +7,7 @@ using Codice.CM.Common;
 using Codice.CM.WorkspaceServer;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Commands.Tree;
+using Codice.Client.Commands.CheckIn.dependencies;
 
 namespace Codice.Client.BaseCommands
 {

@@ -4,7 +4,6 @@ using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
 using Codice.Client.Commands;
 using Codice.CM.Common;
-using Codice.CM.Common.Checkin.Partial;
 using Codice.CM.WorkspaceServer;
 
 namespace Codice.Client.BaseCommands

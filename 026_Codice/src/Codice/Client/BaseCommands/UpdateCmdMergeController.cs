@@ -1,12 +1,11 @@
 using Codice.Client.BaseCommands.Merge;
 using Codice.Client.Commands;
 using Codice.Client.Commands.Merge;
+using Codice.Client.Commands.Tree;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Mount;
 using Codice.Utils;
-using Codice.Client.Commands.BranchExplorer;
 
 namespace Codice.Client.BaseCommands
 {
@@ -28,7 +27,7 @@ namespace Codice.Client.BaseCommands
             mbIsMergeAllowed = bIsMergeAllowed;
         }
 
-        void IRunMergeDuringUpdate.ProcessMerge(WorkspaceInfo wkInfo, MergeSource mergeSource, MountPointWithPath mount, BranchInfo srcInfo)
+        void IRunMergeDuringUpdate.ProcessMerge(WorkspaceInfo wkInfo, MergeSource mergeSource, MountPointWithPath mount)
         {
             // When incoming changes are enabled that flow handles everything and the allow flag is
             // passed on to it.
@@ -59,9 +58,13 @@ namespace Codice.Client.BaseCommands
 
             // The same progress store is passed to the search and to the apply step so both share
             // one merge state.
+            TreeChangedNode changedTree =
+                CmConnection.Get().GetWorkspaceTreeHandler().GetChangesTree(wkInfo);
+
             MergeResult mergeResult = FindMerge.Find(
-                wkInfo, mergeSource, mount.Mount, mergeProgress,
-                false, CmConnection.Get().GetOperationsHandler(), CmConnection.Get().GetWorkspaceTreeHandler());
+                wkInfo, mergeSource, mount.Mount, changedTree, mergeProgress,
+                false, CmConnection.Get().GetOperationsHandler(), CmConnection.Get().GetWorkspaceTreeHandler(),
+                null);
 
             // No contributor preference is given for resolving conflicts.
             MergeResolutionOptions ResolutionOptions = new MergeResolutionOptions(
@@ -71,8 +74,8 @@ namespace Codice.Client.BaseCommands
 
             mergeCmd.ResolveConflictsAndProcessMerges(
                 wkInfo, BuildMerge.ApplyMergeForMerge(wkInfo, mNotifier), mergeSource,
-                mergeResult, mount, mergeProgress,
-                ResolutionOptions, null);
+                mergeResult, mount, changedTree, mergeProgress,
+                ResolutionOptions);
         }
 
         public void ProcessUpdateMerge(

@@ -314,7 +314,7 @@ namespace Codice.Client.BaseCommands
                 System.Collections.Generic.IList<Codice.Client.Commands.TransformerRule.ExtendedTransformerRule>
                     loadedRules = GetWorkspaceTreeHandler().GetTransformerRules(mWkInfo);
 
-                System.Collections.Generic.List<Codice.Client.Commands.TransformerRule.ExtendedTransformerRule> normalizedRules =
+                System.Collections.Generic.IList<Codice.Client.BaseCommands.Update.Transformers.NormalizedRuleInfo> normalizedRules =
                     RulesNormalizer.NormalizeRules(loadedRules);
 
                 mAffectedRuleSearcher = new AffectedRuleSearcher(normalizedRules);

@@ -13,9 +13,7 @@ using Codice.Utils;
 using Codice.CM.Common;
 using Codice.CM.Common.Selectors;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Partial;
 using Codice.CM.Interfaces;
-using Codice.CM.Client.Updater;
 using Codice.Client.BaseCommands.Config;
 
 namespace Codice.Client.BaseCommands

@@ -9,7 +9,6 @@ using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.WorkspaceServer.DataStore.ChangeList;
 using Codice.CM.WorkspaceServer.DataStore.Merge;
-using Codice.CM.WorkspaceServer.Operations;
 namespace Codice.Client.BaseCommands
 {
     /// <summary>

@@ -10,7 +10,7 @@ using Codice.CM.WorkspaceServer;
 using Codice.LogWrapper;
 using Codice.Client.Commands;
 using Codice.Client.Common;
-using Codice.Client.Common.FsReader;
+using static Codice.Client.Common.FsReader;
 using Codice.Client.Commands.Merge;
 
 using Codice.Client.Commands.WkTree;

@@ -20,6 +20,19 @@ namespace Codice.Client.BaseCommands
     {
         public abstract int Execute(CommandLineArguments cla);
 
+        /// <summary>
+        /// Rejects an option not in the list, telling the user which one.
+        /// </summary>
+        protected bool CheckOptions(CommandLineArguments cla, string[] options)
+        {
+            string error;
+            if (CheckCommandOptions.Check(cla, options, out error))
+                return true;
+
+            ((Codice.Client.Commands.ICmdNotifier)this).NotifyError(error);
+            return false;
+        }
+
         protected abstract string DoGetDescription();
         protected abstract string DoGetUsage();
         protected abstract string DoGetHelp();

@@ -5,22 +5,17 @@ using System.Text;
 
 using Codice.Client.BaseCommands.Merge;
 using Codice.Client.BaseCommands.Triggers;
-using Codice.Client.BaseCommands.Merge.Directory;
 using Codice.Client.BaseCommands.TubeClient;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
-using Codice.Client.Common.UpdateCheck;
 using Codice.CM.Common;
 using Codice.LogWrapper;
 using Codice.Utils;
 using Codice.Client.Commands.Mount;
-using Codice.Client.Commands.Queries.Plastic;
 using Codice.Client.Common.EventTracking;
 using Codice.CM.WorkspaceServer;
 using Codice.Client.Commands.WkTree;
-using Codice.Client.BaseCommands.Eol;
-using Codice.Client.BaseCommands.Differences.Symlink;
 
 namespace Codice.Client.BaseCommands
 {

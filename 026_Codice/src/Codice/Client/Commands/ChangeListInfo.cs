@@ -1,6 +1,5 @@
 using System;
 
-using Codice.CM.Common.Checkin;
 
 namespace Codice.Client.Commands
 {

@@ -1,6 +1,6 @@
 namespace Codice.Client.Commands
 {
-    public class ChangeTypesOperator
+    public static class ChangeTypesOperator
     {
         public static bool IsEmpty(ChangeTypes types)
         {
@@ -15,12 +15,12 @@ namespace Codice.Client.Commands
             return types == matchTo;
         }
 
-        public static bool AreAllSet(ChangeTypes types, ChangeTypes matchTo)
+        public static bool AreAllSet(this ChangeTypes types, ChangeTypes matchTo)
         {
             return (types & matchTo) == matchTo;
         }
 
-        public static bool ContainsAny(ChangeTypes types, ChangeTypes matchTo)
+        public static bool ContainsAny(this ChangeTypes types, ChangeTypes matchTo)
         {
             return (types & matchTo) != 0;
         }
@@ -29,7 +29,7 @@ namespace Codice.Client.Commands
         /// True if types has any bit outside matchTo. For example, Added|Moved against Added is
         /// true.
         /// </summary>
-        public static bool ContainsOther(ChangeTypes types, ChangeTypes matchTo)
+        public static bool ContainsOther(this ChangeTypes types, ChangeTypes matchTo)
         {
             return ((types & ~matchTo)) != 0;
         }

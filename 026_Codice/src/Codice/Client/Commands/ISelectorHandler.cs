@@ -103,7 +103,12 @@ namespace Codice.Client.Commands
     public enum SelectorFlags : byte
     {
         None = 0,
-        Recursive = 1
+        Recursive = 1,
+        // The name the selector solver tests the recursive bit under.
+        F_ObjectTreeRecursive = Recursive,
+        // Passed by the update when it reads the workspace selector's content; no reader of the
+        // flags acts on this bit.
+        READ_ALSO_CHANGED = 2
     }                     
 
     /// <summary>

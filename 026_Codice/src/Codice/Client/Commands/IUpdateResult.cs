@@ -9,6 +9,6 @@ namespace Codice.Client.Commands
         /// <summary>
         /// Read GetMessages together with HasErrors; the severity of each line is in ReportLine.
         /// </summary>
-        List<ReportLine> GetMessages();
+        List<BaseCommands.ReportLine> GetMessages();
     }
 }

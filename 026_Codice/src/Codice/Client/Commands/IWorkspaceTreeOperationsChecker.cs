@@ -1,6 +1,6 @@
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Merge.ConflictPath;
+using static Codice.CM.Common.Merge.ConflictPath;
 using Codice.CM.Common.Tree;
 
 namespace Codice.Client.Commands

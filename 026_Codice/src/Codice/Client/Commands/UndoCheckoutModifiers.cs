@@ -13,6 +13,7 @@ namespace Codice.Client.Commands
         ProcessSymlinks = 1<<1,
         Silent = 1<<2,
         HandleDeletedChangesets = 1<<3,
-        KeepLocalChanges = 1<<4
+        KeepLocalChanges = 1<<4,
+        IsExternalCall = 1<<5
     }
 }

@@ -19,6 +19,7 @@ namespace Codice.Client.Commands
         UpdateCloaked   = 1<<11,
         Fast            = 1<<12, 
         GenUpdateReport = 1<<14,
-        AvoidCheckChanged = 1<<15
+        AvoidCheckChanged = 1<<15,
+        MergeCmd        = 1<<3
     }
 }

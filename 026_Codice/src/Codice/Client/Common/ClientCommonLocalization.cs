@@ -343,6 +343,10 @@ namespace Codice.Client.Common
             Seconds,
             Minutes,
             Hours,
+            INVALID_WORKING_MODE,
+            UNSATISFIED_CREDENTIALS_FOR_WORKING_MODE,
+            UNSATISFIED_TOKEN_FOR_WORKING_MODE,
+            WORKING_MODE_NOT_ALLOWED,
         }
 
         /// <summary>

@@ -353,6 +353,11 @@ namespace Codice.Client.Common
             return GetBoolValueFromString(EnableCloudProfiles);
         }
 
+        public bool IsIncomingChangesEnabled()
+        {
+            return !DisableIncomingChanges.mbIsDisabledForGluon;
+        }
+
         public EolConversion GetAutoEolConversion()
         {
             if (String.IsNullOrEmpty(AutoEolConversion))

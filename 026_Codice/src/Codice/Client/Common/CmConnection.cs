@@ -2,15 +2,12 @@ using System;
 using System.Collections.Generic;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Connection;
-using Codice.CM.Common.Info;
-using Codice.CM.Common.WebApi;
 
 using Codice.CM.Interfaces;
 using Codice.Client.Commands;
 
 using Codice.Client.Common.Connection;
-using Codice.Client.Common.Connection.GetCredentials;
+using static Codice.Client.Common.Connection.GetCredentials;
 using Codice.Client.Common.Connection.ServerAlias;
 
 using Codice.Client.Common.WebApi;
@@ -761,7 +758,7 @@ namespace Codice.Client.Common
                 server.OriginalUrl,
                 serverWorkingMode,
                 securityConfig: null,
-                cmConnection: this);
+                cmConn: this);
 
             SEID seid = retriever.GetCurrentUser();
 

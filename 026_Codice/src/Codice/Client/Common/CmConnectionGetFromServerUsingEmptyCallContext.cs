@@ -1,8 +1,7 @@
 using Codice.Client.Common.Connection;
-using Codice.Client.Common.Connection.GetCredentials;
+using static Codice.Client.Common.Connection.GetCredentials;
 using Codice.Client.Common.Connection.ServerAlias;
 using Codice.CM.Common;
-using Codice.CM.Common.Connection;
 using Codice.CM.Interfaces;
 using PlasticPipe;
 using PlasticPipe.PlasticProtocol.Client.Proxies;

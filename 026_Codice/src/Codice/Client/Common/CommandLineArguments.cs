@@ -9,11 +9,8 @@ using System.Text.RegularExpressions;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Commands.Mount;
 using Codice.Client.Common.Encryption;
-using Codice.Client.Common.AppConfig;
 using Codice.CM.Common;
 using Codice.CM.Common.Encryption;
-using Codice.CM.Common.Mount;
-using Codice.CM.Common.Mount.FsNodeReader;
 using Codice.Utils;
 using Codice.Client.Commands;
 

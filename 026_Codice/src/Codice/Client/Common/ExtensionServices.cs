@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml.Serialization;
 
 using Codice.Utils;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace Codice.Client.Common
 {

@@ -9,7 +9,7 @@ namespace Codice.Client.Common
             return string.Format(
                 LINK_PATTERN,
                 GetServer.FromRepositorySpec(repSpec),
-                Codice.Utils.HttpUtility.UrlEncode(repSpec.Name),
+                System.Web.HttpUtility.UrlEncode(repSpec.Name),
                 reviewId.ToString());
         }
 

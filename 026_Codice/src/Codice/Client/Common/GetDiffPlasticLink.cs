@@ -2,6 +2,7 @@ using System.Linq;
 
 using Codice.CM.Common;
 using Codice.Utils;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace Codice.Client.Common
 {

@@ -1,7 +1,5 @@
 using Codice.CM.Common;
-using Codice.CM.Common.Mount;
 using Codice.CM.Common.Replication;
-using Codice.CM.Common.Servers;
 using Codice.CM.SEIDInfo;
 
 namespace Codice.Client.Common

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using Codice.CM.Common;
-using PlasticPipe.PlasticProtocol.Messages.MethodVersion;
+using static PlasticPipe.PlasticProtocol.Messages.MethodVersion;
 
 namespace Codice.Client.Common
 {

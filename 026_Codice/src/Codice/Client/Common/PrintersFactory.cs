@@ -13,7 +13,9 @@ namespace Codice.Client.Common
             if (outputFile != null)
                 return new FileConsolePrinter(outputFile);
 
-            return new ShellConsolePrinter(encoding);
+            ShellConsolePrinter printer = new ShellConsolePrinter();
+            printer.SetEncoding(encoding);
+            return printer;
         }
     }
 }

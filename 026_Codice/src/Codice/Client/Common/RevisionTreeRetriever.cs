@@ -1,5 +1,4 @@
 using System;
-using PlasticPipe.Serialization;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;

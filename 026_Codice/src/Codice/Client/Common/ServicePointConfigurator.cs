@@ -2,8 +2,6 @@ using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.IO.IsolatedStorage;
 
-using Codice.Net.HttpWebRequest;
-using Codice.Net.Security.Authentication;
 using Codice.Utils;
 
 namespace Codice.Client.Common

@@ -1,6 +1,7 @@
 using System;
 
 using Codice.CM.Common;
+using Codice.CM.Interfaces;
 
 using Codice.Client.Common.Specs;
 using Codice.Client.Common.Specs.Generators;

@@ -51,8 +51,8 @@ namespace Codice.Client.Common
       if ( oinfo == null )
         return -1;
 
-      if ( oinfo is ObjectInRepInfo )
-        return ( (ObjectInRepInfo) oinfo ).Id;
+      if ( oinfo is RepObjectInfo )
+        return ( (RepObjectInfo) oinfo ).Id;
 
       throw new CmClientException("INCORRECTSPEC",new object[]{ string.Empty });
     }

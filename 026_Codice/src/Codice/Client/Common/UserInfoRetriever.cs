@@ -2,7 +2,7 @@ using System;
 
 using Codice.CM.Common;
 using Codice.Utils;
-using PlasticPipe.PlasticProtocol.Messages.MethodVersion;
+using static PlasticPipe.PlasticProtocol.Messages.MethodVersion;
 
 namespace Codice.Client.Common
 {

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using System.IO;
 
 using Codice.Utils;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace Codice.Client.IssueTracker
 {

@@ -73,7 +73,7 @@ namespace PlasticGui.Configuration.OAuth
             {
                 ConfigurationActions.SaveClientConfig(
                     server,
-                    SEIDWorkingMode.OAuthWorkingMode,
+                    SEIDWorkingMode.OIDCWorkingMode,
                     user,
                     string.Empty);
             }

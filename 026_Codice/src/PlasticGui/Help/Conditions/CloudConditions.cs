@@ -45,7 +45,7 @@ namespace PlasticGui.Help.Conditions
         static bool IsTeamEnterpriseEdition(string server, IPlasticAPI api)
         {
             return api.GetLicenseData(server).Edition !=
-                PlasticGui.Plastic.API.Edition.Free;
+                (int)Codice.CM.Common.Edition.Free;
         }
     }
 }

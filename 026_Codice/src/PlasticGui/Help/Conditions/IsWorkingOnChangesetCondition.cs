@@ -8,7 +8,7 @@ namespace PlasticGui.Help.Conditions
             WorkspaceInfo wkInfo,
             IPlasticAPI api)
         {
-            SelectorUserInformation information =
+            SelectorInformation information =
                 api.GetSelectorUserInformation(wkInfo);
 
             // True when the workspace selector points at a changeset rather than a branch.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Codice.CM.Common;
 
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Servers;
 using Codice.Client.Common.Threading;
 using PlasticGui.Help;

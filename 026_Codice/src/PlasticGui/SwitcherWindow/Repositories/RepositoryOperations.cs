@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Codice.Client.Common.GUI;
+using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PlasticGui.Help;
 using PlasticGui.Help.NewVersions;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using PlasticGui.SwitcherWindow.Workspaces;
@@ -42,7 +42,8 @@ namespace PlasticGui.SwitcherWindow.Workspaces
                 {
                     // Runs off the UI thread; the list is replaced here and read only in the
                     // after-operation delegate.
-                    workspaces = Plastic.API.GetAllWorkspaces();
+                    workspaces = Plastic.API.GetAllWorkspaces().ConvertAll(
+                        entry => new WorkspaceGuiEntry(entry.Info, entry.Location, entry.RepSpec));
                 },
                 /*afterOperationDelegate*/ delegate
                 {
@@ -63,7 +64,7 @@ namespace PlasticGui.SwitcherWindow.Workspaces
                             GetWorkspacesToSelect(workspaces, workspacesToSelect),
                             getFilterText.Get());
 
-                        ShowHelp.ForWorkspaces(newVersionNotificationControl, guiHelp,
+                        ShowHelp.ForWorkspaces(guiHelp,
                         workspaces.Count, getFilterText.Get(), helpPanel, false);
                     }
                     finally

@@ -12,6 +12,8 @@ namespace PlasticGui.WorkspaceWindow.BrowseRepository
         None = 0,
         SaveAs = 1,
         DiffWithPrevious = 2,
-        ShowHistory = 4
+        ShowHistory = 4,
+        DoubleClick = 8,
+        Decorate = 16
     }
 }

@@ -22,7 +22,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
             {
                 if (mAnnotatedRevisions.ContainsKey(annotateSpec))
                     return mAnnotatedRevisions[annotateSpec] == null ?
-                        AnnotateStatus.InCalculation : AnnotateStatus.Finished;
+                        AnnotateStatus.Loading : AnnotateStatus.Calculated;
             }
             return AnnotateStatus.NotCalculated;
         }

@@ -108,7 +108,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
             if (IsValidMountPath(wkInfo, mount, wkTreeHandler))
                 return mount;
 
-            return wkTreeHandler.GetMountPointFromId(wkInfo, mount.Id, isRoot: true);
+            return wkTreeHandler.GetMountPointFromId(wkInfo, mount.Id, bFailIfDoesntExist: true);
         }
 
         static bool IsValidMountPath(

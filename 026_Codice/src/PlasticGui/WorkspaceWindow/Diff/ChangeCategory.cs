@@ -21,7 +21,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
         readonly string mCategoryName;
         readonly ChangeCategoryType mType;
 
-        readonly CategoryGroup mParent;
+        readonly ITreeViewNode mParent;
 
         /// <summary>
         /// A category made with this constructor has no parent, so GetParent returns null.
@@ -34,7 +34,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
         }
 
         public ChangeCategory(
-            CategoryGroup parent,
+            ITreeViewNode parent,
             string categoryName,
             ChangeCategoryType type)
         {
@@ -54,7 +54,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
 
         IPlasticTreeNode IPlasticTreeNode.GetParent()
         {
-            return mParent;
+            return (IPlasticTreeNode)mParent;
         }
 
         IList<IPlasticTreeNode> IPlasticTreeNode.GetChildren()
@@ -94,6 +94,16 @@ namespace PlasticGui.WorkspaceWindow.Diff
         {
             mDiffs.Add(new ClientDiffInfo(this, new DiffWithMount(
                 diffViewEntry.MountPointWithPath, diffViewEntry.Difference)));
+        }
+
+        /// <summary>
+        /// Like AddDiffViewEntry, for a difference and its mount given apart.
+        /// </summary>
+        public void AddDiff(
+            Codice.Client.Commands.MountPointWithPath mount,
+            Codice.CM.Common.Merge.Difference diff)
+        {
+            mDiffs.Add(new ClientDiffInfo(this, new DiffWithMount(mount, diff)));
         }
 
         /// <summary>

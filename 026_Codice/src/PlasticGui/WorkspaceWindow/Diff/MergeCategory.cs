@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Codice.UI;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 using PlasticGui.WorkspaceWindow.QueryViews.Labels;

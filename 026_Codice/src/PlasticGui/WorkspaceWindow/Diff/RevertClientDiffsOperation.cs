@@ -5,7 +5,7 @@ using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 

@@ -4,7 +4,7 @@ using System.IO;
 
 using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.LogWrapper;
 using Codice.Client.Common.Threading;
 

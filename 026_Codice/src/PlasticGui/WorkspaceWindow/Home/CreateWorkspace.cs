@@ -1,16 +1,13 @@
 using System;
 
 using Codice.Client.BaseCommands;
-using Codice.Client.Commands.WkConfig;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using Codice.CM.Client.Gui;
 using Codice.CM.Common;
 using PlasticGui.WorkspaceWindow.BranchExplorer;
-using PlasticGui.WorkspaceWindow.Home.Repositories.RepositoryOperations;
+using static PlasticGui.WorkspaceWindow.Home.Repositories.RepositoryOperations;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
-using PlasticGui.WorkspaceWindow.LaunchTool;
-using PlasticGui.WorkspaceWindow.WorkspaceExplorer;
 
 namespace PlasticGui.WorkspaceWindow.Home
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Codice.CM.Common;
 using Codice.Client.Common;
 using Codice.Client.Common.Connection;
-using Codice.Client.Common.Connection.AskCredentialsToUser;
+using static Codice.Client.Common.Connection.AskCredentialsToUser;
 using Codice.Client.Common.WebApi;
 using Codice.LogWrapper;
 using Codice.Utils;

@@ -1,9 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
 using Codice.Client.Common.Connection;
-using Codice.Client.Common.Connection.AskCredentialsToUser;
+using static Codice.Client.Common.Connection.AskCredentialsToUser;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
 
 namespace PlasticGui.WorkspaceWindow.Home

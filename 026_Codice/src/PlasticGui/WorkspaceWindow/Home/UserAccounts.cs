@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Codice.Client.BaseCommands;
-using Codice.Client.BaseCommands.CmConnection;
 using Codice.Client.Common;
 using Codice.Client.Common.Connection;
 using Codice.Client.Common.Threading;
@@ -517,7 +516,7 @@ namespace PlasticGui.WorkspaceWindow.Home
             // Local server profiles count as Cloud, which groups them with the cloud account of
             // the same user.
             UserAccount.Type accountType = profile.IsCloud() || profile.IsLocalServer() ?
-                UserAccount.Type.Cloud : UserAccount.Type.Enterprise;
+                UserAccount.Type.Cloud : UserAccount.Type.OnPrem;
 
             return AddProfileToList(result, profile, userResolver, accountType);
         }

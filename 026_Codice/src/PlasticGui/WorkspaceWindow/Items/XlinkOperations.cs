@@ -8,7 +8,7 @@ namespace PlasticGui.WorkspaceWindow.Items
     /// Creates or edits an xlink, then selects its path in the items view and refreshes pending
     /// changes.
     /// </summary>
-    public static class XlinkOperations
+    internal static class XlinkOperations
     {
         public static void CreateXlink(
             IWorkspaceWindow window,

@@ -6,14 +6,14 @@ using Codice.CM.Common.Merge;
 using Codice.Client.BaseCommands.Merge;
 using Codice.Client.Commands;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common.Serialization;
 using Codice.Client.Common.FsNodeReaders;
 using Codice.LogWrapper;
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.BranchExplorer;
 
@@ -1277,7 +1277,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
 
             bool CanMerge();
 
-            UpdateProgress GetProgress();
+            Codice.Client.BaseCommands.UpdateProgress GetProgress();
 
             MountPointWithPath GetRootMountPoint();
 

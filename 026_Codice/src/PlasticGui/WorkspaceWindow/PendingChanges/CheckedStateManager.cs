@@ -75,7 +75,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             {
                 ChangeInfo change = mOverridenChanges[key];
 
-                ChangeMergeInfo[] merges =
+                string[] merges =
                     changesMergesSearcher.GetChangeMergesInfo(change);
 
                 // Only overridden changes that have merges are reset to recompute their default.

@@ -23,7 +23,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
         /// Filtering is ignored, so the nodes stay the same whatever filter or columns are passed.
         /// </summary>
         void IPlasticTree.Filter(
-            PlasticGui.WorkspaceWindow.PendingChanges.Filter filter,
+            PlasticGui.Filter filter,
             List<string> columnNames)
         {
             // actually, do nothing

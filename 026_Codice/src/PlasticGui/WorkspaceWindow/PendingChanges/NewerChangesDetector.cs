@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.WorkspaceServer.DataStore.IncomingChanges.StoreIncomingChanges;
+using static Codice.CM.WorkspaceServer.DataStore.IncomingChanges.StoreIncomingChanges;
 using Codice.Client.BaseCommands;
 
 using Codice.Client.Commands;

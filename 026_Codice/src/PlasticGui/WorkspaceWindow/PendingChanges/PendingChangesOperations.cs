@@ -9,13 +9,10 @@ using Codice.Client.Common.GameUI;
 using Codice.CM.Common;
 using Codice.Utils;
 using GluonGui.WorkspaceWindow.Views.Checkin.Operations;
-using GluonGui.WorkspaceWindow.Views.Checkin.Watchers;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.CodeReview;
 using PlasticGui.WorkspaceWindow.Update;
-using PlasticGui.WorkspaceWindow.Views.PendingChanges;
-using PlasticGui.WorkspaceWindow.Views.Shelves;
 using Codice.Client.Common.Threading;
 
 namespace PlasticGui.WorkspaceWindow.PendingChanges

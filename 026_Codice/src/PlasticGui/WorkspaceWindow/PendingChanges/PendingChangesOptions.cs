@@ -1,4 +1,3 @@
-using Codice.Application;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.LogWrapper;

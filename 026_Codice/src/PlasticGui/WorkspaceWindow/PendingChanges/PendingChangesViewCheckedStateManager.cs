@@ -229,7 +229,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
 
         public static bool GetDefaultCheckedValueForType(ChangeTypes changeTypes, bool alwaysSelectPrivates)
         {
-            if (changeTypes.IsInAddedCategory())
+            if (ChangeTypesClassifier.IsInAddedCategory(changeTypes))
             {
                 if (!alwaysSelectPrivates)
                 {
@@ -242,15 +242,15 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                 return !changeTypes.AreAllSet(ChangeTypes.Ignored);
             }
 
-            if (changeTypes.IsInModifiedCategory())
+            if (ChangeTypesClassifier.IsInModifiedCategory(changeTypes))
                 return true;
 
             // Only a controlled move or delete is ticked by default. Locally moved or deleted
             // items stay unticked.
-            if (changeTypes.IsInMovedCategory())
+            if (ChangeTypesClassifier.IsInMovedCategory(changeTypes))
                 return changeTypes.AreAllSet(ChangeTypes.Moved);
 
-            if (changeTypes.IsInDeletedCategory())
+            if (ChangeTypesClassifier.IsInDeletedCategory(changeTypes))
                 return changeTypes.AreAllSet(ChangeTypes.Deleted);
 
             return false;

@@ -2,7 +2,7 @@ using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.Utils;
 using PlasticGui;
-using PlasticGui.Controls.IssuesView;
+using PlasticGui.WorkspaceWindow.CodeReview;
 
 namespace PlasticGui.WorkspaceWindow.QueryViews
 {

@@ -5,7 +5,6 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
-using Codice.Client.Commands.CheckIn.Progress;
 using Codice.CM.Common;
 using Codice.LogWrapper;
 using PlasticGui.WorkspaceWindow.PendingChanges;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using PlasticPipe.PlasticProtocol.Client.ClientTransport;
+using static PlasticPipe.PlasticProtocol.Client.ClientTransport;
 using PlasticPipe.PlasticProtocol.Messages;
 
 namespace PlasticPipe.PlasticProtocol.Client

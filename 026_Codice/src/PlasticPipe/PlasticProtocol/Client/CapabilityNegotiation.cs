@@ -7,7 +7,7 @@ using Codice.Utils.Buffers;
 
 using PlasticPipe.PlasticProtocol.Lz4;
 using PlasticPipe.PlasticProtocol.Messages;
-using PlasticPipe.PlasticProtocol.Client.ClientTransport;
+using static PlasticPipe.PlasticProtocol.Client.ClientTransport;
 
 namespace PlasticPipe.PlasticProtocol.Client
 {

@@ -17,7 +17,7 @@ using Codice.Utils;
 using Codice.Utils.Buffers;
 using PlasticPipe.Client;
 using PlasticPipe.PlasticProtocol.Messages;
-using PlasticPipe.PlasticProtocol.Messages.MethodVersion;
+using static PlasticPipe.PlasticProtocol.Messages.MethodVersion;
 using PlasticPipe.PlasticProtocol.Messages.Serialization;
 
 using CodiceDNS = PlasticPipe.Client.DnsResolveNameToIp;

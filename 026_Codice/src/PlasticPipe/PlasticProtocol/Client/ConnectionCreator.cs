@@ -5,7 +5,7 @@ using Codice.LogWrapper;
 using Codice.Utils.Buffers;
 
 using PlasticPipe.Client;
-using PlasticPipe.PlasticProtocol.Client.ClientTransport;
+using static PlasticPipe.PlasticProtocol.Client.ClientTransport;
 using PlasticPipe.Tube;
 
 namespace PlasticPipe.PlasticProtocol.Client

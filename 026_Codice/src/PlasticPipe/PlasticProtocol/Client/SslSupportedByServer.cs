@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using ClientTransport;
+using static PlasticPipe.PlasticProtocol.Client.ClientTransport;
 
 namespace PlasticPipe.PlasticProtocol.Client
 {

@@ -36,7 +36,7 @@ namespace PlasticPipe.PlasticProtocol.Messages
         {
             Version = MethodVersion.DeserializedCheckVersion(reader, 0, 1);
 
-            RepIds = new RepIdArray();
+            RepIds = new RepIdArray(null);
             RepIds.Deserialize(reader);
 
             int nQueries = reader.ReadInt32();

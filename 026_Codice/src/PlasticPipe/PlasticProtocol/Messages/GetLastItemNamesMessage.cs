@@ -31,7 +31,7 @@ namespace PlasticPipe.PlasticProtocol.Messages
 
             // A fresh array is created before reading, so a reused message instance never keeps
             // ids from an earlier read.
-            ItemIds = new LongArray();
+            ItemIds = new LongArray(null);
             ItemIds.Deserialize(reader);
         }
     }

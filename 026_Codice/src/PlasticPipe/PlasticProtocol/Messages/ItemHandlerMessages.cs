@@ -228,7 +228,7 @@ namespace PlasticPipe.PlasticProtocol.Messages
             {
                 SerializedTreeChangedNode serializedTree =
                     new SerializedTreeChangedNode(
-                        RepId.Invalid, null);
+                        RepId.Invalid, null, false);
 
                 serializedTree.Deserialize(reader);
 
@@ -239,7 +239,7 @@ namespace PlasticPipe.PlasticProtocol.Messages
             {
                 SerializedTreeChangedNode serializedTree =
                     new SerializedTreeChangedNode(
-                        RepId.Invalid, null);
+                        RepId.Invalid, null, false);
 
                 serializedTree.Deserialize(reader);
 

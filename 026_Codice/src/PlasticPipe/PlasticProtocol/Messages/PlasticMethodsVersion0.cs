@@ -280,5 +280,9 @@ namespace PlasticPipe.PlasticProtocol.Messages
         InternalUnknownYet = 231,
         Internal = 232,
         InternalReadOnly = 246,
+        /// <summary>
+        /// Marks a method with no version-0 code; it is never sent.
+        /// </summary>
+        Unknow = 255,
     }
 }

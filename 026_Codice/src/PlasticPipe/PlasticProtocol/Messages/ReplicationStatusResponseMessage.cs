@@ -1,7 +1,7 @@
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Common.Replication;
-using PlasticPipe.PlasticProtocol.Messages.Serialization.ReplicationHandlerMessagesSerialization;
+using static PlasticPipe.PlasticProtocol.Messages.Serialization.ReplicationHandlerMessagesSerialization;
 
 namespace PlasticPipe.PlasticProtocol.Messages
 {

@@ -29,7 +29,7 @@ namespace PlasticPipe.PlasticProtocol.Messages
             RepId = SerializedObjectManager.DeserializeRepId(reader);
 
             // A new array is created on each read, so earlier contents are never kept.
-            RevIds = new LongArray();
+            RevIds = new LongArray(null);
             RevIds.Deserialize(reader);
         }
     }

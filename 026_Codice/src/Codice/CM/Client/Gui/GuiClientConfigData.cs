@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 
-using Codice.CM.Common.Config;
 using Codice.LogWrapper;
 
 namespace Codice.CM.Client.Gui

@@ -153,9 +153,9 @@ namespace Codice.CM.Common.Encryption
             if (!IsMatchingServer(server, buildPlasticServer))
                 return null;
 
-            return new EncryptionSettings(
-                mEncryptionType,
-                CryptoServices.GetDecryptedPassword(mEncryptedPassword));
+            return new EncryptionSettings {
+                EncryptionType = mEncryptionType,
+                Password = CryptoServices.GetDecryptedPassword(mEncryptedPassword) };
         }
 
         internal bool HasEncryptionSettingsForServer(

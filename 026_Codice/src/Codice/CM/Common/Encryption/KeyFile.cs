@@ -131,7 +131,7 @@ namespace Codice.CM.Common.Encryption
                         server, keyFile);
                 }
 
-                return new EncryptionSettings(encryptionType, password);
+                return new EncryptionSettings { EncryptionType = encryptionType, Password = password };
             }
         }
 

@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Struct;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Common.Tree;
-using Codice.CM.Common.Mount;
 using Codice.Utils;
 
 namespace Codice.CM.Common.Merge
@@ -295,7 +293,7 @@ namespace Codice.CM.Common.Merge
         /// The values are stored as a byte. Appending new members keeps existing serialized values
         /// valid, while reordering them does not.
         /// </summary>
-        public enum DiffNodeStatus : byte { Added, Deleted, Moved, Changed };
+        public enum DiffNodeStatus : byte { Added, Deleted, Moved, Changed, None, DerivedNotExists };
 
         /**
     * Path in cm repository of the element being merged.

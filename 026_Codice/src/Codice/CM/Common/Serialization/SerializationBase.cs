@@ -5,7 +5,6 @@ using System.Text;
 
 using Codice.LogWrapper;
 using Codice.Utils.Buffers;
-using Codice.Utils.Buffers.Compression;
 
 
 namespace Codice.CM.Common.Serialization

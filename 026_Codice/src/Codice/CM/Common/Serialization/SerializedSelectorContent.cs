@@ -89,6 +89,6 @@ namespace Codice.CM.Common.Serialization
         }
 
         SelectorContent mData = null;
-        RepId mRepId = null;
+        RepId mRepId = RepId.Invalid;
     }
 }

@@ -356,7 +356,7 @@ namespace Codice.CM.Common.Serialization
         const long NEW_ID_FOR_NULL_CHECKIN_DATA = -5;
 
         ChangedNode mData = null;
-        RepId mRepId = null;
+        RepId mRepId = RepId.Invalid;
 
         bool mbHashCheckInData = false;
 

@@ -7,7 +7,7 @@ namespace Codice.CM.WorkspaceServer.Tree
  public static class ChangedNodeBuilder
  {
   /// <summary>
-  /// Builds a changed node with status None from a workspace node, copying its name, revision,
+  /// Builds a changed node with status Normal from a workspace node, copying its name, revision,
   /// protection, xlink and transformed mount.
   /// </summary>
   public static TreeChangedNode BuildFromWorkspaceTreeNode(
@@ -15,7 +15,7 @@ namespace Codice.CM.WorkspaceServer.Tree
   {
    TreeChangedNode chTreeNode = new TreeChangedNode(
     wkNode.Name, wkNode.RevInfo,
-    TreeNodeStatus.None);
+    TreeNodeStatus.Normal);
 
    chTreeNode.ItemFSProtection = wkNode.ItemFsProtection;
    chTreeNode.Xlink = XlinkWorkspaceTreeNode.GetXlink(wkNode);

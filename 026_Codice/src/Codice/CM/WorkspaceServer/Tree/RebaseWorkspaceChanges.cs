@@ -11,6 +11,8 @@ using Codice.CM.Common.Tree;
 
 namespace Codice.CM.WorkspaceServer.Tree
 {
+    using Client = Codice.Client;
+
     public static class RebaseWorkspaceChanges
     {
         public static void CleanChanges(WorkspaceInfo wkInfo)

@@ -108,7 +108,7 @@ namespace Codice.CM.WorkspaceServer.Tree
                 return true;
             }
 
-            return TreeChangedNodeOperations.NeedCheckout(chgNode);
+            return Codice.Client.Common.Tree.TreeChangedNodeOperations.NeedCheckout(chgNode);
         }
 
         static bool IsEditedXlink(

@@ -99,7 +99,7 @@ namespace Codice.CM.WorkspaceServer.Tree
 
             mLog.Debug("GetChangesTree - Creating new mRootChangesNode");
             mRootChangesNode = new TreeChangedNode(
-                string.Empty, mRootNode.RevInfo, Codice.CM.Common.Tree.TreeNodeStatus.Unchanged);
+                string.Empty, mRootNode.RevInfo, Codice.CM.Common.Tree.TreeNodeStatus.Normal);
             return mRootChangesNode;
         }
 

@@ -1067,7 +1067,7 @@ namespace Codice.CM.WorkspaceServer.Tree
 
             // A new xlink is recorded as a new, checked-out child of its parent's changed node.
             TreeChangedNode treeRevNode = new TreeChangedNode(
-                xlink.Name, xlinkRootRevision, TreeNodeStatus.New);
+                xlink.Name, xlinkRootRevision, TreeNodeStatus.Added);
             treeRevNode.ItemFSProtection = fsProtection;
             treeRevNode.Xlink = xlink;
             treeRevNode.CheckedOut = true;

@@ -5,13 +5,12 @@ using System.Collections.Generic;
 using Codice.Client.Commands;
 using Codice.Client.Commands.CheckIn;
 using Codice.Client.Commands.Tree;
-using Codice.Client.Commands.Status;
+using static Codice.Client.Commands.Status;
 
 using Codice.Client.Common;
 
 using Codice.Client.Commands.Xlinks;
 
-using Codice.Client.Common.Events;
 
 using Codice.CM.Common;
 

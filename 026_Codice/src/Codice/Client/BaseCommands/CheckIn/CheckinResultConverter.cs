@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 
+using Codice.Client.Commands;
 using Codice.Client.Commands.CheckIn;
 using Codice.CM.Common;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Codice.Client.Commands.Tree;
-using Codice.CM.Common.Mount;
 using Codice.LogWrapper;
 
 namespace Codice.Client.BaseCommands.CheckIn

@@ -480,7 +480,7 @@ namespace Codice.Client.BaseCommands.Download
 
                 // On Windows the target's path separators are adjusted before the link is created.
                 if (PlatformIdentifier.IsWindows())
-                    symlinkContent = WindowsPlatform.FixSymlinkTargetSeparator(symlinkContent);
+                    symlinkContent = Platform.FixSymlinkTargetSeparator(symlinkContent);
 
                 if (!BaseServices.Symlink.Update(info.outputfile, symlinkContent))
                     throw new CmException("CANNOT_CREATE_WINDOWS_SYMLINK",

@@ -6,9 +6,7 @@ using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.BaseCommands.FastCommon;
 
-using PlasticGrammar;
 using Codice.CM.Common;
-using Codice.Client.IO;
 namespace Codice.Client.BaseCommands.FastImport
 {
     internal class CommitReader : CommandReader

@@ -251,7 +251,7 @@ namespace Codice.Client.BaseCommands.FastImport
 
                 // After a failure, the last processed commands are printed to help locate the bad
                 // input before rethrowing.
-                List<string> lastProcessedCommands = CommandReader.GetLastProcessedCommands();
+                Array lastProcessedCommands = CommandReader.GetLastProcessedCommands();
 
                 foreach (string command in lastProcessedCommands)
                 {

@@ -7,7 +7,6 @@ using Codice.CM.Common;
 using Codice.LogWrapper;
 using Codice.Client.BaseCommands.Import;
 using Codice.Client.Common.Connection;
-using Codice.Client.Common.Serializers;
 using Codice.Utils.Buffers;
 
 namespace Codice.Client.BaseCommands.FastImport

@@ -1,5 +1,5 @@
 using Codice.CM.Common;
-using Codice.CM.Common.AttributeChecker;
+using static Codice.CM.Common.AttributeChecker;
 using Codice.Client.Common;
 
 namespace Codice.Client.BaseCommands.Find
@@ -8,14 +8,14 @@ namespace Codice.Client.BaseCommands.Find
     /// Adapts SpecResolver to IObjectSpecResolver so find queries can turn an ObjectSpec into an
     /// object id.
     /// </summary>
-    internal class FindSpecResolver : IObjectSpecResolver
+    internal class FindSpecResolver : AttributeChecker.IObjectSpecResolver
     {
         internal FindSpecResolver(RepositoryInfo repInfo)
         {
             mResolver = new SpecResolver(repInfo);
         }
 
-        long IObjectSpecResolver.GetObjectId(ObjectSpec spec)
+        long AttributeChecker.IObjectSpecResolver.GetObjectId(ObjectSpec spec)
         {
             return mResolver.GetObjectIdFromSpec(spec);
         }

@@ -357,10 +357,10 @@ namespace Codice.Client.BaseCommands.Import
         {
             if (XlinkTreeNode.IsXlinkNode(node))
             {
-                XlinkData xlinkData  = XlinkTreeNode.GetXlink(node);
+                Xlink xlinkData  = XlinkTreeNode.GetXlink(node);
 
                 // An xlink node is rebuilt as an XlinkTreeNode with a null RevInfo, carrying its
-                // XlinkData over, so the clone keeps its xlink type.
+                // Xlink over, so the clone keeps its xlink type.
                 return new XlinkTreeNode(new TreeNode(node.Name, null, node.ItemFSProtection), xlinkData);
             }
 

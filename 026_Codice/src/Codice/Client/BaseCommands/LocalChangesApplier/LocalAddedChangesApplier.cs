@@ -43,7 +43,7 @@ namespace Codice.Client.BaseCommands.LocalChangesApplier
 
             IList outMetadata;
             WkAddResult addResult = mAddCmdImpl.Add(
-                mPendingAdded.ToArray(), mAddOptions, null, out outMetadata);
+                mPendingAdded.ToArray(), mAddOptions, out outMetadata);
 
             // A failed after-trigger is rethrown, and the paths are not recorded in the result.
             if (addResult.HasTriggerFailed)

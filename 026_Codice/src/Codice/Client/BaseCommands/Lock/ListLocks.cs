@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Codice.Client.Common;
 using Codice.CM.Common;
-using Codice.CM.Common.Checkin;
 using Codice.Utils;
 
 namespace Codice.Client.BaseCommands.Lock

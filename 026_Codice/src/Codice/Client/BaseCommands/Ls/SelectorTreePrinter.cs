@@ -141,7 +141,7 @@ namespace Codice.Client.BaseCommands.Ls
 
             foreach (TreeNode child in nodes)
             {
-                string childCm = PathHelper.GetPathWithSlash(cmPath) + child.Name;
+                string childCm = Codice.Client.Common.PathHelper.GetPathWithSlash(cmPath) + child.Name;
 
                 string childPath = Path.Combine(path, child.Name);
                 PrintNode(child, child.Name, childPath, childCm);

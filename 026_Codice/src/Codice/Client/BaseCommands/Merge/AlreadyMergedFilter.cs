@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Merge.ConflictPath;
+using static Codice.CM.Common.Merge.ConflictPath;
 using Codice.CM.Common.Serialization;
 using Codice.Client.Commands;
 using Codice.Client.Commands.Merge;

@@ -72,7 +72,7 @@ namespace Codice.Client.BaseCommands.Merge
         static bool ShouldRunUpdateTriggers(
             MergeResult mergeResult)
         {
-            if (mergeResult.ResultStatus != MergeResultStatus.VALID)
+            if (mergeResult.ResultStatus != MergeResultStatus.AncestorCalculated)
                 return false;
 
             return mergeResult.AncestorCsetIds != null &&
@@ -229,7 +229,7 @@ namespace Codice.Client.BaseCommands.Merge
                         // rethrown. A failure part-way then does not replay conflicts that were
                         // already handled.
                         IncomingChangesStorer.FileConflicts.RemoveFileConflict(
-                            mWkInfo, info.MountId, fileConflict.GetDstItemId());
+                            mWkInfo, info.MountId, System.Convert.ToInt64(fileConflict.GetDstItemId()));
                     }
 
                     // The exception surfaces only after the bookkeeping above. Later mounts in the
@@ -1180,7 +1180,7 @@ namespace Codice.Client.BaseCommands.Merge
                                 fileConflict.Src.Path));
 
                     // The destination node must exist at the workspace path. The new diff takes
-                    // its revision and the parent's item id, with status COPIED.
+                    // its revision and the parent's item id, with status Changed.
                     WorkspaceTreeNode dstNode =
                         treeHandler.WkGetWorkspaceTreeNode(wkPath);
 
@@ -1198,7 +1198,7 @@ namespace Codice.Client.BaseCommands.Merge
                         fileConflict.Src.ItemFSProtection,
                         wkPath,
                         dstParentNode.RevInfo.ItemId,
-                        Codice.CM.Common.Merge.Difference.DiffNodeStatus.COPIED);
+                        Codice.CM.Common.Merge.Difference.DiffNodeStatus.Changed);
 
                     // The promoted conflict keeps the original source diff. Only the destination
                     // is replaced.
@@ -1908,6 +1908,22 @@ namespace Codice.Client.BaseCommands.Merge
 
             static readonly ILog mLog = LogManager.GetLogger("Merge");
             static ILog mPerfLog = LogManager.GetLogger("Performance");
+        }
+
+        /// <summary>
+        /// Applies the merge an update calculated (the workspace's changes against the changeset
+        /// it updates to) through UpdateMerger, with this merge's workspace, handlers and
+        /// notifier.
+        /// </summary>
+        public void PerformUpdateMerge(MergeSource mergeSource, MergeResult mergeResult)
+        {
+            UpdateMerger.PerformUpdateMerge(
+                mWkInfo,
+                new NotifyMergeMessages(mCmdNotifier),
+                mOpHandler,
+                mWorkspaceTreeHandler,
+                mergeSource,
+                mergeResult);
         }
 
         class NotifyMergeMessages : INotifyMessage

@@ -14,6 +14,15 @@ namespace Codice.Client.BaseCommands.Merge
     public static class BuildMerge
     {
         /// <summary>
+        /// A regular merge with the workspace's own merge progress store.
+        /// </summary>
+        public static ApplyMerge ApplyMergeForMerge(WorkspaceInfo wkInfo, ICmdNotifier cmdNotifier)
+        {
+            return ApplyMergeForRegularMergeWithMergeProgress(
+                wkInfo, cmdNotifier, ProgressForMerge(wkInfo));
+        }
+
+        /// <summary>
         /// Passes null for the progress notifier, so progress is reported only through cmdNotifier.
         /// </summary>
         public static ApplyMerge ApplyMergeForRegularMergeWithMergeProgress(

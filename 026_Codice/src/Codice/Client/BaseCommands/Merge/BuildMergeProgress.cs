@@ -88,7 +88,7 @@ namespace Codice.Client.BaseCommands.Merge
                         fileConflict.Src.RevInfo.Size;
                 }
 
-                List<DirectoryConflict> conflicts =
+                System.Collections.ArrayList conflicts =
                     currentMergeTreeResult.GetAllDirectoryConflicts();
 
                 foreach (DirectoryConflict dirConflict in conflicts)

@@ -1,7 +1,7 @@
 using System.IO;
 
 using Codice.Client.Commands;
-using Codice.CM.Common.Merge.ConflictPath;
+using static Codice.CM.Common.Merge.ConflictPath;
 
 namespace Codice.Client.BaseCommands.Merge
 {

@@ -358,7 +358,7 @@ namespace Codice.Client.BaseCommands.Merge
 
             // Rules must match paths the way the local file system does.
             if (PathHelper.IsCaseInsensitiveFs())
-                cloakedInfo.Options |= CloakedOptions.CaseInsensitive;
+                cloakedInfo.Options |= CloakedOptions.CaseInsensitiveMatching;
 
             // The root mount lives at "/" and needs no lookup.
             if (mount.Id.IsRoot)

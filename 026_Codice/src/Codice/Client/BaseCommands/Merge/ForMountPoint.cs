@@ -7,12 +7,10 @@ using Codice.Client.Commands.Xlinks;
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
 using Codice.Client.Common.Tree;
-using Codice.Client.Common.Mount;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Serialization;
-using Codice.CM.Common.Merge.ConflictPath;
-using Codice.CM.Common.Hierarchy;
+using static Codice.CM.Common.Merge.ConflictPath;
 using Codice.CM.Common.Tree;
 
 namespace Codice.Client.BaseCommands.Merge
@@ -53,6 +51,21 @@ namespace Codice.Client.BaseCommands.Merge
             }
 
             return chgTree;
+        }
+
+        /// <summary>
+        /// The same, for the workspace's current changes tree as the handler gives it.
+        /// </summary>
+        public static ChangedNode GetWkChanges(
+            WorkspaceInfo wkInfo,
+            MountPoint mount,
+            IWorkspaceTreeHandler wkTreeHandler)
+        {
+            if (!mount.Id.IsOnWorkspace())
+                return null;
+
+            return GetWkChanges(
+                wkInfo, mount, wkTreeHandler.GetChangesTree(wkInfo), wkTreeHandler);
         }
 
         static TreeChangedNode GetSubChangesTree(

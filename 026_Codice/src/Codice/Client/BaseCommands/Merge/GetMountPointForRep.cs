@@ -1,25 +1,18 @@
-using Codice.Client.BaseCommands.ConfigurationTree;
 using Codice.Client.Commands;
 using Codice.Client.Commands.Mount;
 using Codice.Client.Commands.Tree;
 using Codice.Client.Commands.Xlinks;
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
-using Codice.Client.Common.IPC;
 using Codice.Client.GameUI.Trees;
-using Codice.Client.GameUI.UpdateInformation;
 using Codice.CM.Common;
-using Codice.CM.Common.Hierarchy;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Mount;
-using Codice.CM.Common.Merge.ConflictPath;
+using static Codice.CM.Common.Merge.ConflictPath;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Common.Tree;
 using Codice.Client.Common.Threading;
 using Codice.Client.Common.Locks;
 using Codice.CM.WorkspaceServer.DataStore.Configuration;
-using Codice.Client.Common.WatcherNotifications;
-using Codice.Client.Common.Update;
 using Codice.Client.BaseCommands.BranchExplorer;
 
 namespace Codice.Client.BaseCommands.Merge

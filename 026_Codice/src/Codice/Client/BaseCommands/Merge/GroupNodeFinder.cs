@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Merge.MergePathResolver;
+using static Codice.CM.Common.Merge.MergePathResolver;
 using Codice.Client.Common;
 
 namespace Codice.Client.BaseCommands.Merge

@@ -166,7 +166,7 @@ namespace Codice.Client.BaseCommands.Merge
         {
             // Default resolution keeps both contributors.
             return new MergeResolutionOptions(
-                null, MergeContributorType.KeepBoth, false, false);
+                null, MergeContributorType.MergeContributors, false, false);
         }
 
         public static MergeSource BuildMergeSourceFromCsets(

@@ -82,7 +82,7 @@ namespace Codice.Client.BaseCommands.Merge
         public void AddedItem(Guid guid)
         {
             mMergeChanges.Add(new MergeChange(
-                guid, MergeChangeType.Created));
+                guid, MergeChangeType.Added));
         }
 
         /// <summary>

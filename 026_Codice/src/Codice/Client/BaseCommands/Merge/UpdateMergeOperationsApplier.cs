@@ -5,12 +5,14 @@ using System.Collections;
 using Codice.Client.Commands;
 using Codice.Client.Commands.Merge;
 using Codice.Client.Commands.WkTree;
+using Codice.Client.Commands.Xlinks;
 using Codice.Client.Common;
 using Codice.Client.Common.Tree;
 using Codice.Client.Common.Xlinks;
 using Codice.CM.Common;   
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Serialization;
+using Codice.CM.Common.Tree;
 using Codice.CM.WorkspaceServer;
 
 
@@ -115,7 +117,7 @@ namespace Codice.Client.BaseCommands.Merge
                     continue;
                 }
 
-                wkNode.RevInfo = diff.RevInfo;
+                WorkspaceTreeNode.Update.UpdateRevisionInfo(wkNode, diff.RevInfo);
                 updatedPadding.Add(wkNode);
             }
 
@@ -150,12 +152,10 @@ namespace Codice.Client.BaseCommands.Merge
             WorkspaceTreeNode currentRootNote = mWorkspaceTreeHandler.
                 GetWorkspaceTree(mWkInfo, xlinkWkPath, false);
 
-            XlinkWorkspaceTreeNode xlinkNode = new XlinkWorkspaceTreeNode();
-            xlinkNode.RepSpec = XlinkResolver.Get().GetValidRepositorySpec(
-                (Xlink)xlink, mount.RepSpec);
-            xlinkNode.RevInfo = currentRootNote.RevInfo;
-            xlinkNode.Name = xlinkWkPath;
-            xlinkNode.Xlink = xlink;
+            XlinkWorkspaceTreeNode xlinkNode = new XlinkWorkspaceTreeNode(
+                XlinkResolver.Get().GetValidRepositorySpec((Xlink)xlink, mount.RepSpec),
+                currentRootNote.RevInfo, currentRootNote.LocalInfo, xlinkWkPath,
+                currentRootNote.ItemFsProtection, xlink, currentRootNote.FileIndex);
 
             mOpHandler.OpLoadItems(mWkInfo, new WorkspaceTreeNode[] { xlinkNode });
 

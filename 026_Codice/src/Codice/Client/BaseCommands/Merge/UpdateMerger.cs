@@ -48,8 +48,13 @@ namespace Codice.Client.BaseCommands.Merge
 
             // File system locks are checked before the workspace lock, so a failure leaves the
             // workspace untouched.
+            // As unityplastic's update does it, the lock detection resolves file conflicts as
+            // KeepDestination.
             DetectFileSystemLocks.Check(wkInfo, initialMount,
-                merges, null, CmConnection.Get().GetWorkspaceTreeHandler());
+                merges, null,
+                new MergeResolutionOptions(
+                    null, Codice.Client.Commands.MergeContributorType.KeepDestination, false, false),
+                CmConnection.Get().GetWorkspaceTreeHandler());
 
             UpdatedChangesetList updatedChangesets = new UpdatedChangesetList();
 

@@ -100,12 +100,13 @@ namespace Codice.Client.BaseCommands.Merge
             string dstFullPath = mPathResolver.GetDifferencePath(op);
             if (dstFullPath == null)
             {
+                error = "Item cannot be added because its parent cannot be found.";
                 LogApplyOperationError(
                     "The add operation for the item {0} cannot be " +
                     "applied." +
                     "Because the parent is missing",
-                    op.Path);
-                error = "Item cannot be added because its parent cannot be found.";
+                    op.Path,
+                    error);
                 return false;
             }
 
@@ -126,12 +127,13 @@ namespace Codice.Client.BaseCommands.Merge
             string srcFullPath = mPathResolver.GetDifferencePath(op);
             if (srcFullPath == null)
             {
+                error = "Item cannot be deleted because it cannot be found.";
                 LogApplyOperationError(
                     "The delete operation for the item {0} cannot be " +
                     "applied." +
                     "Because the item is missing in the tree",
-                    op.Path);
-                error = "Item cannot be deleted because it cannot be found.";
+                    op.Path,
+                    error);
                 return false;
             }
 
@@ -147,22 +149,24 @@ namespace Codice.Client.BaseCommands.Merge
             string srcFullPath = mPathResolver.GetMovedSrcPath(op);
             if (srcFullPath == null)
             {
+                error = "Item cannot be moved because it cannot be found.";
                 LogApplyMoveOperationError(
                     "The move operation  {0} -> {1} cannot be applied. " +
                     "Because the item is missing",
-                    op.SrcPath, op.DstPath);
-                error = "Item cannot be moved because it cannot be found.";
+                    op.SrcPath, op.DstPath,
+                    error);
                 return false;
             }
 
             string dstFullParentPath = mPathResolver.GetMovedDstPath(op);
             if (dstFullParentPath == null)
             {
+                error = "Item cannot be moved because its destination cannot be found.";
                 LogApplyMoveOperationError(
                     "The move operation  {0} -> {1} cannot be applied. " +
                     "Because the dst parent is missing",
-                    srcFullPath, op.DstPath);
-                error = "Item cannot be moved because its destination cannot be found.";
+                    srcFullPath, op.DstPath,
+                    error);
                 return false;
             }
 
@@ -170,11 +174,12 @@ namespace Codice.Client.BaseCommands.Merge
             // is refused.
             if (PathHelper.IsParentOf(srcFullPath, dstFullParentPath))
             {
+                error = "Item cannot be moved because the destination folder is a subfolder of the source folder.";
                 LogApplyMoveOperationError(
                     "The move operation  {0} -> {1} cannot be applied. " +
                     "Because destination is contained on source",
-                    srcFullPath, dstFullParentPath);
-                error = "Item cannot be moved because the destination folder is a subfolder of the source folder.";
+                    srcFullPath, dstFullParentPath,
+                    error);
                 return false;
             }
 

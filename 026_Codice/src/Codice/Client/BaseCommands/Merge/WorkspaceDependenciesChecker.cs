@@ -12,7 +12,6 @@ using Codice.CM.Common.Merge.ApplyMergeOperations;
 using Codice.CM.SEIDInfo;
 using Codice.Client.Common;
 using Codice.Client.Commands;
-using Codice.Client.BaseCommands.TransformerRule;
 using Codice.Client.Common.EventTracking;
 using Codice.Utils;
 

@@ -18,7 +18,7 @@ namespace Codice.Client.BaseCommands.Merge
                 eXlinkConflict.IsCopyMerge ? eXlinkConflict.Src : eXlinkConflict.Dst;
 
             return new MountPointWithPath(
-                Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount.Id),
+                Commands.Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount.Id),
                 XlinkResolver.Get().GetValidRepositorySpec(diffXlinkInvolved.Xlink, parentMount.RepSpec),
                 pathResolver.GetDifferencePath(diffXlinkInvolved));
         }
@@ -30,7 +30,7 @@ namespace Codice.Client.BaseCommands.Merge
             DiffXlinkChanged diffXlinkInvolved = GetXlinkDiffForWritableConflict(wXlinkConflict);
 
             return new MountPointWithPath(
-                Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount.Id),
+                Commands.Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount.Id),
                 XlinkResolver.Get().GetValidRepositorySpec(diffXlinkInvolved.Xlink, parentMount.RepSpec),
                 parentMount.GetFullCmPath(diffXlinkInvolved.Path));
         }
@@ -39,15 +39,15 @@ namespace Codice.Client.BaseCommands.Merge
         {
             DiffXlinkChanged diffXlinkInvolved = GetXlinkDiffForWritableConflict(wXlinkConflict);
             return new MountPoint(
-                Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount.Id),
+                Commands.Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount.Id),
                 XlinkResolver.Get().GetValidRepositorySpec(diffXlinkInvolved.Xlink, parentMount.RepSpec));
         }
 
-        public static Mount.MountPointId BuildXlinkMountPointId(
-            WritableXlinkConflict wXlinkConflict, Mount.MountPointId parentMount)
+        public static Commands.Mount.MountPointId BuildXlinkMountPointId(
+            WritableXlinkConflict wXlinkConflict, Commands.Mount.MountPointId parentMount)
         {
             DiffXlinkChanged diffXlinkInvolved = GetXlinkDiffForWritableConflict(wXlinkConflict);
-            return Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount);
+            return Commands.Mount.MountPointId.BuildForXlink(diffXlinkInvolved.Xlink.GUID, parentMount);
         }
 
         static DiffXlinkChanged GetXlinkDiffForWritableConflict(WritableXlinkConflict wXlinkConflict)

@@ -54,7 +54,7 @@ namespace Codice.Client.BaseCommands.Replication
             internal string User;
             internal string Password;
 
-            internal bool IsHydrate { get { return (FetchOptions & FetchOptions.Hydration) != 0; } }
+            internal bool IsHydrate { get { return (FetchOptions & FetchOptions.Hydrate) != 0; } }
             internal bool IsNoData { get { return (FetchOptions & FetchOptions.NoData) != 0; } }
             internal bool IsFetchAcls { get { return (FetchOptions & FetchOptions.FetchAcls) != 0; } }
         }

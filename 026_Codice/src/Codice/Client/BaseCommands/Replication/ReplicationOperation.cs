@@ -171,9 +171,10 @@ namespace Codice.Client.BaseCommands.Replication
                 if (status.Progress > 0)
                 {
                     string progressUnit = "%";
-                    // This comparison depends on the enum order: statuses up to Downloading report
-                    // progress as an object count, later ones as a percentage.
-                    if (status.Status <= EnumReplicationStatus.Downloading)
+                    // This comparison depends on the enum order: the fetch statuses, up to
+                    // FetchingFinished, report progress as an object count, later ones as a
+                    // percentage.
+                    if (status.Status <= EnumReplicationStatus.FetchingFinished)
                     {
                         progressUnit = "objects";
                     }

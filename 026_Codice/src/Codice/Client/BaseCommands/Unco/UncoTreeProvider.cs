@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Codice.CM.Common;
 using Codice.CM.Common.Tree;
 using Codice.CM.Interfaces;
-using Codice.Client.BaseCommands.UndoCheckoutCmdImpl;
+using static Codice.Client.BaseCommands.UndoCheckoutCmdImpl;
 using Codice.Client.Commands;
 using Codice.Client.Commands.Tree;
 using Codice.Client.Commands.Xlinks;

@@ -98,7 +98,7 @@ namespace Codice.Client.BaseCommands.Update
                 if (!Directory.Exists(targetFinalPath))
                     continue;
 
-                WindowsPlatform.CreateOrUpdateSymlink(node.Path,
+                Platform.CreateOrUpdateSymlink(node.Path,
                     symlinkTarget, true);
 
                 // Runs after the link is rebuilt so the preserver records the new link.

@@ -7,6 +7,7 @@ using Codice.Client.Commands.WkTree;
 using Codice.Client.Commands.TransformerRule;
 using Codice.Client.Commands.Mount;
 using Codice.Client.Common;
+using Codice.CM.WorkspaceServer;
 namespace Codice.Client.BaseCommands.Update
 {
     /// <summary>

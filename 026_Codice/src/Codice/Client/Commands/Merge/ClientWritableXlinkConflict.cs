@@ -1,5 +1,6 @@
 using System;
 
+using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Serialization;
 

@@ -1,7 +1,7 @@
 using System;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Serialization.MovedReferencesBuilder;
+using static Codice.CM.Common.Serialization.MovedReferencesBuilder;
 using Codice.CM.Common.Tree;
 
 namespace Codice.Client.Commands.Tree

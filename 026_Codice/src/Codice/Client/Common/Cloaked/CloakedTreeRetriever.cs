@@ -51,7 +51,7 @@ namespace Codice.Client.Common.Cloaked
                     // propagates.
                     if (HandleIsEncryptedServerException(repInfo.Server, ex))
                     {
-                        cloakedInfo.Options = cloakedInfo.Options | CloakedOptions.SendRules;
+                        cloakedInfo.Options = cloakedInfo.Options | CloakedOptions.WkCloakedRulesFromClient;
                         // Rules come from the changeset being fetched, with the local workspace
                         // file as the fallback.
                         cloakedInfo.WkRules = GetCloakedRulesForServerWithEncryption(
@@ -158,7 +158,7 @@ namespace Codice.Client.Common.Cloaked
 
                         // When the branch has no changeset, -1 is passed and the workspace rules
                         // are used.
-                        cloakedInfo.Options = cloakedInfo.Options | CloakedOptions.SendRules;
+                        cloakedInfo.Options = cloakedInfo.Options | CloakedOptions.WkCloakedRulesFromClient;
                         cloakedInfo.WkRules = GetCloakedRulesForServerWithEncryption(
                             repInfo, branchChangesetInfo != null ?
                             branchChangesetInfo.ChangesetId : -1,
@@ -235,7 +235,7 @@ namespace Codice.Client.Common.Cloaked
                 {
                     if (HandleIsEncryptedServerException(repInfo.Server, ex))
                     {
-                        cloakedInfo.Options = cloakedInfo.Options | CloakedOptions.SendRules;
+                        cloakedInfo.Options = cloakedInfo.Options | CloakedOptions.WkCloakedRulesFromClient;
                         cloakedInfo.WkRules = GetCloakedRulesForServerWithEncryption(
                             repInfo, revSpec.changesetNumber, rulesLoader);
 
@@ -330,7 +330,7 @@ namespace Codice.Client.Common.Cloaked
             }
 
             result.WkRules = rulesLoader.GetWorkspaceRules();
-            result.Options = result.Options | CloakedOptions.SendRules;
+            result.Options = result.Options | CloakedOptions.WkCloakedRulesFromClient;
             return result;
         }
 

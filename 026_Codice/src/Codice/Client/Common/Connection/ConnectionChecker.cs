@@ -1,6 +1,7 @@
 using System;
 
 using Codice.CM.Common;
+using Codice.CM.Interfaces;
 namespace Codice.Client.Common.Connection
 {
     public static class ConnectionChecker

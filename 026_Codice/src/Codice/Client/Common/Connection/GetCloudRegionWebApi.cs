@@ -7,7 +7,7 @@ using Codice.CM.Common;
 using Codice.LogWrapper;
 using PlasticPipe;
 using PlasticPipe.Client;
-using PlasticPipe.PlasticProtocol.Client.ClientTransport;
+using static PlasticPipe.PlasticProtocol.Client.ClientTransport;
 
 using Newtonsoft.Json;
 

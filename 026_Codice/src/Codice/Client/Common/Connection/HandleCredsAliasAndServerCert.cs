@@ -1,6 +1,7 @@
 using System;
 
 using Codice.CM.Common;
+using Codice.CM.SEIDInfo;
 using Codice.LogWrapper;
 
 using PlasticPipe;

@@ -6,7 +6,7 @@ using Codice.CM.SEIDInfo;
 using Codice.LogWrapper;
 using PlasticPipe;
 using PlasticPipe.Client;
-using PlasticPipe.PlasticProtocol.Client.ClientTransport;
+using static PlasticPipe.PlasticProtocol.Client.ClientTransport;
 
 namespace Codice.Client.Common.Connection
 {

@@ -1,5 +1,6 @@
 using Codice.CM.Common;
 using Codice.CM.Common.Encryption;
+using EncryptionSettings = Codice.CM.Common.Encryption.EncryptionSettings;
 using Codice.Client.Common.Connection.ServerAlias;
 using Codice.Utils;
 

@@ -4,7 +4,7 @@ using System.Threading;
 using Codice.CM.Common;
 using Codice.Client.Common.FsNodeReaders.Watcher;
 using Codice.Utils;
-using FsReader;
+using static Codice.Client.Common.FsReader;
 namespace Codice.Client.Common.FsNodeReaders
 {
     /// <summary>

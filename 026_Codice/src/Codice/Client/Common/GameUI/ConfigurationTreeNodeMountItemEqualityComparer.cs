@@ -8,7 +8,6 @@ using Codice.Client.Commands.Xlinks;
 using Codice.Client.Common.GameUI;
 using Codice.Utils;
 
-using GameUI.Synchronization;
 
 namespace Codice.Client.Common.GameUI
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Tree;
-using Codice.IO;
-using Codice.CM.Tree;
 
 using Codice.Client.Commands.Tree;
 

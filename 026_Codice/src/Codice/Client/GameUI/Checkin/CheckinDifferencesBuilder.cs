@@ -5,7 +5,7 @@ using Codice.Client.Commands.Xlinks;
 using Codice.Client.Common.Tree;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Merge.Difference;
+using static Codice.CM.Common.Merge.Difference;
 using Codice.CM.Common.Tree;
 
 namespace Codice.Client.GameUI.Checkin
@@ -134,7 +134,7 @@ namespace Codice.Client.GameUI.Checkin
                             ciFsProtection,
                             relativeCmPath,
                             ciParentItemId,
-                            DiffNodeStatus.DELETED));
+                            DiffNodeStatus.Deleted));
 
                     return;
                 }
@@ -146,7 +146,7 @@ namespace Codice.Client.GameUI.Checkin
                         ciFsProtection,
                         relativeCmPath,
                         ciParentItemId,
-                        DiffNodeStatus.ADDED);
+                        DiffNodeStatus.Added);
 
                     addChanged.SetRevisionInfo(chg.RevInfo);
 
@@ -166,7 +166,7 @@ namespace Codice.Client.GameUI.Checkin
                         ciFsProtection,
                         relativeCmPath,
                         ciParentItemId,
-                        DiffNodeStatus.CHANGED,
+                        DiffNodeStatus.Changed,
                         chg.Xlink,
                         -1));
 
@@ -181,7 +181,7 @@ namespace Codice.Client.GameUI.Checkin
                         ciFsProtection,
                         relativeCmPath,
                         ciParentItemId,
-                        DiffNodeStatus.DELETED));
+                        DiffNodeStatus.Deleted));
 
                 return;
             }
@@ -194,7 +194,7 @@ namespace Codice.Client.GameUI.Checkin
                         ciFsProtection,
                         relativeCmPath,
                         ciParentItemId,
-                        DiffNodeStatus.ADDED));
+                        DiffNodeStatus.Added));
 
                 return;
             }
@@ -209,7 +209,7 @@ namespace Codice.Client.GameUI.Checkin
                         ciFsProtection,
                         relativeCmPath,
                         ciParentItemId,
-                        DiffNodeStatus.CHANGED,
+                        DiffNodeStatus.Changed,
                         chg.ReplacedRevInfo,
                         -2));
             }
@@ -226,7 +226,7 @@ namespace Codice.Client.GameUI.Checkin
                             ciFsProtection,
                             relativeCmPath,
                             ciParentItemId,
-                            DiffNodeStatus.CHANGED));
+                            DiffNodeStatus.Changed));
                 }
 
                 // For example, protection 1 on disk against 0 for the item adds a second changed
@@ -243,7 +243,7 @@ namespace Codice.Client.GameUI.Checkin
                             ciFsProtection,
                             relativeCmPath,
                             ciParentItemId,
-                            DiffNodeStatus.CHANGED,
+                            DiffNodeStatus.Changed,
                             null,
                             ciFsProtecctionForDirChanged));
                 }
@@ -257,7 +257,7 @@ namespace Codice.Client.GameUI.Checkin
                         ciFsProtection,
                         relativeCmPath,
                         ciParentItemId,
-                        DiffNodeStatus.ADDED));
+                        DiffNodeStatus.Added));
 
                 return;
             }
@@ -360,7 +360,7 @@ namespace Codice.Client.GameUI.Checkin
                 chgNode.ItemFSProtection,
                 cmPath,
                 chgNode.Parent.RevInfo.ItemId,
-                DiffNodeStatus.CHANGED);
+                DiffNodeStatus.Changed);
         }
     }
 }

@@ -1,7 +1,6 @@
 using Codice.Client.Commands;
 using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.CheckIn;
-using Codice.Client.BaseCommands.CheckIn.Tree;
 
 namespace Codice.Client.GameUI.Checkin
 {

@@ -284,11 +284,12 @@ namespace Codice.Client.GameUI.Checkin
             // Both sides changed: the target is taken from the local xlink only if it changed it,
             // otherwise from head. The result is cloned before its expansion rules are merged, so
             // the instance being replaced is not mutated.
-            ClientXlink mergedXlink =
+            Xlink sourceXlink =
                 XlinkChangedChecker.IsTargetChanged(xlinkChanged.BaseXlink, xlinkChanged.Xlink) ?
                     xlinkChanged.Xlink : changedNode.Xlink;
 
-            mergedXlink = mergedXlink.CloneClientXlink();
+            ClientXlink mergedXlink = ClientXlink.IsClientXlink(sourceXlink) ?
+                ((ClientXlink)sourceXlink).CloneClientXlink() : ClientXlink.Clone(sourceXlink);
 
             mergedXlink.ExpansionRules =
                 ExpansionRulesMergeResolver.MergeExpansionRulesFromGameUiCheckin(

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Codice.LogWrapper;
 using Codice.CM.Common;
-using Codice.CM.Common.Mount;
 using Codice.CM.WorkspaceServer.DataStore.Configuration;
 
 using Codice.Client.Common.GameUI;

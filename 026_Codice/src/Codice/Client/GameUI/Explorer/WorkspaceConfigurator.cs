@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Mount;
 
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;

@@ -4,16 +4,15 @@ using System.IO;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.CheckIn;
-using Codice.Client.BaseCommands.CheckIn.Elements;
 using Codice.Client.BaseCommands.Merge;
-using Codice.Client.BaseCommands.Merge.ApplyMerge;
+using static Codice.Client.BaseCommands.Merge.ApplyMerge;
 using Codice.Client.BaseCommands.Merge.ApplyMergeOperations;
 using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common.Xlinks;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Merge.ConflictPath;
+using static Codice.CM.Common.Merge.ConflictPath;
 using Codice.CM.WorkspaceServer;
 using Codice.LogWrapper;
 

@@ -41,7 +41,7 @@ namespace Codice.Client.GameUI.Status
         {
             // A lock in Checkout state sets Locked; any other lock state sets Retained. The owner
             // name is overwritten on each call, so the last lock added wins.
-            mStatus |= lockStatus == LockInfo.LockStatus.Checkout ? Statuses.Locked : Statuses.Retained;
+            mStatus |= lockStatus == LockInfo.LockStatus.Locked ? Statuses.Locked : Statuses.Retained;
             mLockOwnerName = lockOwnerName;
         }
 

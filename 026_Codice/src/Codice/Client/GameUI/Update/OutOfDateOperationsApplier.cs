@@ -5,9 +5,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.BranchExplorer;
 using Codice.Client.BaseCommands.CheckIn;
 using Codice.Client.BaseCommands.CheckIn.Progress;
-using Codice.Client.BaseCommands.Conflicts;
 using Codice.Client.BaseCommands.Merge;
-using Codice.Client.BaseCommands.WorkspaceWindow;
 using Codice.Client.Commands;
 using Codice.Client.Commands.Mount;
 using Codice.Client.Commands.WkTree;
@@ -15,7 +13,6 @@ using Codice.Client.Common;
 using Codice.Client.Common.WkTree;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Mount;
 using Codice.CM.Common.Tree;
 
 using Codice.Utils;

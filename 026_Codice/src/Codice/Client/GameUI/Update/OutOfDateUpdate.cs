@@ -324,14 +324,14 @@ namespace Codice.Client.GameUI.Update
                         mProgress.AddErrorMessage(
                             wkDiffPath,
                             BaseCommandsLocalization.GetString(
-                                BaseCommandsLocalization.Name.UpdateAddNotApplicable, wkDiffPath));
+                                BaseCommandsLocalization.Name.AddNotApplicable, wkDiffPath));
                         break;
 
                     case Difference.DiffNodeStatus.Deleted:
                         mProgress.AddErrorMessage(
                             wkDiffPath,
                             BaseCommandsLocalization.GetString(
-                                BaseCommandsLocalization.Name.UpdateDeleteNotApplicable, wkDiffPath));
+                                BaseCommandsLocalization.Name.DeleteNotApplicable, wkDiffPath));
                         break;
 
                     case Difference.DiffNodeStatus.Moved:

@@ -197,7 +197,7 @@ namespace Codice.Client.GameUI.Update
 
                 if (result.Contains(diffInternal.ParentItemId))
                 {
-                    result.Add(diffInternal.ItemId);
+                    result.Add((long)diffInternal.ItemId);
                     bAddedNodeRemoved = true;
                     continue;
                 }
@@ -221,7 +221,7 @@ namespace Codice.Client.GameUI.Update
                 {
                     nonMatchCountInARow = 0;
 
-                    result.Add(diff.ItemId);
+                    result.Add((long)diff.ItemId);
                     continue;
                 }
 

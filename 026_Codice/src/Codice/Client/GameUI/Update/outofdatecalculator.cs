@@ -11,7 +11,6 @@ using Codice.Client.Commands.Mount;
 using Codice.Client.Commands.Tree;
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
-using Codice.Client.Common.Merge;
 using Codice.Client.GameUI.Explorer;
 using Codice.LogWrapper;
 
@@ -724,7 +723,7 @@ namespace Codice.Client.GameUI.Update
                     localNode.ItemFsProtection,
                     cmPath,
                     localParent.RevInfo.ItemId,
-                    Difference.DiffNodeStatus.DELETED);
+                    Difference.DiffNodeStatus.Deleted);
 
                 diffXlink.SetRevisionInfo(localNode.RevInfo);
                 return diffXlink;
@@ -735,7 +734,7 @@ namespace Codice.Client.GameUI.Update
                 localNode.ItemFsProtection,
                 cmPath,
                 localParent.RevInfo.ItemId,
-                Difference.DiffNodeStatus.DELETED);
+                Difference.DiffNodeStatus.Deleted);
         }
 
         static DiffChanged BuildFileChangedDiff(
@@ -749,7 +748,7 @@ namespace Codice.Client.GameUI.Update
                 headNode.ItemFsProtection,
                 cmPath,
                 localParent.RevInfo.ItemId,
-                Difference.DiffNodeStatus.CHANGED,
+                Difference.DiffNodeStatus.Changed,
                 localNode.RevInfo,
                 localNode.ItemFsProtection);
         }
@@ -769,7 +768,7 @@ namespace Codice.Client.GameUI.Update
                 bIsXlinkChangedOnServer ? (Xlink)headNode.Xlink : (Xlink)localNode.Xlink,
                 headNode.ItemFsProtection,
                 cmPath, localParent.RevInfo.ItemId,
-                Difference.DiffNodeStatus.CHANGED,
+                Difference.DiffNodeStatus.Changed,
                 bIsXlinkChangedOnServer ? (Xlink)localNode.Xlink : null,
                 localNode.ItemFsProtection);
 
@@ -814,7 +813,7 @@ namespace Codice.Client.GameUI.Update
                 headNode.ItemFsProtection,
                 cmPath,
                 localParent.RevInfo.ItemId,
-                Difference.DiffNodeStatus.CHANGED,
+                Difference.DiffNodeStatus.Changed,
                 (RevisionInfo)null,
                 localNode.ItemFsProtection);
         }

@@ -5,7 +5,7 @@ using Codice.Utils;
 
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 using PlasticGui.WorkspaceWindow.Items;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer

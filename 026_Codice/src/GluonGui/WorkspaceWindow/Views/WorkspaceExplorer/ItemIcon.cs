@@ -27,7 +27,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
                 // The xlink flag is added before the early returns so it combines with whichever
                 // status follows.
                 flags |= IsUnresolvedXlink(node) ?
-                    ItemIconImageType.UnresolvedXLink : ItemIconImageType.ResolvedXLink;
+                    ItemIconImageType.UnresolvedXLink : ItemIconImageType.XLink;
             }
 
             bool bIsLocallyCopied, bIsCopiedToBeMerged;
@@ -91,7 +91,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
             if (IsXLink(node))
             {
                 flags |= IsUnresolvedXlink(node) ?
-                    ItemIconImageType.UnresolvedXLink : ItemIconImageType.ResolvedXLink;
+                    ItemIconImageType.UnresolvedXLink : ItemIconImageType.XLink;
             }
 
             LocalConfigurationNodeStatus ocNodeStatus =

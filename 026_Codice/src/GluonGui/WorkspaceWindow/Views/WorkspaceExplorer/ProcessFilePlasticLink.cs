@@ -5,10 +5,11 @@ using System.Linq;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using Codice.Utils;
+using HttpUtility = System.Web.HttpUtility;
 
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;

@@ -64,7 +64,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer
         {
             // When the USN journal is allowed, the watcher is not used and the cached node reader
             // is chosen.
-            if (ChangeTrackerService.WorkspaceChangeTrackerCache.IsUsnJournalAllowed())
+            if (Codice.Client.Common.FsNodeReaders.ChangeTrackerService.WorkspaceChangeTrackerCache.IsUsnJournalAllowed())
                 return false;
 
             return WorkspaceWatcherFsNodeReadersCache.Get().IsWatcherEnabled(wkInfo);

@@ -5,6 +5,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using PlasticGui.Help;
 using PlasticGui.Help.Conditions;
+using Condition = PlasticGui.Help.Condition;
 
 namespace PlasticGui.Gluon.Help.Conditions
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Codice.CM.Common;
 using PlasticGui.Help;
 using PlasticGui.Help.Conditions;
+using Condition = PlasticGui.Help.Condition;
 
 namespace PlasticGui.Gluon.Help.Conditions
 {

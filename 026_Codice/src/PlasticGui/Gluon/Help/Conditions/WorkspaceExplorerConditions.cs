@@ -4,6 +4,7 @@ using Codice.Client.GameUI.Update;
 using Codice.CM.Common;
 using PlasticGui.Help;
 using PlasticGui.Help.Conditions;
+using Condition = PlasticGui.Help.Condition;
 
 namespace PlasticGui.Gluon.Help.Conditions
 {

@@ -2,14 +2,15 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Servers;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 
 using PlasticGui.Configuration.CloudEdition;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
+using PlasticGui.SwitcherWindow.Repositories;
 
 namespace PlasticGui.WorkspaceWindow.Home.Repositories
 {

@@ -1,6 +1,7 @@
 using System.Collections;
 
 using Codice.CM.Common;
+using PlasticGui.SwitcherWindow.Repositories;
 
 namespace PlasticGui.WorkspaceWindow.Home.Repositories
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Codice.Client.Common.Filters;
 using Codice.CM.Common;
 
 namespace PlasticGui.WorkspaceWindow.Home.Repositories

@@ -1,6 +1,6 @@
 using PlasticGui.Configuration.CloudEdition;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 
 using Codice.Client.Common;
 

@@ -7,7 +7,7 @@ using Codice.Client.Common;
 using Codice.Client.Common.Threading;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
-using PlasticGui.WorkspaceWindow.Home.Workspaces.WorkspaceOperations;
+using static PlasticGui.WorkspaceWindow.Home.Workspaces.WorkspaceOperations;
 using PlasticGui.CreateSyncViewDialog;
 
 namespace PlasticGui.WorkspaceWindow.Home.Repositories

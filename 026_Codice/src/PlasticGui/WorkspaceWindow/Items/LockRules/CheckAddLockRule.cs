@@ -1,6 +1,6 @@
 using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Locks;
 
 using Codice.CM.Common;

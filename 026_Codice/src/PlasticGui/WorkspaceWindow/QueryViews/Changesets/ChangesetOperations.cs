@@ -8,7 +8,7 @@ using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using PlasticGui.WorkspaceWindow.Update;
-using PlasticGui.WorkspaceWindow.Update.SwitchController;
+using static PlasticGui.WorkspaceWindow.Update.SwitchController;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.QueryViews.Branches;
 using PlasticGui.WorkspaceWindow.IssueTrackers;

@@ -161,6 +161,18 @@ namespace PlasticPipe.PlasticProtocol.Client.Proxies
             return response.BranchInfo;
         }
 
+        MergeLink[] IBranchHandler.GetBranchHistory(RepId repId, long branchId)
+        {
+            GetBranchHistoryMessage request = new GetBranchHistoryMessage();
+            request.RepId = repId;
+            request.BranchId = branchId;
+            MergeLinkListResponseMessage response = new MergeLinkListResponseMessage();
+
+            mInvokeMethod.Invoke(mServer, PlasticMethods.GetBranchHistory, request, response);
+
+            return new List<MergeLink>(response.MergeLinks).ToArray();
+        }
+
         /// <summary>
         /// Moves the branch head to changesetId on the server. No ordering check is made on the
         /// client.

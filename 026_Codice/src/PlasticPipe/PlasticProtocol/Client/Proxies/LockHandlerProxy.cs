@@ -1,6 +1,6 @@
 using Codice.CM.Common;
 using PlasticPipe.PlasticProtocol.Messages;
-using PlasticPipe.PlasticProtocol.Messages.MethodVersion;
+using static PlasticPipe.PlasticProtocol.Messages.MethodVersion;
 namespace PlasticPipe.PlasticProtocol.Client.Proxies
 {
     public class LockHandlerProxy : Codice.CM.Interfaces.ILockHandler, IPlasticProtocolProxy

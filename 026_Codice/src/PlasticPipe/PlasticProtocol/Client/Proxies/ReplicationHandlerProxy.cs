@@ -595,7 +595,7 @@ namespace PlasticPipe.PlasticProtocol.Client.Proxies
 
         /// <summary>
         /// Compatibility overload: the single ACL flag becomes FetchOptions.FetchAcls or None. A
-        /// fetch started here never asks for Hydrate or SkipData, so the version fallback below can
+        /// fetch started here never asks for Hydrate or NoData, so the version fallback below can
         /// always be taken.
         /// </summary>
         Guid Codice.CM.Interfaces.IReplicationHandler.StartFetch(
@@ -651,12 +651,12 @@ namespace PlasticPipe.PlasticProtocol.Client.Proxies
             catch (MethodVersion.MethodVersionNotSupportedException)
             {
                 // Runs only when the server rejects the current StartFetch version. The older
-                // version has no way to express Hydrate or SkipData, so those requests fail here
+                // version has no way to express Hydrate or NoData, so those requests fail here
                 // with the server's URL rather than silently fetching something different from
                 // what was asked.
                 if ((options & FetchOptions.Hydrate) == FetchOptions.Hydrate)
                     throw new CmException("HYDRATE_NOT_SUPPORTED", new object[] { mServer.OriginalUrl });
-                if ((options & FetchOptions.SkipData) == FetchOptions.SkipData)
+                if ((options & FetchOptions.NoData) == FetchOptions.NoData)
                     throw new CmException("FETCH_WITH_NO_DATA_NOT_SUPPORTED", new object[] { mServer.OriginalUrl });
                 // Retries the same request at version 0 with a fresh response object. Only the
                 // options checked above are refused. Any other flags in options are still set on

@@ -2,7 +2,6 @@ using System;
 
 using Codice.CM.Common;
 using Codice.CM.Interfaces;
-using Errors;
 using PlasticPipe.PlasticProtocol.Messages;
 
 namespace PlasticPipe.PlasticProtocol.Client.Proxies
@@ -274,6 +273,12 @@ namespace PlasticPipe.PlasticProtocol.Client.Proxies
         /// <summary>
         /// Hands out the same invoker this proxy uses, so callers share its transport.
         /// </summary>
+        // The protocol of this client has no lookup by GUID, and nothing in the client calls it.
+        RepositoryInfo IRepositoryHandler.GetRepositoryInfo(Guid guid)
+        {
+            throw new NotSupportedException("GetRepositoryInfo by GUID");
+        }
+
         IInvokeMethod IPlasticProtocolProxy.GetInvokeMethod()
         {
             return mInvokeMethod;

@@ -1,9 +1,7 @@
 using System;
 
 using Codice.CM.Common;
-using Codice.CM.Common.Mount;
 using Codice.CM.Interfaces;
-using Errors;
 using PlasticPipe.PlasticProtocol.Messages;
 
 namespace PlasticPipe.PlasticProtocol.Client.Proxies
@@ -173,6 +171,39 @@ namespace PlasticPipe.PlasticProtocol.Client.Proxies
 
             mInvokeMethod.Invoke(mServer,
                 PlasticMethods.SetCodeReviewCommentAppliedInChangeset, message, responseMessage);
+        }
+
+        // The protocol of this client has no messages for the reviewer calls nor for
+        // EditReviewTitle, and nothing in the client calls them.
+        void IReviewHandler.EditReviewTitle(RepId repId, long reviewId, String title)
+        {
+            throw new NotSupportedException("EditReviewTitle");
+        }
+
+        System.Collections.Generic.List<CodeReviewerInfo> IReviewHandler.GetReviewers(RepId repId, long reviewId)
+        {
+            throw new NotSupportedException("GetReviewers");
+        }
+
+        System.Collections.Generic.List<ReviewInfo> IReviewHandler.GetReviewsByTypeId(RepId repId, ObjectType type, long id)
+        {
+            throw new NotSupportedException("GetReviewsByTypeId");
+        }
+
+        CodeReviewerInfo IReviewHandler.AddReviewer(RepId repId, long reviewId, SEID reviewer)
+        {
+            throw new NotSupportedException("AddReviewer");
+        }
+
+        void IReviewHandler.RemoveReviewer(RepId repId, long reviewId, SEID reviewer)
+        {
+            throw new NotSupportedException("RemoveReviewer");
+        }
+
+        CodeReviewerInfo IReviewHandler.UpdateReviewer(
+            RepId repId, long reviewId, SEID reviewer, CodeReviewStatus status)
+        {
+            throw new NotSupportedException("UpdateReviewer");
         }
 
         IInvokeMethod IPlasticProtocolProxy.GetInvokeMethod()

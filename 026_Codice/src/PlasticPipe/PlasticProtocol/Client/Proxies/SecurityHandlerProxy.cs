@@ -416,6 +416,18 @@ namespace PlasticPipe.PlasticProtocol.Client.Proxies
         /// <summary>
         /// Exposes the invoker so code outside the proxy can send calls through the same channel.
         /// </summary>
+        // The protocol of this client has no permission check message, and nothing in the
+        // client calls it.
+        bool ISecurityHandler.CheckPermission(object obj, SEID seid, Permissions permissions)
+        {
+            throw new System.NotSupportedException("CheckPermission");
+        }
+
+        bool ISecurityHandler.CheckPermission(ObjectInfo obj, SEID seid, Permissions permissions)
+        {
+            throw new System.NotSupportedException("CheckPermission");
+        }
+
         IInvokeMethod IPlasticProtocolProxy.GetInvokeMethod()
         {
             return mInvokeMethod;

@@ -101,6 +101,13 @@ namespace PlasticPipe.PlasticProtocol.Client.Proxies
             mInvokeMethod.Invoke(mServer, PlasticMethods.UpdateTrigger, request, response);
         }
 
+        // The protocol of this client has no message for a lookup by id, and nothing in the
+        // client calls it.
+        TriggerInfo ITriggerHandler.GetTriggerById(long id)
+        {
+            throw new System.NotSupportedException("GetTriggerById");
+        }
+
         IInvokeMethod IPlasticProtocolProxy.GetInvokeMethod()
         {
             return mInvokeMethod;

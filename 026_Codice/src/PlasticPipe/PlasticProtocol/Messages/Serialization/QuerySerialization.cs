@@ -4,8 +4,6 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 
 using Codice.Utils;
-using Codice.PlasticSCM;
-using Codice.Serialization;
 using Codice.CM.Common;
 using Codice.CM.Common.Replication;
 using Codice.CM.Common.Serialization;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using ConnectionFromClient;
+using static PlasticPipe.PlasticProtocol.Server.ConnectionFromClient;
 using PlasticPipe.PlasticProtocol.Messages;
 
 namespace PlasticPipe.PlasticProtocol.Server.Stubs

@@ -9,7 +9,6 @@ using Codice.LogWrapper;
 using PlasticPipe;
 using PlasticPipe.PlasticProtocol;
 using PlasticPipe.PlasticProtocol.Messages;
-using PlasticPipe.Protocols;
 
 namespace PlasticPipe.PlasticProtocol.Server.Stubs
 {

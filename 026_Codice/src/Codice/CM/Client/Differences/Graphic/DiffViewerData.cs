@@ -1,8 +1,7 @@
 using Codice.CM.Common;
 
 using CodiceApp.EventTracking;
-using CodiceApp.EventTracking.Plastic.Payload;
-using CodiceApp.EventTracking.Plastic.TrackEvent;
+using static CodiceApp.EventTracking.Plastic.TrackEvent;
 
 namespace Codice.CM.Client.Differences.Graphic
 {

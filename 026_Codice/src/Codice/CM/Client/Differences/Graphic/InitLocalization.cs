@@ -1,4 +1,3 @@
-using CodiceApp.Localization;
 using MergetoolGui;
 using XDiffGui;
 

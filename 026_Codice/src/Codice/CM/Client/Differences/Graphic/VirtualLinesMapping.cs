@@ -9,6 +9,8 @@ namespace Codice.CM.Client.Differences.Graphic
     /// </summary>
     public class VirtualLinesMapping
     {
+        public const int VIRTUAL_LINE = 0;
+
         public List<int> Left;
         public List<int> Right;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Codice.Client.BaseCommands.Update;
 using Codice.Client.Common;
 
-using PlasticTasks.Merge;
 
 namespace Codice.CM.Common.Merge.ApplyMergeOperations
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using Codice.Threading;
 
 namespace Codice.CM.Common.Serialization.Replication
 {

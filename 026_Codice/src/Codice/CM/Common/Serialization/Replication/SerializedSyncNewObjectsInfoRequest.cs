@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 
 using Codice.CM.Common.Replication;
-using Codice.Threading;
 
 namespace Codice.CM.Common.Serialization.Replication
 {

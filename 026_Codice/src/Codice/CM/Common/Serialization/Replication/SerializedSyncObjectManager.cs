@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using Codice.CM.Common.Replication;
 using Codice.Utils;
-using Codice.Threading;
 
 namespace Codice.CM.Common.Serialization.Replication
 {

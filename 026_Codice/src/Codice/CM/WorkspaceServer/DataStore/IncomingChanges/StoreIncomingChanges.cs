@@ -7,7 +7,7 @@ using Codice.Client.Commands;
 using Codice.Client.Commands.Mount;
 using Codice.Client.Commands.Merge;
 using Codice.CM.Common.Merge;
-using Codice.CM.Common.Merge.Difference;
+using static Codice.CM.Common.Merge.Difference;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Interfaces;
 using Codice.Client.Common;

@@ -10,6 +10,7 @@ using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
 using Codice.Client.Common.WkTree;
 using Codice.CM.Common;
+using NodeType = Codice.CM.WorkspaceServer.DataStore.NodeType;
 using Codice.CM.Common.Serialization;
 
 namespace Codice.CM.WorkspaceServer.DataStore.WkTree
@@ -154,9 +155,9 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             }
             finally
             {
-                // Close(true) also closes the underlying stream, so the file stream passed to Read
+                // Close also closes the underlying stream, so the file stream passed to Read
                 // ends up closed.
-                reader.Close(true);
+                reader.Close();
             }
         }
 

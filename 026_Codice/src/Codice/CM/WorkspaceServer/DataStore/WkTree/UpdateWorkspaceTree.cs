@@ -87,9 +87,9 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             }
             finally
             {
-                // Closing the writer also closes the underlying stream in the usual BinaryWriter
-                // pattern, so the stream may not be usable afterwards.
-                writer.Close();
+                // Flushed, not closed: closing the writer would close the file, which the node
+                // updates still write to.
+                writer.Flush();
             }
         }
 

@@ -9,6 +9,7 @@ using Codice.Client.Commands.TransformerRule;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Commands.Xlinks;
 using Codice.CM.Common;
+using NodeType = Codice.CM.WorkspaceServer.DataStore.NodeType;
 using Codice.CM.Common.Serialization;
 
 namespace Codice.CM.WorkspaceServer.DataStore.WkTree

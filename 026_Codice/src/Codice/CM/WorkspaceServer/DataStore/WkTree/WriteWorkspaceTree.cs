@@ -1,3 +1,4 @@
+using TransformerRule = Codice.Client.Commands.TransformerRule;
 using System;
 using System.Collections.Generic;
 using System.IO;

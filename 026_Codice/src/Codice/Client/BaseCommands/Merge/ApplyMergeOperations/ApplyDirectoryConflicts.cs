@@ -13,7 +13,6 @@ using Codice.Client.Common.EventTracking;
 using Codice.Client.Common.Locks;
 using Codice.Client.Common.Xlinks;
 using Codice.Client.Commands;
-using Codice.Client.Commands.Locking;
 using Codice.Client.Commands.Xlinks;
 using Codice.LogWrapper;
 

@@ -26,7 +26,12 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
             AllowOverwrite = 1,
             ContinueOnException = 2,
             KeepLocalContentAndCheckout = 4,
-            ForceLock = 8
+            ForceLock = 8,
+            // The names MergeOperationsApplier reads: a changed (not added) item overwrites the
+            // file on disk, and incoming changes keep a file found on disk as the user's checked
+            // out content instead of overwriting it or leaving it private.
+            OverwriteExisting = AllowOverwrite,
+            IncomingChanges = KeepLocalContentAndCheckout
         }
 
         /// <summary>

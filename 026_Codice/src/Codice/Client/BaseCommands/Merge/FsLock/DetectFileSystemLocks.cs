@@ -12,7 +12,7 @@ using Codice.Client.Commands.Mount;
 using Codice.Client.Commands.Tree;
 using Codice.Client.Commands.Xlinks;
 using Codice.CM.Common;
-using Codice.CM.Common.Merge.MergePathResolver;
+using static Codice.CM.Common.Merge.MergePathResolver;
 using Codice.CM.WorkspaceServer;
 using Codice.LogWrapper;
 using Codice.Utils;

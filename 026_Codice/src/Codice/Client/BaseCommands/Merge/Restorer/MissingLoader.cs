@@ -479,7 +479,7 @@ namespace Codice.Client.BaseCommands.Merge.Restorer
             IItemHandler itemHandler =
                 CmConnection.Get().GetItemHandler(xlink.RepSpec.Server);
 
-            int rep = RepositorySpecResolverProvider.Get().GetRepInfo(xlink.RepSpec).Id;
+            RepId rep = RepositorySpecResolverProvider.Get().GetRepInfo(xlink.RepSpec).Id;
 
             return itemHandler.ResolveRevSpec(rep, revSpec);
         }

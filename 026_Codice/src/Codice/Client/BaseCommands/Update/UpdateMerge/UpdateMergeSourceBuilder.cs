@@ -16,15 +16,23 @@ namespace Codice.Client.BaseCommands.Update.UpdateMerge
             // The merge source pairs the two changesets with the workspace's current changes for
             // this mount, so local edits take part in the update merge; no earlier conflict
             // resolutions are carried in.
+            RepositoryInfo repInfo =
+                RepositorySpecResolverProvider.Get().GetRepInfo(mount.RepSpec);
+
+            Codice.CM.Common.Tree.ChangedNode wkChanges = ForMountPoint.GetWkChanges(
+                wkInfo,
+                mount,
+                CmConnection.Get().GetWorkspaceTreeHandler());
+
+            // The changes travel serialized, as OperationsHandler sends them for a merge.
             return new MergeSource
             {
                 dstCsetId = dstCsetId,
                 srcCsetId = srcCsetId,
-                wkChanges = ForMountPoint.GetWkChanges(
-                    wkInfo,
-                    mount,
-                    CmConnection.Get().GetWorkspaceTreeHandler()),
-                repInfo = RepositorySpecResolverProvider.Get().GetRepInfo(mount.RepSpec),
+                wkChanges = wkChanges == null ? null :
+                    new Codice.CM.Common.Serialization.SerializedTreeChangedNode(
+                        repInfo.Id, wkChanges, false),
+                repInfo = repInfo,
                 PreviousSolvedConflicts = null
             };
         }

@@ -4,7 +4,7 @@ using System.IO;
 
 using Codice.Client.Common.FsNodeReaders;
 using Codice.LogWrapper;
-using FsReader;
+using static Codice.Client.Common.FsReader;
 
 namespace Codice.Client.Common.FsNodeReaders.ChangeTrackerService
 {

@@ -1,4 +1,4 @@
-using FsReader;
+using static Codice.Client.Common.FsReader;
 
 namespace Codice.Client.Common.FsNodeReaders.ChangeTrackerService
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Codice.Client.ChangeTrackerService;
-using Codice.Client.Common.FsReader;
+using static Codice.Client.Common.FsReader;
 using Codice.Client.ChangeTrackerService.Win32Api;
 using Codice.LogWrapper;
 using System.ComponentModel;

@@ -6,7 +6,6 @@ using System.Threading;
 
 using Codice.LogWrapper;
 using Codice.Utils;
-using Codice.Utils.Disposables;
 
 using DiffResultType = System.IO.WatcherChangeTypes;
 

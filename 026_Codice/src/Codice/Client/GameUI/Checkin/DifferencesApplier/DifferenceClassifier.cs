@@ -14,7 +14,7 @@ namespace Codice.Client.GameUI.Checkin.DifferencesApplier
             switch (diff.Status)
             {
                 case Difference.DiffNodeStatus.Added: return IsCopied(diff) ? 
-                    OperationType.AddedCopied : OperationType.Added;
+                    OperationType.Copied : OperationType.Added;
 
                 case Difference.DiffNodeStatus.Changed:
                     // A Base revision marks a replacement. It takes precedence over a
@@ -22,7 +22,7 @@ namespace Codice.Client.GameUI.Checkin.DifferencesApplier
                     return IsReplaced(diff) ?
                         OperationType.Replaced :
                         (IsChangedFsProtection(diff)) ?
-                            OperationType.ChangedFSProtection :
+                            OperationType.ChangedFsProtection :
                             OperationType.Changed;
 
                 case Difference.DiffNodeStatus.Deleted: return OperationType.Deleted;

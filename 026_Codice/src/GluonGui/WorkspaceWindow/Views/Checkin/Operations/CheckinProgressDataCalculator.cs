@@ -1,8 +1,9 @@
 using Codice.Client.BaseCommands;
-using Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
+using static Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
 using Codice.Client.BaseCommands.CheckIn.Progress;
 using Codice.Client.GameUI.Checkin;
 using PlasticGui.WorkspaceWindow;
+using ProgressData = Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime.ProgressData;
 
 namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 {

@@ -25,6 +25,7 @@ using GluonGui.Dialog;
 using CheckinChangesDependenciesChecker = Codice.Client.BaseCommands.CheckinChangesDependenciesChecker;
 
 using ExceptionsHandler = Codice.Client.Common.Threading.ExceptionsHandler;
+using CheckinOperation = Codice.Client.GameUI.Checkin.CheckinOperation;
 
 namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 {

@@ -1,13 +1,13 @@
 using System;
-using Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 using PlasticGui;
 using PlasticGui.Gluon;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Configuration
 {

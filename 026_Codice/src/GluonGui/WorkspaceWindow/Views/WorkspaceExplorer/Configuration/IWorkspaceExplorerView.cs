@@ -1,10 +1,7 @@
 using System.Windows.Forms;
 
 using Codice.Client.Commands;
-using Codice.Client.Commands.Checkin;
-using Codice.Client.Commands.Checkin.Shelve;
 using Codice.Client.Commands.CheckIn;
-using Codice.Client.Commands.Ignore;
 using Codice.Client.Commands.TransformerRule;
 using Codice.Client.Common;
 using Codice.Client.Common.EventTracking;
@@ -15,7 +12,7 @@ using GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer;
 
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.Items;
 

@@ -3,6 +3,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Config;
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
+using Codice.Client.Commands;
 using Codice.Client.Common.Threading;
 using Codice.Client.GameUI.Status;
 using Codice.Client.GameUI.Trees;

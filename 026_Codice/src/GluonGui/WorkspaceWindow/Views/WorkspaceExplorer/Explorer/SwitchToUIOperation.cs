@@ -4,12 +4,13 @@ using System.Collections.Generic;
 using Codice.CM.Common;
 using Codice.Client.Common;
 using Codice.Client.Common.Threading;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.BaseCommands;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.Gluon;
 using PlasticGui.Gluon.WorkspaceWindow;
+using NewIncomingChangesUpdater = PlasticGui.Gluon.WorkspaceWindow.NewIncomingChangesUpdater;
 using Codice.Client.GameUI.Update;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer

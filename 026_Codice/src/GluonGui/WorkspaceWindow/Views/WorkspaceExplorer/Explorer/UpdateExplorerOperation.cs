@@ -5,11 +5,12 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.Gluon;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 
-using Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
+using static Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
 using Codice.Client.Common.Threading;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
+using ProgressData = Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime.ProgressData;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 {

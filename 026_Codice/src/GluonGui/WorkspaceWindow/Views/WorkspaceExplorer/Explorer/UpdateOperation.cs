@@ -7,7 +7,7 @@ using Codice.Client.BaseCommands.Triggers;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.Client.GameUI.Trees;
 using Codice.Client.GameUI.Update;
@@ -15,6 +15,7 @@ using Codice.CM.Common;
 using PlasticGui;
 using PlasticGui.Gluon;
 using PlasticGui.WorkspaceWindow.Update;
+using IUpdateReport = PlasticGui.Gluon.IUpdateReport;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 {

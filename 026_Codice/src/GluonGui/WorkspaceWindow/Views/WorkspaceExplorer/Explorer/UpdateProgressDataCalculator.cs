@@ -1,12 +1,13 @@
 using System.IO;
 
 using Codice.Client.BaseCommands;
-using Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
+using static Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
 using PlasticGui.WorkspaceWindow.Update;
+using ProgressData = Codice.Client.BaseCommands.BuildProgressSpeedAndRemainingTime.ProgressData;
 
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer

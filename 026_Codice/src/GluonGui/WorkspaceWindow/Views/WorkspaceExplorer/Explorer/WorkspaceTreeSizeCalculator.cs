@@ -8,7 +8,7 @@ using Codice.Client.GameUI.Status;
 using Codice.CM.Common;
 using Codice.LogWrapper;
 using Codice.Client.Common.Threading;
-using PlasticGui.Plastic;
+using static PlasticGui.Plastic;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 {

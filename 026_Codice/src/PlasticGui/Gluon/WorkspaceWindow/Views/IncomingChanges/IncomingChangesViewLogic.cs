@@ -5,7 +5,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Merge;
 using Codice.Client.Common;
 using Codice.Client.Common.FsNodeReaders;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.Client.Commands;
 using Codice.Client.GameUI;
@@ -1024,7 +1024,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 ConfigurationTreeNode headTree =
                     TreeLoader.GetHeadConfigurationTree(wkInfo);
 
-                OutOfDateCalculator.OutOfDateProcessOptions processOptions =
+                OutOfDateCalculator.Options processOptions =
                     OutOfDateCalculator.GetOptionsForWorkspace(wkInfo);
 
                 OutOfDateItems result = OutOfDateUpdater.CalculateOutOfDateItemsWithTrees(

@@ -39,7 +39,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 return operations;
 
             operations |=
-                IncomingChangesMenuOperations.DiffSourceVsWorkspace |
+                IncomingChangesMenuOperations.DiffYoursWithIncoming |
                 IncomingChangesMenuOperations.DiffIncomingChanges;
 
             return operations;

@@ -194,10 +194,10 @@ namespace Codice.Client.BaseCommands.Merge.Restorer.Finder
             RepositoryInfo repInfo = RepositorySpecResolverProvider.Get().GetRepInfo(repSpec);
 
             // DontAllowPrune is added in both the shallow and the deep case.
-            TreeOptions options = TreeOptions.NonRecursive;
+            TreeOptions options = TreeOptions.None;
 
             if (bRecursive)
-                options = TreeOptions.DeepTree;
+                options = TreeOptions.Recursive;
 
             options |= TreeOptions.DontAllowPrune;
 

@@ -6,7 +6,6 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Common;
 using PlasticGui;
 using PlasticGui.WorkspaceWindow;
-using PlasticGui.WorkspaceWindow.Items.RulePatterns;
 using Codice.CM.Common;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations

@@ -5,7 +5,7 @@ using Codice.Client.Common;
 
 using PlasticGui;
 using PlasticGui.Help;
-using PlasticGui.Help.ShowHelp;
+using static PlasticGui.Help.ShowHelp;
 
 namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
 {

@@ -3,7 +3,7 @@ using System;
 using Codice;
 using Codice.Client.Commands;
 using Codice.Client.Common;
-using Codice.Client.Common.GuiMessage;
+using static Codice.Client.Common.GuiMessage;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using PlasticGui;

@@ -1,0 +1,8 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum BaseCommandsExitCode
+    {
+        Success = 0,
+        Error = 1
+    }
+}

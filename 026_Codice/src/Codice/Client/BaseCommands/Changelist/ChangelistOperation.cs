@@ -1,0 +1,13 @@
+namespace Codice.Client.BaseCommands.Changelist
+{
+    public enum ChangelistOperation
+    {
+        None,
+        Create,
+        Delete,
+        Edit,
+        Add,
+        Rm,
+        List
+    }
+}

@@ -1,0 +1,9 @@
+namespace Codice.Client.BaseCommands.Changelist
+{
+    public enum EditChangelistAction
+    {
+        None,
+        Rename,
+        Description
+    }
+}

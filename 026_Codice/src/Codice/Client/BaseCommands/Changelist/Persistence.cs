@@ -1,0 +1,10 @@
+namespace Codice.Client.BaseCommands.Changelist
+{
+    public enum Persistence
+    {
+        Unchanged,
+        Persistent,
+        NonPersistent,
+        Volatile
+    }
+}

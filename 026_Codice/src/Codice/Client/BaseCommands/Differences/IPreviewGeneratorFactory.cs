@@ -1,0 +1,7 @@
+namespace Codice.Client.BaseCommands.Differences
+{
+    public interface IPreviewGeneratorFactory
+    {
+        bool IsSupportedExtension(string extension);
+    }
+}

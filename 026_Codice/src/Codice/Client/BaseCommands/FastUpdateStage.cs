@@ -1,0 +1,11 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum FastUpdateStage
+    {
+        CalculatingChanges,
+        CompilingInfo,
+        ApplyingChanges,
+        Cancelling,
+        Finished
+    }
+}

@@ -1,0 +1,10 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum FastUpdateWarningOperation
+    {
+        Add,
+        Change,
+        Delete,
+        Move
+    }
+}

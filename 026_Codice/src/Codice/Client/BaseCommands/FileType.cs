@@ -1,0 +1,9 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum FileType
+    {
+        Unknown,
+        Text,
+        Binary
+    }
+}

@@ -1,0 +1,9 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum FilterActions
+    {
+        ByName,
+        ByExtension,
+        ByFullPath
+    }
+}

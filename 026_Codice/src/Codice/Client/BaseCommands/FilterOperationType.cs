@@ -1,0 +1,7 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum FilterOperationType
+    {
+        Add
+    }
+}

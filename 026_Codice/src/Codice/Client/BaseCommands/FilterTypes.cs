@@ -1,0 +1,9 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum FilterTypes
+    {
+        Ignored,
+        Cloaked,
+        HiddenChanges
+    }
+}

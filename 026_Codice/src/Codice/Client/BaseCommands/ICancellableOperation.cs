@@ -1,0 +1,8 @@
+namespace Codice.Client.BaseCommands
+{
+    public interface ICancellableOperation
+    {
+        bool IsCancelled();
+        void Cancel();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codice.Client.BaseCommands
+{
+    public interface IChangeInfoConverter<T>
+    {
+        ChangeInfo Convert(T change);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codice.Client.BaseCommands
+{
+    public interface IChangeUpdater<T>
+    {
+        void UpdateChange(T change);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codice.Client.BaseCommands
+{
+    public interface IPathValueLineParser
+    {
+        RuleValuePair ParseLine(string line);
+    }
+}

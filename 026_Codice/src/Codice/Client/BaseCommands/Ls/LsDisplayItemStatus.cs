@@ -1,0 +1,9 @@
+namespace Codice.Client.BaseCommands.Ls
+{
+    public enum LsDisplayItemStatus
+    {
+        Controlled,
+        Private,
+        NotLoaded
+    }
+}

@@ -1,0 +1,9 @@
+namespace Codice.Client.BaseCommands.Merge
+{
+    public enum DirectoryConflictResolveActions
+    {
+        KeepSource,
+        KeepDestination,
+        Rename
+    }
+}

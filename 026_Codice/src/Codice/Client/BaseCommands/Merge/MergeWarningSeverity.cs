@@ -1,0 +1,8 @@
+namespace Codice.Client.BaseCommands.Merge
+{
+    public enum MergeWarningSeverity
+    {
+        Info,
+        Warning
+    }
+}

@@ -1,0 +1,10 @@
+namespace Codice.Client.BaseCommands.Merge.Xml
+{
+    public enum ChangeType
+    {
+        Added,
+        Deleted,
+        Moved,
+        Changed
+    }
+}

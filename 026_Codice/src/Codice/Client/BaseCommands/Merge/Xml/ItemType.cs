@@ -1,0 +1,10 @@
+namespace Codice.Client.BaseCommands.Merge.Xml
+{
+    public enum ItemType
+    {
+        File,
+        Directory,
+        Symlink,
+        Xlink
+    }
+}

@@ -1,0 +1,8 @@
+namespace Codice.Client.BaseCommands
+{
+    public enum WorkspaceCommandType
+    {
+        Standard,
+        Partial
+    }
+}

@@ -1,0 +1,10 @@
+namespace Codice.Client.Commands
+{
+    public enum ChangeListType
+    {
+        Default,
+        UserDefined,
+        HiddenChanges,
+        Merge
+    }
+}

@@ -1,0 +1,7 @@
+namespace Codice.Client.Commands
+{
+    public enum DiffToolViewMode
+    {
+
+    }
+}

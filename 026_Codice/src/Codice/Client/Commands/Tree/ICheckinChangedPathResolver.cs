@@ -1,0 +1,7 @@
+namespace Codice.Client.Commands.Tree
+{
+    public interface ICheckinChangedPathResolver
+    {
+        string GetClientPath(TreeChangedNode chg);
+    }
+}

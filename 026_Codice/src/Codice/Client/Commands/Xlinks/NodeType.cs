@@ -1,0 +1,9 @@
+namespace Codice.Client.Commands.Xlinks
+{
+    public enum NodeType
+    {
+        Normal,
+        Xlink,
+        Transformed
+    }
+}

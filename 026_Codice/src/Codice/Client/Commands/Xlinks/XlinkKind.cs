@@ -1,0 +1,9 @@
+namespace Codice.Client.Commands.Xlinks
+{
+    public enum XlinkKind
+    {
+        None,
+        ReadOnly,
+        Writable
+    }
+}

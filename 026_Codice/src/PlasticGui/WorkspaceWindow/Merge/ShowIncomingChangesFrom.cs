@@ -1,0 +1,9 @@
+namespace PlasticGui.WorkspaceWindow.Merge
+{
+    public enum ShowIncomingChangesFrom
+    {
+        Checkin,
+        Update,
+        NotificationBar
+    }
+}

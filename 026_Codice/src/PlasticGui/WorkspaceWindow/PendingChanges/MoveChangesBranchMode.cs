@@ -1,0 +1,8 @@
+namespace PlasticGui.WorkspaceWindow.PendingChanges
+{
+    public enum MoveChangesBranchMode
+    {
+        CreateNewBranch,
+        SelectExistingBranch
+    }
+}

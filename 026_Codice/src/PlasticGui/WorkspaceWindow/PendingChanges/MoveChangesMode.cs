@@ -1,0 +1,7 @@
+namespace PlasticGui.WorkspaceWindow.PendingChanges
+{
+    public enum MoveChangesMode
+    {
+        MoveAndCheckin
+    }
+}

@@ -1,0 +1,8 @@
+namespace PlasticGui.WorkspaceWindow.QueryViews.Changesets
+{
+    public enum MoveChangesetsBranchMode
+    {
+        CreateNewBranch,
+        SelectExistingBranch
+    }
+}

@@ -1,0 +1,9 @@
+namespace PlasticGui.WorkspaceWindow.Replication
+{
+    public enum ReplicationType
+    {
+        Pull,
+        PullRemote,
+        Push
+    }
+}

@@ -1,0 +1,10 @@
+namespace PlasticPipe.Client
+{
+    public interface IConnectionCreator
+    {
+        IClientConnection CreateConnection(
+            PlasticServer plasticServer,
+            HostConnectionPool pool,
+            int connTimeoutMillisec);
+    }
+}

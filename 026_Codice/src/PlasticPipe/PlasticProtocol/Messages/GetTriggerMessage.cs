@@ -1,0 +1,35 @@
+using System;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+using PlasticPipe.PlasticProtocol.Messages.Serialization;
+
+namespace PlasticPipe.PlasticProtocol.Messages
+{
+    /// <summary>
+    /// Request for the trigger of a type and event at a position.
+    /// </summary>
+    public class GetTriggerMessage : INetworkMessage
+    {
+        public byte Version = 0;
+        public EnumTriggerType TriggerType;
+        public EnumTriggerEventType TriggerSubtype;
+        public int Position;
+
+        public void Serialize(PlasticBinaryWriter writer)
+        {
+            MethodVersion.Serialize(writer, Version);
+            writer.WriteInt32((int)TriggerType);
+            writer.WriteInt32((int)TriggerSubtype);
+            writer.WriteInt32(Position);
+        }
+
+        public void Deserialize(PlasticBinaryReader reader)
+        {
+            Version = MethodVersion.DeserializeCheckVersionZero(reader);
+            TriggerType = (EnumTriggerType)reader.ReadInt32();
+            TriggerSubtype = (EnumTriggerEventType)reader.ReadInt32();
+            Position = reader.ReadInt32();
+        }
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Collections;
+using System.IO;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+using Codice.CM.WorkspaceServer;
+using PlasticPipe.PlasticProtocol.Messages;
+using Xunit;
+
+public class CoreTests
+{
+    static T RoundTrip<T>(INetworkMessage sent, T received) where T : INetworkMessage
+    {
+        using (MemoryStream stream = new MemoryStream())
+        {
+            PlasticBinaryWriter writer = new PlasticBinaryWriter(stream);
+            sent.Serialize(writer);
+            writer.Flush();
+
+            stream.Position = 0;
+            received.Deserialize(new PlasticBinaryReader(stream));
+        }
+
+        return received;
+    }
+
+    [Fact]
+    public void CallContextMessageReadsBackWhatItWrote()
+    {
+        Guid transaction = Guid.NewGuid();
+        ICmCallContextMessage sent = new CmCallContextMessage();
+        sent.Initialize(transaction, "host", " acme ",
+            CmCallContext.SecurityContext.ctxImport,
+            new Credentials(new SEID("ana", false), SEIDWorkingMode.LDAPWorkingMode),
+            "9.0", 42, "importer");
+
+        ICmCallContextMessage read = RoundTrip(sent, new CmCallContextMessage());
+
+        Assert.Equal(transaction, read.CurrentTransaction);
+        Assert.Equal("acme", read.Organization);
+        Assert.Equal(CmCallContext.SecurityContext.ctxImport, read.SecurityCtx);
+        Assert.Equal("ana", read.UserCredentials.User.Data);
+        Assert.Equal((short)42, read.FullVersion);
+        Assert.Equal("importer", read.ImportAuthor);
+    }
+
+    [Fact]
+    public void ChangesetKeepsItsFieldsThroughTheObjectManager()
+    {
+        ChangesetInfo cset = new ChangesetInfo
+        {
+            Id = 12, ChangesetId = 3, BranchId = 5, ParentId = 2, RootRevId = 40,
+            Comment = "fix", GUID = Guid.NewGuid(), RepId = new RepId(7),
+            UtcTimeStamp = new DateTime(2020, 1, 2), Owner = new SEID("ana", false)
+        };
+
+        ChangesetInfo read;
+        using (MemoryStream stream = new MemoryStream())
+        {
+            PlasticBinaryWriter writer = new PlasticBinaryWriter(stream);
+            SerializedObjectManager writing = new SerializedObjectManager(new Hashtable(), true, true);
+            writing.SerializeChangesetInfo(cset, writer);
+            writing.SerializeChangesetInfo(null, writer);
+            writer.Flush();
+
+            stream.Position = 0;
+            PlasticBinaryReader reader = new PlasticBinaryReader(stream);
+            SerializedObjectManager reading = new SerializedObjectManager(null, true, true);
+            read = (ChangesetInfo)reading.DeserializeChangesetInfo(reader);
+            Assert.Null(reading.DeserializeChangesetInfo(reader));
+        }
+
+        Assert.Equal(cset.Id, read.Id);
+        Assert.Equal(cset.ChangesetId, read.ChangesetId);
+        Assert.Equal(cset.BranchId, read.BranchId);
+        Assert.Equal(cset.ParentId, read.ParentId);
+        Assert.Equal(cset.RootRevId, read.RootRevId);
+        Assert.Equal(cset.Comment, read.Comment);
+        Assert.Equal(cset.GUID, read.GUID);
+        Assert.Equal(cset.RepId, read.RepId);
+        Assert.Equal(cset.UtcTimeStamp, read.UtcTimeStamp);
+    }
+
+    [Fact]
+    public void ObjectInfoComesBackAsTheKindItWasSentAs()
+    {
+        SetOwnerMessage sent = new SetOwnerMessage
+        {
+            ObjInfo = new BranchInfo("/main/task") { Id = 9, ParentBranch = 1, RepId = new RepId(2) },
+            Owner = new SEID("ana", false)
+        };
+
+        SetOwnerMessage read = RoundTrip(sent, new SetOwnerMessage());
+
+        BranchInfo branch = Assert.IsType<BranchInfo>(read.ObjInfo);
+        Assert.Equal(9, branch.BranchId);
+        Assert.Equal("/main/task", branch.BranchName);
+        Assert.Equal(1, branch.ParentBranchId);
+    }
+
+    [Fact]
+    public void HistoryRecordsAreTheSameWhenTheirIdsAre()
+    {
+        Assert.Equal(new HistoryBranch { Id = 8, Name = "main" }, new HistoryBranch { Id = 8, Name = "old" });
+        Assert.NotEqual(new HistoryBranch { Id = 8, Name = "main" }, new HistoryBranch { Id = 9, Name = "main" });
+    }
+
+    [Fact]
+    public void LocalizationFallsBackToTheKeyNameWithoutTextFile()
+    {
+        Assert.Equal("CannotUndoAdded",
+            WorkspaceServerLocalization.GetString(WorkspaceServerLocalization.Name.CannotUndoAdded));
+    }
+}

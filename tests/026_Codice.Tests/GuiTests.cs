@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
+using Codice.Client.Common.Threading;
+using Codice.CM.Common;
+using PlasticGui.WorkspaceWindow.Home.Repositories;
+using PlasticGui.WorkspaceWindow.PendingChanges;
+using Xunit;
+
+public class GuiTests
+{
+    [Fact]
+    public void WaiterRunsTheOperationAndHandsBackItsResult()
+    {
+        int result = 0;
+        Exception seenException = new Exception("not run");
+
+        IThreadWaiter waiter = ThreadWaiter.GetWaiter();
+        waiter.Execute(
+            () => { result = 6 * 7; },
+            () => { seenException = waiter.Exception; });
+
+        Assert.Equal(42, result);
+        Assert.Null(seenException);
+    }
+
+    [Fact]
+    public void WaiterHandsBackTheOperationError()
+    {
+        Exception seenException = null;
+
+        IThreadWaiter waiter = ThreadWaiter.GetWaiter(10);
+        waiter.Execute(
+            () => { throw new InvalidOperationException("boom"); },
+            () => { seenException = waiter.Exception; });
+
+        Assert.IsType<InvalidOperationException>(seenException);
+        Assert.Equal("boom", seenException.Message);
+    }
+
+    [Fact]
+    public void RepositoriesFilterKeepsTheRowsThatMatch()
+    {
+        List<RepositoryInfo> repositories = new List<RepositoryInfo>
+        {
+            BuildRepository(1, "codice"),
+            BuildRepository(2, "doom"),
+            BuildRepository(3, "Docs"),
+        };
+
+        IList<RepositoryInfo> filtered =
+            RepositoriesTableDefinition.TableFilter.Filter("do", repositories);
+
+        Assert.Equal(new[] { "doom", "Docs" }, GetNames(filtered));
+    }
+
+    [Fact]
+    public void PendingChangesAreGroupedIntoCategoriesThatCountTheirCheckedChanges()
+    {
+        PendingChangesViewCheckedStateManager checkedState =
+            new PendingChangesViewCheckedStateManager();
+        checkedState.SetChangesToCheck(new List<string> { "/wk/a.cs" });
+
+        PendingChangesTree tree = new PendingChangesTree("/wk", new List<ChangeInfo>
+        {
+            BuildChange("/wk/a.cs", ChangeTypes.Changed),
+            BuildChange("/wk/new.cs", ChangeTypes.Private),
+            BuildChange("/wk/b.cs", ChangeTypes.Changed),
+        }, checkedState);
+
+        List<IPendingChangesNode> categories = tree.GetNodes();
+
+        Assert.Equal(2, categories.Count);
+        Assert.Equal(new[] { "/wk/a.cs", "/wk/b.cs" }, GetPaths(categories[0]));
+        Assert.Equal(new[] { "/wk/new.cs" }, GetPaths(categories[1]));
+        Assert.True(((PendingChangeCategory)categories[0]).IsPartiallyChecked());
+        Assert.False(((PendingChangeCategory)categories[1]).IsChecked());
+    }
+
+    static ChangeInfo BuildChange(string path, ChangeTypes types)
+    {
+        ChangeInfo change = new ChangeInfo();
+        change.Path = path;
+        change.ChangeTypes = types;
+        return change;
+    }
+
+    static List<string> GetPaths(IPendingChangesNode category)
+    {
+        List<string> result = new List<string>();
+        foreach (PendingChangeInfo change in category.GetCurrentChanges())
+            result.Add(change.ChangeInfo.Path);
+        return result;
+    }
+
+    static RepositoryInfo BuildRepository(uint id, string name)
+    {
+        return RepositoryInfo.CreateRepositoryInfoFromNetwork(
+            new RepId(id), name, "srv:8087", Guid.NewGuid(), null);
+    }
+
+    static List<string> GetNames(IList<RepositoryInfo> repositories)
+    {
+        List<string> result = new List<string>();
+        foreach (RepositoryInfo repository in repositories)
+            result.Add(repository.Name);
+        return result;
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -31,6 +32,29 @@ namespace Codice.Client.BaseCommands
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// Turns the settings every legacy file holds, plus the tracker's own ones, into a
+        /// configuration.
+        /// </summary>
+        internal static IssueTrackerConfiguration ToConfiguration(
+            ExtensionWorkingMode workingMode, string branchPrefix, string attributePrefix,
+            params IssueTrackerConfigurationParameter[] parameters)
+        {
+            List<IssueTrackerConfigurationParameter> result =
+                new List<IssueTrackerConfigurationParameter>(parameters);
+            result.Add(Parameter("BranchPrefix", branchPrefix,
+                IssueTrackerConfigurationParameterType.BranchPrefix));
+            result.Add(Parameter("AttributePrefix", attributePrefix,
+                IssueTrackerConfigurationParameterType.Text));
+            return new IssueTrackerConfiguration(workingMode, result);
+        }
+
+        internal static IssueTrackerConfigurationParameter Parameter(
+            string name, string value, IssueTrackerConfigurationParameterType type)
+        {
+            return new IssueTrackerConfigurationParameter(name, value, type, false);
         }
 
         /// <summary>

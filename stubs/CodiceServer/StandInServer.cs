@@ -1,0 +1,96 @@
+// Stand-in for the version-control server that 026's client talks to. It serves the repository calls over 026's own
+// wire protocol (its server socket, client connections and request stubs) on a free port of this machine's loopback
+// address, for one user: every call but the working-mode question must carry that user's user/password credentials.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Threading;
+
+using Codice.CM.Common;
+using Codice.Utils;
+using Codice.Utils.Buffers;
+
+using PlasticPipe.PlasticProtocol.Messages;
+using PlasticPipe.PlasticProtocol.Server;
+using PlasticPipe.PlasticProtocol.Server.Stubs;
+using PlasticPipe.Server;
+
+namespace CodiceServer
+{
+    public class StandInServer : IDisposable
+    {
+        public StandInServer(string user, string password)
+        {
+            mUser = user;
+            mCipheredPassword = CryptoServices.GetOneWayCipherPassword(password, false);
+        }
+
+        public IPEndPoint EndPoint { get; private set; }
+
+        public void Start()
+        {
+            EndPoint = new IPEndPoint(IPAddress.Loopback, GetFreePort());
+
+            MethodStubList stubList = new MethodStubList();
+            stubList.Register(new RepositoryHandlerStub(new RepositoryHandler()),
+                PlasticMethods.GetWorkingMode, PlasticMethods.CheckRepositoryExists,
+                PlasticMethods.CreateRepository, PlasticMethods.GetRepositoryList);
+
+            AuthPerCall.SetAuthPerCallDelegates(CheckCaller);
+
+            mServer = new ServerBasedOnTcpSocket(
+                stubList, FlexibleBufferPool.Shared, null, null, EndPoint,
+                new SocketSettings(), true, false, AcceptLoopParams.None);
+            mServer.Start();
+
+            // The server listens from its own thread: wait until the port is open.
+            for (int i = 0; i < 100 && !IsListening(EndPoint.Port); i++)
+                Thread.Sleep(50);
+        }
+
+        public void Dispose()
+        {
+            if (mServer != null)
+                mServer.Stop();
+        }
+
+        bool CheckCaller(PlasticMethods method, PlasticMethodCall methodCall)
+        {
+            // Asked before signing in, with empty credentials.
+            if (method == PlasticMethods.GetWorkingMode)
+                return false;
+
+            Credentials credentials = CmCallContext.Current.GetCredentials();
+            SEID user = credentials == null ? null : credentials.User;
+
+            if (user == null || user.Data != mUser)
+                throw new CmUserUnknownException(user == null ? string.Empty : user.Data);
+
+            if (user.Password != mCipheredPassword)
+                throw new CmInvalidPasswordException(user.Data);
+
+            return true;
+        }
+
+        static int GetFreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static bool IsListening(int port)
+        {
+            return IPGlobalProperties.GetIPGlobalProperties()
+                .GetActiveTcpListeners().Any(endPoint => endPoint.Port == port);
+        }
+
+        readonly string mUser;
+        readonly string mCipheredPassword;
+        IPlasticProtocolServer mServer;
+    }
+}

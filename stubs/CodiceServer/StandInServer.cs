@@ -33,10 +33,8 @@ namespace CodiceServer
         {
             EndPoint = new IPEndPoint(IPAddress.Loopback, GetFreePort());
 
-            MethodStubList stubList = new MethodStubList();
-            stubList.Register(new RepositoryHandlerStub(new RepositoryHandler()),
-                PlasticMethods.GetWorkingMode, PlasticMethods.CheckRepositoryExists,
-                PlasticMethods.CreateRepository, PlasticMethods.GetRepositoryList);
+            StubList stubList = new StubList();
+            stubList.RegisterHandler("RepositoryHandler", new RepositoryHandler());
 
             AuthPerCall.SetAuthPerCallDelegates(CheckCaller);
 

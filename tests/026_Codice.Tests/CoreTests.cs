@@ -6,6 +6,8 @@ using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
 using Codice.CM.WorkspaceServer;
 using PlasticPipe.PlasticProtocol.Messages;
+using PlasticPipe.PlasticProtocol.Server;
+using PlasticPipe.PlasticProtocol.Server.Stubs;
 using Xunit;
 
 public class CoreTests
@@ -111,5 +113,19 @@ public class CoreTests
     {
         Assert.Equal("CannotUndoAdded",
             WorkspaceServerLocalization.GetString(WorkspaceServerLocalization.Name.CannotUndoAdded));
+    }
+
+    [Fact]
+    public void ServerFindsTheStubOfEachMethodInItsRange()
+    {
+        StubList stubs = new StubList();
+        stubs.RegisterHandler("AttributeHandler", null);
+        stubs.RegisterHandler("RepositoryHandler", null);
+        ConnectionFromClient.IStubList list = stubs;
+
+        Assert.IsType<RepositoryHandlerStub>(list.FindStub(PlasticMethods.CreateRepository));
+        Assert.IsType<RepositoryHandlerStub>(list.FindStub(PlasticMethods.GetWorkingMode));
+        Assert.IsNotType<RepositoryHandlerStub>(list.FindStub(PlasticMethods.CreateAttribute));
+        Assert.Null(list.FindStub(PlasticMethods.CreateBranch));
     }
 }

@@ -38,25 +38,11 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             internal int TransformerRulesOffset;
         }
 
-        internal struct Result
-        {
-            internal readonly WorkspaceTreeNode WorkspaceTree;
-            internal readonly long LoadedChangesetId;
-            internal readonly List<ExtendedTransformerRule> TransformerRules;
-
-            internal Result(WorkspaceTreeNode wkTree, long csetId, List<ExtendedTransformerRule> rules)
-            {
-                WorkspaceTree = wkTree;
-                LoadedChangesetId = csetId;
-                TransformerRules = rules;
-            }
-        }
-
         /// <summary>
         /// dataBuffer holds the first dataSize bytes of the file; when that is not the whole
         /// file, the file is read again in full. dataOffset is where the headers start.
         /// </summary>
-        internal static unsafe Result Read(
+        internal static unsafe ReadLegacyWorkspaceTree.Result Read(
             int treeSize,
             FileStream file,
             byte[] dataBuffer,
@@ -109,7 +95,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
                 offset = dataOffset + Headers.SIZE;
                 WorkspaceTreeNode wkTree = ReadNode(pData, ref offset, tables);
 
-                return new Result(wkTree, headers.LoadedChangesetId, rules);
+                return new ReadLegacyWorkspaceTree.Result(wkTree, headers.LoadedChangesetId, rules);
             }
         }
 

@@ -1,29 +1,9 @@
-using System;
-
-using Codice.CM.Common;
-using Codice.CM.Common.Serialization;
-using PlasticPipe.PlasticProtocol.Messages.Serialization;
-
 namespace PlasticPipe.PlasticProtocol.Messages
 {
     /// <summary>
     /// Request to create a trigger.
     /// </summary>
-    public class CreateTriggerMessage : INetworkMessage
+    public class CreateTriggerMessage : TriggerInfoMessage
     {
-        public byte Version = 0;
-        public TriggerInfo Trigger;
-
-        public void Serialize(PlasticBinaryWriter writer)
-        {
-            MethodVersion.Serialize(writer, Version);
-            TriggerHandlerMessagesSerialization.SerializeTriggerInfo(Trigger, writer, false);
-        }
-
-        public void Deserialize(PlasticBinaryReader reader)
-        {
-            Version = MethodVersion.DeserializeCheckVersionZero(reader);
-            Trigger = TriggerHandlerMessagesSerialization.DeserializeTriggerInfo(reader, false);
-        }
     }
 }

@@ -14,11 +14,11 @@ namespace Unity.Jobs.CodeGen
     {
         /// <summary>
         /// Reads the compiled assembly from its in-memory binary, with its symbols when a PDB came with it, and
-        /// resolves references to itself through the post-processor's own resolver.
+        /// resolves references to itself and to its references through the post-processor's own resolver.
         /// </summary>
         static AssemblyDefinition AssemblyDefinitionFor(ICompiledAssembly compiledAssembly)
         {
-            var resolver = new PostProcessorAssemblyResolver();
+            var resolver = new PostProcessorAssemblyResolver { References = compiledAssembly.References };
             var pdbData = compiledAssembly.InMemoryAssembly.PdbData;
             var readerParameters = new ReaderParameters
             {

@@ -87,12 +87,14 @@ namespace Unity.Jobs.CodeGen
         }
 
         /// <summary>
-        /// Resolves only the assembly being rewritten, matched by simple name; every other
-        /// reference resolves to null.
+        /// Resolves the assembly being rewritten and the compiled assembly's references (read once
+        /// each from their paths), matched by simple name; every other reference resolves to null.
         /// </summary>
         private class PostProcessorAssemblyResolver : IAssemblyResolver
         {
             AssemblyDefinition _selfAssembly;
+            public string[] References;
+            readonly Dictionary<string, AssemblyDefinition> _references = new Dictionary<string, AssemblyDefinition>();
 
             public void Dispose()
             {
@@ -108,7 +110,13 @@ namespace Unity.Jobs.CodeGen
             {
                 if (_selfAssembly != null && name.Name == _selfAssembly.Name.Name)
                     return _selfAssembly;
-                return null;
+                if (!_references.TryGetValue(name.Name, out var assembly))
+                {
+                    var path = References.FirstOrDefault(r => Path.GetFileNameWithoutExtension(r) == name.Name);
+                    parameters.AssemblyResolver = this;
+                    _references[name.Name] = assembly = path == null ? null : AssemblyDefinition.ReadAssembly(new MemoryStream(File.ReadAllBytes(path)), parameters);
+                }
+                return assembly;
             }
 
             /// <summary>

@@ -1,11 +1,13 @@
 // Does the compilation pipeline's part for the Jobs post-processor: finds the post-processors in its assembly,
 // hands them a compiled .dll (with its .pdb when there is one) and its references, writes what comes back and
-// prints the diagnostics.
+// prints the diagnostics and the job entry points written.
 // usage: mono 024_UnityJobsCodeGen.Example.exe <input.dll> <output.dll> [reference.dll ...]
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Mono.Cecil;
+using Mono.Cecil.Cil;
 using Unity.CompilationPipeline.Common.Diagnostics;
 using Unity.CompilationPipeline.Common.ILPostProcessing;
 
@@ -31,6 +33,8 @@ static class Program
             File.WriteAllBytes(args[1], result.InMemoryAssembly.PeData);
             File.WriteAllBytes(Path.ChangeExtension(args[1], ".pdb"), result.InMemoryAssembly.PdbData);
             Console.WriteLine($"wrote {args[1]} ({result.InMemoryAssembly.PeData.Length} bytes) and its .pdb");
+            foreach (var entry in ModuleDefinition.ReadModule(args[1]).GetTypes().SelectMany(t => t.Methods).Where(m => m.Name == "__Execute"))
+                Console.WriteLine($"  {entry.FullName} calls {entry.Body.Instructions.Single(i => i.OpCode == OpCodes.Call).Operand}");
         }
         return 0;
     }

@@ -13,10 +13,11 @@ public class JobsILPostProcessorTests
         Type.GetType("Unity.Jobs.CodeGen.JobsILPostProcessor, 024_UnityJobsCodeGen", true), true);
 
     static readonly string JobsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "024_UnityJobsCodeGen.Jobs.dll");
+    static readonly string EnginePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UnityEngine.dll");
 
-    static ICompiledAssembly Compiled(string name, string reference, byte[] pe = null, byte[] pdb = null)
-        => new CompiledAssembly(name, new[] { reference }, new string[0],
-            new InMemoryAssembly(pe ?? File.ReadAllBytes(JobsPath), pdb ?? File.ReadAllBytes(Path.ChangeExtension(JobsPath, ".pdb"))));
+    static ICompiledAssembly Compiled(string name, string reference, string enginePath = null)
+        => new CompiledAssembly(name, new[] { reference, enginePath ?? EnginePath }, new string[0],
+            new InMemoryAssembly(File.ReadAllBytes(JobsPath), File.ReadAllBytes(Path.ChangeExtension(JobsPath, ".pdb"))));
 
     [Theory]
     [InlineData("Jobs", "Packages/Unity.Burst.dll", true)]
@@ -30,7 +31,7 @@ public class JobsILPostProcessorTests
     }
 
     [Fact]
-    public void GivesEveryJobAnEntryPointIntoItsProducer()
+    public void GivesEveryJobAnEntryPointIntoItsProducerFromTheEngineAssembly()
     {
         var result = PostProcessor.Process(Compiled("Jobs", "Unity.Burst.dll"));
 
@@ -41,20 +42,20 @@ public class JobsILPostProcessorTests
         Assert.Equal("System.Void*", entry.Parameters.Single().ParameterType.FullName);
         Assert.Contains(entry.CustomAttributes, a => a.AttributeType.Name == "CompilerGeneratedAttribute");
         var call = (GenericInstanceMethod)entry.Body.Instructions.Single(i => i.OpCode == OpCodes.Call).Operand;
-        Assert.Equal("Jobs.JobProducer::Execute", call.DeclaringType.FullName + "::" + call.Name);
+        Assert.Equal("Unity.Jobs.JobProducer::Execute", call.DeclaringType.FullName + "::" + call.Name);
         Assert.Equal("Jobs.SumJob", call.GenericArguments.Single().FullName);
     }
 
     [Fact]
     public void ProducerNotTakingThePointerToTheJobIsAUserError()
     {
-        var module = ModuleDefinition.ReadModule(JobsPath);
-        var parameter = module.GetType("Jobs.JobProducer").Methods.Single(m => m.Name == "Execute").Parameters[0];
+        var module = ModuleDefinition.ReadModule(new MemoryStream(File.ReadAllBytes(EnginePath)));
+        var parameter = module.GetType("Unity.Jobs.JobProducer").Methods.Single(m => m.Name == "Execute").Parameters[0];
         parameter.ParameterType = new ByReferenceType(((PointerType)parameter.ParameterType).ElementType);
-        var pe = new MemoryStream();
-        module.Write(pe);
+        var enginePath = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, "UnityEngine.dll");
+        module.Write(enginePath);
 
-        var result = PostProcessor.Process(Compiled("Jobs", "Unity.Burst.dll", pe.ToArray(), new byte[0]));
+        var result = PostProcessor.Process(Compiled("Jobs", "Unity.Burst.dll", enginePath));
 
         Assert.Null(result.InMemoryAssembly);
         var error = Assert.Single(result.Diagnostics);

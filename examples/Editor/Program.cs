@@ -1,6 +1,6 @@
 // Does the editor's part for the editor extensions 003, 004, 009, 012 and 017: loads them (InitializeOnLoad),
-// runs their menu items, draws their inspectors, drawer and toolbar button, and collects the ad network ids
-// from a project's packages. Usage: Editor.Example.exe [listing-url]
+// runs their menu items, draws their inspectors (picking an entry in the readme's popup), drawer and toolbar
+// button, and collects the ad network ids from a project's packages. Usage: Editor.Example.exe [listing-url]
 using System;
 using System.IO;
 using System.Linq;
@@ -62,6 +62,18 @@ static class Program
             PrintDrawn();
             GUI.changed = false;
         }
+
+        Console.WriteLine("Readme import popup:");
+        var readme = new Readme();
+        var readmeEditor = new ReadmeEditor { target = readme };
+        readmeEditor.OnInspectorGUI();
+        Console.WriteLine($"  drawn: \"{GUI.Log[0]}\", ImportClicked={readme.ImportClicked}");
+        const string alreadyImported = "READ ME - Already Imported 'Examples' and 'Documentation(Japanese)'";
+        EditorGUILayout.SetPopupChoice(alreadyImported);
+        readmeEditor.OnInspectorGUI();
+        Console.WriteLine($"  picked \"{alreadyImported}\": ImportClicked={readme.ImportClicked}");
+        GUI.Log.Clear();
+        GUI.changed = false;
 
         Console.WriteLine("Property drawer:");
         var spawner = new Spawner();

@@ -31,6 +31,20 @@ public class InspectorTests
     }
 
     [Fact]
+    public void PickingAlreadyImportedInTheReadmePopupSetsImportClicked()
+    {
+        var readme = new Readme();
+        var editor = new ReadmeEditor { target = readme };
+        editor.OnInspectorGUI();
+        Assert.False(readme.ImportClicked);
+
+        EditorGUILayout.SetPopupChoice("READ ME - Already Imported 'Examples' and 'Documentation(Japanese)'");
+        editor.OnInspectorGUI();
+
+        Assert.True(readme.ImportClicked);
+    }
+
+    [Fact]
     public void TagSelectorDrawsStringFieldsAsTagFieldsAndOthersAsDefaultFields()
     {
         var spawner = new Spawner();

@@ -60,6 +60,9 @@ static class Program
             ClientHandlers.Register();
             CmConnection connection = CmConnection.Get();
 
+            // Cloud sign-in and organisations, against the web API stand-in.
+            CloudSignIn.Run();
+
             // Repositories on the server.
             RepositoryInfo repository = Plastic.API.CreateRepository(server, "demo");
             Console.WriteLine($"created repository {repository.Name} ({repository.Id}) owned by {repository.Owner.Data}");

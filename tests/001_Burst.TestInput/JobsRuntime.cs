@@ -8,6 +8,7 @@ namespace Unity.Burst
     [AttributeUsage(AttributeTargets.All)]
     public class BurstCompileAttribute : Attribute
     {
+        public string[] Options { get; set; }
     }
 }
 

@@ -11,7 +11,7 @@ namespace Sample
         [DllImport("native")]
         private static extern int NativeScale(int value);
 
-        [BurstCompile]
+        [BurstCompile(Options = new[] { "--float-mode=Fast" })]
         public static int Add(int a, int b) => a + b;
 
         [BurstCompile]

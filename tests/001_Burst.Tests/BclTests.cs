@@ -114,6 +114,21 @@ namespace Burst.Bcl.Tests
         }
 
         [Fact]
+        public void RootAssemblyMethodIsCompiledWithTheOptionsOfItsAttribute()
+        {
+            var (exitCode, output) = Bcl($"--root-assembly=Unity.Runtime.dll --only-list-methods {Cpu}");
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Sample.MathFunctions::Add(", output);
+
+            Assert.Equal(0, Bcl($"--root-assembly=Unity.Runtime.dll --output=out/lib {Cpu}").exitCode);
+            // The listing writes each group's options before its methods.
+            var listing = Read("out/lib.txt").Split('\n');
+            string FloatModeOf(string method) => listing.Take(Array.FindIndex(listing, l => l.Contains(method))).Last(l => l.StartsWith("--float-mode=")).Trim();
+            Assert.Equal("--float-mode=Fast", FloatModeOf("::Add("));
+            Assert.Equal("--float-mode=Default", FloatModeOf("::Scaled("));
+        }
+
+        [Fact]
         public void SecondRunOfARequestIsServedFromTheCache()
         {
             var arguments = $"--root-assembly=Unity.Runtime.dll --include-root-assembly-references=false --output-mode=LibraryPerJob --cache-directory=cache --output=out/lib {Cpu}";

@@ -405,7 +405,7 @@ namespace Burst.Bcl
                     {
                         // Options strings from the method attribute are applied before the float,
                         // debug and optimization values, which overwrite them.
-                        options.Configure((string[]) prop.Argument.Value);
+                        options.Configure(((CustomAttributeArgument[]) prop.Argument.Value).Select(a => (string) a.Value).ToArray());
                     }
                 }
             }

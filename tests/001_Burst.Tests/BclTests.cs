@@ -129,6 +129,14 @@ namespace Burst.Bcl.Tests
         }
 
         [Fact]
+        public void LinkXmlOfARootAssemblyHoldsOnlyItsExternalMethods()
+        {
+            Assert.Equal(0, Bcl($"--root-assembly=Unity.Runtime.dll --output=out/lib --generate-link-xml=out/link.xml {Cpu}").exitCode);
+            Assert.Equal("<linker>\n <assembly fullname=\"Unity.Runtime\">\n  <type fullname=\"Sample.MathFunctions\">\n   <method name=\"NativeScale\"/>\n  </type>\n </assembly>\n</linker>\n",
+                Read("out/link.xml").Replace("\r", ""));
+        }
+
+        [Fact]
         public void SecondRunOfARequestIsServedFromTheCache()
         {
             var arguments = $"--root-assembly=Unity.Runtime.dll --include-root-assembly-references=false --output-mode=LibraryPerJob --cache-directory=cache --output=out/lib {Cpu}";

@@ -1,6 +1,6 @@
 // Stand-in for the native compiler of a batch of methods. It generates no machine code: it checks that each method
 // has an IL body, records one line per function in the module (link name, method, IL size), reports the exports and
-// the functions without IL that the methods call (imports), hashes what it compiles and times it.
+// the external (DllImport) functions that the methods call (imports), hashes what it compiles and times it.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -82,7 +82,7 @@ namespace Burst.Compiler.IL
                 foreach (var callee in body.Instructions.Select(i => i.Operand).OfType<MethodReference>())
                 {
                     var definition = callee.Resolve();
-                    if (definition != null && !definition.HasBody)
+                    if (definition != null && definition.IsPInvokeImpl)
                     {
                         ImportedFunctions.Add(new FunctionImport(definition.Module.Assembly.Name.Name, definition.DeclaringType.FullName, definition.Name));
                     }

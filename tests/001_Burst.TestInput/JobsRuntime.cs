@@ -55,9 +55,11 @@ namespace Unity.Jobs
     {
         public struct JobStruct<T> where T : struct, IJob
         {
-            public static void Execute(ref T data, IntPtr additionalPtr, IntPtr bufferRangePatchData, ref JobRanges ranges, int jobIndex)
+            public T JobData;
+
+            public static void Execute(ref JobStruct<T> jobStruct, IntPtr additionalPtr, IntPtr bufferRangePatchData, ref JobRanges ranges, int jobIndex)
             {
-                data.Execute();
+                jobStruct.JobData.Execute();
             }
         }
     }

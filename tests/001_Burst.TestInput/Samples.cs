@@ -38,5 +38,7 @@ namespace Sample
         public int GetUnmanagedJobSize_Gen() => -1;
 
         public Delegate GetMarshalToBurstMethod_Gen() => null;
+
+        public Delegate GetMarshalFromBurstMethod_Gen() => null;
     }
 }

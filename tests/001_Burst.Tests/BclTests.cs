@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
 using Xunit;
@@ -172,7 +174,29 @@ namespace Burst.Bcl.Tests
                 Assert.Contains(job.Methods.Single(m => m.Name == "GetUnmanagedJobSize_Gen").Body.Instructions, i => i.OpCode == OpCodes.Ldc_I4_8);
                 var marshaler = module.GetType("__Burst__.BurstMarshallingTypes.Sample_CountJob_Marshaler");
                 Assert.Equal("System.Byte", marshaler.Fields.Single(f => f.Name == "Done").FieldType.FullName);
-                Assert.Contains(marshaler.Methods, m => m.Name == "MarshalToBurst");
+            }
+
+            // The job system hands the job's wrapper (here JobStruct<CountJob>) to the delegates that the job's getters return.
+            var countJob = Activator.CreateInstance(Assembly.LoadFile(Path.Combine(_folder, "patched", "Unity.Runtime.dll")).GetType("Sample.CountJob", true));
+            var toBurst = (Delegate)countJob.GetType().GetMethod("GetMarshalToBurstMethod_Gen").Invoke(countJob, null);
+            var fromBurst = (Delegate)countJob.GetType().GetMethod("GetMarshalFromBurstMethod_Gen").Invoke(countJob, null);
+            IntPtr managed = Marshal.AllocHGlobal(8), native = Marshal.AllocHGlobal(8);
+            try
+            {
+                Marshal.WriteInt32(managed, 0, 41);
+                Marshal.WriteByte(managed, 4, 1);
+                toBurst.DynamicInvoke(native, managed);
+                Assert.Equal((41, (byte)1), (Marshal.ReadInt32(native, 0), Marshal.ReadByte(native, 4)));
+
+                Marshal.WriteInt32(native, 0, 42);
+                Marshal.WriteByte(native, 4, 0);
+                fromBurst.DynamicInvoke(managed, native);
+                Assert.Equal((42, (byte)0), (Marshal.ReadInt32(managed, 0), Marshal.ReadByte(managed, 4)));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(managed);
+                Marshal.FreeHGlobal(native);
             }
         }
 

@@ -69,7 +69,7 @@ namespace Unity.IL2CPP.ILPreProcessor
 
         public FieldReference Resolve(FieldReference field)
         {
-            return new FieldReference(field.Name, Resolve(field.FieldType), ResolveDeclaringType(field.DeclaringType));
+            return new FieldReference(field.Name, field.FieldType, ResolveDeclaringType(field.DeclaringType));
         }
 
         // A member of the generic definition behind the resolver's own instance belongs to that instance.

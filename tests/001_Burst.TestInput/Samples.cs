@@ -11,7 +11,7 @@ namespace Sample
         [DllImport("native")]
         private static extern int NativeScale(int value);
 
-        [BurstCompile]
+        [BurstCompile(Options = new[] { "--float-mode=Fast" })]
         public static int Add(int a, int b) => a + b;
 
         [BurstCompile]
@@ -38,5 +38,7 @@ namespace Sample
         public int GetUnmanagedJobSize_Gen() => -1;
 
         public Delegate GetMarshalToBurstMethod_Gen() => null;
+
+        public Delegate GetMarshalFromBurstMethod_Gen() => null;
     }
 }

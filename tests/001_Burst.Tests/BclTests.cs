@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Mono.Cecil;
 using Mono.Cecil.Cil;
 using Xunit;
@@ -114,6 +116,29 @@ namespace Burst.Bcl.Tests
         }
 
         [Fact]
+        public void RootAssemblyMethodIsCompiledWithTheOptionsOfItsAttribute()
+        {
+            var (exitCode, output) = Bcl($"--root-assembly=Unity.Runtime.dll --only-list-methods {Cpu}");
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Sample.MathFunctions::Add(", output);
+
+            Assert.Equal(0, Bcl($"--root-assembly=Unity.Runtime.dll --output=out/lib {Cpu}").exitCode);
+            // The listing writes each group's options before its methods.
+            var listing = Read("out/lib.txt").Split('\n');
+            string FloatModeOf(string method) => listing.Take(Array.FindIndex(listing, l => l.Contains(method))).Last(l => l.StartsWith("--float-mode=")).Trim();
+            Assert.Equal("--float-mode=Fast", FloatModeOf("::Add("));
+            Assert.Equal("--float-mode=Default", FloatModeOf("::Scaled("));
+        }
+
+        [Fact]
+        public void LinkXmlOfARootAssemblyHoldsOnlyItsExternalMethods()
+        {
+            Assert.Equal(0, Bcl($"--root-assembly=Unity.Runtime.dll --output=out/lib --generate-link-xml=out/link.xml {Cpu}").exitCode);
+            Assert.Equal("<linker>\n <assembly fullname=\"Unity.Runtime\">\n  <type fullname=\"Sample.MathFunctions\">\n   <method name=\"NativeScale\"/>\n  </type>\n </assembly>\n</linker>\n",
+                Read("out/link.xml").Replace("\r", ""));
+        }
+
+        [Fact]
         public void SecondRunOfARequestIsServedFromTheCache()
         {
             var arguments = $"--root-assembly=Unity.Runtime.dll --include-root-assembly-references=false --output-mode=LibraryPerJob --cache-directory=cache --output=out/lib {Cpu}";
@@ -149,7 +174,29 @@ namespace Burst.Bcl.Tests
                 Assert.Contains(job.Methods.Single(m => m.Name == "GetUnmanagedJobSize_Gen").Body.Instructions, i => i.OpCode == OpCodes.Ldc_I4_8);
                 var marshaler = module.GetType("__Burst__.BurstMarshallingTypes.Sample_CountJob_Marshaler");
                 Assert.Equal("System.Byte", marshaler.Fields.Single(f => f.Name == "Done").FieldType.FullName);
-                Assert.Contains(marshaler.Methods, m => m.Name == "MarshalToBurst");
+            }
+
+            // The job system hands the job's wrapper (here JobStruct<CountJob>) to the delegates that the job's getters return.
+            var countJob = Activator.CreateInstance(Assembly.LoadFile(Path.Combine(_folder, "patched", "Unity.Runtime.dll")).GetType("Sample.CountJob", true));
+            var toBurst = (Delegate)countJob.GetType().GetMethod("GetMarshalToBurstMethod_Gen").Invoke(countJob, null);
+            var fromBurst = (Delegate)countJob.GetType().GetMethod("GetMarshalFromBurstMethod_Gen").Invoke(countJob, null);
+            IntPtr managed = Marshal.AllocHGlobal(8), native = Marshal.AllocHGlobal(8);
+            try
+            {
+                Marshal.WriteInt32(managed, 0, 41);
+                Marshal.WriteByte(managed, 4, 1);
+                toBurst.DynamicInvoke(native, managed);
+                Assert.Equal((41, (byte)1), (Marshal.ReadInt32(native, 0), Marshal.ReadByte(native, 4)));
+
+                Marshal.WriteInt32(native, 0, 42);
+                Marshal.WriteByte(native, 4, 0);
+                fromBurst.DynamicInvoke(managed, native);
+                Assert.Equal((42, (byte)0), (Marshal.ReadInt32(managed, 0), Marshal.ReadByte(managed, 4)));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(managed);
+                Marshal.FreeHGlobal(native);
             }
         }
 

@@ -115,7 +115,7 @@ public class BarkSystem : MonoBehaviour
     }
     public void untilPoint()
     {
-        if (blubl.activeSelf)
+        if (blubl.activeSelf && timer < 3f)
         {
             timer += Time.deltaTime;
         }
@@ -145,7 +145,7 @@ public class BarkSystem : MonoBehaviour
             AudioManager.Instance.PlayAudioEvent(AudioManager.AudioEventNames.MonoEnd);
             isMono = false;
         }
-        if (blubr.activeSelf)
+        if (blubr.activeSelf && timer < 3f)
         {
             timer += Time.deltaTime;
         }

@@ -74,6 +74,23 @@ public class GameTests
     }
 
     [Fact]
+    public void TwoStageJokeBubblesCloseAndTheNextJokeOpensThemAgain()
+    {
+        var ab = Player(out var bs);
+        SeedFor(false);
+        ab.TriggerAbility1();
+        Host.StepSeconds(8.5f);
+        Assert.False(bs.blubl.activeSelf);
+        Assert.False(bs.blubr.activeSelf);
+
+        SeedFor(false);
+        ab.TriggerAbility1();
+        Assert.True(bs.blubl.activeSelf);
+        Host.StepSeconds(1.6f);
+        Assert.True(bs.blubr.activeSelf);
+    }
+
+    [Fact]
     public void RescueScoreAndFinalCountdown()
     {
         var v = new GameObject("Vengence").AddComponent<Vengence>();

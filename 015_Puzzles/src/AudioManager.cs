@@ -21,6 +21,7 @@ public class AudioManager : MonoBehaviour
     /// </summary>
     public void PlayBGAudio(AudioScriptable clipDetails)
     {
+        if (clipDetails == null) return;
         StartCoroutine(PauseAndPlayAudio(clipDetails));
     }
 
@@ -36,6 +37,7 @@ public class AudioManager : MonoBehaviour
     
     public void PlaySfxAudio(AudioScriptable clipDetails)
     {
+        if (clipDetails == null) return;
         sfxSource.PlayOneShot(clipDetails.SfxAudioClip);
     }
     

@@ -94,7 +94,7 @@ public class RoomManager : MonoBehaviour
     {
         Debug.Log("Room State Changed to: " + CurrentRoomState + "from: " + PreviousRoomState);
 
-        // Both calls take the same asset; a null result goes to AudioManager unchecked.
+        // Both calls take the same asset; AudioManager plays nothing for a null result.
         AudioManager.instance?.PlaySfxAudio(GetRoomAudio(PreviousRoomState, CurrentRoomState));
         AudioManager.instance?.PlayBGAudio(GetRoomAudio(PreviousRoomState, CurrentRoomState));
 

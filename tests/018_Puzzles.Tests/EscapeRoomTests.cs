@@ -220,6 +220,22 @@ public class EscapeRoomTests : Scene
     }
 
     [Fact]
+    public void ElderToTeenWithNoTransitionAudioShowsTeen()
+    {
+        Audio(out _);
+        var elder = Add<ElderRoom>(Obj("ElderRoom"), "holder", Obj("ElderHolder"));
+        var teen = Add<TeenRoom>(Obj("TeenRoom"), "holder", Obj("TeenHolder"));
+        var toElder = ScriptableObject.CreateInstance<AudioScriptable>();
+        toElder.RoomTransition = new RoomTransition { From = RoomState.MarriedRoom, To = RoomState.ElderHoodRoom };
+        var manager = Wake(Add<RoomManager>(Obj("RoomManager"), "rooms", new List<RoomBase> { elder, teen },
+            "roomAudios", new List<AudioScriptable> { toElder }));
+        manager.CurrentRoomState = RoomState.ElderHoodRoom;
+        manager.CurrentRoomState = RoomState.TeenHoodRoom;
+        Assert.False(elder.Holder.activeSelf);
+        Assert.True(teen.Holder.activeSelf);
+    }
+
+    [Fact]
     public void MaskOnTheFaceMovesToItsRoom()
     {
         Audio(out var bg);

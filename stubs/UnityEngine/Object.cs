@@ -54,11 +54,12 @@ namespace UnityEngine
             var go = original as GameObject ?? (comp != null ? comp.gameObject : null);
             if (go == null)
             {
-                var copy = (Object)original.MemberwiseClone();
-                copy.instanceIdReset();
+                var so = original as ScriptableObject;
+                var copy = so != null ? (Object)Activator.CreateInstance(original.GetType(), true) : (Object)original.MemberwiseClone();
+                if (so == null) copy.instanceIdReset();
+                for (var t = original.GetType(); so != null && t != typeof(ScriptableObject); t = t.BaseType) CopyDeclared(t, original, copy, new Dictionary<Object, Object>(), 0);
                 copy.name = original.name + "(Clone)";
-                var so = copy as ScriptableObject;
-                if (so != null) so.Created();
+                if (so != null) ((ScriptableObject)copy).Created();
                 return copy;
             }
             var map = new Dictionary<Object, Object>();
@@ -82,33 +83,67 @@ namespace UnityEngine
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             for (var t = from.GetType(); t != null && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Transform); t = t.BaseType)
-            {
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    f.SetValue(to, Remap(f.GetValue(from), map));
-                }
-            }
+                CopyDeclared(t, from, to, map, 0);
         }
 
-        static object Remap(object value, Dictionary<Object, Object> map)
+        // The engine copies what it serializes. Its own objects keep their whole state; of a script's fields, only the
+        // public and [SerializeField] ones (not static, readonly or [NonSerialized]) of a type it serializes: a number,
+        // enum, string, engine type or Object, a [Serializable] class or struct, or an array or List of one of these.
+        // Every other field (a Dictionary, a private field) keeps the new object's own initial value.
+        static readonly Assembly Engine = typeof(Object).Assembly;
+
+        static void CopyDeclared(Type t, object from, object to, Dictionary<Object, Object> map, int depth)
+        {
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (t.Assembly == Engine || Serialized(f)) f.SetValue(to, Copy(f.GetValue(from), map, depth));
+        }
+
+        static bool Serialized(FieldInfo f)
+        {
+            if (f.IsInitOnly || f.IsNotSerialized) return false;
+            if (f.IsDefined(typeof(SerializeReference), false)) return true;
+            if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) return false;
+            var t = f.FieldType;
+            if (t.IsArray && t.GetArrayRank() == 1) t = t.GetElementType();
+            else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) t = t.GetGenericArguments()[0];
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
+                || t.Assembly == Engine && !typeof(Delegate).IsAssignableFrom(t) || Data(t) && !t.IsAbstract;
+        }
+
+        // A [Serializable] class or struct copied field by field: an event, a curve, a script's own (not the engine's
+        // vectors and colours, which are copied whole, nor the runtime's collections).
+        static bool Data(Type t)
+        {
+            return t.IsSerializable && !t.IsEnum && !typeof(Delegate).IsAssignableFrom(t) && !(t.IsValueType && t.Assembly == Engine)
+                && t.Assembly != typeof(object).Assembly && !t.Assembly.GetName().Name.StartsWith("System");
+        }
+
+        // A reference to an Object in the copied hierarchy points at its copy, any other at the same Object. Arrays, Lists
+        // and Data are new ones, ten levels deep at most as the engine's are.
+        static object Copy(object value, Dictionary<Object, Object> map, int depth)
         {
             var o = value as Object;
             if (!ReferenceEquals(o, null)) { Object m; return map.TryGetValue(o, out m) ? m : o; }
+            var type = value == null ? null : value.GetType();
             var arr = value as Array;
-            if (arr != null && typeof(Object).IsAssignableFrom(arr.GetType().GetElementType()))
+            if (arr != null && arr.Rank == 1)
             {
                 var copy = (Array)arr.Clone();
-                for (int i = 0; i < copy.Length; i++) copy.SetValue(Remap(copy.GetValue(i), map), i);
+                for (int i = 0; i < copy.Length; i++) copy.SetValue(Copy(copy.GetValue(i), map, depth), i);
                 return copy;
             }
-            var list = value as IList;
-            if (list != null && value.GetType().IsGenericType && typeof(Object).IsAssignableFrom(value.GetType().GetGenericArguments()[0]))
+            if (type != null && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                var copy = (IList)Activator.CreateInstance(value.GetType());
-                foreach (var item in list) copy.Add(Remap(item, map));
-                return copy;
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in (IList)value) list.Add(Copy(item, map, depth));
+                return list;
             }
-            return value;
+            if (type == null || !Data(type)) return value;
+            if (depth == 10) return null;
+            var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            var data = ctor != null ? ctor.Invoke(null) : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+            for (var t = type; t != typeof(object) && t != typeof(ValueType); t = t.BaseType) CopyDeclared(t, value, data, map, depth + 1);
+            return data;
         }
 
         // Destroy

@@ -129,10 +129,10 @@ namespace UnityEngine.UI
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public partial class SliderEvent : UnityEvent<float> { }
-        float current;
+        float current, min, max = 1f;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get; set; } = 0f;
-        public float maxValue { get; set; } = 1f;
+        public float minValue { get { return min; } set { if (min == value) return; min = value; Set(current, true); } }
+        public float maxValue { get { return max; } set { if (max == value) return; max = value; Set(current, true); } }
         public bool wholeNumbers { get; set; }
         public Direction direction { get; set; }
         public RectTransform fillRect { get; set; }

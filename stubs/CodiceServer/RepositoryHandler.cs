@@ -1,6 +1,6 @@
-// Stand-in for the version-control server's repository handler: keeps the repositories in memory and answers the
-// calls that 026's client makes to create, find and list them and to learn the server's working mode; the other
-// calls are not served.
+// Stand-in for the version-control server's repository handler: creates, finds and lists the repositories of the
+// store, answers the server's working mode and ends transactions (a commit keeps what the transaction changed, a
+// rollback undoes it); the other calls are not served.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,6 +12,11 @@ namespace CodiceServer
 {
     class RepositoryHandler : IRepositoryHandler
     {
+        internal RepositoryHandler(Store store)
+        {
+            mStore = store;
+        }
+
         public bool CheckRepositoryExists(string repositoryName)
         {
             return GetRepositoryInfo(repositoryName) != null;
@@ -24,36 +29,57 @@ namespace CodiceServer
 
         public RepositoryInfo CreateRepositoryWithGuid(string repositoryName, Guid repGuid)
         {
-            lock (mRepositories)
+            lock (mStore)
             {
                 if (CheckRepositoryExists(repositoryName))
                     throw new CmException("REPOSITORY_ALREADY_EXISTS", repositoryName);
 
-                SEID caller = CmCallContext.Current.GetCredentials().User;
                 RepositoryInfo result = RepositoryInfo.CreateRepositoryInfoFromNetwork(
-                    new RepId((uint)mRepositories.Count + 1), repositoryName, null, repGuid,
-                    new SEID(caller.Data, false));
+                    new RepId((uint)mStore.Repositories.Count + 1), repositoryName, null, repGuid,
+                    Repository.Caller());
 
-                mRepositories.Add(result);
+                mStore.Repositories.Add(new Repository(result));
                 return result;
             }
         }
 
         public RepositoryInfo[] GetRepositoryList()
         {
-            lock (mRepositories)
-                return mRepositories.ToArray();
+            lock (mStore)
+                return mStore.Repositories.ConvertAll(rep => rep.Info).ToArray();
         }
 
         public RepositoryInfo GetRepositoryInfo(string name)
         {
-            lock (mRepositories)
-                return mRepositories.Find(rep => rep.Name == name);
+            lock (mStore)
+            {
+                Repository repository = mStore.Find(name);
+                return repository == null ? null : repository.Info;
+            }
         }
 
         public SEIDWorkingMode GetWorkingMode()
         {
             return SEIDWorkingMode.UPWorkingMode;
+        }
+
+        public void RepCommitTransaction(Guid trId)
+        {
+            lock (mStore)
+                mStore.Undo.Remove(trId);
+        }
+
+        public void RepRollbackTransaction(Guid trId)
+        {
+            lock (mStore)
+            {
+                List<Action> undos;
+                if (!mStore.Undo.TryGetValue(trId, out undos))
+                    return;
+
+                mStore.Undo.Remove(trId);
+                undos.ForEach(undo => undo());
+            }
         }
 
         public RepositoryInfo GetRepositoryInfo(RepId repId) { throw new NotSupportedException(); }
@@ -63,12 +89,10 @@ namespace CodiceServer
         public void AddRepository(string repositoryDb, string repositoryName) { throw new NotSupportedException(); }
         public void DeleteRepository(RepId repId) { throw new NotSupportedException(); }
         public void RenameRepository(RepId repId, string newName) { throw new NotSupportedException(); }
-        public void RepCommitTransaction(Guid trId) { throw new NotSupportedException(); }
-        public void RepRollbackTransaction(Guid trId) { throw new NotSupportedException(); }
         public RepositoryServerInfo GetRepositoryServerInfo() { throw new NotSupportedException(); }
         public IList CheckRepositoryServerDB() { throw new NotSupportedException(); }
         public IList CheckRepositoryDB(RepId repId) { throw new NotSupportedException(); }
 
-        readonly List<RepositoryInfo> mRepositories = new List<RepositoryInfo>();
+        readonly Store mStore;
     }
 }

@@ -1,6 +1,8 @@
-// Stand-in for the version-control server that 026's client talks to. It serves the repository calls over 026's own
-// wire protocol (its server socket, client connections and request stubs) on a free port of this machine's loopback
-// address, for one user: every call but the working-mode question must carry that user's user/password credentials.
+// Stand-in for the version-control server that 026's client talks to. It serves the calls of the client's jobs over
+// 026's own wire protocol (its server socket, client connections and request stubs) on a free port of this machine's
+// loopback address, from one in-memory store (see Store and Repository) with a handler class for each of the
+// server's handlers, for one user: every call but the working-mode question must carry that user's user/password
+// credentials.
 using System;
 using System.Linq;
 using System.Net;
@@ -9,6 +11,7 @@ using System.Net.Sockets;
 using System.Threading;
 
 using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
 using Codice.Utils;
 using Codice.Utils.Buffers;
 
@@ -33,10 +36,16 @@ namespace CodiceServer
         {
             EndPoint = new IPEndPoint(IPAddress.Loopback, GetFreePort());
 
+            Store store = new Store();
             StubList stubList = new StubList();
-            stubList.RegisterHandler("RepositoryHandler", new RepositoryHandler());
+            stubList.RegisterHandler("RepositoryHandler", new RepositoryHandler(store));
+            stubList.RegisterHandler("BranchHandler", new BranchHandler(store));
+            stubList.RegisterHandler("ItemHandler", new ItemHandler(store));
+            stubList.RegisterHandler("MarkerHandler", new MarkerHandler(store));
+            stubList.RegisterHandler("TriggerHandler", new TriggerHandler(store));
 
             AuthPerCall.SetAuthPerCallDelegates(CheckCaller);
+            SerializedTreeChangedNode.SetNodeCreator(new ChangedNodeCreator());
 
             mServer = new ServerBasedOnTcpSocket(
                 stubList, FlexibleBufferPool.Shared, null, null, EndPoint,

@@ -1,0 +1,74 @@
+// Stand-in for the version-control server's branch handler: finds and creates the branches of the store's
+// repositories; the other calls are not served.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+using Codice.CM.Interfaces;
+
+namespace CodiceServer
+{
+    class BranchHandler : IBranchHandler
+    {
+        internal BranchHandler(Store store)
+        {
+            mStore = store;
+        }
+
+        // A branch starts at the given changeset, or at its parent's head when it is given none.
+        public BranchInfo CreateBranch(BranchInfo info)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(info.RepId);
+                if (repository.Branches.Exists(br => br.Name == info.Name))
+                    throw new CmException("BRANCH_ALREADY_EXISTS", info.Name);
+
+                long changeset = info.Changeset >= 0 ?
+                    repository.GetChangeset(info.Changeset).ChangesetId :
+                    repository.GetBranch(info.ParentBranch).Changeset;
+
+                BranchInfo result = repository.New(new BranchInfo(info.Name)
+                {
+                    ParentBranch = info.ParentBranch, Changeset = changeset, Comment = info.Comment
+                });
+                repository.Branches.Add(result);
+                mStore.OnRollback(() => repository.Branches.Remove(result));
+                return result;
+            }
+        }
+
+        public BranchInfo GetMainBranch(RepId repId)
+        {
+            lock (mStore)
+                return mStore.Get(repId).Branches[0];
+        }
+
+        public BranchInfo GetBranchInfo(RepId repId, long branchId)
+        {
+            lock (mStore)
+                return mStore.Get(repId).Branches.Find(br => br.Id == branchId);
+        }
+
+        public BranchInfo GetBranchInfoByName(RepId repId, string brName)
+        {
+            lock (mStore)
+                return mStore.Get(repId).Branches.Find(br => br.Name == brName);
+        }
+
+        public BranchInfo CreateBranch(BranchInfo info, ulong utcTimeTicks) { throw new NotSupportedException(); }
+        public bool CheckBranchExists(BranchInfo info) { throw new NotSupportedException(); }
+        public void DeleteBranch(RepId repId, long branchId) { throw new NotSupportedException(); }
+        public void RenameBranch(RepId repId, long branchId, string newName) { throw new NotSupportedException(); }
+        public BranchInfo GetBranchInfo(RepId repId, Guid brGuid) { throw new NotSupportedException(); }
+        public List<BranchInfo> GetBranchInfos(RepId repId, List<long> branchIds) { throw new NotSupportedException(); }
+        public BranchInfo[] GetBranchList(RepId repId) { throw new NotSupportedException(); }
+        public MergeLink[] GetBranchHistory(RepId repId, long branchId) { throw new NotSupportedException(); }
+        public void UpdateBranchHead(RepId repId, long branchId, long changesetId) { throw new NotSupportedException(); }
+        public bool IsBranchEmpty(RepId repId, long branchId) { throw new NotSupportedException(); }
+
+        readonly Store mStore;
+    }
+}

@@ -1,0 +1,206 @@
+// Stand-in for the version-control server's check-in: applies a changed tree sent by a client (added, changed,
+// deleted and moved items, each change under its parent folder) to the tree of the branch head, makes the new
+// changeset from it and moves the branch head there. A changed item gets a new revision (a file's id is the one its
+// data was uploaded under); the answer is the changed tree's shape with the revision each item has now. A check-in
+// from a workspace that does not have the branch head loaded must merge first.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Tree;
+using Codice.CM.Interfaces;
+
+namespace CodiceServer
+{
+    class Checkin
+    {
+        internal Checkin(Store store, Repository repository, BranchInfo branch)
+        {
+            mStore = store;
+            mRepository = repository;
+            mBranch = branch;
+        }
+
+        internal CheckInResult Run(ChangedNode changedRoot, CheckinSource source)
+        {
+            long head = mBranch.Changeset;
+            if (source.parentCset >= 0 && source.parentCset != head)
+                throw new CmMergeNeededException("cs:" + head, "cs:" + source.parentCset);
+
+            mChangeset = mRepository.New(new ChangesetInfo
+            {
+                ChangesetId = mRepository.Changesets.Keys.Max() + 1, BranchId = mBranch.Id, ParentId = head,
+                Comment = source.comment
+            });
+            if (source.utcTimeTicks != 0)
+                mChangeset.UtcTimeStamp = new DateTime((long)source.utcTimeTicks, DateTimeKind.Utc);
+
+            TreeNode root = Repository.Copy(mRepository.Trees[head], -1);
+            Detach(changedRoot, root);
+            for (int i = 0; i < mMovedDirs.Count; i++)
+                Detach(mMovedDirs[i], mMoved[mMovedDirs[i].RevInfo.ItemId]);
+
+            TreeNode result = Apply(changedRoot, root);
+            mChangeset.RootRevId = root.RevInfo.Id;
+
+            mRepository.Changesets.Add(mChangeset.ChangesetId, mChangeset);
+            mRepository.Trees.Add(mChangeset.ChangesetId, root);
+            mBranch.Changeset = mChangeset.ChangesetId;
+            mStore.OnRollback(Undo(head));
+
+            return new CheckInResult
+            {
+                Tree = new Codice.CM.Common.Serialization.SerializedTreeNode(mRepository.Info.Id, result),
+                CreatedChangesetId = mChangeset.ChangesetId,
+                CreatedChangesets = string.Format("cs:{0}@rep:{1}", mChangeset.ChangesetId, mRepository.Info.Name)
+            };
+        }
+
+        // First takes the deleted items and the sources of moves out of the tree, so that a move's destination
+        // can be anywhere; what changed inside a moved folder is taken out once the whole tree is walked.
+        void Detach(ChangedNode changed, TreeNode node)
+        {
+            if (!changed.HasChildren)
+                return;
+
+            if (changed.MovedDst && node == null)
+            {
+                mMovedDirs.Add(changed);
+                return;
+            }
+
+            if (node == null)
+                return;
+
+            foreach (ChangedNode child in changed.Children)
+            {
+                TreeNode existing = FindItem(node, child);
+                if (child.Deleted || child.MovedSrc)
+                {
+                    if (existing == null)
+                        throw new CmException("ITEM_NOT_FOUND", child.Name);
+
+                    node.RemoveChild(existing);
+                    if (child.MovedSrc)
+                        mMoved[child.RevInfo.ItemId] = existing;
+                    continue;
+                }
+
+                Detach(child, existing);
+            }
+        }
+
+        // Brings the node in line with the changed node and answers the changed node's shape with the new revisions.
+        TreeNode Apply(ChangedNode changed, TreeNode node)
+        {
+            if (changed.CheckedOut || !changed.Normal)
+                node.RevInfo = NewRevision(changed, node.RevInfo);
+            if (changed.ItemFSProtection != -1)
+                node.ItemFSProtection = changed.ItemFSProtection;
+
+            TreeNode result = new TreeNode(node.Name, node.RevInfo, node.ItemFSProtection);
+            if (!changed.HasChildren)
+                return result;
+
+            foreach (ChangedNode child in changed.Children)
+            {
+                if (child.Deleted || child.MovedSrc)
+                    continue;
+
+                TreeNode target = FindItem(node, child);
+                if (child.Added || child.Copied)
+                {
+                    if (node.GetChildByName(child.Name) != null)
+                        throw new CmException("ITEM_EXISTS", child.Name);
+
+                    node.AddChildWithoutChecks(target = new TreeNode(child.Name, null));
+                }
+                else if (child.MovedDst)
+                {
+                    node.AddChildWithoutChecks(target = mMoved[child.RevInfo.ItemId]);
+                    target.Name = child.Name;
+                }
+                else if (target == null)
+                {
+                    throw new CmException("ITEM_NOT_FOUND", child.Name);
+                }
+
+                result.AddChildWithoutChecks(Apply(child, target));
+            }
+
+            return result;
+        }
+
+        RevisionInfo NewRevision(ChangedNode changed, RevisionInfo previous)
+        {
+            CheckinItemData data = changed.CheckinData;
+            bool isFile = data != null && data.Type != EnumRevisionType.enDirectory;
+            if (isFile && data.NewId <= 0 && previous != null)
+                return previous;    // checked out, not changed
+
+            RevisionInfo result = mRepository.New(new RevisionInfo
+            {
+                ItemId = previous == null ? mRepository.NewId() : previous.ItemId,
+                ParentId = previous == null ? Constants.NullId : previous.Id,
+                BranchId = mBranch.Id, Changeset = mChangeset.ChangesetId,
+                Type = data != null ? data.Type : changed.RevInfo.Type
+            });
+
+            if (isFile && data.NewId > 0)
+            {
+                result.Id = data.NewId;
+                result.Size = data.Size;
+                result.Hash = data.Hash;
+                if (!mRepository.Data.ContainsKey(result.Id))
+                    throw new CmException("REVISION_DATA_NOT_FOUND", changed.Name);
+            }
+            else if (isFile)
+            {
+                mRepository.Data[result.Id] = new List<BaseObjectDataInfo>
+                {
+                    new ObjectDataInfo { Data = new byte[0], bLastSegment = true }
+                };
+            }
+
+            mRepository.Revisions.Add(result.Id, result);
+            mNewRevisions.Add(result.Id);
+            return result;
+        }
+
+        // The item of the changed node among the node's children; items the client adds have ids of its own.
+        static TreeNode FindItem(TreeNode node, ChangedNode changed)
+        {
+            if (changed.Added || changed.Copied || changed.RevInfo == null)
+                return null;
+
+            foreach (TreeNode child in node.Children ?? new TreeNode[0])
+            {
+                if (child.RevInfo.ItemId == changed.RevInfo.ItemId)
+                    return child;
+            }
+
+            return null;
+        }
+
+        Action Undo(long previousHead)
+        {
+            long changeset = mChangeset.ChangesetId;
+            return () =>
+            {
+                mRepository.Changesets.Remove(changeset);
+                mRepository.Trees.Remove(changeset);
+                mNewRevisions.ForEach(id => mRepository.Revisions.Remove(id));
+                mBranch.Changeset = previousHead;
+            };
+        }
+
+        readonly Store mStore;
+        readonly Repository mRepository;
+        readonly BranchInfo mBranch;
+        readonly Dictionary<long, TreeNode> mMoved = new Dictionary<long, TreeNode>();
+        readonly List<ChangedNode> mMovedDirs = new List<ChangedNode>();
+        readonly List<long> mNewRevisions = new List<long>();
+        ChangesetInfo mChangeset;
+    }
+}

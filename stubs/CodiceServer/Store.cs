@@ -1,0 +1,47 @@
+// Stand-in for the version-control server's storage: what the server keeps in memory for all its clients, the
+// repositories (each with its own content, see Repository), the triggers and the undo of each open transaction. The
+// handlers share one store and take its lock for each call.
+using System;
+using System.Collections.Generic;
+
+using Codice.CM.Common;
+
+namespace CodiceServer
+{
+    class Store
+    {
+        internal readonly List<Repository> Repositories = new List<Repository>();
+        internal readonly List<TriggerInfo> Triggers = new List<TriggerInfo>();
+
+        // What a rollback of each open transaction undoes, in the order to undo it; a commit forgets it.
+        internal readonly Dictionary<Guid, List<Action>> Undo = new Dictionary<Guid, List<Action>>();
+
+        // Records the undo of a change made in the caller's transaction; a change made outside one stays.
+        internal void OnRollback(Action undo)
+        {
+            Guid transaction = CmCallContext.Current.GetCurrentTransaction();
+            if (transaction == Guid.Empty)
+                return;
+
+            List<Action> undos;
+            if (!Undo.TryGetValue(transaction, out undos))
+                Undo.Add(transaction, undos = new List<Action>());
+
+            undos.Insert(0, undo);
+        }
+
+        internal Repository Find(string name)
+        {
+            return Repositories.Find(rep => rep.Info.Name == name);
+        }
+
+        internal Repository Get(RepId repId)
+        {
+            Repository result = Repositories.Find(rep => rep.Info.Id.Equals(repId));
+            if (result == null)
+                throw new CmException("REPOSITORY_NOT_FOUND", repId);
+
+            return result;
+        }
+    }
+}

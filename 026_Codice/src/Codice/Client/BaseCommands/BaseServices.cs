@@ -120,7 +120,7 @@ namespace Codice.Client.BaseCommands
 
         public static void MoveOnDisk(string oldPath, string newPath)
         {
-            if (Symlink.IsSymlinkOnDisk(oldPath))
+            if (Platform.IsSymlink(oldPath))
             {
                 UnixBaseServices.MoveSymlinkOnDisk(oldPath, newPath);
                 return;
@@ -184,7 +184,8 @@ namespace Codice.Client.BaseCommands
         /// </summary>
         public static void CorrectPathCase(string path, string rightName, string diskName)
         {
-            if (diskName == null || rightName == diskName)
+            if (diskName == null || rightName == diskName ||
+                !string.Equals(rightName, diskName, StringComparison.OrdinalIgnoreCase))
                 return;
 
             string dir = Path.GetDirectoryName(path);

@@ -17,7 +17,8 @@ namespace Codice.Client.BaseCommands
     public class ChangeMatchesSearcher
     {
         /// <summary>
-        /// Matching needs every private item of the workspace as a candidate.
+        /// A deleted item may have moved to any private item, so all are candidates; a private
+        /// item is matched alone, so only it and the private folders above it are needed.
         /// </summary>
         public class NeedPrivates : DiskChangesSearcher.NeedPrivates
         {
@@ -29,7 +30,7 @@ namespace Codice.Client.BaseCommands
 
             public override bool IsNeeded(string path)
             {
-                return true;
+                return !BaseServices.IsOnDisk(mChangePath) || PathHelper.IsContainedOn(mChangePath, path);
             }
 
             readonly string mChangePath;

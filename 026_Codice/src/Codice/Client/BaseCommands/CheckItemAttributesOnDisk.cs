@@ -58,7 +58,7 @@ namespace Codice.Client.BaseCommands
 
         public bool IsSymlink(string path)
         {
-            return BaseServices.Symlink.IsSymlinkOnDisk(path);
+            return Platform.IsSymlink(path);
         }
 
         readonly IFsReader mFsReader;

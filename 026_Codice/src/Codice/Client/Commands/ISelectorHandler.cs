@@ -106,9 +106,9 @@ namespace Codice.Client.Commands
         Recursive = 1,
         // The name the selector solver tests the recursive bit under.
         F_ObjectTreeRecursive = Recursive,
-        // Passed by the update when it reads the workspace selector's content; no reader of the
-        // flags acts on this bit.
-        READ_ALSO_CHANGED = 2
+        // Passed by the update when it reads the workspace selector's content: the whole tree,
+        // which the selector solver loads for the recursive bit.
+        READ_ALSO_CHANGED = Recursive
     }                     
 
     /// <summary>

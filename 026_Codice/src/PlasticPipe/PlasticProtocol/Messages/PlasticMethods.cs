@@ -3,8 +3,8 @@ namespace PlasticPipe.PlasticProtocol.Messages
     /// <summary>
     /// Id of each remote method, sent as a UInt16 before the request. The values run from 0 in
     /// declaration order with no gaps (MonitorStats indexes its tracks by them); each server stub's methods
-    /// stand together, from its MethodRange.Begin to its End, so new methods go
-    /// at the end.
+    /// stand together, from its MethodRange.Begin to its End, so a stub's new method goes inside
+    /// its range.
     /// </summary>
     public enum PlasticMethods : ushort
     {
@@ -27,6 +27,7 @@ namespace PlasticPipe.PlasticProtocol.Messages
         GetBranchInfoByName,
         GetBranchInfos,
         GetBranchList,
+        GetBranchHistory,
         GetMainBranch,
         RenameBranch,
         UpdateBranchHead,
@@ -39,6 +40,18 @@ namespace PlasticPipe.PlasticProtocol.Messages
         CloudWorkspaceHandlerSetConfig,
         CloudWorkspaceHandlerDeleteMount,
         FwdContactServer,
+        FwdInstallServerCertificate,
+        FwdSetServerEncryption,
+        FwdTryCancel,
+        FwdTryExecuteAfterTrigger,
+        FwdTryGetBigPackage,
+        FwdTryGetChangesetInfoByNumber,
+        FwdTryGetStatus,
+        FwdTryImportPackage,
+        FwdTryRepCommitTransaction,
+        FwdTryRepRollbackTransaction,
+        FwdTryReplicationSetObjectData,
+        FwdTrySendBigPackage,
         FwdTryFinish,
         GetServerInstanceId,
         ConnectToPlasticTube,
@@ -232,19 +245,6 @@ namespace PlasticPipe.PlasticProtocol.Messages
         UpdateTrigger,
         ExecuteAfterTrigger,
         ChangeInCallContext,
-        FwdInstallServerCertificate,
-        FwdSetServerEncryption,
-        FwdTryCancel,
-        FwdTryExecuteAfterTrigger,
-        FwdTryGetBigPackage,
-        FwdTryGetChangesetInfoByNumber,
-        FwdTryGetStatus,
-        FwdTryImportPackage,
-        FwdTryRepCommitTransaction,
-        FwdTryRepRollbackTransaction,
-        FwdTryReplicationSetObjectData,
-        FwdTrySendBigPackage,
-        GetBranchHistory,
         GetObjectsDataFromCacheHandler,
         Internal,
         InternalReadOnly,

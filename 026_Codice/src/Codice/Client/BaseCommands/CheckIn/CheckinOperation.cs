@@ -53,6 +53,9 @@ namespace Codice.Client.BaseCommands.CheckIn
         protected override CheckinResult ConfirmCheckinStep(CheckinData ciData)
         {
             WkCheckInResult opResult = Confirm(BuildCheckinOperationData(ciData));
+            if (opResult.CiError != null)
+                throw opResult.CiError;
+
             ciData.IsCommited = true;
 
             return CheckinResultConverter.GetResult(ciData, opResult);

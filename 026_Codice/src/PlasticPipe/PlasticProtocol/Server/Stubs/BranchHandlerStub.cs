@@ -76,6 +76,9 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
             case PlasticMethods.GetBranchList:
                 return GetBranchList(reader, finished);
 
+            case PlasticMethods.GetBranchHistory:
+                return GetBranchHistory(reader, finished);
+
             case PlasticMethods.GetMainBranch:
                 return GetMainBranch(reader, finished);
 
@@ -234,6 +237,18 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
             BranchInfo[] branchInfoArray = mBranchHandler.GetBranchList(message.RepId);
 
             return new BranchInfoArrayResponseMessage { BranchInfoArray = branchInfoArray };
+        }
+
+        INetworkMessage GetBranchHistory(PlasticBinaryReader reader, IStubReadFinished finished)
+        {
+            GetBranchHistoryMessage message = new GetBranchHistoryMessage();
+            message.Deserialize(reader);
+
+            finished.Notify();
+
+            MergeLink[] links = mBranchHandler.GetBranchHistory(message.RepId, message.BranchId);
+
+            return new MergeLinkListResponseMessage { MergeLinks = links };
         }
 
         INetworkMessage GetMainBranch(PlasticBinaryReader reader, IStubReadFinished finished)

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+
+using Codice.Client.BaseCommands;
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+using Codice.CM.Interfaces;
+using Mono.Unix;
+using PlasticPipe.PlasticProtocol.Messages;
+using PlasticPipe.PlasticProtocol.Server;
+using PlasticPipe.PlasticProtocol.Server.Stubs;
+using Xunit;
+
+public class ClientFaultsTests : IDisposable
+{
+    public void Dispose()
+    {
+        Directory.Delete(mFolder, true);
+    }
+
+    [Fact]
+    public void ItemToAddIsASymlinkOnlyWhenItIsALink()
+    {
+        string file = Path.Combine(NewFolder(), "readme.txt");
+        File.WriteAllText(file, "read me");
+        new UnixSymbolicLinkInfo(file + ".link").CreateSymbolicLinkTo(file);
+
+        CheckItemAttributesOnDisk checker = new CheckItemAttributesOnDisk(null, null);
+
+        Assert.False(checker.IsSymlink(file));
+        Assert.True(checker.IsSymlink(file + ".link"));
+    }
+
+    [Fact]
+    public void PathCaseIsCorrectedOnlyForNamesThatDifferInCase()
+    {
+        string wk = NewFolder();
+        File.WriteAllText(Path.Combine(wk, "readme.txt"), "read me");
+
+        BaseServices.CorrectPathCase(wk, string.Empty, Path.GetFileName(wk));   // the root's name in the tree
+        BaseServices.CorrectPathCase(Path.Combine(wk, "Readme.txt"), "Readme.txt", "readme.txt");
+
+        Assert.Equal(new[] { "Readme.txt" }, Directory.GetFiles(wk).Select(Path.GetFileName));
+    }
+
+    [Fact]
+    public void BranchHistoryIsAnsweredByTheBranchStubAndForwardedMethodsByTheForwardStub()
+    {
+        StubList stubs = new StubList();
+        stubs.RegisterHandler("BranchHandler", Answering.Get<IBranchHandler>(
+            new[] { new MergeLink { SrcCsetId = 3, DstCsetId = 4 } }));
+        stubs.RegisterHandler("ForwardHandler", null);
+        ConnectionFromClient.IStubList list = stubs;
+
+        MergeLinkListResponseMessage history = (MergeLinkListResponseMessage)list
+            .FindStub(PlasticMethods.GetBranchHistory)
+            .ProcessMessage(PlasticMethods.GetBranchHistory,
+                Request(new GetBranchHistoryMessage { RepId = new RepId(1), BranchId = 2 }),
+                Answering.Get<IStubReadFinished>(null));
+
+        Assert.Equal(4, history.MergeLinks.Single().DstCsetId);
+        foreach (PlasticMethods method in Enum.GetValues(typeof(PlasticMethods)))
+        {
+            if (method.ToString().StartsWith("Fwd"))
+                Assert.Equal("ForwardHandlerStub", list.FindStub(method).GetType().Name);
+        }
+    }
+
+    [Fact]
+    public void MovesOfAPrivateItemNeedOnlyItWhileThoseOfADeletedItemNeedEveryPrivate()
+    {
+        string wk = NewFolder();
+        Directory.CreateDirectory(Path.Combine(wk, "New"));
+        File.WriteAllText(Path.Combine(wk, "New", "a.cs"), "class A { }");
+
+        ChangeMatchesSearcher.NeedPrivates forPrivate = new ChangeMatchesSearcher.NeedPrivates(Path.Combine(wk, "New", "a.cs"));
+        ChangeMatchesSearcher.NeedPrivates forDeleted = new ChangeMatchesSearcher.NeedPrivates(Path.Combine(wk, "gone.cs"));
+
+        Assert.True(forPrivate.IsNeeded(Path.Combine(wk, "New")));
+        Assert.True(forPrivate.IsNeeded(Path.Combine(wk, "New", "a.cs")));
+        Assert.False(forPrivate.IsNeeded(Path.Combine(wk, "other.cs")));
+        Assert.True(forDeleted.IsNeeded(Path.Combine(wk, "other.cs")));
+    }
+
+    string NewFolder()
+    {
+        return Directory.CreateDirectory(Path.Combine(mFolder, Guid.NewGuid().ToString("N"))).FullName;
+    }
+
+    static PlasticBinaryReader Request(INetworkMessage request)
+    {
+        MemoryStream stream = new MemoryStream();
+        PlasticBinaryWriter writer = new PlasticBinaryWriter(stream);
+        request.Serialize(writer);
+        writer.Flush();
+        stream.Position = 0;
+        return new PlasticBinaryReader(stream);
+    }
+
+    // Answers every call of an interface with the same value.
+    class Answering : RealProxy
+    {
+        internal static T Get<T>(object answer)
+        {
+            return (T)new Answering(typeof(T), answer).GetTransparentProxy();
+        }
+
+        Answering(Type type, object answer) : base(type)
+        {
+            mAnswer = answer;
+        }
+
+        public override IMessage Invoke(IMessage msg)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)msg;
+            return new ReturnMessage(mAnswer, null, 0, call.LogicalCallContext, call);
+        }
+
+        readonly object mAnswer;
+    }
+
+    readonly string mFolder = Directory.CreateDirectory(
+        Path.Combine(Path.GetTempPath(), "026_Codice.Tests." + Guid.NewGuid().ToString("N"))).FullName;
+}

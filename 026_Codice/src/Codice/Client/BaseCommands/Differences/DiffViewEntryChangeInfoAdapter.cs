@@ -56,8 +56,13 @@ namespace Codice.Client.BaseCommands.Differences
                 return moved;
             }
 
+            // A checked-out revision has no id of its own yet: its base is the revision it came from.
+            RevisionInfo baseRevInfo = RevisionInfoCloner.CloneRevision(changeInfo.RevInfo);
+            if (baseRevInfo != null && baseRevInfo.Id <= 0)
+                baseRevInfo.Id = baseRevInfo.ParentId;
+
             DiffViewEntry changed = mBuilder.CreateChangedReviewEntry(
-                mount, changeInfo.RevInfo, changeInfo.RevInfo, changeInfo.Path,
+                mount, changeInfo.RevInfo, baseRevInfo, changeInfo.Path,
                 changeInfo.DataType, true);
 
             SetTypeFromLocalContent(changed, changeInfo);

@@ -33,7 +33,9 @@ namespace Codice.Client.BaseCommands.LocalChangesApplier
 
         internal void AddPendingAdded(string path)
         {
-            mPendingAdded.Add(path);
+            // A private folder is both a change of its own and the parent its private items need.
+            if (!PathHelper.Contains(mPendingAdded, path))
+                mPendingAdded.Add(path);
         }
 
         internal void ApplyPendingAdded(LocalChangesApplierResult<T> result)

@@ -1,0 +1,215 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
+using Codice.Client.Commands.WkTree;
+using Codice.Client.Common;
+using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.Configuration.TeamEdition;
+using PlasticGui.WorkspaceWindow.Home.Workspaces;
+using PlasticGui.WorkspaceWindow.PendingChanges;
+using Xunit;
+
+// The plug-in's version-control jobs against the stand-in server, each on a repository of its own.
+[Collection("stand-in server")]
+public class ServerJobsTests
+{
+    public ServerJobsTests(StandInFixture fixture)
+    {
+        mFixture = fixture;
+    }
+
+    [Fact]
+    public void WorkspaceIsCreatedOnTheMainBranchAndFoundFromItsFolders()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("find");
+
+        Assert.Equal(wkInfo.ClientPath, Plastic.API.GetWorkspaceFromPath(Path.Combine(wkInfo.ClientPath, "Assets")).ClientPath);
+        WorkspaceGuiEntry entry = Plastic.API.GetAllWorkspaces().Single(wk => wk.Info.Name == "find");
+        Assert.Equal($"find@{mFixture.Server}", entry.RepSpec);
+        Assert.Equal(1, Plastic.API.GetLoadedChangeset(wkInfo));
+    }
+
+    [Fact]
+    public void FilesAddedByTheirPathsAreCheckedInAsFiles()
+    {
+        Plastic.API.CreateRepository(mFixture.Server, "add");
+        WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(Path.Combine(mFixture.Work, "add"), "add", $"add@{mFixture.Server}");
+        Directory.CreateDirectory(Path.Combine(wkInfo.ClientPath, "Assets"));
+        string[] paths = { StandInFixture.PathOf(wkInfo, "Player.cs"), StandInFixture.PathOf(wkInfo, "readme.txt") };
+        foreach (string path in paths)
+            File.WriteAllText(path, Path.GetFileName(path));
+
+        IList checkouts;
+        Plastic.API.Add(paths, new AddOptions { AddPrivateParents = true, CheckoutParent = true }, out checkouts);
+        long changeset = StandInFixture.CheckIn(wkInfo, "by path").LastCreatedChangesetId;
+
+        Assert.Equal("by path", Plastic.API.GetChangesetInfoFromId(wkInfo, changeset).Comment);
+        foreach (string path in paths)
+        {
+            RevisionInfo revision = Plastic.API.GetWorkspaceTreeNode(path).RevInfo;
+            Assert.Equal(EnumRevisionType.enTextFile, revision.Type);
+            Assert.Equal(changeset, revision.Changeset);
+        }
+    }
+
+    [Fact]
+    public void CheckedOutEditIsPendingWithItsDiffAndUndoPutsItBack()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("undo");
+        string player = StandInFixture.PathOf(wkInfo, "Player.cs");
+
+        Plastic.API.Checkout(new[] { player });
+        File.WriteAllText(player, "class Player { int health; }\n");
+        ChangeInfo change = GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes.Single();
+        DiffInfo diff = Plastic.API.GetDiffInfo(wkInfo, change);
+        Plastic.API.UndoCheckout(wkInfo, new[] { player }, null);
+
+        Assert.Equal(ChangeTypes.Changed | ChangeTypes.CheckedOut, change.ChangeTypes);
+        Assert.Equal("class Player { }\n", File.ReadAllText(diff.Left.file));
+        Assert.Equal("class Player { }\n", File.ReadAllText(player));
+        Assert.Empty(GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
+    }
+
+    [Fact]
+    public void EditCheckedInAddsToTheFileHistory()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("history");
+        string player = StandInFixture.PathOf(wkInfo, "Player.cs");
+
+        File.WriteAllText(player, "class Player { int lives; }\n");
+        StandInFixture.CheckIn(wkInfo, "lives");
+
+        RevisionInfo revision = Plastic.API.GetWorkspaceTreeNode(player).RevInfo;
+        ItemHistory history = Plastic.API.GetRevisionHistory(
+            Plastic.API.GetRepositoryInfo(Plastic.API.GetRepositorySpec(wkInfo)), revision.ItemId);
+        Assert.Equal(new[] { "two scripts", "lives" }, history.Revisions.Select(rev => rev.Comment));
+        Assert.Equal(new long[] { 1, 2 }, history.Revisions.Select(rev => rev.ChangeSet));
+        Assert.Equal("/main", history.Branches[revision.BranchId].Name);
+    }
+
+    [Fact]
+    public void SwitchToANewBranchAndBackKeepsEveryFile()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("switch");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs"), "class Enemy { int speed; }\n");
+        long onTask = StandInFixture.CheckIn(wkInfo, "speed").LastCreatedChangesetId;
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main"), null, null, null, null);
+
+        Assert.Equal(task.Id, Plastic.API.GetChangesetInfoFromId(wkInfo, onTask).BranchId);
+        Assert.Equal(1, Plastic.API.GetLoadedChangeset(wkInfo));
+        Assert.Equal("class Enemy { }\n", File.ReadAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs")));
+        Assert.True(File.Exists(StandInFixture.PathOf(wkInfo, "Player.cs")));
+        Assert.Empty(GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
+        Assert.Null(Plastic.API.GetBranchInfo(repSpec, "/main/nope"));
+    }
+
+    [Fact]
+    public void UpdateOfASecondWorkspaceDownloadsEveryFile()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("update");
+        WorkspaceInfo other = Plastic.API.CreateWorkspace(
+            Path.Combine(mFixture.Work, "update2"), "update2", Plastic.API.GetRepositorySpec(wkInfo).ToString());
+
+        Plastic.API.UpdateToLatest(other, UpdateFlags.None, null, null);
+
+        Assert.Equal("class Player { }\n", File.ReadAllText(StandInFixture.PathOf(other, "Player.cs")));
+        Assert.Equal("class Enemy { }\n", File.ReadAllText(StandInFixture.PathOf(other, "Enemy.cs")));
+        Assert.Equal(1, Plastic.API.GetLoadedChangeset(other));
+    }
+
+    [Fact]
+    public void CheckinThatTheServerRefusesIsReportedAsFailed()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("refused");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        WorkspaceInfo behind = Plastic.API.CreateWorkspace(Path.Combine(mFixture.Work, "refused2"), "refused2", repSpec.ToString());
+        Plastic.API.UpdateToLatest(behind, UpdateFlags.None, null, null);
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Player.cs"), "class Player { int lives; }\n");
+        StandInFixture.CheckIn(wkInfo, "lives");
+
+        File.WriteAllText(StandInFixture.PathOf(behind, "Enemy.cs"), "class Enemy { int speed; }\n");
+
+        Assert.Throws<CmMergeNeededException>(() => StandInFixture.CheckIn(behind, "speed"));
+        Assert.Equal(2, Plastic.API.GetBranchInfo(repSpec, "/main").Changeset);
+    }
+
+    [Fact]
+    public void LabelMarksTheChangesetItIsGiven()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("label");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+
+        MarkerInfo label = Plastic.API.MkLabel(repSpec, "v1", 1, "first");
+
+        Assert.Equal(1, label.Changeset);
+        Assert.Equal("alice", label.Owner.Data);
+        Assert.ThrowsAny<Exception>(() => Plastic.API.MkLabel(repSpec, "v1", 0, "again"));
+    }
+
+    [Fact]
+    public void TriggersAreListedByKindInTheOrderOfTheirPositions()
+    {
+        BaseCommandsImpl commands = new BaseCommandsImpl();
+        commands.MkTrigger(NewTrigger("second", 5), mFixture.Server);
+        commands.MkTrigger(NewTrigger("first", 2), mFixture.Server);
+        commands.MkTrigger(new TriggerInfo
+        {
+            Name = "other", Type = EnumTriggerType.mkbranch, EventType = EnumTriggerEventType.after, Path = "echo"
+        }, mFixture.Server);
+
+        TriggerInfo[] triggers = commands.QueryTrigger(
+            EnumTriggerType.checkin, EnumTriggerEventType.before, mFixture.Server);
+
+        Assert.Equal(new[] { "first", "second" }, triggers.Select(trigger => trigger.Name));
+        Assert.Equal(3, commands.QueryTrigger(mFixture.Server).Length);
+    }
+
+    [Fact]
+    public void FileOutsideTheWorkspaceIsNotAdded()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("outside");
+        string outside = Path.Combine(mFixture.Work, "outside.cs");
+        File.WriteAllText(outside, "class Outside { }\n");
+
+        IList checkouts;
+        Assert.ThrowsAny<Exception>(() => Plastic.API.Add(new[] { outside }, new AddOptions(), out checkouts));
+        Assert.Null(Plastic.API.GetWorkspaceFromPath(outside));
+    }
+
+    [Fact]
+    public void WrongPasswordIsRefused()
+    {
+        ConfigurationActions.SaveClientConfig(mFixture.Server, SEIDWorkingMode.UPWorkingMode, "alice", "wrong");
+        CmConnection.Reset();
+        try
+        {
+            Assert.Throws<CmInvalidPasswordException>(() => Plastic.API.GetAllRepositories(mFixture.Server, true));
+        }
+        finally
+        {
+            ConfigurationActions.SaveClientConfig(mFixture.Server, SEIDWorkingMode.UPWorkingMode, "alice", "s3cret");
+            CmConnection.Reset();
+            ClientHandlers.Register();
+        }
+    }
+
+    static TriggerInfo NewTrigger(string name, int position)
+    {
+        return new TriggerInfo
+        {
+            Name = name, Type = EnumTriggerType.checkin, EventType = EnumTriggerEventType.before,
+            Path = "echo " + name, Position = position
+        };
+    }
+
+    readonly StandInFixture mFixture;
+}

@@ -57,8 +57,9 @@ namespace CodiceServer
             };
         }
 
-        // First takes the deleted items and the sources of moves out of the tree, so that a move's destination
-        // can be anywhere; what changed inside a moved folder is taken out once the whole tree is walked.
+        // First takes the deleted items and the sources of moves out of the tree (also those inside a deleted folder),
+        // so that a move's destination can be anywhere; what changed inside a moved folder is taken out once the
+        // whole tree is walked.
         void Detach(ChangedNode changed, TreeNode node)
         {
             if (!changed.HasChildren)
@@ -84,7 +85,6 @@ namespace CodiceServer
                     node.RemoveChild(existing);
                     if (child.MovedSrc)
                         mMoved[child.RevInfo.ItemId] = existing;
-                    continue;
                 }
 
                 Detach(child, existing);

@@ -54,6 +54,12 @@ namespace CodiceServer
             }
         }
 
+        // A segment of a big file.
+        public DataPacket GetObjectData(RepId repId, long objId, EnumDataType dataType, ulong segment)
+        {
+            return GetObjectsData(repId, new LongArray(new[] { objId }), new[] { dataType }, new ULongArray(new[] { segment }));
+        }
+
         public DataPacket GetObjectsData(RepId repId, LongArray revIds, EnumDataType[] types, ULongArray segments)
         {
             lock (mStore)
@@ -191,7 +197,6 @@ namespace CodiceServer
 
         public RevisionInfo GetRevisionInfo(RepId repId, long revisionId) { throw new NotSupportedException(); }
         public RevisionInfoArray GetRevisionsInfo(RepId repId, List<long> revisionIds) { throw new NotSupportedException(); }
-        public DataPacket GetObjectData(RepId repId, long objId, EnumDataType dataType, ulong segment) { throw new NotSupportedException(); }
         public ChildItem[] GetRevisionChildren(RepId repId, long directoryRevisionId) { throw new NotSupportedException(); }
         public Codice.CM.Common.Tree.CheckinException[] TryCheckIn(RepId repId, long brId, SerializedTreeChangedNode changedTree, TryCheckinSource tryCiSource) { throw new NotSupportedException(); }
         public CheckInResult CheckIn(RepId repId, long brId, long rootRevId, CheckinSource ciSource) { throw new NotSupportedException(); }
@@ -253,17 +258,17 @@ namespace CodiceServer
         public Codice.CM.Common.Purge.PurgeHistoryResult GetPurgeHistory(int start, int limit, OrderType sort, Codice.CM.Common.Purge.PurgeHistoryOptions options) { throw new NotSupportedException(); }
         public bool TryExecutePurge(Guid purgeId) { throw new NotSupportedException(); }
 
-        // A segment sent again replaces the one sent before.
+        // The segments of a big file may come in any order; a segment sent again replaces the one sent before.
         static void SetData(Repository repository, long objId, BaseObjectDataInfo data, ulong segment)
         {
             List<BaseObjectDataInfo> segments;
             if (!repository.Data.TryGetValue(objId, out segments))
                 repository.Data.Add(objId, segments = new List<BaseObjectDataInfo>());
 
-            if ((int)segment < segments.Count)
-                segments[(int)segment] = data;
-            else
-                segments.Add(data);
+            while (segments.Count <= (int)segment)
+                segments.Add(null);
+
+            segments[(int)segment] = data;
         }
 
         // The node at the path with its children, or all below it for a recursive tree; null when the path is not

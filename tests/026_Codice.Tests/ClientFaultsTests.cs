@@ -85,6 +85,21 @@ public class ClientFaultsTests : IDisposable
         Assert.True(forDeleted.IsNeeded(Path.Combine(wk, "other.cs")));
     }
 
+    [Fact]
+    public void DataPacketIsReadWholeFromAStreamThatHandsItOverInParts()
+    {
+        byte[] data = Enumerable.Range(0, 100000).Select(i => (byte)i).ToArray();
+        MemoryStream sent = new MemoryStream();
+        PlasticBinaryWriter writer = new PlasticBinaryWriter(sent);
+        new DataPacketMessage { DataPacket = DataPacket.FromBuffer(data) }.Serialize(writer);
+        writer.Flush();
+
+        DataPacketMessage read = new DataPacketMessage();
+        read.Deserialize(new PlasticBinaryReader(new InParts(sent.ToArray())));
+
+        Assert.Equal(data, read.DataPacket.GetBuffer().Take(data.Length));
+    }
+
     string NewFolder()
     {
         return Directory.CreateDirectory(Path.Combine(mFolder, Guid.NewGuid().ToString("N"))).FullName;
@@ -98,6 +113,19 @@ public class ClientFaultsTests : IDisposable
         writer.Flush();
         stream.Position = 0;
         return new PlasticBinaryReader(stream);
+    }
+
+    // A stream that hands its data over a thousand bytes at a time, as a network stream may.
+    class InParts : MemoryStream
+    {
+        internal InParts(byte[] data) : base(data)
+        {
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            return base.Read(buffer, offset, Math.Min(count, 1000));
+        }
     }
 
     // Answers every call of an interface with the same value.

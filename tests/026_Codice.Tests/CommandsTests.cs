@@ -16,6 +16,7 @@ public class CommandsTests
     class RecordingDownloader : Downloader
     {
         internal readonly List<string> Work = new List<string>();
+        internal readonly List<CmCallContext> Contexts = new List<CmCallContext>();
 
         internal RecordingDownloader() : base(null, null, null, null, null, true)
         {
@@ -28,13 +29,21 @@ public class CommandsTests
             foreach (DownloadFileInfo file in files)
                 names.Add(file.outputfile);
 
-            Work.Add(string.Join(",", names));
+            lock (Work)
+            {
+                Work.Add(string.Join(",", names));
+                Contexts.Add(CmCallContext.Current.Get());
+            }
             return new List<DownloadFileInfo>();
         }
 
         public override bool DownloadSegment(DownloadSegmentInfo segment, bool bStopOnException)
         {
-            Work.Add(segment.File.outputfile + "#" + segment.Segment);
+            lock (Work)
+            {
+                Work.Add(segment.File.outputfile + "#" + segment.Segment);
+                Contexts.Add(CmCallContext.Current.Get());
+            }
             return false;
         }
     }
@@ -69,6 +78,31 @@ public class CommandsTests
             new[] { "a,b", "c", "big#0", "big#1", "big#2", "d" },
             downloader.Work.ToArray());
         Assert.Contains(big, queue.GetDownloadedFileInfos());
+    }
+
+    [Fact]
+    public void DownloadQueueWorkersRequestInTheCallersContext()
+    {
+        const long MB = 1024 * 1024;
+        CmCallContext previous = CmCallContext.Current.Get();
+        CmCallContext context = CmCallContext.Create();
+        CmCallContext.Current.Set(context);
+        try
+        {
+            RecordingDownloader downloader = new RecordingDownloader();
+            DownloadQueue queue = new DownloadQueue(null, downloader, null, 4);
+            queue.DownloadFile(File("a", 1 * MB));
+            queue.DownloadFile(File("big", 9 * MB));
+
+            queue.Flush();
+
+            Assert.Equal(4, downloader.Contexts.Count);
+            Assert.All(downloader.Contexts, seen => Assert.Same(context, seen));
+        }
+        finally
+        {
+            CmCallContext.Current.Set(previous);
+        }
     }
 
     [Fact]

@@ -32,6 +32,20 @@ namespace Codice.CM.Common.Serialization
         }
 
         /// <summary>
+        /// Reads until count bytes are taken or the stream ends: the readers of packets take a
+        /// whole block in one call, which a network stream hands over in parts.
+        /// </summary>
+        public override int Read(byte[] buffer, int index, int count)
+        {
+            int read = 0;
+            int last;
+            while (read < count && (last = base.Read(buffer, index + read, count - read)) > 0)
+                read += last;
+
+            return read;
+        }
+
+        /// <summary>
         /// The next byte without taking it; -1 at the end of the stream.
         /// </summary>
         public int PeekByte()

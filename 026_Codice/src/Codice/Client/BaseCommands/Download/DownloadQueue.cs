@@ -158,9 +158,14 @@ namespace Codice.Client.BaseCommands.Download
         {
             Queue<object> queue = new Queue<object>(work);
             Exception error = null;
+            CmCallContext callContext = CmCallContext.Current.Get();
 
             ThreadStart worker = delegate
             {
+                // New threads do not inherit the caller's call context, which each request sends.
+                if (!CmCallContext.Current.IsInitialized())
+                    CmCallContext.Current.Set(callContext);
+
                 while (true)
                 {
                     object item;

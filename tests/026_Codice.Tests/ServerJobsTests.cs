@@ -116,6 +116,10 @@ public class ServerJobsTests
     public void UpdateOfASecondWorkspaceDownloadsEveryFile()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("update");
+        byte[] texture = new byte[4 * 1024 * 1024 + 1000];   // more than one segment
+        new Random(7).NextBytes(texture);
+        File.WriteAllBytes(StandInFixture.PathOf(wkInfo, "texture.bin"), texture);
+        StandInFixture.CheckIn(wkInfo, "texture");
         WorkspaceInfo other = Plastic.API.CreateWorkspace(
             Path.Combine(mFixture.Work, "update2"), "update2", Plastic.API.GetRepositorySpec(wkInfo).ToString());
 
@@ -123,7 +127,9 @@ public class ServerJobsTests
 
         Assert.Equal("class Player { }\n", File.ReadAllText(StandInFixture.PathOf(other, "Player.cs")));
         Assert.Equal("class Enemy { }\n", File.ReadAllText(StandInFixture.PathOf(other, "Enemy.cs")));
-        Assert.Equal(1, Plastic.API.GetLoadedChangeset(other));
+        Assert.Equal(texture, File.ReadAllBytes(StandInFixture.PathOf(other, "texture.bin")));
+        Assert.Equal(2, Plastic.API.GetLoadedChangeset(other));
+        Assert.Empty(GetStatus.ForWorkspace(other, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
     }
 
     [Fact]

@@ -1,14 +1,20 @@
 // Does the GUI plug-in's part for 026's version-control client: at start-up it points the user config folder at a
 // work folder, configures logging, configures the client against a server (validate, ask its working mode, save
 // client.conf), registers the in-process handlers and opens the connection; then it runs the plug-in's jobs: on the
-// file system (workspace, ignore rules, selector) and, over 026's own protocol, against the stand-in server of
-// stubs/CodiceServer on this machine (repositories, sign-in).
+// file system (ignore rules, selector) and, over 026's own protocol, against the stand-in server of stubs/CodiceServer
+// on this machine (repositories, workspaces, the version-control cycle: add, check in, pending changes and diff, undo,
+// branch and switch, update, history; sign-in).
 // usage: mono 026_Codice.Example.exe [work folder]
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Config;
+using Codice.Client.Commands;
+using Codice.Client.Commands.CheckIn;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.Common.Selectors;
@@ -20,6 +26,7 @@ using PlasticGui;
 using PlasticGui.Configuration;
 using PlasticGui.Configuration.TeamEdition;
 using PlasticGui.Help.Actions;
+using PlasticGui.WorkspaceWindow.PendingChanges;
 
 static class Program
 {
@@ -58,7 +65,7 @@ static class Program
 
             // In-process handlers and the connection.
             ClientHandlers.Register();
-            CmConnection connection = CmConnection.Get();
+            CmConnection.Get();
 
             // Repositories on the server.
             RepositoryInfo repository = Plastic.API.CreateRepository(server, "demo");
@@ -68,12 +75,10 @@ static class Program
             foreach (RepositoryInfo listed in Plastic.API.GetAllRepositories(server, true))
                 Console.WriteLine($"listed repository: {listed.Name}@{listed.Server}");
 
-            // Workspace on the file system.
+            // Workspace on the file system, on the repository's main branch.
             string wkPath = Path.Combine(work, "demo_wk");
             Directory.CreateDirectory(Path.Combine(wkPath, "Assets"));
-            bool existed;
-            WorkspaceInfo wkInfo = connection.GetWorkspaceHandler().CreateWorkspace(
-                new WorkspaceInfo("demo_wk", wkPath), false, out existed);
+            WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(wkPath, "demo_wk", $"demo@{server}");
             Console.WriteLine($"created workspace {wkInfo.Name} at {wkInfo.ClientPath}");
             string assets = Path.Combine(wkPath, "Assets");
             Console.WriteLine($"workspace of {assets}: {Plastic.API.GetWorkspaceFromPath(assets).Name}");
@@ -90,6 +95,8 @@ static class Program
             WorkspaceSelector selector = SelectorManager.ParseSelector(selectorText);
             Console.WriteLine($"selector: repository {selector.Selectors[0].name}, " +
                 $"path {selector.Selectors[0].items[0].path}, branch {selector.Selectors[0].items[0].branch.name}");
+
+            RunCoreCycle(wkInfo, work);
 
             // Sign-in stays in force: the server refuses a wrong password.
             ConfigurationActions.SaveClientConfig(server, mode, "alice", "wrong");
@@ -109,6 +116,67 @@ static class Program
         LogManager.Shutdown();
         Console.WriteLine($"log lines: {File.ReadAllLines(Path.Combine(UserConfigFolder.GetFolder(), "plastic.log")).Length}");
         return 0;
+    }
+
+    // The version-control cycle on the workspace, as the plug-in's views run it.
+    static void RunCoreCycle(WorkspaceInfo wkInfo, string work)
+    {
+        string player = Path.Combine(wkInfo.ClientPath, "Assets", "Player.cs");
+        string enemy = Path.Combine(wkInfo.ClientPath, "Assets", "Enemy.cs");
+        File.WriteAllText(player, "class Player { }\n");
+        File.WriteAllText(enemy, "class Enemy { }\n");
+
+        IList checkouts;
+        Plastic.API.Add(new[] { player, enemy }, new AddOptions { AddPrivateParents = true, CheckoutParent = true }, out checkouts);
+        CheckinResult ci = CheckIn(wkInfo, "two scripts");
+        Console.WriteLine($"checked in changeset {ci.LastCreatedChangesetId}");
+
+        // A checked-out, edited file shows as a pending change with its diff against the checked-in revision; undoing
+        // the checkout puts its content back.
+        Plastic.API.Checkout(new[] { player });
+        File.WriteAllText(player, "class Player { int health; }\n");
+        foreach (ChangeInfo change in GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes)
+        {
+            DiffInfo diff = Plastic.API.GetDiffInfo(wkInfo, change);
+            Console.WriteLine($"pending: {change.ChangeTypes} {change.Path}, was \"{File.ReadAllText(diff.Left.file).Trim()}\", " +
+                $"is \"{File.ReadAllText(diff.Right.path).Trim()}\"");
+        }
+        Plastic.API.UndoCheckout(wkInfo, new[] { player }, null);
+        Console.WriteLine($"after undo: {File.ReadAllText(player).Trim()}");
+
+        File.WriteAllText(player, "class Player { int lives; }\n");
+        Console.WriteLine($"checked in changeset {CheckIn(wkInfo, "lives").LastCreatedChangesetId}");
+
+        // A branch from the loaded changeset: switch to it and back.
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task1", Plastic.API.GetLoadedChangeset(wkInfo), "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        Console.WriteLine($"switched to {task.Name}: {string.Join(", ", Directory.GetFiles(Path.GetDirectoryName(player)).Select(Path.GetFileName))}");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main"), null, null, null, null);
+        Console.WriteLine($"back on /main at changeset {Plastic.API.GetLoadedChangeset(wkInfo)}");
+
+        // A second workspace gets the files by an update.
+        string otherPath = Path.Combine(work, "other_wk");
+        WorkspaceInfo other = Plastic.API.CreateWorkspace(otherPath, "other_wk", repSpec.ToString());
+        Plastic.API.UpdateToLatest(other, UpdateFlags.None, null, null);
+        Console.WriteLine($"updated {other.Name}: Player.cs has \"{File.ReadAllText(Path.Combine(otherPath, "Assets", "Player.cs")).Trim()}\"");
+
+        // The history of a file.
+        long itemId = Plastic.API.GetWorkspaceTreeNode(player).RevInfo.ItemId;
+        foreach (HistoryRevision revision in Plastic.API.GetRevisionHistory(Plastic.API.GetRepositoryInfo(repSpec), itemId).Revisions)
+            Console.WriteLine($"history of Player.cs: changeset {revision.ChangeSet} by {revision.Owner.Data}: {revision.Comment}");
+    }
+
+    // As the pending changes view checks in: the local changes become workspace changes, then they are checked in.
+    static CheckinResult CheckIn(WorkspaceInfo wkInfo, string comment)
+    {
+        List<ChangeInfo> changes = GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
+        List<string> paths = LocalChangesApplier.ApplyLocalChanges(wkInfo, changes, LocalChangesApplier.Operation.Checkin).PendingChangesPaths;
+        return Plastic.API.CreateCheckInOperation().Run(new CheckinParams
+        {
+            paths = paths.Count > 0 ? paths.ToArray() : new[] { wkInfo.ClientPath },
+            comment = comment, time = DateTime.MinValue, flags = CheckinFlags.ProcessSymlinks
+        });
     }
 
     const string LOG_CONF = @"<log4net>

@@ -44,6 +44,7 @@ namespace CodiceServer
             TreeNode result = Apply(changedRoot, root);
             mChangeset.RootRevId = root.RevInfo.Id;
 
+            mNewRevisions.ForEach(revision => mRepository.Revisions.Add(revision.Id, revision));
             mRepository.Changesets.Add(mChangeset.ChangesetId, mChangeset);
             mRepository.Trees.Add(mChangeset.ChangesetId, root);
             mBranch.Changeset = mChangeset.ChangesetId;
@@ -163,8 +164,7 @@ namespace CodiceServer
                 };
             }
 
-            mRepository.Revisions.Add(result.Id, result);
-            mNewRevisions.Add(result.Id);
+            mNewRevisions.Add(result);
             return result;
         }
 
@@ -190,7 +190,7 @@ namespace CodiceServer
             {
                 mRepository.Changesets.Remove(changeset);
                 mRepository.Trees.Remove(changeset);
-                mNewRevisions.ForEach(id => mRepository.Revisions.Remove(id));
+                mNewRevisions.ForEach(revision => mRepository.Revisions.Remove(revision.Id));
                 mBranch.Changeset = previousHead;
             };
         }
@@ -200,7 +200,7 @@ namespace CodiceServer
         readonly BranchInfo mBranch;
         readonly Dictionary<long, TreeNode> mMoved = new Dictionary<long, TreeNode>();
         readonly List<ChangedNode> mMovedDirs = new List<ChangedNode>();
-        readonly List<long> mNewRevisions = new List<long>();
+        readonly List<RevisionInfo> mNewRevisions = new List<RevisionInfo>();
         ChangesetInfo mChangeset;
     }
 }

@@ -274,7 +274,7 @@ namespace Codice.Client.BaseCommands
 
         public static long CalcFileSize(string path, bool bFollowSymlinks)
         {
-            if (!bFollowSymlinks && Symlink.IsSymlinkOnDisk(path))
+            if (!bFollowSymlinks && Platform.IsSymlink(path))
             {
                 long size;
                 string hash;

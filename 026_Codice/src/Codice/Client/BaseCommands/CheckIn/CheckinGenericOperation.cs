@@ -406,6 +406,7 @@ namespace Codice.Client.BaseCommands.CheckIn
             ciOpData.ChangedTree = ciData.ChangedTree;
             ciOpData.WorkspaceBasePath = ciData.WorkspaceBasePath;
             ciOpData.Mount = ciData.Mount;
+            ciOpData.PendingMergeLinks = ciData.PendingMergeLinks;
             // DateTime.MinValue means no time was given; UtcTimeTicks is then left at its default.
             if (!time.Equals(DateTime.MinValue))
                 ciOpData.UtcTimeTicks = (ulong)time.ToUniversalTime().Ticks;

@@ -2,7 +2,11 @@
 // deleted and moved items, each change under its parent folder) to the tree of the branch head, makes the new
 // changeset from it and moves the branch head there. A changed item gets a new revision (a file's id is the one its
 // data was uploaded under); the answer is the changed tree's shape with the revision each item has now. A check-in
-// from a workspace that does not have the branch head loaded must merge first.
+// from a workspace that does not have the branch head loaded must merge first. A copied item (as a merge brings it)
+// stays the item it was copied from, with the content of that revision; the merges that the check-in brings are
+// recorded as merge links to the new changeset. A shelve is checked in on no branch (its BranchInfo has id -1
+// and, as head, the workspace's changeset): it becomes a changeset of negative number, and its revisions stay out of
+// the items' history.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +34,8 @@ namespace CodiceServer
 
             mChangeset = mRepository.New(new ChangesetInfo
             {
-                ChangesetId = mRepository.Changesets.Keys.Max() + 1, BranchId = mBranch.Id, ParentId = head,
+                ChangesetId = IsShelve ? mRepository.Changesets.Keys.Min() - 1 : mRepository.Changesets.Keys.Max() + 1,
+                BranchId = mBranch.Id, ParentId = head,
                 Comment = source.comment
             });
             if (source.utcTimeTicks != 0)
@@ -44,8 +49,17 @@ namespace CodiceServer
             TreeNode result = Apply(changedRoot, root);
             mChangeset.RootRevId = root.RevInfo.Id;
 
-            mNewRevisions.ForEach(revision => mRepository.Revisions.Add(revision.Id, revision));
+            if (!IsShelve)
+                mNewRevisions.ForEach(revision => mRepository.Revisions.Add(revision.Id, revision));
             mRepository.Changesets.Add(mChangeset.ChangesetId, mChangeset);
+            mMergeLinks = IsShelve || source.pendingMergeLinks == null ? new List<MergeLink>() :
+                source.pendingMergeLinks.Data.Where(link => link.MergeType == MergeType.Merge)
+                    .Select(link => new MergeLink
+                    {
+                        SrcCsetId = link.SourceChangesetId, DstCsetId = mChangeset.ChangesetId
+                    })
+                    .ToList();
+            mRepository.MergeLinks.AddRange(mMergeLinks);
             mRepository.Trees.Add(mChangeset.ChangesetId, root);
             mBranch.Changeset = mChangeset.ChangesetId;
             mStore.OnRollback(Undo(head));
@@ -54,7 +68,9 @@ namespace CodiceServer
             {
                 Tree = new Codice.CM.Common.Serialization.SerializedTreeNode(mRepository.Info.Id, result),
                 CreatedChangesetId = mChangeset.ChangesetId,
-                CreatedChangesets = string.Format("cs:{0}@rep:{1}", mChangeset.ChangesetId, mRepository.Info.Name)
+                CreatedChangesets = IsShelve ?
+                    string.Format("sh:{0}@rep:{1}", -mChangeset.ChangesetId, mRepository.Info.Name) :
+                    string.Format("cs:{0}@rep:{1}", mChangeset.ChangesetId, mRepository.Info.Name)
             };
         }
 
@@ -110,7 +126,7 @@ namespace CodiceServer
                     continue;
 
                 TreeNode target = FindItem(node, child);
-                if (child.Added || child.Copied)
+                if (child.Added || child.Copied && target == null)
                 {
                     if (node.GetChildByName(child.Name) != null)
                         throw new CmException("ITEM_EXISTS", child.Name);
@@ -137,12 +153,13 @@ namespace CodiceServer
         {
             CheckinItemData data = changed.CheckinData;
             bool isFile = data != null && data.Type != EnumRevisionType.enDirectory;
-            if (isFile && data.NewId <= 0 && previous != null)
+            RevisionInfo copied = changed.Copied ? changed.RevInfo : null;
+            if (isFile && data.NewId <= 0 && previous != null && copied == null)
                 return previous;    // checked out, not changed
 
             RevisionInfo result = mRepository.New(new RevisionInfo
             {
-                ItemId = previous == null ? mRepository.NewId() : previous.ItemId,
+                ItemId = previous != null ? previous.ItemId : copied != null ? copied.ItemId : mRepository.NewId(),
                 ParentId = previous == null ? Constants.NullId : previous.Id,
                 BranchId = mBranch.Id, Changeset = mChangeset.ChangesetId,
                 Type = data != null ? data.Type : changed.RevInfo.Type
@@ -155,6 +172,12 @@ namespace CodiceServer
                 result.Hash = data.Hash;
                 if (!mRepository.Data.ContainsKey(result.Id))
                     throw new CmException("REVISION_DATA_NOT_FOUND", changed.Name);
+            }
+            else if (isFile && copied != null)
+            {
+                result.Size = copied.Size;
+                result.Hash = copied.Hash;
+                mRepository.Data[result.Id] = mRepository.Data[copied.Id];
             }
             else if (isFile)
             {
@@ -171,7 +194,7 @@ namespace CodiceServer
         // The item of the changed node among the node's children; items the client adds have ids of its own.
         static TreeNode FindItem(TreeNode node, ChangedNode changed)
         {
-            if (changed.Added || changed.Copied || changed.RevInfo == null)
+            if (changed.Added || changed.RevInfo == null)
                 return null;
 
             foreach (TreeNode child in node.Children ?? new TreeNode[0])
@@ -183,6 +206,8 @@ namespace CodiceServer
             return null;
         }
 
+        bool IsShelve { get { return mBranch.Id < 0; } }
+
         Action Undo(long previousHead)
         {
             long changeset = mChangeset.ChangesetId;
@@ -191,6 +216,7 @@ namespace CodiceServer
                 mRepository.Changesets.Remove(changeset);
                 mRepository.Trees.Remove(changeset);
                 mNewRevisions.ForEach(revision => mRepository.Revisions.Remove(revision.Id));
+                mMergeLinks.ForEach(link => mRepository.MergeLinks.Remove(link));
                 mBranch.Changeset = previousHead;
             };
         }
@@ -202,5 +228,6 @@ namespace CodiceServer
         readonly List<ChangedNode> mMovedDirs = new List<ChangedNode>();
         readonly List<RevisionInfo> mNewRevisions = new List<RevisionInfo>();
         ChangesetInfo mChangeset;
+        List<MergeLink> mMergeLinks;
     }
 }

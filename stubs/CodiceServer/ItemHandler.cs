@@ -118,7 +118,9 @@ namespace CodiceServer
             lock (mStore)
             {
                 Repository repository = mStore.Get(repId);
-                return new Checkin(mStore, repository, repository.GetBranch(brId)).Run(changedTree.Data, ciSource);
+                BranchInfo branch = brId == -1 ?
+                    new BranchInfo("shelve") { Id = -1, Changeset = ciSource.parentCset } : repository.GetBranch(brId);
+                return new Checkin(mStore, repository, branch).Run(changedTree.Data, ciSource);
             }
         }
 
@@ -214,7 +216,13 @@ namespace CodiceServer
         public void UpdateObject(RepId repId, RepObjectInfo repObjInfo) { throw new NotSupportedException(); }
         public List<ChangesetInfo> GetChangesetsInfo(RepId repId, List<long> csNumbers) { throw new NotSupportedException(); }
         public ChangesetInfo GetChangesetInfo(RepId repId, Guid csGuid) { throw new NotSupportedException(); }
-        public MergeResult CalculateMerge(MergeSource mergeSource) { throw new NotSupportedException(); }
+
+        public MergeResult CalculateMerge(MergeSource mergeSource)
+        {
+            lock (mStore)
+                return new Merge(mStore.Get(mergeSource.repInfo.Id)).Calculate(mergeSource);
+        }
+
         public Codice.CM.Common.Merge.CalculateMergeResult InternalCalculateMergeToForXlink(MergeSource mergeSource) { throw new NotSupportedException(); }
         public MergeToResult MergeTo(MergeSource mergeSource, string comment) { throw new NotSupportedException(); }
         public MergeToResult InternalMergeToWithEncryption(MergeSource mergeSource, string comment, EncryptionSettings encryptionSettings) { throw new NotSupportedException(); }

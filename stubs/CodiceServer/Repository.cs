@@ -41,6 +41,8 @@ namespace CodiceServer
         // as the client sent them (with their compression).
         internal readonly Dictionary<long, List<BaseObjectDataInfo>> Data = new Dictionary<long, List<BaseObjectDataInfo>>();
         internal readonly List<MarkerInfo> Labels = new List<MarkerInfo>();
+        // The merges checked in, from the changeset merged to the one that the merge made.
+        internal readonly List<MergeLink> MergeLinks = new List<MergeLink>();
         // The files that a checkout locks; none until a rule is set.
         internal LockRule LockRule;
 

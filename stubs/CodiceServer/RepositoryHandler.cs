@@ -82,7 +82,12 @@ namespace CodiceServer
             }
         }
 
-        public RepositoryInfo GetRepositoryInfo(RepId repId) { throw new NotSupportedException(); }
+        public RepositoryInfo GetRepositoryInfo(RepId repId)
+        {
+            lock (mStore)
+                return mStore.Get(repId).Info;
+        }
+
         public RepositoryInfo GetRepositoryInfo(Guid guid) { throw new NotSupportedException(); }
         public bool CheckConnection() { throw new NotSupportedException(); }
         public bool CheckConnection(string repName) { throw new NotSupportedException(); }

@@ -1,0 +1,175 @@
+// Stand-in for the version-control server's merge calculation, in its plainest form. The base is the ancestor the
+// client gives, the parent of the source for a cherry-pick (a shelve is merged as one), or else the newest changeset
+// that both the source and the destination come from through their parents and the merge links checked in. From
+// the base, what changed on one side only is applied: items the source added, deleted or moved, and files whose
+// content only the source changed; a file whose content both sides changed apart is a file conflict. An item that
+// the destination deleted or moved elsewhere, and a file that the source deleted and the destination changed, keep
+// the destination's change. The destination is the changeset the client names; the workspace's pending changes are
+// not taken into account.
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Merge;
+using Codice.CM.Common.Tree;
+
+namespace CodiceServer
+{
+    class Merge
+    {
+        internal Merge(Repository repository)
+        {
+            mRepository = repository;
+        }
+
+        internal MergeResult Calculate(MergeSource source)
+        {
+            ChangesetInfo src = mRepository.GetChangeset(source.srcCsetId);
+            ChangesetInfo dst = mRepository.GetChangeset(source.dstCsetId);
+
+            MergeResult result = new MergeResult { ResultStatus = MergeResultStatus.AncestorCalculated };
+            long ancestor = source.ancestorCsetId;
+            if (ancestor < 0 && MergeOptionsChecker.IsCherrypick(source.mergeOptions))
+                ancestor = src.ParentId;
+
+            if (ancestor < 0)
+            {
+                HashSet<long> fromSource = Ancestors(src.ChangesetId, true);
+                ancestor = Ancestors(dst.ChangesetId, true).Where(fromSource.Contains).Max();
+                if (ancestor == src.ChangesetId)
+                {
+                    result.ResultStatus = Ancestors(dst.ChangesetId, false).Contains(ancestor) ?
+                        MergeResultStatus.MergeNotNeeded : MergeResultStatus.MergeNotNeededAlreadyConnected;
+                }
+            }
+
+            result.AncestorCsetIds = new[] { ancestor };
+            if (result.ResultStatus != MergeResultStatus.AncestorCalculated ||
+                MergeOptionsChecker.IsOptionSet(source.mergeOptions, MergeOptions.GetOnlyCommonAncestor))
+                return result;
+
+            result.ResultConflicts = Compare(Index(ancestor), Index(src.ChangesetId), Index(dst.ChangesetId));
+            return result;
+        }
+
+        static MergeTreeResult Compare(
+            Dictionary<long, Item> baseItems, Dictionary<long, Item> srcItems, Dictionary<long, Item> dstItems)
+        {
+            MergeTreeResult result = new MergeTreeResult();
+            foreach (Item s in srcItems.Values)
+            {
+                Item b, d;
+                baseItems.TryGetValue(s.ItemId, out b);
+                dstItems.TryGetValue(s.ItemId, out d);
+
+                if (b == null)
+                {
+                    if (d == null)
+                        result.AddsToApply.Add(new DiffChanged(s.Rev, s.Protection, s.Path, s.ParentItemId,
+                            Difference.DiffNodeStatus.Added));
+                    continue;
+                }
+
+                if (d == null)
+                    continue;
+
+                if (s.IsMovedFrom(b) && !d.IsMovedFrom(b))
+                    result.MovesToApply.Add(new DiffMoved(d.Rev, s.Rev, s.Protection, d.Path, d.ParentItemId,
+                        s.Path, s.ParentItemId));
+
+                if (s.Rev.Type == EnumRevisionType.enDirectory || SameContent(s, b) || SameContent(s, d))
+                    continue;
+
+                FileConflict conflict = new FileConflict(
+                    new DiffChanged(s.Rev, s.Protection, s.Path, s.ParentItemId, Difference.DiffNodeStatus.Changed,
+                        b.Rev, b.Protection),
+                    new DiffChanged(d.Rev, d.Protection, d.Path, d.ParentItemId, Difference.DiffNodeStatus.Changed,
+                        b.Rev, b.Protection));
+                if (SameContent(d, b))
+                    result.FilesModifiedOnSource.Add(conflict);
+                else
+                    result.FileConflicts.Add(conflict);
+            }
+
+            // A deleted folder takes what is inside it along.
+            foreach (Item b in baseItems.Values)
+            {
+                Item d;
+                if (srcItems.ContainsKey(b.ItemId) || !srcItems.ContainsKey(b.ParentItemId) ||
+                    !dstItems.TryGetValue(b.ItemId, out d) ||
+                    d.Rev.Type != EnumRevisionType.enDirectory && !SameContent(d, b))
+                    continue;
+
+                result.DeletesToApply.Add(new DiffChanged(d.Rev, d.Protection, d.Path, d.ParentItemId,
+                    Difference.DiffNodeStatus.Deleted));
+            }
+
+            return result;
+        }
+
+        // A revision made by a merge has the content of the one merged.
+        static bool SameContent(Item one, Item other)
+        {
+            return one.Rev.Id == other.Rev.Id || one.Rev.Hash != null && one.Rev.Hash == other.Rev.Hash;
+        }
+
+        // The changeset with those it comes from through its parents and, when asked, the merges into it.
+        HashSet<long> Ancestors(long changeset, bool withMerges)
+        {
+            HashSet<long> result = new HashSet<long>();
+            Stack<long> pending = new Stack<long>();
+            pending.Push(changeset);
+            while (pending.Count > 0)
+            {
+                long current = pending.Pop();
+                if (current == Constants.NullId || !result.Add(current))
+                    continue;
+
+                pending.Push(mRepository.GetChangeset(current).ParentId);
+                if (withMerges)
+                {
+                    foreach (MergeLink link in mRepository.MergeLinks.Where(link => link.DstCsetId == current))
+                        pending.Push(link.SrcCsetId);
+                }
+            }
+
+            return result;
+        }
+
+        // The items of the changeset's tree, by item id.
+        Dictionary<long, Item> Index(long changeset)
+        {
+            Dictionary<long, Item> result = new Dictionary<long, Item>();
+            Index(mRepository.FindNode(changeset, "/"), "/", Constants.NullId, result);
+            return result;
+        }
+
+        static void Index(TreeNode node, string path, long parentItemId, Dictionary<long, Item> result)
+        {
+            result.Add(node.RevInfo.ItemId, new Item
+            {
+                Rev = node.RevInfo, Protection = node.ItemFSProtection, Path = path, ParentItemId = parentItemId
+            });
+            foreach (TreeNode child in node.Children ?? new TreeNode[0])
+                Index(child, (path == "/" ? "/" : path + "/") + child.Name, node.RevInfo.ItemId, result);
+        }
+
+        class Item
+        {
+            internal RevisionInfo Rev;
+            internal int Protection;
+            internal string Path;
+            internal long ParentItemId;
+
+            internal long ItemId { get { return Rev.ItemId; } }
+
+            internal bool IsMovedFrom(Item other)
+            {
+                return ParentItemId != other.ParentItemId ||
+                    System.IO.Path.GetFileName(Path) != System.IO.Path.GetFileName(other.Path);
+            }
+        }
+
+        readonly Repository mRepository;
+    }
+}

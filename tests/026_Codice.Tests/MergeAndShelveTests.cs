@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Codice.Client.Commands;
+using Codice.Client.Commands.CheckIn;
+using Codice.Client.Common;
+using Codice.CM.Common;
+using Codice.CM.Common.Merge;
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.Merge;
+using Xunit;
+
+// The plug-in's merges into the workspace (from a branch, from a shelve) and its shelve, against the stand-in server.
+[Collection("stand-in server")]
+public class MergeAndShelveTests
+{
+    public MergeAndShelveTests(StandInFixture fixture)
+    {
+        mFixture = fixture;
+    }
+
+    [Fact]
+    public void MergeFromABranchBringsItsChangedAndAddedFilesAndIsCheckedInAsMerged()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("merge");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs"), "class Enemy { int speed; }\n");
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Boss.cs"), "class Boss { }\n");
+        StandInFixture.CheckIn(wkInfo, "speed and boss");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main"), null, null, null, null);
+
+        Merge(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task"));
+        long merged = StandInFixture.CheckIn(wkInfo, "merge task").LastCreatedChangesetId;
+
+        Assert.Equal("class Enemy { int speed; }\n", File.ReadAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs")));
+        Assert.Equal("class Boss { }\n", File.ReadAllText(StandInFixture.PathOf(wkInfo, "Boss.cs")));
+        Assert.Equal(Plastic.API.GetBranchInfo(repSpec, "/main").Id, Plastic.API.GetChangesetInfoFromId(wkInfo, merged).BranchId);
+        Assert.Equal(MergeResultStatus.MergeNotNeededAlreadyConnected,
+            Calculate(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task")).MergeResult.ResultStatus);
+    }
+
+    [Fact]
+    public void FileChangedOnBothSidesIsAConflictThatKeepingTheSourceResolves()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("conflict");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        File.WriteAllText(enemy, "class Enemy { int speed; }\n");
+        StandInFixture.CheckIn(wkInfo, "speed");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main"), null, null, null, null);
+        File.WriteAllText(enemy, "sealed class Enemy { }\n");
+        StandInFixture.CheckIn(wkInfo, "sealed");
+
+        MergeController merge = Calculate(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task"));
+        FileConflict conflict = merge.MergeResult.ResultConflicts.FileConflicts.Cast<FileConflict>().Single();
+        merge.ProcessMerges(new List<string>(), MergeContributorType.KeepSource);
+        long merged = StandInFixture.CheckIn(wkInfo, "keep speed").LastCreatedChangesetId;
+
+        Assert.Equal("/Assets/Enemy.cs", conflict.Src.Path);
+        Assert.Equal("class Enemy { int speed; }\n", File.ReadAllText(enemy));
+        Assert.Equal(merged, Plastic.API.GetWorkspaceTreeNode(enemy).RevInfo.Changeset);
+    }
+
+    [Fact]
+    public void MergeFromABranchThatDoesNotExistIsRefused()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("nobranch");
+        BranchInfo gone = new BranchInfo("/main/gone")
+        {
+            RepId = Plastic.API.GetRepositoryInfo(Plastic.API.GetRepositorySpec(wkInfo)).Id
+        };
+
+        CmException error = Assert.Throws<CmException>(() => Calculate(wkInfo, gone));
+        Assert.Equal("BR_NOT_FOUND", error.KeyMessage);
+    }
+
+    [Fact]
+    public void ShelveKeepsTwoChangedFilesOffTheBranchUntilItIsApplied()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("shelve");
+        string player = StandInFixture.PathOf(wkInfo, "Player.cs");
+        string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+        Plastic.API.Checkout(new[] { player, enemy });
+        File.WriteAllText(player, "class Player { int lives; }\n");
+        File.WriteAllText(enemy, "class Enemy { int speed; }\n");
+
+        CheckinResult shelve = Plastic.API.ShelveChanges(new[] { player, enemy }, "wip");
+        Plastic.API.UndoShelvedChanges(wkInfo, new[] { player, enemy });
+        string undone = File.ReadAllText(player);
+        ChangesetInfo shelveInfo = Plastic.API.GetChangesetInfoFromId(wkInfo, shelve.LastCreatedChangesetId);
+        Merge(wkInfo, shelveInfo, EnumMergeType.ChangesetCherryPick);
+
+        Assert.Equal(-1, shelve.LastCreatedChangesetId);
+        Assert.Equal("wip", shelveInfo.Comment);
+        Assert.Equal("class Player { }\n", undone);
+        Assert.Equal("class Player { int lives; }\n", File.ReadAllText(player));
+        Assert.Equal("class Enemy { int speed; }\n", File.ReadAllText(enemy));
+        Assert.Equal(1, Plastic.API.GetBranchInfo(Plastic.API.GetRepositorySpec(wkInfo), "/main").Changeset);
+    }
+
+    // As the merge view calculates a merge into the workspace from the object the user picked.
+    static MergeController Calculate(
+        WorkspaceInfo wkInfo, ObjectInfo source, EnumMergeType type = EnumMergeType.BranchLabelMerge)
+    {
+        MergeController result = new MergeController(wkInfo, source, null, type, false, new PlasticNotifier(), null);
+        result.CalculateMerge(true, false, null);
+        return result;
+    }
+
+    static void Merge(WorkspaceInfo wkInfo, ObjectInfo source, EnumMergeType type = EnumMergeType.BranchLabelMerge)
+    {
+        Calculate(wkInfo, source, type).ProcessMerges(new List<string>(), MergeContributorType.Merge);
+    }
+
+    readonly StandInFixture mFixture;
+}

@@ -1,5 +1,6 @@
 // Stand-in for the version-control server's branch handler: finds and creates the branches of the store's
 // repositories; the other calls are not served.
+// It also answers a branch's history: the merges into it and out of it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -65,7 +66,19 @@ namespace CodiceServer
         public BranchInfo GetBranchInfo(RepId repId, Guid brGuid) { throw new NotSupportedException(); }
         public List<BranchInfo> GetBranchInfos(RepId repId, List<long> branchIds) { throw new NotSupportedException(); }
         public BranchInfo[] GetBranchList(RepId repId) { throw new NotSupportedException(); }
-        public MergeLink[] GetBranchHistory(RepId repId, long branchId) { throw new NotSupportedException(); }
+        // The merges into the branch and out of it, in the order they were checked in.
+        public MergeLink[] GetBranchHistory(RepId repId, long branchId)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                long branch = repository.GetBranch(branchId).Id;
+                return repository.MergeLinks.FindAll(link =>
+                    repository.GetChangeset(link.SrcCsetId).BranchId == branch ||
+                    repository.GetChangeset(link.DstCsetId).BranchId == branch).ToArray();
+            }
+        }
+
         public void UpdateBranchHead(RepId repId, long branchId, long changesetId) { throw new NotSupportedException(); }
         public bool IsBranchEmpty(RepId repId, long branchId) { throw new NotSupportedException(); }
 

@@ -2,12 +2,14 @@
 // deleted and moved items, each change under its parent folder) to the tree of the branch head, makes the new
 // changeset from it and moves the branch head there. A changed item gets a new revision (a file's id is the one its
 // data was uploaded under); the answer is the changed tree's shape with the revision each item has now. A check-in
-// from a workspace that does not have the branch head loaded must merge first.
+// from a workspace that does not have the branch head loaded must merge first. The merges the client sends with it
+// (its pending merge links) are kept.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
+using Codice.CM.Common.Merge;
 using Codice.CM.Common.Tree;
 using Codice.CM.Interfaces;
 
@@ -48,6 +50,9 @@ namespace CodiceServer
             mRepository.Changesets.Add(mChangeset.ChangesetId, mChangeset);
             mRepository.Trees.Add(mChangeset.ChangesetId, root);
             mBranch.Changeset = mChangeset.ChangesetId;
+            foreach (PendingMergeLink link in source.pendingMergeLinks?.Data ?? new PendingMergeLink[0])
+                mMergeLinks.Add(new MergeLink { SrcCsetId = link.SourceChangesetId, DstCsetId = mChangeset.ChangesetId });
+            mRepository.MergeLinks.AddRange(mMergeLinks);
             mStore.OnRollback(Undo(head));
 
             return new CheckInResult
@@ -191,6 +196,7 @@ namespace CodiceServer
                 mRepository.Changesets.Remove(changeset);
                 mRepository.Trees.Remove(changeset);
                 mNewRevisions.ForEach(revision => mRepository.Revisions.Remove(revision.Id));
+                mMergeLinks.ForEach(link => mRepository.MergeLinks.Remove(link));
                 mBranch.Changeset = previousHead;
             };
         }
@@ -201,6 +207,7 @@ namespace CodiceServer
         readonly Dictionary<long, TreeNode> mMoved = new Dictionary<long, TreeNode>();
         readonly List<ChangedNode> mMovedDirs = new List<ChangedNode>();
         readonly List<RevisionInfo> mNewRevisions = new List<RevisionInfo>();
+        readonly List<MergeLink> mMergeLinks = new List<MergeLink>();
         ChangesetInfo mChangeset;
     }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the version-control server's item handler, over the store's repositories: it keeps the data the
 // client uploads and sends it back, checks in changed trees (see Checkin), and answers changesets, their trees (with
 // the cloaked items left out when asked), the history of an item and the lock rule; the other calls are not served.
+// It also answers revisions, find queries (see Queries), the differences between changesets and the ancestors of a
+// revision for its annotations (see History).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -195,7 +197,14 @@ namespace CodiceServer
             }
         }
 
-        public RevisionInfo GetRevisionInfo(RepId repId, long revisionId) { throw new NotSupportedException(); }
+        // Null for a revision that does not exist.
+        public RevisionInfo GetRevisionInfo(RepId repId, long revisionId)
+        {
+            RevisionInfo result;
+            lock (mStore)
+                return mStore.Get(repId).Revisions.TryGetValue(revisionId, out result) ? result : null;
+        }
+
         public RevisionInfoArray GetRevisionsInfo(RepId repId, List<long> revisionIds) { throw new NotSupportedException(); }
         public ChildItem[] GetRevisionChildren(RepId repId, long directoryRevisionId) { throw new NotSupportedException(); }
         public Codice.CM.Common.Tree.CheckinException[] TryCheckIn(RepId repId, long brId, SerializedTreeChangedNode changedTree, TryCheckinSource tryCiSource) { throw new NotSupportedException(); }
@@ -206,19 +215,37 @@ namespace CodiceServer
         public void ChangeRevisionType(RepId repId, long itemId, EnumRevisionType type) { throw new NotSupportedException(); }
         public object GetReleaseDiagramInfo(RepId repId, long utcStartTicks, long utcEndTicks, int stage) { throw new NotSupportedException(); }
         public BranchExplorerData GetBranchExplorer(RepId repId, long utcStartTicks, long utcEndTicks) { throw new NotSupportedException(); }
-        public object ExecuteSimpleQuery(RepId repId, Query query) { throw new NotSupportedException(); }
+        public object ExecuteSimpleQuery(RepId repId, Query query)
+        {
+            lock (mStore)
+                return new Queries(mStore.Get(repId)).Run(query);
+        }
+
         public QueryResultWithOffset ExecuteSimpleQueryWithOffsetResult(RepId repId, Query query, EnumQueryDirection direction) { throw new NotSupportedException(); }
         public object[] ExecuteSimpleQuery(RepIdArray repIds, Query[] queries) { throw new NotSupportedException(); }
         public object ExecuteQuery(RepId repId, string query) { throw new NotSupportedException(); }
         public RevisionInfo ResolveRevSpec(RepId repId, RevSpec spec) { throw new NotSupportedException(); }
         public void UpdateObject(RepId repId, RepObjectInfo repObjInfo) { throw new NotSupportedException(); }
-        public List<ChangesetInfo> GetChangesetsInfo(RepId repId, List<long> csNumbers) { throw new NotSupportedException(); }
+        public List<ChangesetInfo> GetChangesetsInfo(RepId repId, List<long> csNumbers)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                return csNumbers.Select(number => repository.GetChangeset(number)).ToList();
+            }
+        }
+
         public ChangesetInfo GetChangesetInfo(RepId repId, Guid csGuid) { throw new NotSupportedException(); }
         public MergeResult CalculateMerge(MergeSource mergeSource) { throw new NotSupportedException(); }
         public Codice.CM.Common.Merge.CalculateMergeResult InternalCalculateMergeToForXlink(MergeSource mergeSource) { throw new NotSupportedException(); }
         public MergeToResult MergeTo(MergeSource mergeSource, string comment) { throw new NotSupportedException(); }
         public MergeToResult InternalMergeToWithEncryption(MergeSource mergeSource, string comment, EncryptionSettings encryptionSettings) { throw new NotSupportedException(); }
-        public AnnotateNode GetAnnotate(RevisionInfo revInfo) { throw new NotSupportedException(); }
+        public AnnotateNode GetAnnotate(RevisionInfo revInfo)
+        {
+            lock (mStore)
+                return History.Annotate(mStore.Get(revInfo.RepId), revInfo.Id);
+        }
+
         public AnnotateNode GetAnnotateGraphForBranchDifferences(RepId repId, long brId, long itemId, long revId) { throw new NotSupportedException(); }
         public AnnotateNode GetAnnotateGraphForChangesetDifferences(RepId repId, long csetId, long itemId, long revId) { throw new NotSupportedException(); }
         public void ArchiveData(RepId repId, ArchiveSegment[] segments, Guid volume, string comment, string baseFileName) { throw new NotSupportedException(); }
@@ -231,7 +258,13 @@ namespace CodiceServer
         public SerializedTreeNode GetChangesetTreeForRevisionByRevSpec(RepId repId, RevSpec revSpec, TreeOptions options) { throw new NotSupportedException(); }
         public SerializedTreeNode GetChangesetCloakedTreeForRevisionByRevSpec(RepId repId, RevSpec revSpec, string cmPath, TreeOptions treeOptions, List<string> cloakedRules, string mountPath, CloakedOptions cloakedOptions) { throw new NotSupportedException(); }
         public SerializedTreeNode GetPartialChangesetTree(RepId repId, long csetId) { throw new NotSupportedException(); }
-        public DiffResult Diff(RepId repId, long srcCsetId, long dstCsetId, Codice.CM.Common.Merge.DiffModifiers flags) { throw new NotSupportedException(); }
+        // No merge information: the stand-in keeps none per revision.
+        public DiffResult Diff(RepId repId, long srcCsetId, long dstCsetId, Codice.CM.Common.Merge.DiffModifiers flags)
+        {
+            lock (mStore)
+                return new DiffResult { Diffs = History.Diff(mStore.Get(repId), srcCsetId, dstCsetId) };
+        }
+
         public DiffResult DiffWithChanges(RepId repId, long srcCsetId, long dstCsetId, SerializedTreeChangedNode srcChangedTree, SerializedTreeChangedNode dstChangedTree, Codice.CM.Common.Merge.DiffModifiers flags, MergeCloakedInfo cloakedInfo) { throw new NotSupportedException(); }
         public DiffResult SubtreeDiff(RepId repId, long srcCsetId, long dstCsetId, string cmPath, Codice.CM.Common.Merge.DiffModifiers flags) { throw new NotSupportedException(); }
         public void MoveChangeset(RepId repId, long changesetId, long branchId) { throw new NotSupportedException(); }

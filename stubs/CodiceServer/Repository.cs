@@ -43,6 +43,8 @@ namespace CodiceServer
         internal readonly List<MarkerInfo> Labels = new List<MarkerInfo>();
         // The files that a checkout locks; none until a rule is set.
         internal LockRule LockRule;
+        // The merges checked in, from the merged changeset to the changeset that took it.
+        internal readonly List<MergeLink> MergeLinks = new List<MergeLink>();
 
         internal long NewId()
         {

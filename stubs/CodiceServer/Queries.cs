@@ -1,0 +1,243 @@
+// Stand-in for the version-control server's find queries: evaluates a query that the client has parsed and resolved
+// (object type, conditions with their solved values, order, offset and limit) over what a repository stores, and
+// answers in the shape the client reads for that object type. It knows changesets, branches, labels and the moves and
+// removals of items; a field it does not know is refused.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+
+namespace CodiceServer
+{
+    class Queries
+    {
+        internal Queries(Repository repository)
+        {
+            mRepository = repository;
+        }
+
+        internal object Run(Query query)
+        {
+            switch (query.ObjectType)
+            {
+                case EnumQueryObjectType.Changeset:
+                    return new ChangesetExtendedInfoArray(Select(query, mRepository.Changesets.Values.Select(cset =>
+                        new ChangesetExtendedInfo
+                        {
+                            Id = cset.Id, RepId = cset.RepId, Owner = cset.Owner, UtcTimeStamp = cset.UtcTimeStamp,
+                            GUID = cset.GUID, Comment = cset.Comment, ChangesetId = cset.ChangesetId,
+                            BranchId = cset.BranchId, ParentId = cset.ParentId, RootRevId = cset.RootRevId,
+                            BranchName = mRepository.GetBranch(cset.BranchId).Name
+                        })));
+                case EnumQueryObjectType.Branch:
+                    return Select(query, mRepository.Branches).ToArray();
+                case EnumQueryObjectType.Marker:
+                    return new MarkerExtendedInfoArray(Select(query, mRepository.Labels.Select(label =>
+                    {
+                        BranchInfo branch = mRepository.GetBranch(mRepository.GetChangeset(label.Changeset).BranchId);
+                        return new MarkerExtendedInfo
+                        {
+                            Id = label.Id, RepId = label.RepId, Owner = label.Owner, UtcTimeStamp = label.UtcTimeStamp,
+                            GUID = label.GUID, Comment = label.Comment, Name = label.Name,
+                            Changeset = label.Changeset, BranchId = branch.Id, BranchName = branch.Name
+                        };
+                    })));
+                case EnumQueryObjectType.MoveRealization:
+                    return Select(query, History.Moves(mRepository)).ToArray();
+                case EnumQueryObjectType.RemovedRealization:
+                    return Select(query, History.Removals(mRepository)).ToArray();
+                default:
+                    throw new NotSupportedException("find " + query.ObjectType);
+            }
+        }
+
+        // The objects that meet the conditions, in the query's order, from its offset on, at most its limit.
+        List<T> Select<T>(Query query, IEnumerable<T> objects) where T : RepObjectInfo
+        {
+            List<T> result = objects.Where(obj => Matches(query.Conditions, obj)).ToList();
+
+            EnumQueryAttributeType orderBy = query.OrderByFieldType;
+            result = (query.OrderByType == OrderType.Desc ?
+                result.OrderByDescending(obj => Values(obj, orderBy).Single(), Comparer<object>.Create(Compare)) :
+                result.OrderBy(obj => Values(obj, orderBy).Single(), Comparer<object>.Create(Compare))).ToList();
+
+            IEnumerable<T> page = result.Skip((int)query.Offset);
+            return (query.Limit > 0 ? page.Take((int)query.Limit) : page).ToList();
+        }
+
+        // The conditions of a level are joined as in SQL: AND before OR.
+        bool Matches(GenericCondition condition, RepObjectInfo obj)
+        {
+            if (condition == null)
+                return true;
+
+            bool result;
+            Condition conditions = condition as Condition;
+            if (conditions == null)
+            {
+                result = Matches((Predicate)condition, obj);
+            }
+            else
+            {
+                result = false;
+                bool all = Matches(conditions.Conditions[0], obj);
+                for (int i = 1; i < conditions.Conditions.Count; i++)
+                {
+                    if (string.Equals(conditions.Operators[i - 1], "OR", StringComparison.OrdinalIgnoreCase))
+                    {
+                        result |= all;
+                        all = true;
+                    }
+
+                    all = all && Matches(conditions.Conditions[i], obj);
+                }
+
+                result |= all;
+            }
+
+            return result != condition.IsNegated;
+        }
+
+        // A field with more than one value (a branch's changesets) meets the predicate when one of them does.
+        bool Matches(Predicate predicate, RepObjectInfo obj)
+        {
+            object value = predicate.Object1.SolvedValue;
+            foreach (object field in Values(obj, predicate.FieldType))
+            {
+                if (field == null)
+                    continue;
+
+                switch (predicate.Operator.ToLowerInvariant())
+                {
+                    case "=": if (Compare(field, value) == 0) return true; break;
+                    case "!=":
+                    case "<>": if (Compare(field, value) != 0) return true; break;
+                    case "<": if (Compare(field, value) < 0) return true; break;
+                    case "<=": if (Compare(field, value) <= 0) return true; break;
+                    case ">": if (Compare(field, value) > 0) return true; break;
+                    case ">=": if (Compare(field, value) >= 0) return true; break;
+                    case "like": if (Like(field.ToString(), value.ToString())) return true; break;
+                    case "":
+                        if (Compare(field, value) >= 0 && Compare(field, predicate.Object2.SolvedValue) <= 0)
+                            return true;
+                        break;
+                    default: throw new NotSupportedException(predicate.Operator);
+                }
+            }
+
+            return false;
+        }
+
+        // Text compares without case, as the server's database does.
+        static int Compare(object field, object value)
+        {
+            if (field is DateTime)
+                return ((DateTime)field).Ticks.CompareTo(((DateTime)value).Ticks);
+            if (field is string || value is string)
+                return string.Compare(field.ToString(), value.ToString(), StringComparison.OrdinalIgnoreCase);
+
+            return Convert.ToInt64(field).CompareTo(Convert.ToInt64(value));
+        }
+
+        // '%' stands for any text, '_' for one character.
+        static bool Like(string field, string pattern)
+        {
+            string regex = "^" + Regex.Escape(pattern).Replace("%", ".*").Replace("_", ".") + "$";
+            return Regex.IsMatch(field, regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        }
+
+        // The values of an object's field as the query compares them: ids, changeset numbers, names, dates.
+        IEnumerable<object> Values(RepObjectInfo obj, EnumQueryAttributeType field)
+        {
+            switch (field)
+            {
+                case EnumQueryAttributeType.Id: return new object[] { obj.Id };
+                case EnumQueryAttributeType.Guid: return new object[] { obj.GUID.ToString() };
+                case EnumQueryAttributeType.Comment: return new object[] { obj.Comment };
+                case EnumQueryAttributeType.Owner: return new object[] { obj.Owner == null ? null : obj.Owner.Data };
+                case EnumQueryAttributeType.Date: return new object[] { obj.UtcTimeStamp };
+            }
+
+            ChangesetInfo changeset = obj as ChangesetInfo;
+            if (changeset != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.ChangesetId: return new object[] { changeset.ChangesetId };
+                    case EnumQueryAttributeType.ChangesetBranch: return new object[] { changeset.BranchId };
+                    case EnumQueryAttributeType.ChangesetParent: return new object[] { changeset.ParentId };
+                    case EnumQueryAttributeType.ChangesetOnlyWithRevisions:
+                        return new object[] { mRepository.Revisions.Values.Any(
+                            rev => rev.Changeset == changeset.ChangesetId) ? "T" : "F" };
+                }
+            }
+
+            BranchInfo branch = obj as BranchInfo;
+            if (branch != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.BranchName: return new object[] { branch.Name.Substring(branch.Name.LastIndexOf('/') + 1) };
+                    case EnumQueryAttributeType.BranchParent: return new object[] { branch.ParentBranch };
+                    case EnumQueryAttributeType.BranchChangesets:
+                        return mRepository.Changesets.Values.Where(cset => cset.BranchId == branch.Id)
+                            .Select(cset => (object)cset.UtcTimeStamp);
+                }
+            }
+
+            MarkerExtendedInfo label = obj as MarkerExtendedInfo;
+            if (label != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.MarkerName: return new object[] { label.Name };
+                    case EnumQueryAttributeType.MarkerChangeset: return new object[] { label.Changeset };
+                    case EnumQueryAttributeType.MarkerBranch: return new object[] { label.BranchId };
+                }
+            }
+
+            MoveRealizationInfo move = obj as MoveRealizationInfo;
+            if (move != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.RevisionItem:
+                    case EnumQueryAttributeType.RevisionItemId: return new object[] { move.ItemId };
+                    case EnumQueryAttributeType.MoveSrcDirRev: return new object[] { move.SrcDirRev.Id };
+                    case EnumQueryAttributeType.MoveDstDirRev: return new object[] { move.DstDirRev.Id };
+                    case EnumQueryAttributeType.MoveSrcChangeset: return new object[] { ChangesetOf(move).ParentId };
+                    case EnumQueryAttributeType.MoveDstChangeset: return new object[] { ChangesetOf(move).ChangesetId };
+                    case EnumQueryAttributeType.MoveSrcBranch:
+                    case EnumQueryAttributeType.MoveDstBranch: return new object[] { ChangesetOf(move).BranchId };
+                }
+            }
+
+            RemovedRealizationInfo removed = obj as RemovedRealizationInfo;
+            if (removed != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.RevisionItem:
+                    case EnumQueryAttributeType.RevisionItemId: return new object[] { removed.ItemId };
+                    case EnumQueryAttributeType.MoveSrcDirRev: return new object[] { removed.DirRev.Id };
+                    case EnumQueryAttributeType.RevisionChangeset: return new object[] { ChangesetOf(removed).ChangesetId };
+                    case EnumQueryAttributeType.RevisionBranch: return new object[] { ChangesetOf(removed).BranchId };
+                }
+            }
+
+            throw new NotSupportedException(string.Format("find {0} by {1}", obj.GetType().Name, field));
+        }
+
+        // A move or removal has the object id of the changeset that made it.
+        ChangesetInfo ChangesetOf(RepObjectInfo realization)
+        {
+            return mRepository.Changesets.Values.First(cset => cset.Id == realization.Id);
+        }
+
+        readonly Repository mRepository;
+    }
+}

@@ -5,6 +5,7 @@ using Codice.Client.BaseCommands.Find;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
 
 namespace Codice.Client.BaseCommands
 {
@@ -86,7 +87,10 @@ namespace Codice.Client.BaseCommands
                 object repResult = CmConnection.Get().GetItemHandler(repInfo.Server).
                     ExecuteSimpleQuery(repInfo.Id, query);
 
-                result.Result[i] = repResult as IList;
+                // Changesets, labels and revisions come in their serialized arrays.
+                result.Result[i] = repResult is ChangesetExtendedInfoArray ? ((ChangesetExtendedInfoArray)repResult).Data :
+                    repResult is MarkerExtendedInfoArray ? ((MarkerExtendedInfoArray)repResult).Data :
+                    repResult is RevisionInfoArray ? ((RevisionInfoArray)repResult).Data : repResult as IList;
             }
 
             return result;

@@ -161,7 +161,8 @@ namespace Codice.Client.BaseCommands.Annotate
 
         /// <summary>
         /// Returns, for each compared line, the base line it is equal to, or -1 when the
-        /// differences add or replace it. Lines outside the differences pair up in order.
+        /// differences add or replace it. Lines outside the differences pair up in order; equal
+        /// files have no differences (null).
         /// </summary>
         static int[] GetUnchangedLines(DiffCollection differences, int baseCount, int compareCount)
         {
@@ -169,7 +170,7 @@ namespace Codice.Client.BaseCommands.Annotate
             bool[] bCompareChanged = new bool[compareCount];
 
             // Difference positions are one-based.
-            foreach (ItemDiff diff in differences)
+            foreach (ItemDiff diff in differences ?? new DiffCollection())
             {
                 int basePosition = diff.BasePosition - 1;
                 int comparePosition = diff.ComparePosition - 1;

@@ -25,7 +25,8 @@ namespace CodiceServer
             switch (query.ObjectType)
             {
                 case EnumQueryObjectType.Changeset:
-                    return new ChangesetExtendedInfoArray(Select(query, mRepository.Changesets.Values.Select(cset =>
+                    return new ChangesetExtendedInfoArray(Select(query, mRepository.Changesets.Values
+                        .Where(cset => cset.ChangesetId >= 0).Select(cset => // shelves are not changesets
                         new ChangesetExtendedInfo
                         {
                             Id = cset.Id, RepId = cset.RepId, Owner = cset.Owner, UtcTimeStamp = cset.UtcTimeStamp,

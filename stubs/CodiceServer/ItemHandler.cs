@@ -206,7 +206,7 @@ namespace CodiceServer
         public void ChangeRevisionType(RepId repId, long itemId, EnumRevisionType type) { throw new NotSupportedException(); }
         public object GetReleaseDiagramInfo(RepId repId, long utcStartTicks, long utcEndTicks, int stage) { throw new NotSupportedException(); }
         public BranchExplorerData GetBranchExplorer(RepId repId, long utcStartTicks, long utcEndTicks) { throw new NotSupportedException(); }
-        public object ExecuteSimpleQuery(RepId repId, Query query) { throw new NotSupportedException(); }
+        public object ExecuteSimpleQuery(RepId repId, Query query) { lock (mStore) return QueryConditions.Find(mStore.Get(repId), query); }
         public QueryResultWithOffset ExecuteSimpleQueryWithOffsetResult(RepId repId, Query query, EnumQueryDirection direction) { throw new NotSupportedException(); }
         public object[] ExecuteSimpleQuery(RepIdArray repIds, Query[] queries) { throw new NotSupportedException(); }
         public object ExecuteQuery(RepId repId, string query) { throw new NotSupportedException(); }
@@ -244,10 +244,10 @@ namespace CodiceServer
         public IList<MergeLink> GetMergeLinks(RepId repId, ulong fromUtcTicks) { throw new NotSupportedException(); }
         public SerializedTreeNode GetChangesetTreeForVirtualRevision(MergeSource mergeSource, long itemId) { throw new NotSupportedException(); }
         public Guid[] GetObjectGuids(RepId repId, LongArray objIds) { throw new NotSupportedException(); }
-        public void AddLockRule(RepId repId, string newRule, bool dryRun) { throw new NotSupportedException(); }
+        public void AddLockRule(RepId repId, string newRule, bool dryRun) { new LockHandler(mStore).AddLockRule(repId, newRule, dryRun); }
         public void LockItems(RepId repId, LockRepSource lockSource) { throw new NotSupportedException(); }
-        public void LockExtendedItems(RepId repId, ExtendedLockRepSource lockSource, LockOptions options) { throw new NotSupportedException(); }
-        public void EditLockedItems(RepId repId, long brId, LockRepItem[] items, EditLockType editLockType) { throw new NotSupportedException(); }
+        public void LockExtendedItems(RepId repId, ExtendedLockRepSource lockSource, LockOptions options) { new LockHandler(mStore).LockExtendedItems(repId, lockSource); }
+        public void EditLockedItems(RepId repId, long brId, LockRepItem[] items, EditLockType editLockType) { new LockHandler(mStore).EditLockedItems(repId, brId, items, editLockType); }
         public SerializedRevisionMerges GetRevisionMerges(RepId repId, long objId, ObjectType type, MergeChangeType changeType) { throw new NotSupportedException(); }
         public List<FileWithSize> ListBindingsFiles(RepId repId) { throw new NotSupportedException(); }
         public void UploadBindingsFile(RepId repId, ObjectDataInfoWithSize file) { throw new NotSupportedException(); }

@@ -43,6 +43,12 @@ namespace CodiceServer
         internal readonly List<MarkerInfo> Labels = new List<MarkerInfo>();
         // The files that a checkout locks; none until a rule is set.
         internal LockRule LockRule;
+        // The locks that checkouts of files the rule matches took, one an item.
+        internal readonly List<LockInfo> Locks = new List<LockInfo>();
+        internal readonly List<ReviewInfo> Reviews = new List<ReviewInfo>();
+        internal readonly List<AttributeInfo> Attributes = new List<AttributeInfo>();
+        // The value each attribute has on each object it was set on.
+        internal readonly List<AttributeRealizationInfo> AttributeValues = new List<AttributeRealizationInfo>();
 
         internal long NewId()
         {

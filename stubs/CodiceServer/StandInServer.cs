@@ -43,6 +43,9 @@ namespace CodiceServer
             stubList.RegisterHandler("ItemHandler", new ItemHandler(store));
             stubList.RegisterHandler("MarkerHandler", new MarkerHandler(store));
             stubList.RegisterHandler("TriggerHandler", new TriggerHandler(store));
+            stubList.RegisterHandler("LockHandler", new LockHandler(store));
+            stubList.RegisterHandler("ReviewHandler", new ReviewHandler(store));
+            stubList.RegisterHandler("AttributeHandler", new AttributeHandler(store));
 
             AuthPerCall.SetAuthPerCallDelegates(CheckCaller);
             SerializedTreeChangedNode.SetNodeCreator(new ChangedNodeCreator());

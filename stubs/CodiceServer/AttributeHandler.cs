@@ -1,0 +1,106 @@
+// Stand-in for the version-control server's attribute handler: creates the attributes of the store's repositories
+// (listed by find queries, see QueryConditions), finds them by name, sets an attribute's value on objects that exist
+// (branches, changesets, labels, revisions, code reviews; one value an attribute and object) and reads the values back
+// by object or by attribute; the other calls are not served.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
+using Codice.CM.Interfaces;
+
+namespace CodiceServer
+{
+    class AttributeHandler : IAttributeHandler
+    {
+        internal AttributeHandler(Store store)
+        {
+            mStore = store;
+        }
+
+        public AttributeInfo CreateAttribute(RepId repId, AttributeInfo attrInfo)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                if (GetAttributeInfoByName(repId, attrInfo.Name) != null)
+                    throw new CmException("ATTRIBUTE_ALREADY_EXISTS", attrInfo.Name);
+
+                AttributeInfo result = repository.New(new AttributeInfo { Name = attrInfo.Name, Comment = attrInfo.Comment });
+                repository.Attributes.Add(result);
+                mStore.OnRollback(() => repository.Attributes.Remove(result));
+                return result;
+            }
+        }
+
+        public AttributeInfo GetAttributeInfoByName(RepId repId, string attributeName)
+        {
+            lock (mStore)
+                return mStore.Get(repId).Attributes.Find(att => att.Name == attributeName);
+        }
+
+        // A value set again on an object replaces the one it had.
+        public void AddAttributesToObjects(RepId repId, long attributeId, LongArray objectIds, string[] attributeValues)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                AttributeInfo attribute = repository.Attributes.Find(att => att.Id == attributeId);
+                if (attribute == null)
+                    throw new CmException("ATT_NOT_FOUND", attributeId);
+
+                for (int i = 0; i < objectIds.Length; i++)
+                {
+                    RepObjectInfo target = new IEnumerable<RepObjectInfo>[]
+                    {
+                        repository.Branches, repository.Changesets.Values, repository.Labels,
+                        repository.Revisions.Values, repository.Reviews
+                    }.SelectMany(objects => objects).FirstOrDefault(obj => obj.Id == objectIds.Data[i]);
+                    if (target == null)
+                        throw new CmException("CANT_LOCATE_OBJECT_IN_REP", objectIds.Data[i]);
+
+                    AttributeRealizationInfo previous = repository.AttributeValues.Find(
+                        value => value.IdAttribute == attributeId && value.SourceObject.Id == target.Id);
+                    AttributeRealizationInfo result = repository.New(new AttributeRealizationInfo
+                    {
+                        IdAttribute = attributeId, SourceObject = target, AttributeName = attribute.Name,
+                        Value = attributeValues[i]
+                    });
+                    repository.AttributeValues.Remove(previous);
+                    repository.AttributeValues.Add(result);
+                    mStore.OnRollback(() =>
+                    {
+                        repository.AttributeValues.Remove(result);
+                        if (previous != null)
+                            repository.AttributeValues.Add(previous);
+                    });
+                }
+            }
+        }
+
+        public IList GetAttributeRealizationForObjects(RepId repId, IList objIds)
+        {
+            lock (mStore)
+                return mStore.Get(repId).AttributeValues.FindAll(value => objIds.Contains(value.SourceObject.Id));
+        }
+
+        public IList GetValuesForAttribute(RepId repId, string attributeName)
+        {
+            lock (mStore)
+            {
+                return mStore.Get(repId).AttributeValues.Where(value => value.AttributeName == attributeName)
+                    .Select(value => value.Value).Distinct().ToList();
+            }
+        }
+
+        public void DeleteAttribute(RepId repId, long attributeId) { throw new NotSupportedException(); }
+        public void RenameAttribute(RepId repId, long attributeId, string newName) { throw new NotSupportedException(); }
+        public void DeleteAttributeFromObject(RepId repId, long objectId, long attributeId) { throw new NotSupportedException(); }
+        public AttributeInfo GetAttributeInfo(RepId repId, long attributeId) { throw new NotSupportedException(); }
+        public IList<AttributeRealizationInfo> GetAttributeRealizationForObjects(RepId repId, string attribute, IList<long> objIds) { throw new NotSupportedException(); }
+
+        readonly Store mStore;
+    }
+}

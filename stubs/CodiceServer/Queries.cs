@@ -1,7 +1,7 @@
 // Stand-in for the version-control server's find queries: evaluates a query that the client has parsed and resolved
 // (object type, conditions with their solved values, order, offset and limit) over what a repository stores, and
-// answers in the shape the client reads for that object type. It knows changesets, branches, labels and the moves and
-// removals of items; a field it does not know is refused.
+// answers in the shape the client reads for that object type. It knows changesets, branches, labels, the moves and
+// removals of items, code reviews and attribute types; a field it does not know is refused.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,6 +51,10 @@ namespace CodiceServer
                     return Select(query, History.Moves(mRepository)).ToArray();
                 case EnumQueryObjectType.RemovedRealization:
                     return Select(query, History.Removals(mRepository)).ToArray();
+                case EnumQueryObjectType.Review:
+                    return Select(query, mRepository.Reviews);
+                case EnumQueryObjectType.AttributeEntity:
+                    return Select(query, mRepository.Attributes);
                 default:
                     throw new NotSupportedException("find " + query.ObjectType);
             }
@@ -229,6 +233,23 @@ namespace CodiceServer
                     case EnumQueryAttributeType.RevisionBranch: return new object[] { ChangesetOf(removed).BranchId };
                 }
             }
+
+            ReviewInfo review = obj as ReviewInfo;
+            if (review != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.ReviewTitle: return new object[] { review.Title };
+                    case EnumQueryAttributeType.ReviewAssignee: return new object[] { review.Assignee == null ? null : review.Assignee.Data };
+                    case EnumQueryAttributeType.ReviewStatus: return new object[] { review.StatusId };
+                    case EnumQueryAttributeType.ReviewTargetId: return new object[] { review.TargetId };
+                    case EnumQueryAttributeType.ReviewTargetType: return new object[] { (int)review.TargetType };
+                }
+            }
+
+            AttributeInfo attribute = obj as AttributeInfo;
+            if (attribute != null && field == EnumQueryAttributeType.AttributeEntityName)
+                return new object[] { attribute.Name };
 
             throw new NotSupportedException(string.Format("find {0} by {1}", obj.GetType().Name, field));
         }

@@ -12,6 +12,10 @@ using PlasticGui.Configuration.CloudEdition.Welcome;
 using PlasticGui.WebApi;
 using Xunit;
 
+// The sign-in reads the web API endpoints from the config folder that PLASTIC_HOME names, which the other test classes
+// set too: it runs alone.
+[CollectionDefinition(nameof(CloudSignInTests), DisableParallelization = true)]
+[Collection(nameof(CloudSignInTests))]
 public class CloudSignInTests
 {
     [Fact]

@@ -46,20 +46,6 @@ public class HistoryAndQueryTests
     }
 
     [Fact]
-    public void BranchHistoryOfABranchWithoutMergesIsEmpty()
-    {
-        WorkspaceInfo wkInfo = mFixture.NewWorkspace("brhist");
-        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
-        RepositoryInfo repInfo = Plastic.API.GetRepositoryInfo(repSpec);
-        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
-
-        BranchHistory history = new BaseCommandsImpl().DescribeBranchHistory(task, repInfo);
-
-        Assert.Equal(task.Id, history.Branch.Id);
-        Assert.Empty(history.MergeLinks);
-    }
-
-    [Fact]
     public void DiffOfTwoRevisionsFromTheHistoryDownloadsBoth()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("revdiff");

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
+using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Commands.CheckIn;
 using Codice.Client.Common;
@@ -64,6 +65,32 @@ public class MergeAndShelveTests
         Assert.Equal("/Assets/Enemy.cs", conflict.Src.Path);
         Assert.Equal("class Enemy { int speed; }\n", File.ReadAllText(enemy));
         Assert.Equal(merged, Plastic.API.GetWorkspaceTreeNode(enemy).RevInfo.Changeset);
+    }
+
+    [Fact]
+    public void BranchHistoryHoldsTheMergesIntoAndOutOfTheBranch()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("brhist");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs"), "class Enemy { int speed; }\n");
+        StandInFixture.CheckIn(wkInfo, "speed");
+        BranchInfo main = Plastic.API.GetBranchInfo(repSpec, "/main");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, main, null, null, null, null);
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Player.cs"), "class Player { int lives; }\n");
+        StandInFixture.CheckIn(wkInfo, "lives");
+        Merge(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task"));
+        StandInFixture.CheckIn(wkInfo, "merge task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main/task"), null, null, null, null);
+        Merge(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main"));
+        StandInFixture.CheckIn(wkInfo, "merge main");
+
+        BranchHistory history = new BaseCommandsImpl().DescribeBranchHistory(
+            Plastic.API.GetBranchInfo(repSpec, "/main/task"), Plastic.API.GetRepositoryInfo(repSpec));
+
+        Assert.Equal(new[] { "2>4", "4>5" }, history.MergeLinks.Select(link => $"{link.SrcCsetId}>{link.DstCsetId}"));
+        Assert.Equal("class Player { int lives; }\n", File.ReadAllText(StandInFixture.PathOf(wkInfo, "Player.cs")));
     }
 
     [Fact]

@@ -2,7 +2,7 @@
 // client uploads and sends it back, checks in changed trees (see Checkin), and answers changesets, their trees (with
 // the cloaked items left out when asked), the history of an item and the lock rule; the other calls are not served.
 // It also answers revisions, find queries (see Queries), the differences between changesets and the ancestors of a
-// revision for its annotations (see History).
+// revision for its annotations (see History), merges (see Merge), and hands the lock calls to the lock handler.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -13,11 +13,14 @@ namespace CodiceServer
     static class History
     {
         // An item of a tree, with where it is.
-        class Entry
+        internal class Entry
         {
             internal TreeNode Node;
             internal TreeNode Parent;
             internal string Path;
+
+            internal RevisionInfo Rev { get { return Node.RevInfo; } }
+            internal long ParentItemId { get { return Parent == null ? Constants.NullId : Parent.RevInfo.ItemId; } }
         }
 
         // The items that each changeset moved or renamed, from where they were in its parent changeset.
@@ -121,9 +124,9 @@ namespace CodiceServer
             return repository.Changesets.Values.Where(cset => cset.ParentId >= 0).ToList();
         }
 
-        static bool IsSamePlace(Entry one, Entry other)
+        internal static bool IsSamePlace(Entry one, Entry other)
         {
-            return one.Node.Name == other.Node.Name && one.Parent.RevInfo.ItemId == other.Parent.RevInfo.ItemId;
+            return one.Node.Name == other.Node.Name && one.ParentItemId == other.ParentItemId;
         }
 
         // A move or removal takes the object id, owner, time and guid of the changeset that made it.
@@ -138,7 +141,7 @@ namespace CodiceServer
         }
 
         // Every item of the tree by its id, in the order of the tree.
-        static Dictionary<long, Entry> Entries(TreeNode root)
+        internal static Dictionary<long, Entry> Entries(TreeNode root)
         {
             Dictionary<long, Entry> result = new Dictionary<long, Entry>();
             Add(result, root, null, "/");

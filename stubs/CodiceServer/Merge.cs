@@ -13,6 +13,8 @@ using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Tree;
 
+using Entry = CodiceServer.History.Entry;
+
 namespace CodiceServer
 {
     class Merge
@@ -53,19 +55,20 @@ namespace CodiceServer
         }
 
         static MergeTreeResult Compare(
-            Dictionary<long, Item> baseItems, Dictionary<long, Item> srcItems, Dictionary<long, Item> dstItems)
+            Dictionary<long, Entry> baseItems, Dictionary<long, Entry> srcItems,
+            Dictionary<long, Entry> dstItems)
         {
             MergeTreeResult result = new MergeTreeResult();
-            foreach (Item s in srcItems.Values)
+            foreach (Entry s in srcItems.Values)
             {
-                Item b, d;
-                baseItems.TryGetValue(s.ItemId, out b);
-                dstItems.TryGetValue(s.ItemId, out d);
+                Entry b, d;
+                baseItems.TryGetValue(s.Rev.ItemId, out b);
+                dstItems.TryGetValue(s.Rev.ItemId, out d);
 
                 if (b == null)
                 {
                     if (d == null)
-                        result.AddsToApply.Add(new DiffChanged(s.Rev, s.Protection, s.Path, s.ParentItemId,
+                        result.AddsToApply.Add(new DiffChanged(s.Rev, s.Node.ItemFSProtection, s.Path, s.ParentItemId,
                             Difference.DiffNodeStatus.Added));
                     continue;
                 }
@@ -73,18 +76,18 @@ namespace CodiceServer
                 if (d == null)
                     continue;
 
-                if (s.IsMovedFrom(b) && !d.IsMovedFrom(b))
-                    result.MovesToApply.Add(new DiffMoved(d.Rev, s.Rev, s.Protection, d.Path, d.ParentItemId,
+                if (!History.IsSamePlace(s, b) && History.IsSamePlace(d, b))
+                    result.MovesToApply.Add(new DiffMoved(d.Rev, s.Rev, s.Node.ItemFSProtection, d.Path, d.ParentItemId,
                         s.Path, s.ParentItemId));
 
                 if (s.Rev.Type == EnumRevisionType.enDirectory || SameContent(s, b) || SameContent(s, d))
                     continue;
 
                 FileConflict conflict = new FileConflict(
-                    new DiffChanged(s.Rev, s.Protection, s.Path, s.ParentItemId, Difference.DiffNodeStatus.Changed,
-                        b.Rev, b.Protection),
-                    new DiffChanged(d.Rev, d.Protection, d.Path, d.ParentItemId, Difference.DiffNodeStatus.Changed,
-                        b.Rev, b.Protection));
+                    new DiffChanged(s.Rev, s.Node.ItemFSProtection, s.Path, s.ParentItemId,
+                        Difference.DiffNodeStatus.Changed, b.Rev, b.Node.ItemFSProtection),
+                    new DiffChanged(d.Rev, d.Node.ItemFSProtection, d.Path, d.ParentItemId,
+                        Difference.DiffNodeStatus.Changed, b.Rev, b.Node.ItemFSProtection));
                 if (SameContent(d, b))
                     result.FilesModifiedOnSource.Add(conflict);
                 else
@@ -92,15 +95,15 @@ namespace CodiceServer
             }
 
             // A deleted folder takes what is inside it along.
-            foreach (Item b in baseItems.Values)
+            foreach (Entry b in baseItems.Values)
             {
-                Item d;
-                if (srcItems.ContainsKey(b.ItemId) || !srcItems.ContainsKey(b.ParentItemId) ||
-                    !dstItems.TryGetValue(b.ItemId, out d) ||
+                Entry d;
+                if (srcItems.ContainsKey(b.Rev.ItemId) || !srcItems.ContainsKey(b.ParentItemId) ||
+                    !dstItems.TryGetValue(b.Rev.ItemId, out d) ||
                     d.Rev.Type != EnumRevisionType.enDirectory && !SameContent(d, b))
                     continue;
 
-                result.DeletesToApply.Add(new DiffChanged(d.Rev, d.Protection, d.Path, d.ParentItemId,
+                result.DeletesToApply.Add(new DiffChanged(d.Rev, d.Node.ItemFSProtection, d.Path, d.ParentItemId,
                     Difference.DiffNodeStatus.Deleted));
             }
 
@@ -108,7 +111,7 @@ namespace CodiceServer
         }
 
         // A revision made by a merge has the content of the one merged.
-        static bool SameContent(Item one, Item other)
+        static bool SameContent(Entry one, Entry other)
         {
             return one.Rev.Id == other.Rev.Id || one.Rev.Hash != null && one.Rev.Hash == other.Rev.Hash;
         }
@@ -137,37 +140,9 @@ namespace CodiceServer
         }
 
         // The items of the changeset's tree, by item id.
-        Dictionary<long, Item> Index(long changeset)
+        Dictionary<long, Entry> Index(long changeset)
         {
-            Dictionary<long, Item> result = new Dictionary<long, Item>();
-            Index(mRepository.FindNode(changeset, "/"), "/", Constants.NullId, result);
-            return result;
-        }
-
-        static void Index(TreeNode node, string path, long parentItemId, Dictionary<long, Item> result)
-        {
-            result.Add(node.RevInfo.ItemId, new Item
-            {
-                Rev = node.RevInfo, Protection = node.ItemFSProtection, Path = path, ParentItemId = parentItemId
-            });
-            foreach (TreeNode child in node.Children ?? new TreeNode[0])
-                Index(child, (path == "/" ? "/" : path + "/") + child.Name, node.RevInfo.ItemId, result);
-        }
-
-        class Item
-        {
-            internal RevisionInfo Rev;
-            internal int Protection;
-            internal string Path;
-            internal long ParentItemId;
-
-            internal long ItemId { get { return Rev.ItemId; } }
-
-            internal bool IsMovedFrom(Item other)
-            {
-                return ParentItemId != other.ParentItemId ||
-                    System.IO.Path.GetFileName(Path) != System.IO.Path.GetFileName(other.Path);
-            }
+            return History.Entries(mRepository.FindNode(changeset, "/"));
         }
 
         readonly Repository mRepository;

@@ -7,6 +7,7 @@
 // {"error": {"errorCode", "message"}}.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -14,6 +15,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Web;
 
 using Newtonsoft.Json;
 
@@ -121,10 +123,10 @@ namespace CloudWebApi
 
             if (request.HttpMethod == "POST")
             {
-                Dictionary<string, string> form = ReadForm(request);
-                string user, password;
-                form.TryGetValue("user", out user);
-                form.TryGetValue("password", out password);
+                NameValueCollection form;
+                using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                    form = HttpUtility.ParseQueryString(reader.ReadToEnd());
+                string user = form["user"], password = form["password"];
 
                 if (user == mUser && password == mPassword)
                 {
@@ -213,26 +215,6 @@ namespace CloudWebApi
             user = decoded.Substring(0, separator);
             password = decoded.Substring(separator + 1);
             return true;
-        }
-
-        static Dictionary<string, string> ReadForm(HttpListenerRequest request)
-        {
-            string body;
-            using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                body = reader.ReadToEnd();
-
-            Dictionary<string, string> result = new Dictionary<string, string>();
-            foreach (string pair in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] parts = pair.Split(new[] { '=' }, 2);
-                result[Unescape(parts[0])] = parts.Length > 1 ? Unescape(parts[1]) : string.Empty;
-            }
-            return result;
-        }
-
-        static string Unescape(string formValue)
-        {
-            return Uri.UnescapeDataString(formValue.Replace('+', ' '));
         }
 
         static string Error(string errorCode, string message)

@@ -86,8 +86,11 @@ namespace Codice.Client.BaseCommands
             return ToResult(result);
         }
 
-        static LocalChangesApplierResult ToResult(LocalChangesApplierResult<T> result)
+        LocalChangesApplierResult ToResult(LocalChangesApplierResult<T> result)
         {
+            foreach (T change in result.ControlledChanges)
+                result.AddPath(mConverter.Convert(change).Path);
+
             LocalChangesApplierResult converted = new LocalChangesApplierResult();
             converted.SkippedLocks.AddRange(result.SkippedLocks);
             converted.IgnoredErrors.AddRange(result.IgnoredErrors);

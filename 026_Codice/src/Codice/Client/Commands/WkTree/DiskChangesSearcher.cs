@@ -194,7 +194,7 @@ namespace Codice.Client.Commands.WkTree
                 MountPointWithPath parentMount,
                 SearchChanges.RecursionDepth depth)
             {
-                bool bControlled = wkNode != null || (chgNode != null && !chgNode.Deleted);
+                bool bControlled = wkNode != null || (chgNode != null && (!chgNode.Deleted || fsNode.IsMissing));
 
                 if (!bControlled && fsNode.IsMissing)
                     return;

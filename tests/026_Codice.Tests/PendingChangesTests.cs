@@ -1,0 +1,116 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+using Codice.Client.BaseCommands;
+using Codice.Client.Commands;
+using Codice.Client.Commands.CheckIn;
+using Codice.CM.Common;
+using PlasticGui;
+using PlasticGui.WorkspaceWindow.PendingChanges;
+using Xunit;
+
+// The pending changes view's undo, check-in and shelve of changes that are already controlled (checked out, added,
+// moved, removed), against the stand-in server.
+[Collection("stand-in server")]
+public class PendingChangesTests
+{
+    public PendingChangesTests(StandInFixture fixture)
+    {
+        mFixture = fixture;
+    }
+
+    [Fact]
+    public void FileRemovedWithTheDeleteIsListedAsDeleted()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("removed");
+        string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+
+        Plastic.API.DeleteControlled(enemy, DeleteModifiers.DeleteOnDisk | DeleteModifiers.CheckOutParent);
+
+        Assert.Contains(Status(wkInfo), change => change.Path == enemy && change.ChangeTypes == ChangeTypes.Deleted);
+    }
+
+    [Fact]
+    public void UndoOfAMixedListLeavesNothingPendingAndReleasesTheLock()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("undomixed");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        string player = StandInFixture.PathOf(wkInfo, "Player.cs");
+        string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+        string boss = StandInFixture.PathOf(wkInfo, "Boss.cs");
+        string level = StandInFixture.PathOf(wkInfo, "Level.cs");
+        string added = StandInFixture.PathOf(wkInfo, "Added.cs");
+        File.WriteAllText(boss, "class Boss { }\n");
+        File.WriteAllText(level, "class Level { }\n");
+        StandInFixture.CheckIn(wkInfo, "two more");
+        Plastic.API.AddLockRule(repSpec, "Player.cs", false);
+
+        Plastic.API.Checkout(new[] { player }, CheckoutModifiers.ProcessSymlinks);
+        File.WriteAllText(player, "class Player { int health; }\n");
+        File.WriteAllText(added, "class Added { }\n");
+        IList checkouts;
+        Plastic.API.Add(new[] { added }, new AddOptions(), out checkouts);
+        Plastic.API.Move(enemy, StandInFixture.PathOf(wkInfo, "Foe.cs"), MoveModifiers.MoveOnDisk);
+        Plastic.API.DeleteControlled(boss, DeleteModifiers.DeleteOnDisk | DeleteModifiers.CheckOutParent);
+        File.WriteAllText(level, "class Level { int size; }\n");
+        Assert.Equal(5, Status(wkInfo).Count);
+        Assert.Single(Plastic.API.ListLocks(repSpec));
+
+        // As the pending changes view undoes.
+        LocalChangesApplierResult result = LocalChangesApplier.ApplyLocalChanges(
+            wkInfo, Status(wkInfo), LocalChangesApplier.Operation.UndoCheckout);
+        Plastic.API.UndoCheckout(wkInfo, result.PendingChangesPaths, result.SkippedLocks, false, false);
+
+        Assert.Equal(new[] { added }, Status(wkInfo).Select(change => change.Path));
+        Assert.Equal(ChangeTypes.Private, Status(wkInfo).Single().ChangeTypes);
+        Assert.Equal("class Player { }\n", File.ReadAllText(player));
+        Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
+        Assert.Equal("class Boss { }\n", File.ReadAllText(boss));
+        Assert.Equal("class Level { }\n", File.ReadAllText(level));
+        Assert.Empty(Plastic.API.ListLocks(repSpec));
+    }
+
+    [Fact]
+    public void CheckinOfAnAddedAndAnEditedFileHoldsBoth()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("addedit");
+        string added = StandInFixture.PathOf(wkInfo, "Added.cs");
+        File.WriteAllText(added, "class Added { }\n");
+        IList checkouts;
+        Plastic.API.Add(new[] { added }, new AddOptions(), out checkouts);
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Player.cs"), "class Player { int health; }\n");
+
+        long changeset = StandInFixture.CheckIn(wkInfo, "added and edited").LastCreatedChangesetId;
+
+        Assert.Empty(Status(wkInfo));
+        Assert.Equal(changeset, Plastic.API.GetWorkspaceTreeNode(added).RevInfo.Changeset);
+        Assert.Equal(changeset, Plastic.API.GetWorkspaceTreeNode(StandInFixture.PathOf(wkInfo, "Player.cs")).RevInfo.Changeset);
+    }
+
+    [Fact]
+    public void ShelveOfACheckedOutEditHoldsIt()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("shelveco");
+        string player = StandInFixture.PathOf(wkInfo, "Player.cs");
+        Plastic.API.Checkout(new[] { player });
+        File.WriteAllText(player, "class Player { int health; }\n");
+
+        // As the pending changes view shelves.
+        List<string> paths = LocalChangesApplier.ApplyLocalChanges(
+            wkInfo, Status(wkInfo), LocalChangesApplier.Operation.Checkin).PendingChangesPaths;
+        CheckinResult shelve = Plastic.API.ShelveChanges(paths.ToArray(), "wip");
+
+        Assert.Equal(new[] { "/Assets/Player.cs" }, Plastic.API.GetChangesetDifferences(
+            Plastic.API.GetRepositorySpec(wkInfo), Plastic.API.GetChangesetInfoFromId(wkInfo, shelve.LastCreatedChangesetId))
+            .Select(diff => diff.Diff.Path));
+    }
+
+    static List<ChangeInfo> Status(WorkspaceInfo wkInfo)
+    {
+        return GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
+    }
+
+    readonly StandInFixture mFixture;
+}

@@ -1,8 +1,8 @@
 // Stand-in for the version-control server that 026's client talks to. It serves the calls of the client's jobs over
 // 026's own wire protocol (its server socket, client connections and request stubs) on a free port of this machine's
 // loopback address, from one in-memory store (see Store and Repository) with a handler class for each of the
-// server's handlers, for one user: every call but the working-mode question must carry that user's user/password
-// credentials.
+// server's handlers, for one user: every call but the working-mode question and the security-id question (which
+// carries the user and password itself, see SecurityHandler) must carry that user's user/password credentials.
 using System;
 using System.Linq;
 using System.Net;
@@ -12,7 +12,6 @@ using System.Threading;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
-using Codice.Utils;
 using Codice.Utils.Buffers;
 
 using PlasticPipe.PlasticProtocol.Messages;
@@ -26,8 +25,7 @@ namespace CodiceServer
     {
         public StandInServer(string user, string password)
         {
-            mUser = user;
-            mCipheredPassword = CryptoServices.GetOneWayCipherPassword(password, false);
+            mSecurityHandler = new SecurityHandler(user, password);
         }
 
         public IPEndPoint EndPoint { get; private set; }
@@ -46,6 +44,7 @@ namespace CodiceServer
             stubList.RegisterHandler("LockHandler", new LockHandler(store));
             stubList.RegisterHandler("ReviewHandler", new ReviewHandler(store));
             stubList.RegisterHandler("AttributeHandler", new AttributeHandler(store));
+            stubList.RegisterHandler("SecurityHandler", mSecurityHandler);
 
             AuthPerCall.SetAuthPerCallDelegates(CheckCaller);
             SerializedTreeChangedNode.SetNodeCreator(new ChangedNodeCreator());
@@ -69,18 +68,13 @@ namespace CodiceServer
         bool CheckCaller(PlasticMethods method, PlasticMethodCall methodCall)
         {
             // Asked before signing in, with empty credentials.
-            if (method == PlasticMethods.GetWorkingMode)
+            if (method == PlasticMethods.GetWorkingMode || method == PlasticMethods.GetSeid)
                 return false;
 
             Credentials credentials = CmCallContext.Current.GetCredentials();
             SEID user = credentials == null ? null : credentials.User;
 
-            if (user == null || user.Data != mUser)
-                throw new CmUserUnknownException(user == null ? string.Empty : user.Data);
-
-            if (user.Password != mCipheredPassword)
-                throw new CmInvalidPasswordException(user.Data);
-
+            mSecurityHandler.GetSEID(user == null ? string.Empty : user.Data, user == null ? null : user.Password);
             return true;
         }
 
@@ -99,8 +93,7 @@ namespace CodiceServer
                 .GetActiveTcpListeners().Any(endPoint => endPoint.Port == port);
         }
 
-        readonly string mUser;
-        readonly string mCipheredPassword;
+        readonly SecurityHandler mSecurityHandler;
         IPlasticProtocolServer mServer;
     }
 }

@@ -29,8 +29,7 @@ namespace CodiceServer
         internal CheckInResult Run(ChangedNode changedRoot, CheckinSource source)
         {
             long head = mBranch.Changeset;
-            if (source.parentCset >= 0 && source.parentCset != head)
-                throw new CmMergeNeededException("cs:" + head, "cs:" + source.parentCset);
+            CheckHead(mBranch, source.parentCset);
 
             mChangeset = mRepository.New(new ChangesetInfo
             {
@@ -72,6 +71,13 @@ namespace CodiceServer
                     string.Format("sh:{0}@rep:{1}", -mChangeset.ChangesetId, mRepository.Info.Name) :
                     string.Format("cs:{0}@rep:{1}", mChangeset.ChangesetId, mRepository.Info.Name)
             };
+        }
+
+        // A check-in from a workspace that has not loaded the branch head must merge first.
+        internal static void CheckHead(BranchInfo branch, long loadedChangeset)
+        {
+            if (loadedChangeset >= 0 && loadedChangeset != branch.Changeset)
+                throw new CmMergeNeededException("cs:" + branch.Changeset, "cs:" + loadedChangeset);
         }
 
         // First takes the deleted items and the sources of moves out of the tree (also those inside a deleted folder),

@@ -1,6 +1,7 @@
 // Stand-in for the version-control server's item handler, over the store's repositories: it keeps the data the
-// client uploads and sends it back, checks in changed trees (see Checkin), and answers changesets, their trees (with
-// the cloaked items left out when asked), the history of an item and the lock rule; the other calls are not served.
+// client uploads and sends it back, checks in changed trees and tells whether one may be (see Checkin), and answers
+// changesets, their trees (with the cloaked items left out when asked), the history of an item and the lock rule; the
+// other calls are not served.
 // It also answers revisions, find queries (see Queries), the differences between changesets and the ancestors of a
 // revision for its annotations (see History), merges (see Merge), and hands the lock calls to the lock handler.
 using System;
@@ -209,7 +210,15 @@ namespace CodiceServer
 
         public RevisionInfoArray GetRevisionsInfo(RepId repId, List<long> revisionIds) { throw new NotSupportedException(); }
         public ChildItem[] GetRevisionChildren(RepId repId, long directoryRevisionId) { throw new NotSupportedException(); }
-        public Codice.CM.Common.Tree.CheckinException[] TryCheckIn(RepId repId, long brId, SerializedTreeChangedNode changedTree, TryCheckinSource tryCiSource) { throw new NotSupportedException(); }
+        // Only the check-in's own refusal is foreseen: a workspace that has not loaded the branch head.
+        public Codice.CM.Common.Tree.CheckinException[] TryCheckIn(RepId repId, long brId, SerializedTreeChangedNode changedTree, TryCheckinSource tryCiSource)
+        {
+            lock (mStore)
+                Checkin.CheckHead(mStore.Get(repId).GetBranch(brId), tryCiSource.loadedChangesetId);
+
+            return new Codice.CM.Common.Tree.CheckinException[0];
+        }
+
         public CheckInResult CheckIn(RepId repId, long brId, long rootRevId, CheckinSource ciSource) { throw new NotSupportedException(); }
         public HistoryBase[] GetRevisionTree(RepId repId, long itemId) { throw new NotSupportedException(); }
         public ItemInfo GetItemInfo(RepId repId, long itemId) { throw new NotSupportedException(); }

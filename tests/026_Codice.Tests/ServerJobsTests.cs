@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -7,8 +8,10 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
+using Codice.Client.GameUI.Checkin;
 using Codice.CM.Common;
 using PlasticGui;
+using PlasticGui.Configuration;
 using PlasticGui.Configuration.TeamEdition;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
 using PlasticGui.WorkspaceWindow.PendingChanges;
@@ -206,6 +209,54 @@ public class ServerJobsTests
             CmConnection.Reset();
             ClientHandlers.Register();
         }
+    }
+
+    [Fact]
+    public void CredentialsCheckPassesForTheRightPasswordAndIsRefusedForAWrongOne()
+    {
+        Assert.Null(CheckCredentials("s3cret"));
+        Assert.Equal(new CmInvalidPasswordException("alice").Message, CheckCredentials("wrong"));
+    }
+
+    // As the partial (Gluon) workspace's views do it: the selected changes go through the local changes applier, then
+    // its paths are checked in or undone.
+    [Fact]
+    public void PartialWorkspaceChecksInACheckedOutEditAndUndoPutsAnotherBack()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("partial");
+        Plastic.API.SetAsGluonWorkspace(wkInfo);
+        string player = StandInFixture.PathOf(wkInfo, "Player.cs");
+        string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+        Plastic.API.Checkout(new[] { player, enemy });
+        File.WriteAllText(player, "class Player { int lives; }\n");
+        File.WriteAllText(enemy, "class Enemy { int speed; }\n");
+        List<ChangeInfo> changes = GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
+
+        LocalChangesApplierResult undo = LocalChangesApplier.ApplyLocalChanges(
+            wkInfo, changes.FindAll(change => change.Path == enemy), LocalChangesApplier.Operation.UndoCheckout);
+        Plastic.API.UndoCheckout(wkInfo, undo.PendingChangesPaths, undo.SkippedLocks, false, false);
+        string message;
+        CheckinTree checkin = new Codice.Client.GameUI.Checkin.CheckinOperation(wkInfo, new CheckinProgress(), false, false)
+            .Checkin(LocalChangesApplier.ApplyLocalChanges(wkInfo, changes.FindAll(change => change.Path == player),
+                LocalChangesApplier.Operation.Checkin).PendingChangesPaths.ToArray(), "lives", null, out message);
+
+        Assert.Equal(checkin.CreatedChangesetId, Plastic.API.GetWorkspaceTreeNode(player).RevInfo.Changeset);
+        Assert.Equal("lives", Plastic.API.GetChangesetInfoFromId(wkInfo, checkin.CreatedChangesetId).Comment);
+        Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
+        Assert.Empty(GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
+    }
+
+    // As the configuration dialog's button checks them: the error it shows, or null when it shows none.
+    string CheckCredentials(string password)
+    {
+        ConfigurationDialogUserAssistant assistant = new ConfigurationDialogUserAssistant();
+        assistant.OnServerChanged(mFixture.Server);
+        string error = null;
+        ConfigurationCheckCredentialsButtonClickEvent.Click(
+            SEIDWorkingMode.UPWorkingMode, "alice", password, Edition.Team, assistant, () => { },
+            message => error = message, message => { }, () => { }, message => { }, () => { }, () => { },
+            mode => { }, connected => { }, null, CmConnection.Get());
+        return error;
     }
 
     static TriggerInfo NewTrigger(string name, int position)

@@ -37,7 +37,7 @@ namespace Codice.Client.BaseCommands
         /// <summary>
         /// With bKeepControlledChanges the controlled changes of the list (added, moved, checked
         /// out...) go into the result too, so the appliers keep them consistent with what they
-        /// apply.
+        /// apply; their paths are handed on with the applied ones.
         /// </summary>
         public LocalChangesApplierResult ApplyLocalChanges(
             IList<T> changes, ChangeTypes typesToApply, bool bKeepControlledChanges)

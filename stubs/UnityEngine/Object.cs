@@ -55,9 +55,17 @@ namespace UnityEngine
             if (go == null)
             {
                 var so = original as ScriptableObject;
-                var copy = so != null ? (Object)Activator.CreateInstance(original.GetType(), true) : (Object)original.MemberwiseClone();
-                if (so == null) copy.instanceIdReset();
-                for (var t = original.GetType(); so != null && t != typeof(ScriptableObject); t = t.BaseType) CopyDeclared(t, original, copy, new Dictionary<Object, Object>(), 0);
+                Object copy;
+                if (so == null)
+                {
+                    copy = (Object)original.MemberwiseClone();
+                    copy.instanceIdReset();
+                }
+                else
+                {
+                    copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                    for (var t = original.GetType(); t != typeof(ScriptableObject); t = t.BaseType) CopyDeclared(t, original, copy, new Dictionary<Object, Object>(), 0);
+                }
                 copy.name = original.name + "(Clone)";
                 if (so != null) ((ScriptableObject)copy).Created();
                 return copy;

@@ -53,32 +53,32 @@ namespace PlasticGui.Help
             result.AddGeneral(ViewType.RepositoriesView, HelpEntry.PlasticReposExplained);
             result.AddGeneral(ViewType.WorkspacesView, HelpEntry.PlasticWorkspacesExplained);
 
-            result.Add(ViewType.CloudView, HelpEntry.PlasticCloudEmptyOrganization,
-                c => IsZero(c, VIEW_ITEMS_COUNT) && IsFalse(c, FILTER_ENABLED));
+            result.AddEmptyState(ViewType.CloudView, HelpEntry.PlasticCloudEmptyOrganization);
             result.AddGeneral(ViewType.CloudView, HelpEntry.PlasticCloudExplained);
 
             result.Add(ViewType.SyncView, HelpEntry.PlasticSyncDistributedCloudProject,
-                c => IsTrue(c, "distributed-cloud-project"));
+                c => IsTrue(c, ConditionKey.DistributedCloudProject));
             result.AddGeneral(ViewType.SyncView, HelpEntry.PlasticSyncViewGeneralHelp);
 
             result.Add(ViewType.MergeView, HelpEntry.PlasticMergeServerSideMergeFinished,
-                c => IsTrue(c, "server-side-merge") && IsTrue(c, "merge-finished"));
+                c => IsTrue(c, ConditionKey.MergeServerSide) &&
+                     IsTrue(c, ConditionKey.MergeHasFinished));
             result.Add(ViewType.MergeView, HelpEntry.PlasticMergeRecursiveMergeDetected,
-                c => IsTrue(c, "recursive-merge"));
+                c => IsTrue(c, ConditionKey.RecursiveMerge));
             result.Add(ViewType.MergeView, HelpEntry.PlasticMergeWithDirectoryConflicts,
-                c => IsPositive(c, "merge-directory-conflicts-count"));
+                c => IsPositive(c, ConditionKey.MergeDirectoryConflictsCount));
             result.Add(ViewType.MergeView, HelpEntry.PlasticMergeWithConflicts,
-                c => IsPositive(c, "merge-conflicts-count"));
+                c => IsPositive(c, ConditionKey.MergeConflictsCount));
             result.Add(ViewType.MergeView, HelpEntry.PlasticMergeIncomingFromUpdate,
-                c => IsTrue(c, "incoming-changes-from-update"));
+                c => IsTrue(c, ConditionKey.IncomingChangesFromUpdate));
             result.Add(ViewType.MergeView, HelpEntry.PlasticMergeIncomingFromCheckin,
-                c => IsTrue(c, "incoming-changes-from-checkin"));
+                c => IsTrue(c, ConditionKey.IncomingChangesFromCheckin));
             result.Add(ViewType.MergeView, HelpEntry.PlasticMergeNoConflicts,
-                c => IsZero(c, "merge-conflicts-count"));
+                c => IsZero(c, ConditionKey.MergeConflictsCount));
             result.AddGeneral(ViewType.MergeView, HelpEntry.PlasticMergeGeneralHelp);
 
             result.Add(ViewType.CodeReviewWindow, HelpEntry.CodeReviewWindowWithPendingComments,
-                c => IsTrue(c, "codereview-with-pending-comments"));
+                c => IsTrue(c, ConditionKey.CodeReviewWithPendingComments));
             result.AddGeneral(ViewType.CodeReviewWindow, HelpEntry.CodeReviewWindowGeneralHelp);
 
             return result;
@@ -141,7 +141,8 @@ namespace PlasticGui.Help
 
         void AddEmptyState(ViewType view, HelpEntry entry)
         {
-            Add(view, entry, c => IsZero(c, VIEW_ITEMS_COUNT) && IsFalse(c, FILTER_ENABLED));
+            Add(view, entry, c =>
+                IsZero(c, ConditionKey.ViewItemsCount) && IsFalse(c, ConditionKey.FilterEnabled));
         }
 
         List<Rule> GetRules(ViewType view)
@@ -214,8 +215,5 @@ namespace PlasticGui.Help
 
         readonly Dictionary<ViewType, List<Rule>> mRulesByView =
             new Dictionary<ViewType, List<Rule>>();
-
-        const string VIEW_ITEMS_COUNT = "view-items-count";
-        const string FILTER_ENABLED = "filter-enabled";
     }
 }

@@ -68,14 +68,7 @@ namespace CodiceServer
                         IdAttribute = attributeId, SourceObject = target, AttributeName = attribute.Name,
                         Value = attributeValues[i]
                     });
-                    repository.AttributeValues.Remove(previous);
-                    repository.AttributeValues.Add(result);
-                    mStore.OnRollback(() =>
-                    {
-                        repository.AttributeValues.Remove(result);
-                        if (previous != null)
-                            repository.AttributeValues.Add(previous);
-                    });
+                    mStore.Replace(repository.AttributeValues, previous, result);
                 }
             }
         }

@@ -76,7 +76,7 @@ namespace CodiceServer
 
                 foreach (ExtendedLockRepItem item in source.LockItems)
                 {
-                    Replace(repository, repository.Locks.Find(other => other.ItemId == item.ItemId), new LockInfo(
+                    mStore.Replace(repository.Locks, repository.Locks.Find(other => other.ItemId == item.ItemId), new LockInfo(
                         repository.Info.Id, item.ItemId, ItemGuid(repository, item.ItemId), repository.Branches[0].Id,
                         item.LoadedRevId, source.BranchId, item.LoadedRevId, LockInfo.LockStatus.Locked, item.CmPath,
                         owner, source.WorkspaceName, DateTime.UtcNow.Ticks));
@@ -106,27 +106,12 @@ namespace CodiceServer
                         new LockInfo(existing.RepId, existing.ItemId, existing.ItemGuid, existing.DestinationBranchId,
                             existing.DestinationRevisionId, brId, item.RevId, LockInfo.LockStatus.Retained,
                             existing.CmPath, existing.SEIDData, existing.WkName, existing.UtcTicks);
-                    Replace(repository, existing, retained);
+                    mStore.Replace(repository.Locks, existing, retained);
                 }
             }
         }
 
         public void UnLock(LockItem[] locks) { throw new NotSupportedException(); }
-
-        // Puts the item's new lock, if any, in the place of the one it had.
-        void Replace(Repository repository, LockInfo previous, LockInfo next)
-        {
-            repository.Locks.Remove(previous);
-            if (next != null)
-                repository.Locks.Add(next);
-
-            mStore.OnRollback(() =>
-            {
-                repository.Locks.Remove(next);
-                if (previous != null)
-                    repository.Locks.Add(previous);
-            });
-        }
 
         // An item is known by the guid of its first revision.
         static Guid ItemGuid(Repository repository, long itemId)

@@ -30,6 +30,21 @@ namespace CodiceServer
             undos.Insert(0, undo);
         }
 
+        // Puts an object's new version, if any, in the place of the one it had, undone by a rollback.
+        internal void Replace<T>(List<T> list, T previous, T next) where T : class
+        {
+            list.Remove(previous);
+            if (next != null)
+                list.Add(next);
+
+            OnRollback(() =>
+            {
+                list.Remove(next);
+                if (previous != null)
+                    list.Add(previous);
+            });
+        }
+
         internal Repository Find(string name)
         {
             return Repositories.Find(rep => rep.Info.Name == name);

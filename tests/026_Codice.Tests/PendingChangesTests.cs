@@ -29,7 +29,7 @@ public class PendingChangesTests
 
         Plastic.API.DeleteControlled(enemy, DeleteModifiers.DeleteOnDisk | DeleteModifiers.CheckOutParent);
 
-        Assert.Contains(Status(wkInfo), change => change.Path == enemy && change.ChangeTypes == ChangeTypes.Deleted);
+        Assert.Contains(StandInFixture.Status(wkInfo), change => change.Path == enemy && change.ChangeTypes == ChangeTypes.Deleted);
     }
 
     [Fact]
@@ -55,16 +55,16 @@ public class PendingChangesTests
         Plastic.API.Move(enemy, StandInFixture.PathOf(wkInfo, "Foe.cs"), MoveModifiers.MoveOnDisk);
         Plastic.API.DeleteControlled(boss, DeleteModifiers.DeleteOnDisk | DeleteModifiers.CheckOutParent);
         File.WriteAllText(level, "class Level { int size; }\n");
-        Assert.Equal(5, Status(wkInfo).Count);
+        Assert.Equal(5, StandInFixture.Status(wkInfo).Count);
         Assert.Single(Plastic.API.ListLocks(repSpec));
 
         // As the pending changes view undoes.
         LocalChangesApplierResult result = LocalChangesApplier.ApplyLocalChanges(
-            wkInfo, Status(wkInfo), LocalChangesApplier.Operation.UndoCheckout);
+            wkInfo, StandInFixture.Status(wkInfo), LocalChangesApplier.Operation.UndoCheckout);
         Plastic.API.UndoCheckout(wkInfo, result.PendingChangesPaths, result.SkippedLocks, false, false);
 
-        Assert.Equal(new[] { added }, Status(wkInfo).Select(change => change.Path));
-        Assert.Equal(ChangeTypes.Private, Status(wkInfo).Single().ChangeTypes);
+        Assert.Equal(new[] { added }, StandInFixture.Status(wkInfo).Select(change => change.Path));
+        Assert.Equal(ChangeTypes.Private, StandInFixture.Status(wkInfo).Single().ChangeTypes);
         Assert.Equal("class Player { }\n", File.ReadAllText(player));
         Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
         Assert.Equal("class Boss { }\n", File.ReadAllText(boss));
@@ -84,7 +84,7 @@ public class PendingChangesTests
 
         long changeset = StandInFixture.CheckIn(wkInfo, "added and edited").LastCreatedChangesetId;
 
-        Assert.Empty(Status(wkInfo));
+        Assert.Empty(StandInFixture.Status(wkInfo));
         Assert.Equal(changeset, Plastic.API.GetWorkspaceTreeNode(added).RevInfo.Changeset);
         Assert.Equal(changeset, Plastic.API.GetWorkspaceTreeNode(StandInFixture.PathOf(wkInfo, "Player.cs")).RevInfo.Changeset);
     }
@@ -99,17 +99,12 @@ public class PendingChangesTests
 
         // As the pending changes view shelves.
         List<string> paths = LocalChangesApplier.ApplyLocalChanges(
-            wkInfo, Status(wkInfo), LocalChangesApplier.Operation.Checkin).PendingChangesPaths;
+            wkInfo, StandInFixture.Status(wkInfo), LocalChangesApplier.Operation.Checkin).PendingChangesPaths;
         CheckinResult shelve = Plastic.API.ShelveChanges(paths.ToArray(), "wip");
 
         Assert.Equal(new[] { "/Assets/Player.cs" }, Plastic.API.GetChangesetDifferences(
             Plastic.API.GetRepositorySpec(wkInfo), Plastic.API.GetChangesetInfoFromId(wkInfo, shelve.LastCreatedChangesetId))
             .Select(diff => diff.Diff.Path));
-    }
-
-    static List<ChangeInfo> Status(WorkspaceInfo wkInfo)
-    {
-        return GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
     }
 
     readonly StandInFixture mFixture;

@@ -68,14 +68,14 @@ public class ServerJobsTests
 
         Plastic.API.Checkout(new[] { player });
         File.WriteAllText(player, "class Player { int health; }\n");
-        ChangeInfo change = GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes.Single();
+        ChangeInfo change = StandInFixture.Status(wkInfo).Single();
         DiffInfo diff = Plastic.API.GetDiffInfo(wkInfo, change);
         Plastic.API.UndoCheckout(wkInfo, new[] { player }, null);
 
         Assert.Equal(ChangeTypes.Changed | ChangeTypes.CheckedOut, change.ChangeTypes);
         Assert.Equal("class Player { }\n", File.ReadAllText(diff.Left.file));
         Assert.Equal("class Player { }\n", File.ReadAllText(player));
-        Assert.Empty(GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
+        Assert.Empty(StandInFixture.Status(wkInfo));
     }
 
     [Fact]
@@ -111,7 +111,7 @@ public class ServerJobsTests
         Assert.Equal(1, Plastic.API.GetLoadedChangeset(wkInfo));
         Assert.Equal("class Enemy { }\n", File.ReadAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs")));
         Assert.True(File.Exists(StandInFixture.PathOf(wkInfo, "Player.cs")));
-        Assert.Empty(GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
+        Assert.Empty(StandInFixture.Status(wkInfo));
         Assert.Null(Plastic.API.GetBranchInfo(repSpec, "/main/nope"));
     }
 
@@ -132,7 +132,7 @@ public class ServerJobsTests
         Assert.Equal("class Enemy { }\n", File.ReadAllText(StandInFixture.PathOf(other, "Enemy.cs")));
         Assert.Equal(texture, File.ReadAllBytes(StandInFixture.PathOf(other, "texture.bin")));
         Assert.Equal(2, Plastic.API.GetLoadedChangeset(other));
-        Assert.Empty(GetStatus.ForWorkspace(other, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
+        Assert.Empty(StandInFixture.Status(other));
     }
 
     [Fact]
@@ -230,7 +230,7 @@ public class ServerJobsTests
         Plastic.API.Checkout(new[] { player, enemy });
         File.WriteAllText(player, "class Player { int lives; }\n");
         File.WriteAllText(enemy, "class Enemy { int speed; }\n");
-        List<ChangeInfo> changes = GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
+        List<ChangeInfo> changes = StandInFixture.Status(wkInfo);
 
         LocalChangesApplierResult undo = LocalChangesApplier.ApplyLocalChanges(
             wkInfo, changes.FindAll(change => change.Path == enemy), LocalChangesApplier.Operation.UndoCheckout);
@@ -243,7 +243,7 @@ public class ServerJobsTests
         Assert.Equal(checkin.CreatedChangesetId, Plastic.API.GetWorkspaceTreeNode(player).RevInfo.Changeset);
         Assert.Equal("lives", Plastic.API.GetChangesetInfoFromId(wkInfo, checkin.CreatedChangesetId).Comment);
         Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
-        Assert.Empty(GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes);
+        Assert.Empty(StandInFixture.Status(wkInfo));
     }
 
     // As the configuration dialog's button checks them: the error it shows, or null when it shows none.

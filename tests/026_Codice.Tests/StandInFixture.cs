@@ -56,16 +56,20 @@ public class StandInFixture : IDisposable
     // As the pending changes view checks in: the local changes become workspace changes, then they are checked in.
     public static CheckinResult CheckIn(WorkspaceInfo wkInfo, string comment)
     {
-        List<ChangeInfo> changes = GetStatus.ForWorkspace(
-            wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
         List<string> paths = LocalChangesApplier.ApplyLocalChanges(
-            wkInfo, changes, LocalChangesApplier.Operation.Checkin).PendingChangesPaths;
+            wkInfo, Status(wkInfo), LocalChangesApplier.Operation.Checkin).PendingChangesPaths;
 
         return Plastic.API.CreateCheckInOperation().Run(new CheckinParams
         {
             paths = paths.Count > 0 ? paths.ToArray() : new[] { wkInfo.ClientPath },
             comment = comment, time = DateTime.MinValue, flags = CheckinFlags.ProcessSymlinks
         });
+    }
+
+    // The workspace's pending changes, as the pending changes view lists them.
+    public static List<ChangeInfo> Status(WorkspaceInfo wkInfo)
+    {
+        return GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
     }
 
     public void Dispose()

@@ -89,8 +89,7 @@ namespace Codice.Client.BaseCommands
                 string name = Path.GetFileName(entry);
 
                 // The workspace configuration directory is no workspace item.
-                if (PathHelper.IsSamePath(path, wkInfo.ClientPath)
-                    && PathHelper.IsSameName(name, ClientConfig.Get().GetWkConfigDir()))
+                if (PathHelper.IsSamePath(path, wkInfo.ClientPath) && WkChecker.IsWkConfigDir(name))
                     continue;
 
                 WorkspaceTreeNode child = wkNode == null ? null : ChildSearcher.GetChildByName(wkNode, name);

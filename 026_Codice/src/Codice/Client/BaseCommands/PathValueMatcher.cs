@@ -31,7 +31,7 @@ namespace Codice.Client.BaseCommands
 
                 RuleValuePair pair = mLineParser.ParseLine(trimmed);
 
-                if (string.IsNullOrEmpty(pair.Rule) || string.IsNullOrEmpty(pair.Value))
+                if (RuleValuePair.IsParseError(pair))
                     continue;
 
                 mRules.Add(pair);

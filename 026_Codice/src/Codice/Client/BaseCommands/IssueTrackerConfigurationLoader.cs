@@ -2,6 +2,7 @@ using System.IO;
 using System.Xml.Serialization;
 
 using Codice.Client.BaseCommands.Config;
+using Codice.Client.Common;
 using Codice.Client.IssueTracker;
 using Codice.CM.Common;
 
@@ -20,7 +21,7 @@ namespace Codice.Client.BaseCommands
         {
             RepositorySpec allRepos = new RepositorySpec();
             allRepos.Server = serverName;
-            allRepos.Name = ALL_REPOS_FOLDER;
+            allRepos.Name = GlobalConfigPath.ALLREPOS_FOLDER_NAME;
 
             return LoadConfig(globalConfig, allRepos, issueTrackerName, bAllowDownloadFromServer);
         }
@@ -43,6 +44,5 @@ namespace Codice.Client.BaseCommands
         }
 
         const string CONFIG_FOLDER = "issuetracker";
-        const string ALL_REPOS_FOLDER = "allrepos";
     }
 }

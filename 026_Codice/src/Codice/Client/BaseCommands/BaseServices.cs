@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 using Codice.Client.BaseCommands.Unix;
+using Codice.Client.BaseCommands.Update;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
 using Codice.CM.Common;
@@ -75,7 +76,8 @@ namespace Codice.Client.BaseCommands
         public static bool DeleteControlledDirectoryRecursively(
             WorkspaceTreeNode wkNode, bool bPreserveChangedFiles)
         {
-            return DeleteControlledDirectory(GetNodePath(wkNode), wkNode, bPreserveChangedFiles);
+            return DeleteControlledDirectory(
+                WorkspaceTreeNodePathResolver.GetNodePath(wkNode), wkNode, bPreserveChangedFiles);
         }
 
         static bool DeleteControlledDirectory(
@@ -108,14 +110,6 @@ namespace Codice.Client.BaseCommands
             }
 
             return DeleteDirectoryIfEmtpy(path) && bAllDeleted;
-        }
-
-        static string GetNodePath(WorkspaceTreeNode node)
-        {
-            if (node.Parent == null)
-                return node.Name;
-
-            return Path.Combine(GetNodePath(node.Parent), node.Name);
         }
 
         public static void MoveOnDisk(string oldPath, string newPath)

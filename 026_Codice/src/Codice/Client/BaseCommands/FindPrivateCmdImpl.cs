@@ -82,7 +82,7 @@ namespace Codice.Client.BaseCommands
         {
             foreach (string dir in dirs)
             {
-                if (PathHelper.IsContainedOn(path, dir) && !PathHelper.IsSamePath(path, dir))
+                if (PathHelper.IsParentOf(dir, path))
                     return true;
             }
 

@@ -26,14 +26,16 @@ namespace Codice.Client.BaseCommands
                 : base(ChangeTypes.Private)
             {
                 mChangePath = changePath;
+                mbChangeOnDisk = BaseServices.IsOnDisk(changePath);
             }
 
             public override bool IsNeeded(string path)
             {
-                return !BaseServices.IsOnDisk(mChangePath) || PathHelper.IsContainedOn(mChangePath, path);
+                return !mbChangeOnDisk || PathHelper.IsContainedOn(mChangePath, path);
             }
 
             readonly string mChangePath;
+            readonly bool mbChangeOnDisk;
         }
 
         public ChangeMatchesSearcher(

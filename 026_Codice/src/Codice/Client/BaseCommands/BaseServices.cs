@@ -206,12 +206,8 @@ namespace Codice.Client.BaseCommands
         /// </summary>
         public static string GetItemServerPath(string wkPath, string path)
         {
-            string relative = Path.GetFullPath(path).Substring(
-                Path.GetFullPath(wkPath).TrimEnd(Path.DirectorySeparatorChar).Length);
-
-            relative = relative.Replace('\\', '/');
-
-            return relative.StartsWith("/") ? relative : "/" + relative;
+            return WorkspacePath.ClientToCM(Path.GetFullPath(path),
+                Path.GetFullPath(wkPath).TrimEnd(Path.DirectorySeparatorChar));
         }
 
         public static string GetTmpFilePath()

@@ -304,22 +304,7 @@ namespace Codice.Client.BaseCommands
         /// </summary>
         public static Encoding CalcFileEncoding(string path, Encoding defaultEncoding)
         {
-            byte[] bom = new byte[4];
-            int read;
-
-            using (FileStream stream = File.OpenRead(path))
-                read = stream.Read(bom, 0, bom.Length);
-
-            if (read >= 4 && bom[0] == 0xFF && bom[1] == 0xFE && bom[2] == 0 && bom[3] == 0)
-                return Encoding.UTF32;
-            if (read >= 3 && bom[0] == 0xEF && bom[1] == 0xBB && bom[2] == 0xBF)
-                return Encoding.UTF8;
-            if (read >= 2 && bom[0] == 0xFF && bom[1] == 0xFE)
-                return Encoding.Unicode;
-            if (read >= 2 && bom[0] == 0xFE && bom[1] == 0xFF)
-                return Encoding.BigEndianUnicode;
-
-            return defaultEncoding;
+            return EncodingManager.CalcFileEncoding(path, defaultEncoding, false);
         }
 
         public static DateTime GetLastWriteTimeUtc(string path)

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 using Codice.Client.BaseCommands.Unix;
+using Codice.Client.BaseCommands.Update;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
 using Codice.CM.Common;
@@ -75,7 +76,8 @@ namespace Codice.Client.BaseCommands
         public static bool DeleteControlledDirectoryRecursively(
             WorkspaceTreeNode wkNode, bool bPreserveChangedFiles)
         {
-            return DeleteControlledDirectory(GetNodePath(wkNode), wkNode, bPreserveChangedFiles);
+            return DeleteControlledDirectory(
+                WorkspaceTreeNodePathResolver.GetNodePath(wkNode), wkNode, bPreserveChangedFiles);
         }
 
         static bool DeleteControlledDirectory(
@@ -108,14 +110,6 @@ namespace Codice.Client.BaseCommands
             }
 
             return DeleteDirectoryIfEmtpy(path) && bAllDeleted;
-        }
-
-        static string GetNodePath(WorkspaceTreeNode node)
-        {
-            if (node.Parent == null)
-                return node.Name;
-
-            return Path.Combine(GetNodePath(node.Parent), node.Name);
         }
 
         public static void MoveOnDisk(string oldPath, string newPath)
@@ -212,12 +206,8 @@ namespace Codice.Client.BaseCommands
         /// </summary>
         public static string GetItemServerPath(string wkPath, string path)
         {
-            string relative = Path.GetFullPath(path).Substring(
-                Path.GetFullPath(wkPath).TrimEnd(Path.DirectorySeparatorChar).Length);
-
-            relative = relative.Replace('\\', '/');
-
-            return relative.StartsWith("/") ? relative : "/" + relative;
+            return WorkspacePath.ClientToCM(Path.GetFullPath(path),
+                Path.GetFullPath(wkPath).TrimEnd(Path.DirectorySeparatorChar));
         }
 
         public static string GetTmpFilePath()
@@ -314,22 +304,7 @@ namespace Codice.Client.BaseCommands
         /// </summary>
         public static Encoding CalcFileEncoding(string path, Encoding defaultEncoding)
         {
-            byte[] bom = new byte[4];
-            int read;
-
-            using (FileStream stream = File.OpenRead(path))
-                read = stream.Read(bom, 0, bom.Length);
-
-            if (read >= 4 && bom[0] == 0xFF && bom[1] == 0xFE && bom[2] == 0 && bom[3] == 0)
-                return Encoding.UTF32;
-            if (read >= 3 && bom[0] == 0xEF && bom[1] == 0xBB && bom[2] == 0xBF)
-                return Encoding.UTF8;
-            if (read >= 2 && bom[0] == 0xFF && bom[1] == 0xFE)
-                return Encoding.Unicode;
-            if (read >= 2 && bom[0] == 0xFE && bom[1] == 0xFF)
-                return Encoding.BigEndianUnicode;
-
-            return defaultEncoding;
+            return EncodingManager.CalcFileEncoding(path, defaultEncoding, false);
         }
 
         public static DateTime GetLastWriteTimeUtc(string path)

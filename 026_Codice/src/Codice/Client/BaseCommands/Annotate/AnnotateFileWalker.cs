@@ -1,7 +1,5 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 
 using Codice.CM.Client.Differences;
@@ -83,8 +81,7 @@ namespace Codice.Client.BaseCommands.Annotate
             }
             finally
             {
-                foreach (string tempFile in tempFiles)
-                    DeleteTempFile(tempFile);
+                BaseServices.DeleteTmpFiles(tempFiles);
             }
         }
 
@@ -234,7 +231,7 @@ namespace Codice.Client.BaseCommands.Annotate
             string file = localPath;
             if (!IsLocalNode(node) || string.IsNullOrEmpty(localPath))
             {
-                file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + extension);
+                file = BaseServices.GetTmpFilePathWithExtension(extension);
                 tempFiles.Add(file);
 
                 FileDownloader downloader = new FileDownloader(true);
@@ -250,18 +247,6 @@ namespace Codice.Client.BaseCommands.Annotate
         static bool IsLocalNode(AnnotateNode node)
         {
             return node.RevInfo.Id == -1 && node.RevInfo.CheckedOut;
-        }
-
-        static void DeleteTempFile(string file)
-        {
-            try
-            {
-                if (System.IO.File.Exists(file))
-                    System.IO.File.Delete(file);
-            }
-            catch (IOException)
-            {
-            }
         }
     }
 }

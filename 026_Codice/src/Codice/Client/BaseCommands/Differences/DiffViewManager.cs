@@ -131,12 +131,7 @@ namespace Codice.Client.BaseCommands.Differences
         {
             lock (mTempFiles)
             {
-                foreach (string tmpFile in mTempFiles)
-                {
-                    if (File.Exists(tmpFile))
-                        File.Delete(tmpFile);
-                }
-
+                BaseServices.DeleteTmpFiles(mTempFiles);
                 mTempFiles.Clear();
             }
 

@@ -1,5 +1,7 @@
 using System;
 
+using Codice.Utils;
+
 namespace Codice.Client.Commands
 {
     /// <summary>
@@ -33,7 +35,7 @@ namespace Codice.Client.Commands
 
         public bool IsRunningUnderMono
         {
-            get { return Type.GetType("Mono.Runtime") != null; }
+            get { return PlatformIdentifier.IsRunningUnderMono(); }
         }
 
         public bool HasNetworkTestsToExecute()

@@ -356,14 +356,10 @@ namespace Codice.Client.Commands.WkTree
 
             static bool IsDirectory(FsNode fsNode, WorkspaceTreeNode wkNode, TreeChangedNode chgNode)
             {
-                if (!fsNode.IsMissing)
-                    return fsNode.IsDir;
-
-                if (chgNode != null)
+                if (fsNode.IsMissing && chgNode != null)
                     return chgNode.IsDirectory();
 
-                return wkNode != null && wkNode.RevInfo != null &&
-                    wkNode.RevInfo.Type == EnumRevisionType.enDirectory;
+                return SearchChanges.IsDirectory(fsNode, wkNode == null ? null : wkNode.RevInfo);
             }
         }
 

@@ -4,6 +4,7 @@
 // other calls are not served.
 // It also answers revisions, find queries (see Queries), the differences between changesets and the ancestors of a
 // revision for its annotations (see History), merges (see Merge), and hands the lock calls to the lock handler.
+// It marks revisions' data archived, and restored, and refuses check-ins while the server is read-only.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -120,6 +121,9 @@ namespace CodiceServer
         {
             lock (mStore)
             {
+                if (mStore.ReadOnly)
+                    throw new CmException("SERVER_READONLY_ENABLED");
+
                 Repository repository = mStore.Get(repId);
                 BranchInfo branch = brId == -1 ?
                     new BranchInfo("shelve") { Id = -1, Changeset = ciSource.parentCset } : repository.GetBranch(brId);
@@ -265,8 +269,6 @@ namespace CodiceServer
 
         public AnnotateNode GetAnnotateGraphForBranchDifferences(RepId repId, long brId, long itemId, long revId) { throw new NotSupportedException(); }
         public AnnotateNode GetAnnotateGraphForChangesetDifferences(RepId repId, long csetId, long itemId, long revId) { throw new NotSupportedException(); }
-        public void ArchiveData(RepId repId, ArchiveSegment[] segments, Guid volume, string comment, string baseFileName) { throw new NotSupportedException(); }
-        public void UnarchiveData(RepId repId, LongArray revIds) { throw new NotSupportedException(); }
         public ChangesetInfo GetFirstChangesetOnBranch(RepId repId, long brId) { throw new NotSupportedException(); }
         public ChangesetInfo GetParentChangesetForBranch(RepId repId, long brId) { throw new NotSupportedException(); }
         public ChangesetInfo GetNewestChangesetForRepository(RepId repId) { throw new NotSupportedException(); }
@@ -350,6 +352,40 @@ namespace CodiceServer
             }
 
             return TreeCloaker.CloakTree(cmPath, tree, mountPath, rules);
+        }
+
+        // The client has written the segments to the volume's files: each keeps only where its data is, marked as
+        // archived data.
+        public void ArchiveData(RepId repId, ArchiveSegment[] segments, Guid volume, string comment, string baseFileName)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                foreach (ArchiveSegment segment in segments)
+                {
+                    repository.Data[segment.RevId][(int)segment.Segment] = new ObjectDataInfo
+                    {
+                        CompressionType = EnumCompressionType.NoneExternal, DataType = EnumDataType.enExternal,
+                        bLastSegment = segment.bLast,
+                        Data = ExternalDataInfo.Create(volume, comment, baseFileName, repId, segment.RevId).ToByteArray()
+                    };
+                }
+            }
+        }
+
+        // Drops the archived marks: the client uploads the restored data next, in the same transaction.
+        public void UnarchiveData(RepId repId, LongArray revIds)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                foreach (long revId in revIds.Data)
+                {
+                    List<BaseObjectDataInfo> archived = repository.Data[revId];
+                    repository.Data.Remove(revId);
+                    mStore.OnRollback(() => repository.Data[revId] = archived);
+                }
+            }
         }
 
         readonly Store mStore;

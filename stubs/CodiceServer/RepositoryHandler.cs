@@ -1,6 +1,7 @@
 // Stand-in for the version-control server's repository handler: creates, finds and lists the repositories of the
 // store, answers the server's working mode and ends transactions (a commit keeps what the transaction changed, a
 // rollback undoes it); the other calls are not served.
+// It checks the database of the server and of a repository of its store: the stand-in keeps none, so with no errors.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -95,8 +96,20 @@ namespace CodiceServer
         public void DeleteRepository(RepId repId) { throw new NotSupportedException(); }
         public void RenameRepository(RepId repId, string newName) { throw new NotSupportedException(); }
         public RepositoryServerInfo GetRepositoryServerInfo() { throw new NotSupportedException(); }
-        public IList CheckRepositoryServerDB() { throw new NotSupportedException(); }
-        public IList CheckRepositoryDB(RepId repId) { throw new NotSupportedException(); }
+
+        // The stand-in keeps no database: no errors, for the repositories of its store.
+        public IList CheckRepositoryServerDB()
+        {
+            return new ArrayList();
+        }
+
+        public IList CheckRepositoryDB(RepId repId)
+        {
+            lock (mStore)
+                mStore.Get(repId);
+
+            return new ArrayList();
+        }
 
         readonly Store mStore;
     }

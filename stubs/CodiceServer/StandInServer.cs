@@ -25,7 +25,7 @@ namespace CodiceServer
     {
         public StandInServer(string user, string password)
         {
-            mSecurityHandler = new SecurityHandler(user, password);
+            mSecurityHandler = new SecurityHandler(user, password, mStore);
         }
 
         public IPEndPoint EndPoint { get; private set; }
@@ -34,7 +34,7 @@ namespace CodiceServer
         {
             EndPoint = new IPEndPoint(IPAddress.Loopback, GetFreePort());
 
-            Store store = new Store();
+            Store store = mStore;
             StubList stubList = new StubList();
             stubList.RegisterHandler("RepositoryHandler", new RepositoryHandler(store));
             stubList.RegisterHandler("BranchHandler", new BranchHandler(store));
@@ -45,6 +45,7 @@ namespace CodiceServer
             stubList.RegisterHandler("ReviewHandler", new ReviewHandler(store));
             stubList.RegisterHandler("AttributeHandler", new AttributeHandler(store));
             stubList.RegisterHandler("SecurityHandler", mSecurityHandler);
+            stubList.RegisterHandler("InfoHandler", new InfoHandler(store));
 
             AuthPerCall.SetAuthPerCallDelegates(CheckCaller);
             SerializedTreeChangedNode.SetNodeCreator(new ChangedNodeCreator());
@@ -93,6 +94,7 @@ namespace CodiceServer
                 .GetActiveTcpListeners().Any(endPoint => endPoint.Port == port);
         }
 
+        readonly Store mStore = new Store();
         readonly SecurityHandler mSecurityHandler;
         IPlasticProtocolServer mServer;
     }

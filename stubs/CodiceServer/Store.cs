@@ -12,6 +12,8 @@ namespace CodiceServer
     {
         internal readonly List<Repository> Repositories = new List<Repository>();
         internal readonly List<TriggerInfo> Triggers = new List<TriggerInfo>();
+        // The server's read-only mode (see InfoHandler), in which check-ins are refused.
+        internal bool ReadOnly;
 
         // What a rollback of each open transaction undoes, in the order to undo it; a commit forgets it.
         internal readonly Dictionary<Guid, List<Action>> Undo = new Dictionary<Guid, List<Action>>();

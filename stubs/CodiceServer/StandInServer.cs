@@ -1,8 +1,9 @@
 // Stand-in for the version-control server that 026's client talks to. It serves the calls of the client's jobs over
-// 026's own wire protocol (its server socket, client connections and request stubs) on a free port of this machine's
-// loopback address, from one in-memory store (see Store and Repository) with a handler class for each of the
-// server's handlers, for one user: every call but the working-mode question and the security-id question (which
-// carries the user and password itself, see SecurityHandler) must carry that user's user/password credentials.
+// 026's own wire protocol (its server socket, client connections and request stubs) on a port of this machine's
+// loopback address (the given one, else a free one), from one in-memory store (see Store and Repository) with a
+// handler class for each of the server's handlers, for one user: every call but the working-mode question and the
+// security-id question (which carries the user and password itself, see SecurityHandler) must carry that user's
+// user/password credentials.
 using System;
 using System.Linq;
 using System.Net;
@@ -23,16 +24,17 @@ namespace CodiceServer
 {
     public class StandInServer : IDisposable
     {
-        public StandInServer(string user, string password)
+        public StandInServer(string user, string password, int port = 0)
         {
             mSecurityHandler = new SecurityHandler(user, password);
+            mPort = port;
         }
 
         public IPEndPoint EndPoint { get; private set; }
 
         public void Start()
         {
-            EndPoint = new IPEndPoint(IPAddress.Loopback, GetFreePort());
+            EndPoint = new IPEndPoint(IPAddress.Loopback, mPort == 0 ? GetFreePort() : mPort);
 
             Store store = new Store();
             StubList stubList = new StubList();
@@ -94,6 +96,7 @@ namespace CodiceServer
         }
 
         readonly SecurityHandler mSecurityHandler;
+        readonly int mPort;
         IPlasticProtocolServer mServer;
     }
 }

@@ -72,6 +72,28 @@ public class StandInFixture : IDisposable
         return GetStatus.ForWorkspace(wkInfo, GetStatus.DefaultOptions(), new MovedMatchingOptions()).Changes;
     }
 
+    // A command line run by the console command host in a folder, as a user runs `cm` there: its exit code, and its
+    // output and error output together.
+    public static (int ExitCode, string Output) Cm(string dir, params string[] args)
+    {
+        TextWriter stdout = Console.Out;
+        TextWriter stderr = Console.Error;
+        StringWriter output = new StringWriter();
+        CurrentDirectory.Set(dir);
+        Console.SetOut(output);
+        Console.SetError(output);
+        try
+        {
+            int exitCode = CmProgram.Run(args);
+            return (exitCode, output.ToString());
+        }
+        finally
+        {
+            Console.SetOut(stdout);
+            Console.SetError(stderr);
+        }
+    }
+
     public void Dispose()
     {
         mServer.Dispose();

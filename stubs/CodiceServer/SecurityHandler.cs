@@ -52,15 +52,6 @@ namespace CodiceServer
             }
         }
 
-        public void RemovePermissions(ObjectInfo obj, SEID seid)
-        {
-            lock (mStore)
-            {
-                AclInfo acl = GetAcl(Find(obj));
-                acl.Entries = acl.Entries.Where(entry => !entry.Seid.Equals(seid)).ToArray();
-            }
-        }
-
         // The calculated permissions are the object's own entries.
         public void CalculateAcl(ObjectInfo obj, out AclInfo aclInfo, out AclEntry[] calculatedPermissions, out bool bIsOwner)
         {
@@ -108,6 +99,7 @@ namespace CodiceServer
             }
         }
 
+        public void RemovePermissions(ObjectInfo obj, SEID seid) { throw new NotSupportedException(); }
         public void ReplaceInheritance(ObjectInfo obj, ObjectInfo srcObj, ObjectInfo dstObj) { throw new NotSupportedException(); }
         public SEID GetOwner(ObjectInfo obj) { throw new NotSupportedException(); }
         public bool CheckPermission(object obj, SEID seid, Permissions permissions) { throw new NotSupportedException(); }

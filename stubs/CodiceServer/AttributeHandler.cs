@@ -1,7 +1,7 @@
-// Stand-in for the version-control server's attribute handler: creates the attributes of the store's repositories
-// (listed by find queries, see Queries), finds them by name, sets an attribute's value on objects that exist
-// (branches, changesets, labels, revisions, code reviews; one value an attribute and object) and reads the values back
-// by object or by attribute; the other calls are not served.
+// Stand-in for the version-control server's attribute handler: creates, renames and deletes the attributes of the
+// store's repositories (listed by find queries, see Queries), finds them by name, sets an attribute's value on objects
+// that exist (branches, changesets, labels, revisions, code reviews; one value an attribute and object), unsets it and
+// reads the values back by object or by attribute; the other calls are not served.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,17 +47,11 @@ namespace CodiceServer
             lock (mStore)
             {
                 Repository repository = mStore.Get(repId);
-                AttributeInfo attribute = repository.Attributes.Find(att => att.Id == attributeId);
-                if (attribute == null)
-                    throw new CmException("ATT_NOT_FOUND", attributeId);
+                AttributeInfo attribute = GetAttribute(repository, attributeId);
 
                 for (int i = 0; i < objectIds.Length; i++)
                 {
-                    RepObjectInfo target = new IEnumerable<RepObjectInfo>[]
-                    {
-                        repository.Branches, repository.Changesets.Values, repository.Labels,
-                        repository.Revisions.Values, repository.Reviews
-                    }.SelectMany(objects => objects).FirstOrDefault(obj => obj.Id == objectIds.Data[i]);
+                    RepObjectInfo target = repository.FindObject(objectIds.Data[i]);
                     if (target == null)
                         throw new CmException("CANT_LOCATE_OBJECT_IN_REP", objectIds.Data[i]);
 
@@ -88,11 +82,54 @@ namespace CodiceServer
             }
         }
 
-        public void DeleteAttribute(RepId repId, long attributeId) { throw new NotSupportedException(); }
-        public void RenameAttribute(RepId repId, long attributeId, string newName) { throw new NotSupportedException(); }
-        public void DeleteAttributeFromObject(RepId repId, long objectId, long attributeId) { throw new NotSupportedException(); }
+        // The attribute goes with the values it had.
+        public void DeleteAttribute(RepId repId, long attributeId)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                mStore.Replace(repository.Attributes, GetAttribute(repository, attributeId), null);
+                foreach (AttributeRealizationInfo value in repository.AttributeValues.FindAll(value => value.IdAttribute == attributeId))
+                    mStore.Replace(repository.AttributeValues, value, null);
+            }
+        }
+
+        public void RenameAttribute(RepId repId, long attributeId, string newName)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                AttributeInfo attribute = GetAttribute(repository, attributeId);
+                if (GetAttributeInfoByName(repId, newName) != null)
+                    throw new CmException("ATTRIBUTE_ALREADY_EXISTS", newName);
+
+                attribute.Name = newName;
+                repository.AttributeValues.FindAll(value => value.IdAttribute == attributeId)
+                    .ForEach(value => value.AttributeName = newName);
+            }
+        }
+
+        public void DeleteAttributeFromObject(RepId repId, long objectId, long attributeId)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                mStore.Replace(repository.AttributeValues, repository.AttributeValues.Find(
+                    value => value.IdAttribute == attributeId && value.SourceObject.Id == objectId), null);
+            }
+        }
+
         public AttributeInfo GetAttributeInfo(RepId repId, long attributeId) { throw new NotSupportedException(); }
         public IList<AttributeRealizationInfo> GetAttributeRealizationForObjects(RepId repId, string attribute, IList<long> objIds) { throw new NotSupportedException(); }
+
+        static AttributeInfo GetAttribute(Repository repository, long attributeId)
+        {
+            AttributeInfo result = repository.Attributes.Find(att => att.Id == attributeId);
+            if (result == null)
+                throw new CmException("ATT_NOT_FOUND", attributeId);
+
+            return result;
+        }
 
         readonly Store mStore;
     }

@@ -1,9 +1,10 @@
-// Stand-in for the version-control server's branch handler: finds and creates the branches of the store's
-// repositories; the other calls are not served.
+// Stand-in for the version-control server's branch handler: finds, creates, renames and deletes the branches of the
+// store's repositories; the other calls are not served.
 // It also answers a branch's history: the merges into it and out of it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
@@ -61,8 +62,38 @@ namespace CodiceServer
 
         public BranchInfo CreateBranch(BranchInfo info, ulong utcTimeTicks) { throw new NotSupportedException(); }
         public bool CheckBranchExists(BranchInfo info) { throw new NotSupportedException(); }
-        public void DeleteBranch(RepId repId, long branchId) { throw new NotSupportedException(); }
-        public void RenameBranch(RepId repId, long branchId, string newName) { throw new NotSupportedException(); }
+        // Only a branch with no changeset and no child branch may go.
+        public void DeleteBranch(RepId repId, long branchId)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                BranchInfo branch = repository.GetBranch(branchId);
+                if (repository.Changesets.Values.Any(cset => cset.BranchId == branchId) ||
+                    repository.Branches.Exists(br => br.ParentBranch == branchId))
+                    throw new CmException("BRANCH_NOT_EMPTY", branch.Name);
+
+                mStore.Replace(repository.Branches, branch, null);
+            }
+        }
+
+        // The new name replaces the last part of the branch's path, in its child branches' names too.
+        public void RenameBranch(RepId repId, long branchId, string newName)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                BranchInfo branch = repository.GetBranch(branchId);
+                string oldName = branch.Name;
+                newName = oldName.Substring(0, oldName.LastIndexOf('/') + 1) + newName;
+                if (repository.Branches.Exists(br => br.Name == newName))
+                    throw new CmException("BRANCH_ALREADY_EXISTS", newName);
+
+                foreach (BranchInfo br in repository.Branches.Where(br => br == branch || br.Name.StartsWith(oldName + "/")))
+                    br.Name = newName + br.Name.Substring(oldName.Length);
+            }
+        }
+
         public BranchInfo GetBranchInfo(RepId repId, Guid brGuid) { throw new NotSupportedException(); }
         public List<BranchInfo> GetBranchInfos(RepId repId, List<long> branchIds) { throw new NotSupportedException(); }
         public BranchInfo[] GetBranchList(RepId repId) { throw new NotSupportedException(); }

@@ -210,11 +210,15 @@ namespace CodiceServer
 
         public RevisionInfoArray GetRevisionsInfo(RepId repId, List<long> revisionIds) { throw new NotSupportedException(); }
         public ChildItem[] GetRevisionChildren(RepId repId, long directoryRevisionId) { throw new NotSupportedException(); }
-        // Only the check-in's own refusal is foreseen: a workspace that has not loaded the branch head.
+        // Only the check-in's own refusal is foreseen: a workspace that has not loaded the branch head; a shelve (on
+        // branch -1) is always allowed.
         public Codice.CM.Common.Tree.CheckinException[] TryCheckIn(RepId repId, long brId, SerializedTreeChangedNode changedTree, TryCheckinSource tryCiSource)
         {
             lock (mStore)
-                Checkin.CheckHead(mStore.Get(repId).GetBranch(brId), tryCiSource.loadedChangesetId);
+            {
+                if (brId != -1)
+                    Checkin.CheckHead(mStore.Get(repId).GetBranch(brId), tryCiSource.loadedChangesetId);
+            }
 
             return new Codice.CM.Common.Tree.CheckinException[0];
         }
@@ -222,8 +226,28 @@ namespace CodiceServer
         public CheckInResult CheckIn(RepId repId, long brId, long rootRevId, CheckinSource ciSource) { throw new NotSupportedException(); }
         public HistoryBase[] GetRevisionTree(RepId repId, long itemId) { throw new NotSupportedException(); }
         public ItemInfo GetItemInfo(RepId repId, long itemId) { throw new NotSupportedException(); }
-        public string[] GetLastItemNames(RepId repId, LongArray itemIds) { throw new NotSupportedException(); }
-        public void ChangeRevisionType(RepId repId, long itemId, EnumRevisionType type) { throw new NotSupportedException(); }
+        // Each item's name in the newest changeset that has it; null for an item that none has.
+        public string[] GetLastItemNames(RepId repId, LongArray itemIds)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                return itemIds.Data.Select(itemId => repository.Changesets.Keys.Where(number => number >= 0).Reverse()
+                    .Select(number => repository.FindItem(number, itemId)).FirstOrDefault(node => node != null))
+                    .Select(node => node == null ? null : node.Name).ToArray();
+            }
+        }
+
+        // The item's last revision takes the type.
+        public void ChangeRevisionType(RepId repId, long itemId, EnumRevisionType type)
+        {
+            lock (mStore)
+            {
+                mStore.Get(repId).Revisions.Values.Where(rev => rev.ItemId == itemId)
+                    .OrderBy(rev => rev.Changeset).Last().Type = type;
+            }
+        }
+
         public object GetReleaseDiagramInfo(RepId repId, long utcStartTicks, long utcEndTicks, int stage) { throw new NotSupportedException(); }
         public BranchExplorerData GetBranchExplorer(RepId repId, long utcStartTicks, long utcEndTicks) { throw new NotSupportedException(); }
         public object ExecuteSimpleQuery(RepId repId, Query query)
@@ -235,8 +259,31 @@ namespace CodiceServer
         public QueryResultWithOffset ExecuteSimpleQueryWithOffsetResult(RepId repId, Query query, EnumQueryDirection direction) { throw new NotSupportedException(); }
         public object[] ExecuteSimpleQuery(RepIdArray repIds, Query[] queries) { throw new NotSupportedException(); }
         public object ExecuteQuery(RepId repId, string query) { throw new NotSupportedException(); }
-        public RevisionInfo ResolveRevSpec(RepId repId, RevSpec spec) { throw new NotSupportedException(); }
-        public void UpdateObject(RepId repId, RepObjectInfo repObjInfo) { throw new NotSupportedException(); }
+        // Null when there is none.
+        public RevisionInfo ResolveRevSpec(RepId repId, RevSpec spec)
+        {
+            lock (mStore)
+            {
+                TreeNode node = Find(mStore.Get(repId), spec);
+                return node == null ? null : node.RevInfo;
+            }
+        }
+
+        // The object takes the comment given.
+        public void UpdateObject(RepId repId, RepObjectInfo repObjInfo)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                RepObjectInfo stored = repository.FindObject(repObjInfo.Id) ??
+                    repository.Attributes.Find(att => att.Id == repObjInfo.Id);
+                if (stored == null)
+                    throw new CmException("CANT_LOCATE_OBJECT_IN_REP", repObjInfo.Id);
+
+                stored.Comment = repObjInfo.Comment;
+            }
+        }
+
         public List<ChangesetInfo> GetChangesetsInfo(RepId repId, List<long> csNumbers)
         {
             lock (mStore)
@@ -270,9 +317,28 @@ namespace CodiceServer
         public ChangesetInfo GetFirstChangesetOnBranch(RepId repId, long brId) { throw new NotSupportedException(); }
         public ChangesetInfo GetParentChangesetForBranch(RepId repId, long brId) { throw new NotSupportedException(); }
         public ChangesetInfo GetNewestChangesetForRepository(RepId repId) { throw new NotSupportedException(); }
-        public SerializedTreeNode GetChangesetCloakedTree(RepId repId, long csetNumber, string cmpath, TreeOptions treeOptions, List<string> cloakedRules, string mountPath, CloakedOptions cloakedOptions) { throw new NotSupportedException(); }
+        public SerializedTreeNode GetChangesetCloakedTree(RepId repId, long csetNumber, string cmpath, TreeOptions treeOptions, List<string> cloakedRules, string mountPath, CloakedOptions cloakedOptions)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                return new SerializedTreeNode(repId, Cloak(repository, csetNumber, cmpath,
+                    GetTree(repository, csetNumber, cmpath, treeOptions), cloakedRules, mountPath, cloakedOptions));
+            }
+        }
+
         public SerializedTreeNode GetChangesetTreeForRevision(RepId repId, long revId, TreeOptions options) { throw new NotSupportedException(); }
-        public SerializedTreeNode GetChangesetTreeForRevisionByRevSpec(RepId repId, RevSpec revSpec, TreeOptions options) { throw new NotSupportedException(); }
+        // Null when there is none.
+        public SerializedTreeNode GetChangesetTreeForRevisionByRevSpec(RepId repId, RevSpec revSpec, TreeOptions options)
+        {
+            lock (mStore)
+            {
+                TreeNode node = Find(mStore.Get(repId), revSpec);
+                return new SerializedTreeNode(repId,
+                    node == null ? null : Repository.Copy(node, (options & TreeOptions.Recursive) != 0 ? -1 : 1));
+            }
+        }
+
         public SerializedTreeNode GetChangesetCloakedTreeForRevisionByRevSpec(RepId repId, RevSpec revSpec, string cmPath, TreeOptions treeOptions, List<string> cloakedRules, string mountPath, CloakedOptions cloakedOptions) { throw new NotSupportedException(); }
         public SerializedTreeNode GetPartialChangesetTree(RepId repId, long csetId) { throw new NotSupportedException(); }
         // No merge information: the stand-in keeps none per revision.
@@ -284,9 +350,71 @@ namespace CodiceServer
 
         public DiffResult DiffWithChanges(RepId repId, long srcCsetId, long dstCsetId, SerializedTreeChangedNode srcChangedTree, SerializedTreeChangedNode dstChangedTree, Codice.CM.Common.Merge.DiffModifiers flags, MergeCloakedInfo cloakedInfo) { throw new NotSupportedException(); }
         public DiffResult SubtreeDiff(RepId repId, long srcCsetId, long dstCsetId, string cmPath, Codice.CM.Common.Merge.DiffModifiers flags) { throw new NotSupportedException(); }
-        public void MoveChangeset(RepId repId, long changesetId, long branchId) { throw new NotSupportedException(); }
-        public bool DeleteChangeset(RepId repId, long changesetId) { throw new NotSupportedException(); }
-        public void ResetRepositoryDateIfEmpty(RepId repId, ulong utcTimeTicks) { throw new NotSupportedException(); }
+        // The changeset and those after it on its branch go to the branch given, whose head must be its parent; the
+        // branch it leaves has its parent as head again.
+        public void MoveChangeset(RepId repId, long changesetId, long branchId)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                ChangesetInfo changeset = repository.GetChangeset(changesetId);
+                BranchInfo source = repository.GetBranch(changeset.BranchId);
+                BranchInfo destination = repository.GetBranch(branchId);
+                if (destination.Changeset != changeset.ParentId)
+                    throw new CmException("CHANGESET_MOVE_DESTINATION_NOT_AT_PARENT", destination.Name);
+
+                List<ChangesetInfo> moved = repository.Changesets.Values
+                    .Where(cset => cset.BranchId == source.Id && cset.ChangesetId >= changesetId).ToList();
+                moved.ForEach(cset => cset.BranchId = destination.Id);
+                foreach (RevisionInfo revision in repository.Revisions.Values.Where(
+                    rev => moved.Exists(cset => cset.ChangesetId == rev.Changeset)))
+                    revision.BranchId = destination.Id;
+
+                destination.Changeset = source.Changeset;
+                source.Changeset = changeset.ParentId;
+            }
+        }
+
+        // Only a changeset that no other comes from, no other branch starts from and no label marks; its branch has
+        // its parent as head again.
+        public bool DeleteChangeset(RepId repId, long changesetId)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                ChangesetInfo changeset = repository.GetChangeset(changesetId);
+                if (changesetId == 0 || repository.Changesets.Values.Any(cset => cset.ParentId == changesetId) ||
+                    repository.Branches.Exists(br => br.Changeset == changesetId && br.Id != changeset.BranchId) ||
+                    repository.Labels.Exists(label => label.Changeset == changesetId))
+                    throw new CmException("CHANGESET_CANNOT_BE_DELETED", changesetId);
+
+                repository.Changesets.Remove(changesetId);
+                repository.Trees.Remove(changesetId);
+                foreach (RevisionInfo revision in repository.Revisions.Values.Where(rev => rev.Changeset == changesetId).ToList())
+                    repository.Revisions.Remove(revision.Id);
+                repository.MergeLinks.RemoveAll(link => link.SrcCsetId == changesetId || link.DstCsetId == changesetId);
+                BranchInfo branch = repository.Branches.Find(br => br.Id == changeset.BranchId);
+                if (branch != null)
+                    branch.Changeset = changeset.ParentId;
+                return true;
+            }
+        }
+
+        // The date of an empty repository (its main branch, changeset 0 and root) becomes the one given.
+        public void ResetRepositoryDateIfEmpty(RepId repId, ulong utcTimeTicks)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                if (repository.Changesets.Count > 1)
+                    return;
+
+                ChangesetInfo first = repository.Changesets[0];
+                repository.Branches[0].UtcTimeStamp = first.UtcTimeStamp = repository.Revisions[first.RootRevId].UtcTimeStamp =
+                    new DateTime((long)utcTimeTicks, DateTimeKind.Utc);
+            }
+        }
+
         public IList<ChangesetInfo> GetChangesetsInfo(RepId repId, IList<Guid> csets) { throw new NotSupportedException(); }
         public IList<ChangesetInfo> GetNotMergedHeadsOnBranch(RepId repId, long brId) { throw new NotSupportedException(); }
         public IList<ChangesetInfo> GetUnlinkedFromBaseChangesets(RepId repId, IList<long> baseCsets, IList<long> heads) { throw new NotSupportedException(); }
@@ -330,6 +458,22 @@ namespace CodiceServer
                 return null;
 
             return Repository.Copy(node, (options & TreeOptions.Recursive) != 0 ? -1 : 1);
+        }
+
+        // The node of the item, or at the path, of a revision spec in the changeset it names: by number, or the one
+        // its label marks, or the head of its branch; null when there is none.
+        static TreeNode Find(Repository repository, RevSpec spec)
+        {
+            long changeset = spec.changesetNumber;
+            MarkerInfo label = repository.Labels.Find(lb => lb.Name == spec.lbName);
+            BranchInfo branch = repository.Branches.Find(br => br.Name == spec.brName);
+            if (changeset < 0)
+                changeset = label != null ? label.Changeset : branch != null ? branch.Changeset : -1;
+            if (changeset < 0 || !repository.Changesets.ContainsKey(changeset))
+                return null;
+
+            return spec.itemId != Constants.NullId ?
+                repository.FindItem(changeset, spec.itemId) : repository.FindNode(changeset, spec.cmPath);
         }
 
         // Drops the cloaked items from the tree: those the client's rules match and, unless the client sent them,

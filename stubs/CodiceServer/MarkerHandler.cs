@@ -1,5 +1,5 @@
-// Stand-in for the version-control server's label (marker) handler: labels changesets of the store's repositories;
-// the other calls are not served.
+// Stand-in for the version-control server's label (marker) handler: labels changesets of the store's repositories
+// and finds a label by its name; the other calls are not served.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,7 +42,13 @@ namespace CodiceServer
         public void RenameMarker(RepId repId, long markerId, string newName) { throw new NotSupportedException(); }
         public void MarkChangeset(RepId repId, long markerId, long csetId) { throw new NotSupportedException(); }
         public MarkerInfo GetMarkerInfo(RepId repId, long markerId) { throw new NotSupportedException(); }
-        public MarkerInfo GetMarkerInfoByName(RepId repId, string markerName) { throw new NotSupportedException(); }
+        // Null for a label that does not exist.
+        public MarkerInfo GetMarkerInfoByName(RepId repId, string markerName)
+        {
+            lock (mStore)
+                return mStore.Get(repId).Labels.Find(label => label.Name == markerName);
+        }
+
         public MarkerInfo[] GetMarkerList(RepId repId) { throw new NotSupportedException(); }
 
         readonly Store mStore;

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Tree;
@@ -75,6 +76,15 @@ namespace CodiceServer
                 throw new CmException("BR_NOT_FOUND", branchId);
 
             return result;
+        }
+
+        // The objects that carry attributes and comments, by their object id; null for none.
+        internal RepObjectInfo FindObject(long id)
+        {
+            return new IEnumerable<RepObjectInfo>[]
+            {
+                Branches, Changesets.Values, Labels, Revisions.Values, Reviews
+            }.SelectMany(objects => objects).FirstOrDefault(obj => obj.Id == id);
         }
 
         internal ChangesetInfo GetChangeset(long number)

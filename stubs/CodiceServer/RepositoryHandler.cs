@@ -1,5 +1,5 @@
-// Stand-in for the version-control server's repository handler: creates, finds and lists the repositories of the
-// store, answers the server's working mode and ends transactions (a commit keeps what the transaction changed, a
+// Stand-in for the version-control server's repository handler: creates, finds, lists, renames, deletes and adds
+// back the repositories of the store, answers the server's working mode and connection check and ends transactions (a commit keeps what the transaction changed, a
 // rollback undoes it); the other calls are not served.
 using System;
 using System.Collections;
@@ -19,7 +19,8 @@ namespace CodiceServer
 
         public bool CheckRepositoryExists(string repositoryName)
         {
-            return GetRepositoryInfo(repositoryName) != null;
+            lock (mStore)
+                return mStore.Find(repositoryName) != null;
         }
 
         public RepositoryInfo CreateRepository(string repositoryName)
@@ -35,7 +36,7 @@ namespace CodiceServer
                     throw new CmException("REPOSITORY_ALREADY_EXISTS", repositoryName);
 
                 RepositoryInfo result = RepositoryInfo.CreateRepositoryInfoFromNetwork(
-                    new RepId((uint)mStore.Repositories.Count + 1), repositoryName, null, repGuid,
+                    new RepId((uint)(mStore.Repositories.Count + mStore.Deleted.Count) + 1), repositoryName, null, repGuid,
                     Repository.Caller());
 
                 mStore.Repositories.Add(new Repository(result));
@@ -54,7 +55,10 @@ namespace CodiceServer
             lock (mStore)
             {
                 Repository repository = mStore.Find(name);
-                return repository == null ? null : repository.Info;
+                if (repository == null)
+                    throw new CmException("REP_NOT_FOUND", name);
+
+                return repository.Info;
             }
         }
 
@@ -89,11 +93,51 @@ namespace CodiceServer
         }
 
         public RepositoryInfo GetRepositoryInfo(Guid guid) { throw new NotSupportedException(); }
-        public bool CheckConnection() { throw new NotSupportedException(); }
+        public bool CheckConnection()
+        {
+            return true;
+        }
+
         public bool CheckConnection(string repName) { throw new NotSupportedException(); }
-        public void AddRepository(string repositoryDb, string repositoryName) { throw new NotSupportedException(); }
-        public void DeleteRepository(RepId repId) { throw new NotSupportedException(); }
-        public void RenameRepository(RepId repId, string newName) { throw new NotSupportedException(); }
+        // Brings back a deleted repository, whose database keeps the name it had, under the name given.
+        public void AddRepository(string repositoryDb, string repositoryName)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Deleted.Find(rep => rep.Info.Name == repositoryDb);
+                if (repository == null)
+                    throw new CmException("REP_NOT_FOUND", repositoryDb);
+                if (CheckRepositoryExists(repositoryName))
+                    throw new CmException("REPOSITORY_ALREADY_EXISTS", repositoryName);
+
+                mStore.Deleted.Remove(repository);
+                repository.Info.Name = repositoryName;
+                mStore.Repositories.Add(repository);
+            }
+        }
+
+        // The repository leaves the list; its database stays, to be added back.
+        public void DeleteRepository(RepId repId)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                mStore.Repositories.Remove(repository);
+                mStore.Deleted.Add(repository);
+            }
+        }
+
+        public void RenameRepository(RepId repId, string newName)
+        {
+            lock (mStore)
+            {
+                if (CheckRepositoryExists(newName))
+                    throw new CmException("REPOSITORY_ALREADY_EXISTS", newName);
+
+                mStore.Get(repId).Info.Name = newName;
+            }
+        }
+
         public RepositoryServerInfo GetRepositoryServerInfo() { throw new NotSupportedException(); }
         public IList CheckRepositoryServerDB() { throw new NotSupportedException(); }
         public IList CheckRepositoryDB(RepId repId) { throw new NotSupportedException(); }

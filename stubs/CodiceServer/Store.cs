@@ -11,6 +11,8 @@ namespace CodiceServer
     class Store
     {
         internal readonly List<Repository> Repositories = new List<Repository>();
+        // The repositories deleted, which a repository add brings back by their name.
+        internal readonly List<Repository> Deleted = new List<Repository>();
         internal readonly List<TriggerInfo> Triggers = new List<TriggerInfo>();
 
         // What a rollback of each open transaction undoes, in the order to undo it; a commit forgets it.

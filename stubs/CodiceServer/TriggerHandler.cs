@@ -1,5 +1,6 @@
-// Stand-in for the version-control server's trigger handler: creates the store's triggers and lists them, each
-// kind in the order of its positions; the other calls are not served, and the stand-in runs no trigger itself.
+// Stand-in for the version-control server's trigger handler: creates, finds, edits and deletes the store's triggers
+// and lists them, each kind in the order of its positions; the other calls are not served, and the stand-in runs no
+// trigger itself.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -52,10 +53,43 @@ namespace CodiceServer
                 return mStore.Triggers.ToArray();
         }
 
-        public void DeleteTrigger(TriggerInfo trigger) { throw new NotSupportedException(); }
-        public void UpdateTrigger(TriggerInfo trigger) { throw new NotSupportedException(); }
+        // The trigger of that kind at that position.
+        public void DeleteTrigger(TriggerInfo trigger)
+        {
+            lock (mStore)
+            {
+                TriggerInfo stored = GetTrigger(trigger.Type, trigger.EventType, trigger.Position);
+                if (stored == null)
+                    throw new CmException("TRIGGER_NOT_EXISTS");
+
+                mStore.Triggers.Remove(stored);
+            }
+        }
+
+        // The trigger of that id takes the name, script, filter and position given.
+        public void UpdateTrigger(TriggerInfo trigger)
+        {
+            lock (mStore)
+            {
+                int index = mStore.Triggers.FindIndex(other => other.Id == trigger.Id);
+                if (index < 0)
+                    throw new CmException("TRIGGER_NOT_EXISTS");
+                if (Array.Exists(GetTriggerList(trigger.Type, trigger.EventType),
+                    other => other.Id != trigger.Id && other.Position == trigger.Position))
+                    throw new CmException("TRIGGER_POSITION_IN_USE", trigger.Position);
+
+                mStore.Triggers[index] = trigger;
+            }
+        }
+
         public TriggerInfo GetTriggerById(long id) { throw new NotSupportedException(); }
-        public TriggerInfo GetTrigger(EnumTriggerType type, EnumTriggerEventType subtype, int position) { throw new NotSupportedException(); }
+        // Null when there is none.
+        public TriggerInfo GetTrigger(EnumTriggerType type, EnumTriggerEventType subtype, int position)
+        {
+            lock (mStore)
+                return Array.Find(GetTriggerList(type, subtype), trigger => trigger.Position == position);
+        }
+
         public void ExecuteAfterTrigger(Guid trId) { throw new NotSupportedException(); }
 
         readonly Store mStore;

@@ -1,12 +1,14 @@
 // Stand-in for what the version-control server works out from a repository's history: the items that each changeset
-// moved or removed, the differences between the trees of two changesets and the ancestors of a revision, all found by
-// comparing the stored trees and revisions.
+// moved or removed, the differences between the trees of two changesets, the ancestors of a revision and the branch
+// explorer's branches, changesets, merge links and labels, all found by comparing the stored trees and revisions.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using Codice.CM.Common.Tree;
+using Codice.Utils;
 
 namespace CodiceServer
 {
@@ -103,6 +105,60 @@ namespace CodiceServer
             }
 
             return result;
+        }
+
+        // The branches, with the changesets checked in during the time span, the merge links between those and their
+        // labels; objects are known by their guids, a merge link's is new each time.
+        internal static BranchExplorerData Explorer(Repository repository, long utcStartTicks, long utcEndTicks)
+        {
+            List<ChangesetInfo> changesets = repository.Changesets.Values.Where(cset => cset.ChangesetId >= 0 &&
+                cset.UtcTimeStamp.Ticks >= utcStartTicks && cset.UtcTimeStamp.Ticks <= utcEndTicks).ToList();
+            long high, low, sourceHigh, sourceLow, destinationHigh, destinationLow;
+            return new BranchExplorerData
+            {
+                Branches = repository.Branches.Select(branch =>
+                {
+                    ConfigurationSection.GuidToLongs(branch.GUID, out high, out low);
+                    return new BranchExplorerData.Branch
+                    {
+                        BrId = branch.Id, GuidHigh = high, GuidLow = low, FullName = branch.Name,
+                        TimeStamp = branch.UtcTimeStamp, ParentBrId = branch.ParentBranch, HeadCset = branch.Changeset
+                    };
+                }).ToList(),
+                Changesets = changesets.Select(cset =>
+                {
+                    ConfigurationSection.GuidToLongs(cset.GUID, out high, out low);
+                    return new BranchExplorerData.Changeset
+                    {
+                        CsetId = cset.ChangesetId, ObjectId = cset.Id, ReplicationSourceRepServer = string.Empty,
+                        ReplicationSourceRepName = string.Empty, GuidHigh = high, GuidLow = low,
+                        TimeStamp = cset.UtcTimeStamp, BrId = cset.BranchId, ParentCsetId = cset.ParentId,
+                        SeidData = cset.Owner.Data
+                    };
+                }).ToList(),
+                MergeLinks = repository.MergeLinks.Where(link => changesets.Exists(cset => cset.ChangesetId == link.SrcCsetId) &&
+                    changesets.Exists(cset => cset.ChangesetId == link.DstCsetId)).Select(link =>
+                {
+                    ConfigurationSection.GuidToLongs(Guid.NewGuid(), out high, out low);
+                    ConfigurationSection.GuidToLongs(repository.GetChangeset(link.SrcCsetId).GUID, out sourceHigh, out sourceLow);
+                    ConfigurationSection.GuidToLongs(repository.GetChangeset(link.DstCsetId).GUID, out destinationHigh, out destinationLow);
+                    return new BranchExplorerData.MergeLink
+                    {
+                        GuidHigh = high, GuidLow = low, SourceGuidHigh = sourceHigh, SourceGuidLow = sourceLow,
+                        DestinationGuidHigh = destinationHigh, DestinationGuidLow = destinationLow, Name = string.Empty
+                    };
+                }).ToList(),
+                Labels = repository.Labels.Where(label => changesets.Exists(cset => cset.ChangesetId == label.Changeset))
+                    .Select(label =>
+                {
+                    ConfigurationSection.GuidToLongs(label.GUID, out high, out low);
+                    return new BranchExplorerData.Label
+                    {
+                        LabelId = label.Id, Name = label.Name, BrId = repository.GetChangeset(label.Changeset).BranchId,
+                        GuidHigh = high, GuidLow = low, CsetId = label.Changeset
+                    };
+                }).ToList()
+            };
         }
 
         // The revision with the revisions it comes from, each with its own, down to the first one.

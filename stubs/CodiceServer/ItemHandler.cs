@@ -249,7 +249,12 @@ namespace CodiceServer
         }
 
         public object GetReleaseDiagramInfo(RepId repId, long utcStartTicks, long utcEndTicks, int stage) { throw new NotSupportedException(); }
-        public BranchExplorerData GetBranchExplorer(RepId repId, long utcStartTicks, long utcEndTicks) { throw new NotSupportedException(); }
+        public BranchExplorerData GetBranchExplorer(RepId repId, long utcStartTicks, long utcEndTicks)
+        {
+            lock (mStore)
+                return History.Explorer(mStore.Get(repId), utcStartTicks, utcEndTicks);
+        }
+
         public object ExecuteSimpleQuery(RepId repId, Query query)
         {
             lock (mStore)
@@ -302,7 +307,12 @@ namespace CodiceServer
         }
 
         public Codice.CM.Common.Merge.CalculateMergeResult InternalCalculateMergeToForXlink(MergeSource mergeSource) { throw new NotSupportedException(); }
-        public MergeToResult MergeTo(MergeSource mergeSource, string comment) { throw new NotSupportedException(); }
+        public MergeToResult MergeTo(MergeSource mergeSource, string comment)
+        {
+            lock (mStore)
+                return new Merge(mStore.Get(mergeSource.repInfo.Id)).To(mergeSource, comment);
+        }
+
         public MergeToResult InternalMergeToWithEncryption(MergeSource mergeSource, string comment, EncryptionSettings encryptionSettings) { throw new NotSupportedException(); }
         public AnnotateNode GetAnnotate(RevisionInfo revInfo)
         {

@@ -5,7 +5,8 @@
 // content only the source changed; a file whose content both sides changed apart is a file conflict. An item that
 // the destination deleted or moved elsewhere, and a file that the source deleted and the destination changed, keep
 // the destination's change. The destination is the changeset the client names; the workspace's pending changes are
-// not taken into account.
+// not taken into account. A merge to a branch checks in the merge calculated so on that branch, when it has no
+// conflict.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -51,6 +52,64 @@ namespace CodiceServer
                 return result;
 
             result.ResultConflicts = Compare(Index(ancestor), Index(src.ChangesetId), Index(dst.ChangesetId));
+            return result;
+        }
+
+        // The merge into the destination branch's head, which the client must have named: when it has no conflict,
+        // it is checked in on that branch with its merge link. What the source added comes in with its revisions,
+        // what it changed gets a new revision with the source's content, what it deleted or moved goes.
+        internal MergeToResult To(MergeSource source, string comment)
+        {
+            BranchInfo branch = mRepository.GetBranch(source.dstBrId);
+            Checkin.CheckHead(branch, source.dstCsetId);
+            MergeToResult result = new MergeToResult { MergeResult = Calculate(source), CreatedChangesetId = -1 };
+            MergeTreeResult changes = result.MergeResult.ResultConflicts;
+            if (result.MergeResult.ResultStatus != MergeResultStatus.AncestorCalculated)
+                return result;
+            if (changes.FileConflicts.Count > 0)
+                throw new CmException("CANNOT_MERGETO_WITH_CONFLICTS");
+
+            ChangesetInfo changeset = mRepository.New(new ChangesetInfo
+            {
+                ChangesetId = mRepository.Changesets.Keys.Max() + 1, BranchId = branch.Id, ParentId = branch.Changeset,
+                Comment = comment
+            });
+            TreeNode root = Repository.Copy(mRepository.Trees[branch.Changeset], -1);
+            Dictionary<long, Entry> items = History.Entries(root);
+            foreach (DiffChanged deleted in changes.DeletesToApply)
+                items[deleted.RevInfo.ItemId].Parent.RemoveChild(items[deleted.RevInfo.ItemId].Node);
+            foreach (DiffMoved moved in changes.MovesToApply)
+            {
+                Entry entry = items[moved.DstRevInfo.ItemId];
+                entry.Parent.RemoveChild(entry.Node);
+                entry.Node.Name = MergePathOperations.GetName(moved.DstPath);
+                items[moved.DstParentItemId].Node.AddChildWithoutChecks(entry.Node);
+            }
+            foreach (DiffChanged added in changes.AddsToApply)
+            {
+                TreeNode node = new TreeNode(MergePathOperations.GetName(added.Path), added.RevInfo, added.ItemFSProtection);
+                items[added.ParentItemId].Node.AddChildWithoutChecks(node);
+                items[added.RevInfo.ItemId] = new Entry { Node = node };
+            }
+            foreach (FileConflict changed in changes.FilesModifiedOnSource)
+            {
+                RevisionInfo content = changed.Src.RevInfo;
+                TreeNode node = items[content.ItemId].Node;
+                node.RevInfo = mRepository.New(new RevisionInfo
+                {
+                    ItemId = content.ItemId, ParentId = node.RevInfo.Id, BranchId = branch.Id,
+                    Changeset = changeset.ChangesetId, Type = content.Type, Size = content.Size, Hash = content.Hash
+                });
+                mRepository.Revisions.Add(node.RevInfo.Id, node.RevInfo);
+                mRepository.Data[node.RevInfo.Id] = mRepository.Data[content.Id];
+            }
+
+            changeset.RootRevId = root.RevInfo.Id;
+            mRepository.Changesets.Add(changeset.ChangesetId, changeset);
+            mRepository.Trees.Add(changeset.ChangesetId, root);
+            mRepository.MergeLinks.Add(new MergeLink { SrcCsetId = source.srcCsetId, DstCsetId = changeset.ChangesetId });
+            branch.Changeset = changeset.ChangesetId;
+            result.CreatedChangesetId = changeset.ChangesetId;
             return result;
         }
 

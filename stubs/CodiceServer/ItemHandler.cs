@@ -2,8 +2,8 @@
 // client uploads and sends it back, checks in changed trees and tells whether one may be (see Checkin), and answers
 // changesets, their trees (with the cloaked items left out when asked), the history of an item and the lock rule; the
 // other calls are not served.
-// It also answers revisions, find queries (see Queries), the differences between changesets and the ancestors of a
-// revision for its annotations (see History), merges (see Merge), and hands the lock calls to the lock handler.
+// It also answers revisions, find and SQL queries (see Queries), the differences between changesets and the ancestors
+// of a revision for its annotations (see History), merges (see Merge), and hands the lock calls to the lock handler.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -263,7 +263,12 @@ namespace CodiceServer
 
         public QueryResultWithOffset ExecuteSimpleQueryWithOffsetResult(RepId repId, Query query, EnumQueryDirection direction) { throw new NotSupportedException(); }
         public object[] ExecuteSimpleQuery(RepIdArray repIds, Query[] queries) { throw new NotSupportedException(); }
-        public object ExecuteQuery(RepId repId, string query) { throw new NotSupportedException(); }
+        public object ExecuteQuery(RepId repId, string query)
+        {
+            lock (mStore)
+                return new Queries(mStore.Get(repId)).Run(query);
+        }
+
         // Null when there is none.
         public RevisionInfo ResolveRevSpec(RepId repId, RevSpec spec)
         {

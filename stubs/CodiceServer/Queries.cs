@@ -1,11 +1,16 @@
 // Stand-in for the version-control server's find queries: evaluates a query that the client has parsed and resolved
 // (object type, conditions with their solved values, order, offset and limit) over what a repository stores, and
-// answers in the shape the client reads for that object type. It knows changesets, branches, labels, the moves and
-// removals of items, code reviews and attribute types; a field it does not know is refused.
+// answers in the shape the client reads for that object type. It knows changesets, branches, labels, revisions, the
+// moves and removals of items, code reviews, attribute types and the attribute values set on objects; a field it does
+// not know is refused.
+// It also answers the plainest SQL query: SELECT columns FROM one table of stored objects, with an optional
+// WHERE column = value; other SQL is refused.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 
 using Codice.CM.Common;
@@ -55,9 +60,65 @@ namespace CodiceServer
                     return Select(query, mRepository.Reviews);
                 case EnumQueryObjectType.AttributeEntity:
                     return Select(query, mRepository.Attributes);
+                case EnumQueryObjectType.Revision:
+                    return new RevisionInfoArray(Select(query, mRepository.Revisions.Values
+                        .Where(rev => rev.Changeset >= 0))); // shelved revisions are not revisions
+                case EnumQueryObjectType.Attribute:
+                    return Select(query, mRepository.AttributeValues);
                 default:
                     throw new NotSupportedException("find " + query.ObjectType);
             }
+        }
+
+        // The table the query command prints: a column of text for each column selected, a row for each object of the
+        // table whose column has the value given; a column is a field of the stored object, by its name.
+        internal DataSet Run(string sql)
+        {
+            Dictionary<string, IEnumerable<RepObjectInfo>> tables = new Dictionary<string, IEnumerable<RepObjectInfo>>(
+                StringComparer.OrdinalIgnoreCase)
+            {
+                { "branch", mRepository.Branches }, { "changeset", mRepository.Changesets.Values },
+                { "label", mRepository.Labels }, { "revision", mRepository.Revisions.Values },
+                { "attribute", mRepository.Attributes }, { "review", mRepository.Reviews }
+            };
+
+            Match match = Regex.Match(sql, @"^\s*SELECT\s+(?<columns>[\w\s,]+?)\s+FROM\s+(?<table>\w+)" +
+                @"(\s+WHERE\s+(?<where>\w+)\s*=\s*('(?<value>([^']|'')*)'|(?<value>[^\s']+)))?\s*;?\s*$",
+                RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            IEnumerable<RepObjectInfo> objects;
+            if (!match.Success || !tables.TryGetValue(match.Groups["table"].Value, out objects))
+                throw new NotSupportedException("query " + sql);
+
+            string[] columns = match.Groups["columns"].Value.Split(',').Select(column => column.Trim()).ToArray();
+            string value = match.Groups["value"].Value.Replace("''", "'");
+            DataTable table = new DataTable("plasticTable");
+            foreach (string column in columns)
+                table.Columns.Add(column);
+
+            foreach (RepObjectInfo obj in objects)
+            {
+                string field = match.Groups["where"].Success ? Column(obj, match.Groups["where"].Value) : null;
+                if (!match.Groups["where"].Success || (field != null && Compare(field, value) == 0))
+                    table.Rows.Add(columns.Select(column => (object)Column(obj, column)).ToArray());
+            }
+
+            DataSet result = new DataSet("queryResult");
+            result.Tables.Add(table);
+            return result;
+        }
+
+        // A field of the object by its name without case, as text; a user as its SEID.
+        static string Column(RepObjectInfo obj, string name)
+        {
+            MemberInfo member = obj.GetType().GetMember(name, BindingFlags.Public | BindingFlags.Instance |
+                BindingFlags.IgnoreCase).FirstOrDefault(found => found is FieldInfo || found is PropertyInfo);
+            if (member == null)
+                throw new NotSupportedException(string.Format("query {0} by {1}", obj.GetType().Name, name));
+
+            object value = member is FieldInfo ?
+                ((FieldInfo)member).GetValue(obj) : ((PropertyInfo)member).GetValue(obj);
+            SEID user = value as SEID;
+            return user != null ? user.Data : value == null ? null : value.ToString();
         }
 
         // The objects that meet the conditions, in the query's order, from its offset on, at most its limit.
@@ -165,6 +226,25 @@ namespace CodiceServer
                 case EnumQueryAttributeType.Comment: return new object[] { obj.Comment };
                 case EnumQueryAttributeType.Owner: return new object[] { obj.Owner == null ? null : obj.Owner.Data };
                 case EnumQueryAttributeType.Date: return new object[] { obj.UtcTimeStamp };
+                case EnumQueryAttributeType.AttributeTypeCommon:
+                    return AttributeValuesOf(obj).Select(value => (object)value.IdAttribute);
+                case EnumQueryAttributeType.AttributeValueCommon:
+                    return AttributeValuesOf(obj).Select(value => (object)value.Value);
+            }
+
+            RevisionInfo revision = obj as RevisionInfo;
+            if (revision != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.RevisionType: return new object[] { (int)revision.Type };
+                    case EnumQueryAttributeType.RevisionSize: return new object[] { revision.Size };
+                    case EnumQueryAttributeType.RevisionChangeset: return new object[] { revision.Changeset };
+                    case EnumQueryAttributeType.RevisionBranch: return new object[] { revision.BranchId };
+                    case EnumQueryAttributeType.RevisionItem:
+                    case EnumQueryAttributeType.RevisionItemId: return new object[] { revision.ItemId };
+                    case EnumQueryAttributeType.RevisionParent: return new object[] { revision.ParentId };
+                }
             }
 
             ChangesetInfo changeset = obj as ChangesetInfo;
@@ -251,7 +331,24 @@ namespace CodiceServer
             if (attribute != null && field == EnumQueryAttributeType.AttributeEntityName)
                 return new object[] { attribute.Name };
 
+            AttributeRealizationInfo attributeValue = obj as AttributeRealizationInfo;
+            if (attributeValue != null)
+            {
+                switch (field)
+                {
+                    case EnumQueryAttributeType.AttributeType: return new object[] { attributeValue.IdAttribute };
+                    case EnumQueryAttributeType.AttributeSrcObj: return new object[] { attributeValue.SourceObject.Id };
+                    case EnumQueryAttributeType.AttributeValue: return new object[] { attributeValue.Value };
+                }
+            }
+
             throw new NotSupportedException(string.Format("find {0} by {1}", obj.GetType().Name, field));
+        }
+
+        // The attribute values set on the object.
+        IEnumerable<AttributeRealizationInfo> AttributeValuesOf(RepObjectInfo obj)
+        {
+            return mRepository.AttributeValues.Where(value => value.SourceObject.Id == obj.Id);
         }
 
         // A move or removal has the object id of the changeset that made it.

@@ -38,7 +38,7 @@ public class StandInCallsTests
     }
 
     [Fact]
-    public void BranchesAreCreatedFromALabelRenamedAndDeleted()
+    public void BranchesAreCreatedFromALabelRenamedAndDeletedAndLabelsMovedRenamedAndDeleted()
     {
         string wk = mFixture.NewWorkspace("branches").ClientPath;
 
@@ -51,10 +51,16 @@ public class StandInCallsTests
 
         Assert.Equal(0, StandInFixture.Cm(wk, "branch", "delete", "br:/main/task3").ExitCode);
         Assert.DoesNotContain("task3", StandInFixture.Cm(wk, "find", "branches", "--nototal").Output);
+
+        Assert.Equal(0, StandInFixture.Cm(wk, "label", "create", "lb:ripe", "cs:0").ExitCode);
+        Assert.Equal(0, StandInFixture.Cm(wk, "label", "rename", "lb:ripe", "sweet").ExitCode);
+        Assert.Matches(@" sweet +0 /main ", StandInFixture.Cm(wk, "find", "labels", "--nototal").Output);
+        Assert.Equal(0, StandInFixture.Cm(wk, "label", "delete", "lb:sweet").ExitCode);
+        Assert.DoesNotContain("sweet", StandInFixture.Cm(wk, "find", "labels", "--nototal").Output);
     }
 
     [Fact]
-    public void ChangesetsAreEditedSwitchedToMovedDeletedMergedAndExplored()
+    public void ChangesetsAreEditedSwitchedToMovedDeletedMergedExploredAndShelvedFromAPartialWorkspace()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("changesets");
         string wk = wkInfo.ClientPath, player = StandInFixture.PathOf(wkInfo, "Player.cs");
@@ -81,6 +87,15 @@ public class StandInCallsTests
         Assert.Equal(0, StandInFixture.Cm(wk, "brex", "tree", $"changesets@{mFixture.Server}", "--outputfile=" + tree).ExitCode);
         Assert.Contains(BitConverter.ToString(Encoding.Unicode.GetBytes("/main/task2")),
             BitConverter.ToString(File.ReadAllBytes(tree)));
+
+        StandInFixture.Cm(wk, "partial", "configure", "+/");
+        StandInFixture.Cm(wk, "partial", "update");
+        StandInFixture.Cm(wk, "partial", "checkout", "Assets/Player.cs");
+        File.WriteAllText(player, "class Player { int mana; }\n");
+        Assert.Equal(0, StandInFixture.Cm(wk, "partial", "shelveset", "create", "-c=mana").ExitCode);
+        StandInFixture.Cm(wk, "partial", "undocheckout", "Assets/Player.cs");
+        Assert.Equal(0, StandInFixture.Cm(wk, "partial", "shelveset", "apply", "sh:1").ExitCode);
+        Assert.Equal("class Player { int mana; }\n", File.ReadAllText(player));
     }
 
     [Fact]
@@ -100,6 +115,29 @@ public class StandInCallsTests
         Assert.Equal("class Player { }\n", File.ReadAllText(player));
         Assert.Equal(0, StandInFixture.Cm(wk, "undelete", "serverpath:/Assets/Enemy.cs#cs:1", enemy).ExitCode);
         Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
+    }
+
+    [Fact]
+    public void QueriesFindRevisionsAttributeValuesAndLinkedChangesetsAndSelectStoredColumns()
+    {
+        string wk = mFixture.NewWorkspace("queries").ClientPath;
+        StandInFixture.Cm(wk, "attribute", "create", "status");
+        StandInFixture.Cm(wk, "attribute", "set", "att:status", "cs:1", "ripe");
+        StandInFixture.Cm(wk, "linktask", "cs:1", "task_", "7");
+
+        string revisions = StandInFixture.Cm(wk, "find", "revisions", "where", "changeset=1", "and", "type='txt'",
+            "--nototal").Output;
+        Assert.Contains("Player.cs#br:/main#1", revisions);
+        Assert.DoesNotContain("Assets#", revisions);
+        Assert.Contains("-- status --> ripe",
+            StandInFixture.Cm(wk, "find", "attributes", "where", "value='ripe'", "--nototal").Output);
+        Assert.StartsWith("cs:1@rep:queries@", StandInFixture.Cm(wk, "linktask", "--changesetlist", "7", "task_").Output);
+
+        (int exitCode, string rows) = StandInFixture.Cm(wk, "query",
+            "SELECT changesetid, comment FROM changeset WHERE comment = 'two scripts'", "--nocolumnname",
+            "--columnseparator=;");
+        Assert.Equal(0, exitCode);
+        Assert.Equal("1;two scripts", rows.Trim());
     }
 
     [Fact]

@@ -3,7 +3,7 @@
 // answers in the shape the client reads for that object type. It knows changesets, branches, labels, revisions, the
 // moves and removals of items, code reviews, attribute types and the attribute values set on objects; a field it does
 // not know is refused.
-// It also answers the plainest SQL query: SELECT columns FROM one table of stored objects, with an optional
+// It also answers the plainest SQL query: SELECT columns (or *) FROM one table of stored objects, with an optional
 // WHERE column = value; other SQL is refused.
 using System;
 using System.Collections;
@@ -82,14 +82,15 @@ namespace CodiceServer
                 { "attribute", mRepository.Attributes }, { "review", mRepository.Reviews }
             };
 
-            Match match = Regex.Match(sql, @"^\s*SELECT\s+(?<columns>[\w\s,]+?)\s+FROM\s+(?<table>\w+)" +
+            Match match = Regex.Match(sql, @"^\s*SELECT\s+(?<columns>[\w\s,]+?|\*)\s+FROM\s+(?<table>\w+)" +
                 @"(\s+WHERE\s+(?<where>\w+)\s*=\s*('(?<value>([^']|'')*)'|(?<value>[^\s']+)))?\s*;?\s*$",
                 RegexOptions.IgnoreCase | RegexOptions.Singleline);
             IEnumerable<RepObjectInfo> objects;
             if (!match.Success || !tables.TryGetValue(match.Groups["table"].Value, out objects))
                 throw new NotSupportedException("query " + sql);
 
-            string[] columns = match.Groups["columns"].Value.Split(',').Select(column => column.Trim()).ToArray();
+            string[] columns = match.Groups["columns"].Value == "*" ? AllColumns(objects) :
+                match.Groups["columns"].Value.Split(',').Select(column => column.Trim()).ToArray();
             string value = match.Groups["value"].Value.Replace("''", "'");
             DataTable table = new DataTable("plasticTable");
             foreach (string column in columns)
@@ -105,6 +106,19 @@ namespace CodiceServer
             DataSet result = new DataSet("queryResult");
             result.Tables.Add(table);
             return result;
+        }
+
+        // SELECT *: every public field and property of the table's objects.
+        static string[] AllColumns(IEnumerable<RepObjectInfo> objects)
+        {
+            RepObjectInfo first = objects.FirstOrDefault();
+            if (first == null)
+                return new string[0];
+
+            return first.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Select(field => field.Name)
+                .Concat(first.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(property => property.GetIndexParameters().Length == 0).Select(property => property.Name))
+                .Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
         }
 
         // A field of the object by its name without case, as text; a user as its SEID.

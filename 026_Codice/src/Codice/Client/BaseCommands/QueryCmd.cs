@@ -35,6 +35,7 @@ namespace Codice.Client.BaseCommands
         public override int Execute(CommandLineArguments cla)
         {
             Codice.Client.Commands.ICmdNotifier notifier = this;
+            cla.DontExpandWildcards();
 
             string[] aOptions = new string[] {
                 "--outputfile", "--solveuser",

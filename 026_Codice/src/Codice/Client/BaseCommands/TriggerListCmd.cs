@@ -90,7 +90,6 @@ namespace Codice.Client.BaseCommands
                 }
                 triggers = baseCommands.QueryTrigger(parsedType, parsedEventType, server);
 
-                // The type field is not among the names for the filtered listing.
                 outputFormat = FormatString.GetInfoFormatString(
                     outputFormat,
                     TRIGGER_FORMAT,
@@ -99,6 +98,7 @@ namespace Codice.Client.BaseCommands
                     "name",
                     "/path",
                     "owner",
+                    "type",
                     "filter"});
             }
 

@@ -62,8 +62,8 @@ namespace Codice.Client.BaseCommands
                     brSpecString);
             }
 
-            // Zero arguments read means no branch was named, which is a usage error.
-            if (cla.ArgumentReadCount() > 0)
+            // Only the word "delete" read means no branch was named, which is a usage error.
+            if (cla.ArgumentReadCount() > 1)
                 return 0;
 
             writer.NotifyError(GetUsage(cla));

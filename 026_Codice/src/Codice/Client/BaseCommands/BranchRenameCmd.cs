@@ -42,8 +42,8 @@ namespace Codice.Client.BaseCommands
             string newBrNameText = cla.ReadArgument();
 
             // Both reads are attempted before counting, so a missing second argument leaves
-            // newBrNameText null and is caught here.
-            if (cla.ArgumentReadCount() < 2)
+            // newBrNameText null and is caught here; the count includes the word "rename".
+            if (cla.ArgumentReadCount() < 3)
             {
                 writer.NotifyError(GetUsage(cla));
                 return 1;

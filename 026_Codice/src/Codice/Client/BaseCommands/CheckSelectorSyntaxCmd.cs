@@ -73,7 +73,7 @@ namespace Codice.Client.BaseCommands
 
             // Positional arguments are rejected only after the selector has been read. Standard
             // input is therefore consumed even on a usage error.
-            if (cla.ArgumentReadCount() != 0)
+            if (cla.ReadArgument() != null)
             {
                 notifier.NotifyError(GetUsage(cla));
                 return 1;

@@ -41,7 +41,7 @@ namespace Codice.Client.BaseCommands
             string option = cla.ReadArgument();
 
             // Exactly one argument is required; with none or more, the usage is printed.
-            if (cla.ArgumentReadCount() != 1)
+            if (option == null || cla.ReadArgument() != null)
             {
                 notifier.NotifyError(GetUsage(cla));
                 return 1;

@@ -346,7 +346,7 @@ namespace Codice.Client.BaseCommands
 			bool bBeSilent = (cla["--silent"] != null);
 
 			// check cla
-			if (cla.ArgumentReadCount() != 0)
+			if (cla.ReadArgument() != null)
             {
 				notifier.NotifyError(GetUsage(cla));
 				return 1;

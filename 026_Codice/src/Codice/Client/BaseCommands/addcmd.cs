@@ -81,7 +81,7 @@ namespace Codice.Client.BaseCommands
                 alArgs.Add(arg);
             }
 
-            if (cla.ArgumentReadCount() == 0)
+            if (alArgs.Count == 0)
             {
                 notifier.NotifyError(GetUsage(cla));
                 return 1;

@@ -132,7 +132,7 @@ namespace Codice.Client.BaseCommands
                 return null;
 
             // Starts at 0, so only ids above 0 can be picked. From ids 12, 40 and 25 the result is
-            // "cs:40".
+            // "40".
             long id = 0;
             foreach (ChangesetInfo ci in results)
             {
@@ -144,7 +144,7 @@ namespace Codice.Client.BaseCommands
                 }
             }
 
-            return "cs:" + id;
+            return id.ToString();
         }
     }
 }

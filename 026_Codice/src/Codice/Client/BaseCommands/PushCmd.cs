@@ -53,7 +53,7 @@ namespace Codice.Client.BaseCommands
             Codice.Client.Commands.ICmdNotifier notifier, CommandLineArguments cla)
         {
             string[] aOptions = new string[] {
-                "--package", "--trmode", "--trtable",
+                "--package", "--noacl", "--trmode", "--trtable",
                 "--authmode", "--authdata", "--authfile", "--user", "--password",
                 "--preview" };
 

@@ -81,7 +81,7 @@ namespace Codice.Client.BaseCommands
 
         static List<string> GetOptions()
         {
-            List<string> options = new List<string>{ "--preview" };
+            List<string> options = new List<string>{ "--preview", "--mount" };
             KnownCommandOptions.MergeEncoding.Add(options);
             KnownCommandOptions.MergeComparison.Add(options);
             return options;

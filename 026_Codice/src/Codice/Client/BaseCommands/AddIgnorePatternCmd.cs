@@ -69,11 +69,11 @@ namespace Codice.Client.BaseCommands
                 List<string> patterns = new List<string>();
 
                 string pattern;
-                // Every free argument is a pattern. An empty list is still passed on to the
-                // writer.
+                // Every free argument is a pattern, negated for --remove as the writer takes the
+                // rules to drop. An empty list is still passed on to the writer.
                 while((pattern = cla.ReadArgument()) != null)
                 {
-                    patterns.Add(pattern);
+                    patterns.Add(bRemovePatterns ? "!" + pattern : pattern);
                 }
 
                 if (bRemovePatterns)

@@ -505,10 +505,9 @@ namespace Codice.Client.BaseCommands
             {
                 // Only the opening brace and keyword are replaced, so any alignment or format
                 // suffix and the closing brace survive. "{server,-15}" becomes "{2,-15}". "{tab}"
-                // is replaced whole because it takes no arguments.
+                // and "{newline}" are replaced whole because they take no arguments.
                 var result = formatStr.Replace("{tab}", "\t");
-                // "{newline" loses its brace prefix while the closing brace stays in the string.
-                result = result.Replace("{newline", Environment.NewLine);
+                result = result.Replace("{newline}", Environment.NewLine);
                 result = result.Replace("{index", "{0");
                 result = result.Replace("{name", "{1");
                 result = result.Replace("{server", "{2");

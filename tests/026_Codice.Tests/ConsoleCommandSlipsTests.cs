@@ -28,13 +28,21 @@ public class ConsoleCommandSlipsTests
     }
 
     [Fact]
-    public void TypedTriggerListTakesTheFilterAtFive()
+    public void TypedTriggerListPrintsTheTypeAtFourAndTheFilterAtFive()
     {
-        (int exitCode, string output) = StandInFixture.Cm(
-            mFixture.Work, "trigger", "list", "after-mklabel", "--format={0}|{1}|{2}|{3}|{4}|{5}");
+        StandInFixture.Cm(mFixture.Work, "trigger", "create", "before-mklabel", "lint", "/bin/lint", "--filter=*.cs");
+        try
+        {
+            (int exitCode, string output) = StandInFixture.Cm(
+                mFixture.Work, "trigger", "list", "before-mklabel", "--format={1}|{4}|{5}");
 
-        Assert.Equal(0, exitCode);
-        Assert.Equal(string.Empty, output);
+            Assert.Equal(0, exitCode);
+            Assert.Equal("lint|before-mklabel|*.cs" + Environment.NewLine, output);
+        }
+        finally
+        {
+            StandInFixture.Cm(mFixture.Work, "trigger", "delete", "before-mklabel", "1");
+        }
     }
 
     [Fact]

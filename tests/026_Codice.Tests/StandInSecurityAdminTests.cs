@@ -17,26 +17,26 @@ public class StandInSecurityAdminTests
     [Fact]
     public void AclsAndOwnersAreSetOnBranchesRepositoryAndPathsAndReadBack()
     {
-        WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard");
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("acls");
         RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
         Plastic.API.MkBranch(repSpec, "/main/task1", 1, "task1");
         Plastic.API.MkBranch(repSpec, "/main/task2", 1, "task2");
         string dir = wkInfo.ClientPath;
 
         Assert.Equal(0, Cm(dir, "acl", "--user=alice", "-allowed=+read,+ci", "br:/main/task1", "br:/main/task2"));
-        Assert.Equal(0, Cm(dir, "acl", "--user=alice", "-denied=+rmrepository", "rep:orchard"));
-        Assert.Equal(0, Cm(dir, "acl", "-inherit=rep:orchard", "br:/main/task2"));
+        Assert.Equal(0, Cm(dir, "acl", "--user=alice", "-denied=+rmrepository", "rep:acls"));
+        Assert.Equal(0, Cm(dir, "acl", "-inherit=rep:acls", "br:/main/task2"));
         Assert.Equal(0, Cm(dir, "acl", "--user=alice", "-allowed=+view", "path:/Assets", "--branches=/main/task1"));
         Assert.Equal(1, Cm(dir, "acl", "--user=carol", "-allowed=+read", "br:/main/task1"));
         string inherited = StandInFixture.Cm(dir, "showacl", "--extended", "br:/main/task2").Output;
         Assert.Equal(0, Cm(dir, "acl", "--user=alice", "-cut", "br:/main/task2"));
         string cut = StandInFixture.Cm(dir, "showacl", "--extended", "br:/main/task2").Output;
-        Assert.Equal(0, Cm(dir, "setowner", "--user=all", "br:/main/task1", "rep:orchard"));
+        Assert.Equal(0, Cm(dir, "setowner", "--user=all", "br:/main/task1", "rep:acls"));
 
         Assert.Contains("    Granted: read, ci\n", inherited);
-        Assert.Contains($"(rep:orchard@repserver:{mFixture.Server})\n  alice\n    Denied: rmrepository", inherited);
+        Assert.Contains($"(rep:acls@repserver:{mFixture.Server})\n  alice\n    Denied: rmrepository", inherited);
         Assert.Contains("  alice\n    Denied: rmrepository", cut);
-        Assert.DoesNotContain("(rep:orchard", cut);
+        Assert.DoesNotContain("(rep:acls", cut);
         Assert.Matches(@"alice\s+view\s+Yes", StandInFixture.Cm(dir, "showacl", "path:/Assets").Output);
         Assert.Equal("/main alice\n/main/task1 all\n/main/task2 alice\n",
             StandInFixture.Cm(dir, "find", "branch", "--format={name} {owner}", "--nototal").Output);
@@ -109,14 +109,14 @@ public class StandInSecurityAdminTests
         string volumes = Path.Combine(mFixture.Work, "volumes");
         Directory.CreateDirectory(volumes);
 
-        Assert.Equal(0, Cm(dir, "archive", "Assets/Player.cs", "Assets/Enemy.cs", "-c=old", $"--file={volumes}/old"));
+        Assert.Equal(0, Cm(dir, "archive", "Assets/Player.cs#cs:1", "Assets/Enemy.cs#cs:1", "-c=old", $"--file={volumes}/old"));
         Assert.Equal(2, Directory.GetFiles(volumes).Length);
-        Assert.Equal(1, Cm(dir, "archive", "--restore", "Assets/Player.cs", "Assets/Enemy.cs"));
+        Assert.Equal(1, Cm(dir, "archive", "--restore", "Assets/Player.cs#cs:1", "Assets/Enemy.cs#cs:1"));
         File.WriteAllText(Path.Combine(mFixture.Work, "config", "externaldata.conf"), volumes + "\n");
-        Assert.Equal(0, Cm(dir, "archive", "--restore", "Assets/Player.cs", "Assets/Enemy.cs"));
+        Assert.Equal(0, Cm(dir, "archive", "--restore", "Assets/Player.cs#cs:1", "Assets/Enemy.cs#cs:1"));
 
         Assert.Equal("CantRestoreNonArchivedData\n",
-            StandInFixture.Cm(dir, "archive", "--restore", "Assets/Player.cs").Output);
+            StandInFixture.Cm(dir, "archive", "--restore", "Assets/Player.cs#cs:1").Output);
         File.Delete(StandInFixture.PathOf(wkInfo, "Player.cs"));
         Assert.Equal(0, Cm(dir, "undo", "Assets/Player.cs"));
         Assert.Equal("class Player { }\n", File.ReadAllText(StandInFixture.PathOf(wkInfo, "Player.cs")));

@@ -22,9 +22,10 @@ public class ConsoleCommandSlipsTests
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("query");
 
-        (int _, string output) = StandInFixture.Cm(wkInfo.ClientPath, "query", "SELECT * FROM changeset");
+        (int exitCode, string output) = StandInFixture.Cm(wkInfo.ClientPath, "query", "SELECT * FROM changeset");
 
-        Assert.DoesNotContain(CmHelpLocalization.GetString("CMD_USAGE_QUERY"), output);
+        Assert.Equal(0, exitCode);
+        Assert.Contains("two scripts", output);
     }
 
     [Fact]

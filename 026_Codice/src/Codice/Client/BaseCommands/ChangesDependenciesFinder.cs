@@ -39,6 +39,9 @@ namespace Codice.Client.BaseCommands
         void AddDependencies(
             T change, IList<T> changes, IList<T> candidates, List<T> result)
         {
+            if (candidates == null)
+                return;
+
             ChangeInfo changeInfo = mConverter.Convert(change);
 
             foreach (T candidate in candidates)

@@ -38,6 +38,7 @@ namespace Codice.Client.BaseCommands
                     case "repid":
                         ResolveAllFieldInstances(i, RepIdResolver);
                         break;
+                    case "repository":
                     case "repname":
                         ResolveAllFieldInstances(i, RepNameResolver);
                         break;

@@ -21,11 +21,16 @@ namespace Codice.Client.BaseCommands
 
         /// <summary>
         /// The branch name may be a full name ("/main/task"); the branch is created under its
-        /// parent, taken from the changeset.
+        /// parent, taken from the changeset; changeset -1 takes the parent named by the branch name
+        /// and leaves its head to the server.
         /// </summary>
         internal BranchInfo CreateBranch(
             RepositoryInfo repInfo, string branchName, long changeset, string comment)
         {
+            if (changeset == -1)
+                return CreateBranch(repInfo, branchName, GetBranchHandler(repInfo).GetBranchInfoByName(
+                    repInfo.Id, branchName.Substring(0, branchName.LastIndexOf('/'))).Id, changeset, comment);
+
             ChangesetInfo csInfo = CmConnection.Get().GetItemHandler(repInfo.Server)
                 .GetChangesetInfo(repInfo.Id, changeset);
 

@@ -17,6 +17,9 @@ namespace Codice.Client.BaseCommands
 
         public void Move(string src, string dst, MoveModifiers modifiers)
         {
+            src = Path.GetFullPath(src);
+            dst = Path.GetFullPath(dst);
+
             bool bMoveOnDisk = IsSet(modifiers, MoveModifiers.MoveOnDisk);
 
             PrepareMoveOnDisk(src, ref dst, IsSet(modifiers, MoveModifiers.ThrowExOnPrivateDst));

@@ -20,6 +20,9 @@ namespace Codice.Client.BaseCommands.WkStatus.Printers
         internal static StatusThreshold GetPerformanceThresholdForStatus(
             WorkspaceStatusResult statusResult)
         {
+            if (statusResult == null)
+                return StatusThreshold.Ok;
+
             if (CountPrivates(statusResult) > MAX_PRIVATE_FILES)
                 return StatusThreshold.TooManyPrivateFiles;
 

@@ -49,7 +49,8 @@ namespace Codice.Client.BaseCommands
 
             t = Environment.TickCount;
             IWorkspaceTreeHandler treeHandler = CmConnection.Get().GetWorkspaceTreeHandler();
-            WorkspaceTreeNode wkNode = treeHandler.WkGetWorkspaceTreeNode(fullPath);
+            WorkspaceTreeNode wkNode = treeHandler.GetWorkspaceTree(
+                wkInfo, fullPath, Has(modifiers, GetStatusModifiers.Recurse));
             mTimer.getWorkspaceTreeTime += Environment.TickCount - t;
 
             IIgnoredFilter ignoredFilter = Has(modifiers, GetStatusModifiers.WithIgnoredInfo) ?

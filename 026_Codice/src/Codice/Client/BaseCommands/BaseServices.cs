@@ -272,6 +272,9 @@ namespace Codice.Client.BaseCommands
                 return size;
             }
 
+            if (Directory.Exists(path))
+                return 0;
+
             return new FileInfo(path).Length;
         }
 

@@ -23,6 +23,7 @@ namespace Codice.Client.BaseCommands
             string path, bool bRecurse, bool bCheckExcluded, bool bRecursePrivates)
         {
             WorkspaceInfo wkInfo = CmConnection.Get().GetWorkspaceHandler().GetWorkspaceFromPath(path);
+            CmAssert.CheckCmNull(wkInfo, "ISNOT_WK", path);
             IWorkspaceTreeHandler treeHandler = CmConnection.Get().GetWorkspaceTreeHandler();
 
             IIgnoredFilter ignoredFilter = bCheckExcluded ?

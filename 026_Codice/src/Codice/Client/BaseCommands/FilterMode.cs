@@ -3,7 +3,7 @@ namespace Codice.Client.BaseCommands
     public enum FilterMode
     {
         CurrentWorkspace,
-        Workspace,
+        Workspace = CurrentWorkspace,
         AllWorkspaces
     }
 }

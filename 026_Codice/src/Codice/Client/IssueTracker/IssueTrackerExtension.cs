@@ -15,12 +15,16 @@ namespace Codice.Client.IssueTracker
         public readonly IPlasticIssueTrackerExtension Extension;
 
         /// <summary>
-        /// The prefix that ties a branch to a task, the first branch prefix configured.
+        /// The prefix that ties a branch to a task, the first branch prefix configured; with no
+        /// tracker, "None", as the working mode answers.
         /// </summary>
         public string AttributePrefix
         {
             get
             {
+                if (Extension == null)
+                    return ExtensionWorkingMode.None.ToString();
+
                 List<string> prefixes = GetBranchPrefixes();
                 return prefixes.Count > 0 ? prefixes[0] : string.Empty;
             }

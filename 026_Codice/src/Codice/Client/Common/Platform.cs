@@ -77,7 +77,7 @@ namespace Codice.Client.Common
 
             UnixFileSystemInfo entry;
             return UnixFileSystemInfo.TryGetFileSystemEntry(path, out entry) &&
-                entry.IsSymbolicLink;
+                entry.Exists && entry.IsSymbolicLink;
         }
 
         /// <summary>

@@ -49,6 +49,7 @@ namespace Codice.Client.BaseCommands
         internal ClientXlink EditXlink(XlinkParams xlinkParams)
         {
             ClientXlink xlink = GetXlink(xlinkParams.path);
+            CmAssert.CheckCmNull(xlink, "CANNOT_EDIT_XLINK", xlinkParams.path);
             Fill(xlink, xlinkParams);
 
             CmConnection.Get().GetOperationsHandler().EditXlink(xlinkParams.path, xlink);
@@ -60,6 +61,7 @@ namespace Codice.Client.BaseCommands
             string path, IList<string> rules, RepositoryInfo parentRepInfo)
         {
             ClientXlink xlink = GetXlink(path);
+            CmAssert.CheckCmNull(xlink, "CANNOT_EDIT_XLINK", path);
 
             List<ExpansionRule> result = new List<ExpansionRule>(GetRules(xlink));
 
@@ -77,6 +79,7 @@ namespace Codice.Client.BaseCommands
             string path, IList<string> rules, RepositoryInfo parentRepInfo)
         {
             ClientXlink xlink = GetXlink(path);
+            CmAssert.CheckCmNull(xlink, "CANNOT_EDIT_XLINK", path);
 
             List<ExpansionRule> result = new List<ExpansionRule>(GetRules(xlink));
 

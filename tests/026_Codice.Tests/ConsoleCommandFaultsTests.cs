@@ -18,7 +18,7 @@ public class ConsoleCommandFaultsTests
     }
 
     [Fact]
-    public void PartialCheckinTakesTheChangedFilesGiven()
+    public void PartialCheckinAndShelveTakeTheChangedFilesGiven()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard-partial");
         Plastic.API.SetAsGluonWorkspace(wkInfo);
@@ -28,6 +28,9 @@ public class ConsoleCommandFaultsTests
         Assert.Equal(0, StandInFixture.Cm(wk, "partial", "checkin", "Assets/Player.cs", "-c=lives").ExitCode);
         File.AppendAllText(StandInFixture.PathOf(wkInfo, "Player.cs"), "// more\n");
         Assert.Equal(0, StandInFixture.Cm(wk, "partial", "checkin", "--applychanged", "-c=more").ExitCode);
+
+        File.AppendAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs"), "// speed\n");
+        Assert.Equal(0, StandInFixture.Cm(wk, "partial", "shelveset", "create", "Assets/Enemy.cs", "-c=speed").ExitCode);
 
         Assert.Equal(
             "two scripts|lives|more|",

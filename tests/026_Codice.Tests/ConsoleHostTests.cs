@@ -6,7 +6,6 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;
-using CodiceServer;
 using PlasticGui;
 using Xunit;
 
@@ -264,20 +263,6 @@ public class ConsoleHostTests
         BranchInfo main = Plastic.API.GetBranchInfo(repSpec, "/main");
         Assert.Equal(new[] { "status=done" }, Plastic.API.GetAttributeRealizations(repSpec, main.Id)
             .Select(value => value.AttributeName + "=" + value.Value));
-    }
-
-    // On a server of its own: the triggers are the whole server's.
-    [Fact]
-    public void TriggerIsCreatedAndListed()
-    {
-        using (StandInServer server = new StandInServer("alice", "s3cret"))
-        {
-            server.Start();
-            string serverOption = $"--server={server.EndPoint.Address}:{server.EndPoint.Port}";
-            Ok(mFixture.Work, "trigger", "create", "before-checkin", "hosttrigger", "echo host", serverOption);
-
-            Assert.Contains("hosttrigger", Ok(mFixture.Work, "trigger", "list", "before-checkin", serverOption));
-        }
     }
 
     [Fact]

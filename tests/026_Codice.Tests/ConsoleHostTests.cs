@@ -6,6 +6,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common;
 using Codice.CM.Common;
+using Codice.CM.WorkspaceServer.Tree;
 using PlasticGui;
 using Xunit;
 
@@ -88,7 +89,9 @@ public class ConsoleHostTests
         File.WriteAllText(player, "class Player { int lives; }\n");
         Ok(wk, "move", Path.Combine(wk, "Assets", "Enemy.cs"), Path.Combine(wk, "Assets", "Foe.cs"));
         Assert.True(File.Exists(Path.Combine(wk, "Assets", "Foe.cs")));
-        Assert.Contains("Assets/Enemy.cs -> Assets/Foe.cs", Ok(wk, "workspacestatus"));
+        // Read back from the workspace's files, as the next cm process reads them.
+        WorkspaceTreeCache.CleanTrees();
+        Assert.Matches(@"(?m)^ *Moved .*Assets/Enemy.cs -> Assets/Foe.cs", Ok(wk, "workspacestatus"));
 
         Ok(wk, "undocheckout", "Assets/Player.cs");
         Assert.Equal("class Player { }\n", File.ReadAllText(player));

@@ -9,7 +9,7 @@ namespace Codice.Client.BaseCommands
     /// <summary>
     /// Moves a workspace item. A destination that is an existing directory receives the item
     /// under its own name. The workspace records the move (unless told not to create changes)
-    /// and, when asked, the item is moved on disk too.
+    /// in a workspace transaction, which saves it, and, when asked, the item is moved on disk too.
     /// </summary>
     public class MoveCmdImpl : CmdImpl
     {
@@ -29,13 +29,20 @@ namespace Codice.Client.BaseCommands
             if (IsSet(modifiers, MoveModifiers.DontCreateChanges))
                 handler.OpMoveWithoutCreatingChanges(src, dst);
             else
-                handler.OpMove(src, dst, OpMoveOptions.None);
+                WorkspaceMovedApplier.MovePath(src, dst, GetWorkspace(src), handler);
 
             if (bMoveOnDisk)
                 MoveOnDisk(src, dst);
 
             if (!IsSet(modifiers, MoveModifiers.Silent))
                 NotifyMessage(string.Format("{0} -> {1}", src, dst));
+        }
+
+        static WorkspaceInfo GetWorkspace(string path)
+        {
+            WorkspaceInfo wkInfo = CmConnection.Get().GetWorkspaceHandler().GetWorkspaceFromPath(path);
+            CmAssert.CheckCmNull(wkInfo, "ISNOT_WK", path);
+            return wkInfo;
         }
 
         /// <summary>

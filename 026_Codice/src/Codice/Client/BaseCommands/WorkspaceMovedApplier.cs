@@ -68,7 +68,7 @@ namespace Codice.Client.BaseCommands
             return srcMount.Equals(dstMount);
         }
 
-        static void MovePath(
+        internal static void MovePath(
             string srcPath, string dstPath, WorkspaceInfo wkInfo, IOperationsHandler opHandler)
         {
             // On any failure the transaction is rolled back and the exception goes back to the

@@ -19,18 +19,23 @@ namespace CodiceServer
             mStore = store;
         }
 
-        // A branch starts at the given changeset, or at its parent's head when it is given none.
+        // A branch starts at the given changeset, or at its parent's head when it is given none (a top-level branch
+        // at changeset 0).
         public BranchInfo CreateBranch(BranchInfo info)
         {
             lock (mStore)
             {
                 Repository repository = mStore.Get(info.RepId);
+                // A name given without its path (as an import gives it) goes under its parent, or the root.
+                if (!info.Name.StartsWith("/"))
+                    info.Name = (info.ParentBranch == -1 ? "" : repository.GetBranch(info.ParentBranch).Name) +
+                        "/" + info.Name;
                 if (repository.Branches.Exists(br => br.Name == info.Name))
                     throw new CmException("BRANCH_ALREADY_EXISTS", info.Name);
 
                 long changeset = info.Changeset >= 0 ?
                     repository.GetChangeset(info.Changeset).ChangesetId :
-                    repository.GetBranch(info.ParentBranch).Changeset;
+                    info.ParentBranch == -1 ? 0 : repository.GetBranch(info.ParentBranch).Changeset;
 
                 BranchInfo result = repository.New(new BranchInfo(info.Name)
                 {
@@ -60,7 +65,13 @@ namespace CodiceServer
                 return mStore.Get(repId).Branches.Find(br => br.Name == brName);
         }
 
-        public BranchInfo CreateBranch(BranchInfo info, ulong utcTimeTicks) { throw new NotSupportedException(); }
+        // An imported branch keeps the date it had where it comes from.
+        public BranchInfo CreateBranch(BranchInfo info, ulong utcTimeTicks)
+        {
+            BranchInfo result = CreateBranch(info);
+            result.UtcTimeStamp = new DateTime((long)utcTimeTicks, DateTimeKind.Utc);
+            return result;
+        }
         public bool CheckBranchExists(BranchInfo info) { throw new NotSupportedException(); }
         // Only a branch with no changeset and no child branch may go.
         public void DeleteBranch(RepId repId, long branchId)

@@ -28,6 +28,11 @@ namespace CodiceServer
 
         internal CheckInResult Run(ChangedNode changedRoot, CheckinSource source)
         {
+            // An empty top-level branch (as an import makes it) starts where its first check-in comes from.
+            if (mBranch.ParentBranch == -1 && source.parentCset >= 0 &&
+                !mRepository.Changesets.Values.Any(changeset => changeset.BranchId == mBranch.Id))
+                mBranch.Changeset = source.parentCset;
+
             long head = mBranch.Changeset;
             CheckHead(mBranch, source.parentCset);
 

@@ -165,7 +165,7 @@ public class ConsoleCommandFaultsTests
         File.WriteAllText(stream, FAST_EXPORT_STREAM);
 
         Assert.Equal(0, StandInFixture.Cm(
-            mFixture.Work, "fastimport", "--mastertomain", "orchard-import@" + mFixture.Server, stream).ExitCode);
+            mFixture.Work, "fastimport", "orchard-import@" + mFixture.Server, stream).ExitCode);
 
         Assert.Equal(
             "first|second|",
@@ -174,7 +174,7 @@ public class ConsoleCommandFaultsTests
 
         string wk = Plastic.API.CreateWorkspace(
             Path.Combine(mFixture.Work, "orchard-import"), "orchard-import", "orchard-import@" + mFixture.Server).ClientPath;
-        Assert.Equal(0, StandInFixture.Cm(wk, "update").ExitCode);
+        Assert.Equal(0, StandInFixture.Cm(wk, "switch", "br:/feature").ExitCode);
         Assert.Equal("hello\n", File.ReadAllText(Path.Combine(wk, "src", "deep", "a.txt")));
         Assert.Equal("bye\n", File.ReadAllText(Path.Combine(wk, "src", "deep", "b.txt")));
     }
@@ -190,13 +190,14 @@ public class ConsoleCommandFaultsTests
         Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-dr", "Assets", "br:/main"));
     }
 
-    // Two commits of a fast-export stream, the second on top of the first, with files in nested folders.
+    // Two commits of a fast-export stream, each on a branch of its own, the second on top of the first, with files in
+    // nested folders.
     const string FAST_EXPORT_STREAM =
         "blob\nmark :1\ndata 6\nhello\n\n" +
         "commit refs/heads/master\nmark :2\nauthor Ann <ann@example.com> 1700000000 +0000\n" +
         "committer Ann <ann@example.com> 1700000000 +0000\ndata 5\nfirst\nM 100644 :1 src/deep/a.txt\n\n" +
         "blob\nmark :3\ndata 4\nbye\n\n" +
-        "commit refs/heads/master\nmark :4\nauthor Ann <ann@example.com> 1700000100 +0000\n" +
+        "commit refs/heads/feature\nmark :4\nauthor Ann <ann@example.com> 1700000100 +0000\n" +
         "committer Ann <ann@example.com> 1700000100 +0000\ndata 6\nsecond\nfrom :2\nM 100644 :3 src/deep/b.txt\n\n";
 
     readonly StandInFixture mFixture;

@@ -186,6 +186,7 @@ public class ConsoleCommandFaultsTests
         string refusal = new CmException("CANNOT_EDIT_XLINK", Path.Combine(wk, "Assets")).Message + Environment.NewLine;
 
         Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-e", "Assets", "/", "br:/main"));
+        Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-e", "Assets", "cs:1"));
         Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-ar", "Assets", "br:/main"));
         Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-dr", "Assets", "br:/main"));
     }

@@ -33,7 +33,9 @@ namespace Codice.Client.BaseCommands
 
         internal ClientXlink GetXlink(string path)
         {
-            return CmConnection.Get().GetWorkspaceTreeHandler().GetXlinkForPath(path);
+            ClientXlink xlink = CmConnection.Get().GetWorkspaceTreeHandler().GetXlinkForPath(path);
+            CmAssert.CheckCmNull(xlink, "CANNOT_EDIT_XLINK", path);
+            return xlink;
         }
 
         internal ClientXlink CreateXlink(XlinkParams xlinkParams)
@@ -49,7 +51,6 @@ namespace Codice.Client.BaseCommands
         internal ClientXlink EditXlink(XlinkParams xlinkParams)
         {
             ClientXlink xlink = GetXlink(xlinkParams.path);
-            CmAssert.CheckCmNull(xlink, "CANNOT_EDIT_XLINK", xlinkParams.path);
             Fill(xlink, xlinkParams);
 
             CmConnection.Get().GetOperationsHandler().EditXlink(xlinkParams.path, xlink);
@@ -61,7 +62,6 @@ namespace Codice.Client.BaseCommands
             string path, IList<string> rules, RepositoryInfo parentRepInfo)
         {
             ClientXlink xlink = GetXlink(path);
-            CmAssert.CheckCmNull(xlink, "CANNOT_EDIT_XLINK", path);
 
             List<ExpansionRule> result = new List<ExpansionRule>(GetRules(xlink));
 
@@ -79,7 +79,6 @@ namespace Codice.Client.BaseCommands
             string path, IList<string> rules, RepositoryInfo parentRepInfo)
         {
             ClientXlink xlink = GetXlink(path);
-            CmAssert.CheckCmNull(xlink, "CANNOT_EDIT_XLINK", path);
 
             List<ExpansionRule> result = new List<ExpansionRule>(GetRules(xlink));
 

@@ -417,18 +417,20 @@ namespace CodiceServer
             }
         }
 
-        // The date of an empty repository (its main branch, changeset 0 and root) becomes the one given.
+        // The date of the repository (its main branch, changeset 0 and root) becomes the one given, as an import asks
+        // once its changesets are in: unless a changeset of the repository is older, from before the import.
         public void ResetRepositoryDateIfEmpty(RepId repId, ulong utcTimeTicks)
         {
             lock (mStore)
             {
                 Repository repository = mStore.Get(repId);
-                if (repository.Changesets.Count > 1)
+                DateTime date = new DateTime((long)utcTimeTicks, DateTimeKind.Utc);
+                if (repository.Changesets.Values.Any(cset => cset.ChangesetId != 0 && cset.UtcTimeStamp < date))
                     return;
 
                 ChangesetInfo first = repository.Changesets[0];
-                repository.Branches[0].UtcTimeStamp = first.UtcTimeStamp = repository.Revisions[first.RootRevId].UtcTimeStamp =
-                    new DateTime((long)utcTimeTicks, DateTimeKind.Utc);
+                repository.Branches[0].UtcTimeStamp = first.UtcTimeStamp = date;
+                repository.Revisions[first.RootRevId].UtcTimeStamp = date;
             }
         }
 

@@ -174,6 +174,10 @@ public class ConsoleCommandFaultsTests
 
         string wk = Plastic.API.CreateWorkspace(
             Path.Combine(mFixture.Work, "orchard-import"), "orchard-import", "orchard-import@" + mFixture.Server).ClientPath;
+        // The repository's date is a minute before the first commit's.
+        DateTime created = new DateTime(2023, 11, 14, 22, 12, 20, DateTimeKind.Utc).ToLocalTime();
+        Assert.Contains($"{created:MM/dd/yyyy HH:mm:ss} /main", StandInFixture.Cm(
+            mFixture.Work, "find", "branches", "on", "repository", "'orchard-import'").Output);
         Assert.Equal(0, StandInFixture.Cm(wk, "switch", "br:/feature").ExitCode);
         Assert.Equal("hello\n", File.ReadAllText(Path.Combine(wk, "src", "deep", "a.txt")));
         Assert.Equal("bye\n", File.ReadAllText(Path.Combine(wk, "src", "deep", "b.txt")));

@@ -1,8 +1,8 @@
 // Stand-in for the version-control server's find queries: evaluates a query that the client has parsed and resolved
 // (object type, conditions with their solved values, order, offset and limit) over what a repository stores, and
-// answers in the shape the client reads for that object type. It knows changesets, branches, labels, revisions, the
-// moves and removals of items, code reviews, attribute types and the attribute values set on objects; a field it does
-// not know is refused.
+// answers in the shape the client reads for that object type. It knows changesets, shelves, branches, labels,
+// revisions, the moves and removals of items, code reviews, attribute types and the attribute values set on objects; a
+// field it does not know is refused.
 // It also answers the plainest SQL query: SELECT columns (or *) FROM one table of stored objects, with an optional
 // WHERE column = value; other SQL is refused.
 using System;
@@ -39,6 +39,8 @@ namespace CodiceServer
                             BranchId = cset.BranchId, ParentId = cset.ParentId, RootRevId = cset.RootRevId,
                             BranchName = mRepository.GetBranch(cset.BranchId).Name
                         })));
+                case EnumQueryObjectType.Shelve:
+                    return Select(query, mRepository.Changesets.Values.Where(cset => cset.ChangesetId < 0)).ToArray();
                 case EnumQueryObjectType.Branch:
                     return Select(query, mRepository.Branches).ToArray();
                 case EnumQueryObjectType.Marker:
@@ -267,6 +269,7 @@ namespace CodiceServer
                 switch (field)
                 {
                     case EnumQueryAttributeType.ChangesetId: return new object[] { changeset.ChangesetId };
+                    case EnumQueryAttributeType.ShelveId: return new object[] { -changeset.ChangesetId };
                     case EnumQueryAttributeType.ChangesetBranch: return new object[] { changeset.BranchId };
                     case EnumQueryAttributeType.ChangesetParent: return new object[] { changeset.ParentId };
                     case EnumQueryAttributeType.ChangesetOnlyWithRevisions:

@@ -170,7 +170,9 @@ public class ConsoleHostTests
         Ok(wk, "undo", "Assets/Player.cs");
         Assert.Equal("class Player { }\n", File.ReadAllText(player));
 
-        Ok(wk, "shelveset", "apply", "sh:1");
+        // The shelve's number, as the user finds it.
+        string shelve = Ok(wk, "find", "shelves", "where", "comment='lives'", "--format={shelveid}", "--nototal").Trim();
+        Ok(wk, "shelveset", "apply", "sh:" + shelve);
         Assert.Equal("class Player { int lives; }\n", File.ReadAllText(player));
     }
 

@@ -6,7 +6,7 @@
 // stays the item it was copied from, with the content of that revision; the merges that the check-in brings are
 // recorded as merge links to the new changeset. A shelve is checked in on no branch (its BranchInfo has id -1
 // and, as head, the workspace's changeset): it becomes a changeset of negative number, and its revisions stay out of
-// the items' history.
+// the items' history. An added xlink is kept in the tree as the client sends it, with a revision of its own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -127,7 +127,7 @@ namespace CodiceServer
             if (changed.ItemFSProtection != -1)
                 node.ItemFSProtection = changed.ItemFSProtection;
 
-            TreeNode result = new TreeNode(node.Name, node.RevInfo, node.ItemFSProtection);
+            TreeNode result = Repository.Copy(node, 0);
             if (!changed.HasChildren)
                 return result;
 
@@ -142,7 +142,10 @@ namespace CodiceServer
                     if (node.GetChildByName(child.Name) != null)
                         throw new CmException("ITEM_EXISTS", child.Name);
 
-                    node.AddChildWithoutChecks(target = new TreeNode(child.Name, null));
+                    target = new TreeNode(child.Name, null);
+                    if (child.Xlinked)
+                        target = new XlinkTreeNode(target, child.Xlink);
+                    node.AddChildWithoutChecks(target);
                 }
                 else if (child.MovedDst)
                 {

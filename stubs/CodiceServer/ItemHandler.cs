@@ -307,7 +307,12 @@ namespace CodiceServer
             }
         }
 
-        public ChangesetInfo GetChangesetInfo(RepId repId, Guid csGuid) { throw new NotSupportedException(); }
+        // Null for a changeset that does not exist.
+        public ChangesetInfo GetChangesetInfo(RepId repId, Guid csGuid)
+        {
+            lock (mStore)
+                return mStore.Get(repId).Changesets.Values.FirstOrDefault(changeset => changeset.GUID == csGuid);
+        }
 
         public MergeResult CalculateMerge(MergeSource mergeSource)
         {

@@ -135,6 +135,8 @@ namespace CodiceServer
         internal static TreeNode Copy(TreeNode node, int depth)
         {
             TreeNode result = new TreeNode(node.Name, node.RevInfo, node.ItemFSProtection);
+            if (XlinkTreeNode.IsXlinkNode(node))
+                result = new XlinkTreeNode(result, XlinkTreeNode.GetXlink(node).CloneXlink());
             if (depth == 0 || !node.HasChildren)
                 return result;
 

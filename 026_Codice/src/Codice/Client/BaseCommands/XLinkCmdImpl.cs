@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 
 using Codice.Client.Commands;
 using Codice.Client.Commands.Xlinks;
@@ -41,9 +43,12 @@ namespace Codice.Client.BaseCommands
         internal ClientXlink CreateXlink(XlinkParams xlinkParams)
         {
             ClientXlink xlink = new ClientXlink();
+            xlink.Name = Path.GetFileName(xlinkParams.path);
+            xlink.GUID = Guid.NewGuid();
             Fill(xlink, xlinkParams);
 
             CmConnection.Get().GetOperationsHandler().CreateXlink(xlinkParams.path, xlink, -1);
+            Directory.CreateDirectory(xlinkParams.path);
 
             return GetXlink(xlinkParams.path);
         }

@@ -62,7 +62,7 @@ public static class CmProgram
             {
                 Console.Error.WriteLine(
                     $"The client is not configured: {ConfigFileLocation.GetConfigFilePath("client.conf")} " +
-                    "is missing. Run 'cm configure' first.");
+                    "is missing. Run 'cm configureclient' first.");
                 return BaseCommandsConstants.EXIT_CODE_ERROR;
             }
 

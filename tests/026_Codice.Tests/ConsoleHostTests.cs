@@ -292,14 +292,14 @@ public class ConsoleHostTests
     [Fact]
     public void ConfigureClientWritesTheClientConfigAndGetconfigReadsIt()
     {
+        // A first run: no client.conf yet.
         string clientConf = Ok(mFixture.Work, "getconfig", "location").Trim();
-        File.SetLastWriteTimeUtc(clientConf, new DateTime(2000, 1, 1));
+        File.Delete(clientConf);
 
         Ok(mFixture.Work, "configureclient", "--language=en", "--workingmode=UPWorkingMode",
             "--username=alice", "--password=s3cret", $"--server={mFixture.Server}");
         RestartClient();
 
-        Assert.True(File.GetLastWriteTimeUtc(clientConf).Year > 2000);
         Assert.Contains($"<WorkspaceServer>{mFixture.Server}</WorkspaceServer>", File.ReadAllText(clientConf));
         Assert.Equal("no", Ok(mFixture.Work, "getconfig", "setfileasreadonly").Trim());
     }

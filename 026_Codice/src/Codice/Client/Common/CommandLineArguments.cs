@@ -315,6 +315,7 @@ namespace Codice.Client.Common
         private static readonly string[] NO_CONFIG_REQUIRED_COMMANDS = new string[] {
             "version",
             "location",
+            "configureclient",
             "configure",
             "cfg",
             "help" };

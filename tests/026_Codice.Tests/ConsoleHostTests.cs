@@ -123,7 +123,7 @@ public class ConsoleHostTests
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("hostpartial");
         string wk = wkInfo.ClientPath;
-        WorkspaceInfo other = OtherWorkspace(wkInfo, "hostpartial2");
+        WorkspaceInfo other = mFixture.OtherWorkspace(wkInfo, "hostpartial2");
 
         Ok(wk, "partial", "configure", "+/");
         Ok(wk, "partial", "configure", "-/Assets/Enemy.cs");
@@ -210,7 +210,7 @@ public class ConsoleHostTests
     public void MergeOfABranchChangesTheWorkspaceAndShowmergesListsTheBranch()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("hostmerge");
-        WorkspaceInfo other = OtherWorkspace(wkInfo, "hostmerge2");
+        WorkspaceInfo other = mFixture.OtherWorkspace(wkInfo, "hostmerge2");
         Ok(other.ClientPath, "branch", "create", "/main/fix", "--changeset=cs:1");
         Ok(other.ClientPath, "switch", "br:/main/fix");
         File.WriteAllText(StandInFixture.PathOf(other, "Player.cs"), "class Player { int lives; }\n");
@@ -227,7 +227,7 @@ public class ConsoleHostTests
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("hostupdate");
         string wk = wkInfo.ClientPath;
-        WorkspaceInfo other = OtherWorkspace(wkInfo, "hostupdate2");
+        WorkspaceInfo other = mFixture.OtherWorkspace(wkInfo, "hostupdate2");
         File.WriteAllText(StandInFixture.PathOf(other, "Player.cs"), "class Player { int lives; }\n");
         StandInFixture.CheckIn(other, "lives");
 
@@ -338,15 +338,6 @@ public class ConsoleHostTests
         ClientConfig.Reset();
         CmConnection.Reset();
         ClientHandlers.Register();
-    }
-
-    // A second workspace of the same repository, updated to its head.
-    WorkspaceInfo OtherWorkspace(WorkspaceInfo wkInfo, string name)
-    {
-        WorkspaceInfo other = Plastic.API.CreateWorkspace(
-            Path.Combine(mFixture.Work, name), name, Plastic.API.GetRepositorySpec(wkInfo).ToString());
-        Plastic.API.UpdateToLatest(other, UpdateFlags.None, null, null);
-        return other;
     }
 
     // A workspace of its own repository with Assets/Player.cs and Assets/Enemy.cs checked in as cs:1: its folder.

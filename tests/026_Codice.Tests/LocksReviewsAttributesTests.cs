@@ -25,8 +25,7 @@ public class LocksReviewsAttributesTests
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("locks");
         RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
-        WorkspaceInfo other = Plastic.API.CreateWorkspace(Path.Combine(mFixture.Work, "locks2"), "locks2", repSpec.ToString());
-        Plastic.API.UpdateToLatest(other, UpdateFlags.None, null, null);
+        WorkspaceInfo other = mFixture.OtherWorkspace(wkInfo, "locks2");
         string player = StandInFixture.PathOf(wkInfo, "Player.cs");
         string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
 

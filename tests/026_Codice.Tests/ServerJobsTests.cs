@@ -140,8 +140,7 @@ public class ServerJobsTests
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("refused");
         RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
-        WorkspaceInfo behind = Plastic.API.CreateWorkspace(Path.Combine(mFixture.Work, "refused2"), "refused2", repSpec.ToString());
-        Plastic.API.UpdateToLatest(behind, UpdateFlags.None, null, null);
+        WorkspaceInfo behind = mFixture.OtherWorkspace(wkInfo, "refused2");
         File.WriteAllText(StandInFixture.PathOf(wkInfo, "Player.cs"), "class Player { int lives; }\n");
         StandInFixture.CheckIn(wkInfo, "lives");
 

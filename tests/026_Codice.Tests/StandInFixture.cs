@@ -48,6 +48,15 @@ public class StandInFixture : IDisposable
         return wkInfo;
     }
 
+    // A second workspace of the same repository, updated to its head.
+    public WorkspaceInfo OtherWorkspace(WorkspaceInfo wkInfo, string name)
+    {
+        WorkspaceInfo other = Plastic.API.CreateWorkspace(
+            Path.Combine(Work, name), name, Plastic.API.GetRepositorySpec(wkInfo).ToString());
+        Plastic.API.UpdateToLatest(other, UpdateFlags.None, null, null);
+        return other;
+    }
+
     public static string PathOf(WorkspaceInfo wkInfo, string file)
     {
         return Path.Combine(wkInfo.ClientPath, "Assets", file);

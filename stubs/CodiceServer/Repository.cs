@@ -99,15 +99,7 @@ namespace CodiceServer
         // The node at a path of the changeset's tree ("/" is the root), or null.
         internal TreeNode FindNode(long changeset, string cmPath)
         {
-            TreeNode node = Trees[GetChangeset(changeset).ChangesetId];
-            foreach (string name in (cmPath ?? "/").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                node = node.GetChildByName(name);
-                if (node == null)
-                    return null;
-            }
-
-            return node;
+            return TreeWalker.GetNodeForPath(cmPath ?? "/", Trees[GetChangeset(changeset).ChangesetId]);
         }
 
         // The node of an item in the changeset's tree, or null.

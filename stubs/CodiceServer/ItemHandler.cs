@@ -175,7 +175,8 @@ namespace CodiceServer
         public SerializedTreeNode GetChangesetTree(RepId repId, long csetNumber, string cmpath, TreeOptions options)
         {
             lock (mStore)
-                return new SerializedTreeNode(repId, GetTree(mStore.Get(repId), csetNumber, cmpath, options));
+                return new SerializedTreeNode(repId,
+                    GetTree(mStore.Get(repId).FindNode(csetNumber, cmpath), options));
         }
 
         public SerializedSelectorContent GetLastChangesetTreeOnBranch(RepId repId, long brId, string cmpath,
@@ -187,7 +188,7 @@ namespace CodiceServer
                 long head = repository.GetBranch(brId).Changeset;
                 return new SerializedSelectorContent(repId, new SelectorContent
                 {
-                    Tree = GetTree(repository, head, cmpath, options), ChangesetId = head
+                    Tree = GetTree(repository.FindNode(head, cmpath), options), ChangesetId = head
                 });
             }
         }
@@ -345,7 +346,8 @@ namespace CodiceServer
             {
                 Repository repository = mStore.Get(repId);
                 return new SerializedTreeNode(repId, Cloak(repository, csetNumber, cmpath,
-                    GetTree(repository, csetNumber, cmpath, treeOptions), cloakedRules, mountPath, cloakedOptions));
+                    GetTree(repository.FindNode(csetNumber, cmpath), treeOptions), cloakedRules, mountPath,
+                    cloakedOptions));
             }
         }
 
@@ -355,9 +357,7 @@ namespace CodiceServer
         {
             lock (mStore)
             {
-                TreeNode node = Find(mStore.Get(repId), revSpec);
-                return new SerializedTreeNode(repId,
-                    node == null ? null : Repository.Copy(node, (options & TreeOptions.Recursive) != 0 ? -1 : 1));
+                return new SerializedTreeNode(repId, GetTree(Find(mStore.Get(repId), revSpec), options));
             }
         }
 
@@ -473,11 +473,9 @@ namespace CodiceServer
             segments[(int)segment] = data;
         }
 
-        // The node at the path with its children, or all below it for a recursive tree; null when the path is not
-        // in the changeset.
-        static TreeNode GetTree(Repository repository, long changeset, string cmPath, TreeOptions options)
+        // The node with its children, or all below it for a recursive tree; null for no node.
+        static TreeNode GetTree(TreeNode node, TreeOptions options)
         {
-            TreeNode node = repository.FindNode(changeset, cmPath);
             if (node == null)
                 return null;
 

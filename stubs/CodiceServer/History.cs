@@ -72,8 +72,8 @@ namespace CodiceServer
         // items (a folder changes with its content, so only files are changed).
         internal static List<Difference> Diff(Repository repository, long srcCset, long dstCset)
         {
-            Dictionary<long, Entry> src = Entries(repository.Trees[repository.GetChangeset(srcCset).ChangesetId]);
-            Dictionary<long, Entry> dst = Entries(repository.Trees[repository.GetChangeset(dstCset).ChangesetId]);
+            Dictionary<long, Entry> src = Entries(repository.FindNode(srcCset, "/"));
+            Dictionary<long, Entry> dst = Entries(repository.FindNode(dstCset, "/"));
             List<Difference> result = new List<Difference>();
 
             foreach (Entry entry in dst.Values.Where(entry => entry.Parent != null))

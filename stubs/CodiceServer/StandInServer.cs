@@ -36,18 +36,17 @@ namespace CodiceServer
         {
             EndPoint = new IPEndPoint(IPAddress.Loopback, mPort == 0 ? GetFreePort() : mPort);
 
-            Store store = mStore;
             StubList stubList = new StubList();
-            stubList.RegisterHandler("RepositoryHandler", new RepositoryHandler(store));
-            stubList.RegisterHandler("BranchHandler", new BranchHandler(store));
-            stubList.RegisterHandler("ItemHandler", new ItemHandler(store));
-            stubList.RegisterHandler("MarkerHandler", new MarkerHandler(store));
-            stubList.RegisterHandler("TriggerHandler", new TriggerHandler(store));
-            stubList.RegisterHandler("LockHandler", new LockHandler(store));
-            stubList.RegisterHandler("ReviewHandler", new ReviewHandler(store));
-            stubList.RegisterHandler("AttributeHandler", new AttributeHandler(store));
+            stubList.RegisterHandler("RepositoryHandler", new RepositoryHandler(mStore));
+            stubList.RegisterHandler("BranchHandler", new BranchHandler(mStore));
+            stubList.RegisterHandler("ItemHandler", new ItemHandler(mStore));
+            stubList.RegisterHandler("MarkerHandler", new MarkerHandler(mStore));
+            stubList.RegisterHandler("TriggerHandler", new TriggerHandler(mStore));
+            stubList.RegisterHandler("LockHandler", new LockHandler(mStore));
+            stubList.RegisterHandler("ReviewHandler", new ReviewHandler(mStore));
+            stubList.RegisterHandler("AttributeHandler", new AttributeHandler(mStore));
             stubList.RegisterHandler("SecurityHandler", mSecurityHandler);
-            stubList.RegisterHandler("InfoHandler", new InfoHandler(store));
+            stubList.RegisterHandler("InfoHandler", new InfoHandler(mStore));
 
             AuthPerCall.SetAuthPerCallDelegates(CheckCaller);
             SerializedTreeChangedNode.SetNodeCreator(new ChangedNodeCreator());

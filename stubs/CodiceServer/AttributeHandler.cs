@@ -26,7 +26,7 @@ namespace CodiceServer
             {
                 Repository repository = mStore.Get(repId);
                 if (GetAttributeInfoByName(repId, attrInfo.Name) != null)
-                    throw new CmException("ATTRIBUTE_ALREADY_EXISTS", attrInfo.Name);
+                    throw new CmException("ATT_ALREADY_EXISTS", attrInfo.Name);
 
                 AttributeInfo result = repository.New(new AttributeInfo { Name = attrInfo.Name, Comment = attrInfo.Comment });
                 repository.Attributes.Add(result);
@@ -101,7 +101,7 @@ namespace CodiceServer
                 Repository repository = mStore.Get(repId);
                 AttributeInfo attribute = GetAttribute(repository, attributeId);
                 if (GetAttributeInfoByName(repId, newName) != null)
-                    throw new CmException("ATTRIBUTE_ALREADY_EXISTS", newName);
+                    throw new CmException("ATT_ALREADY_EXISTS", newName);
 
                 attribute.Name = newName;
                 repository.AttributeValues.FindAll(value => value.IdAttribute == attributeId)

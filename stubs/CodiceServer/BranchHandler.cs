@@ -80,9 +80,10 @@ namespace CodiceServer
             {
                 Repository repository = mStore.Get(repId);
                 BranchInfo branch = repository.GetBranch(branchId);
-                if (repository.Changesets.Values.Any(cset => cset.BranchId == branchId) ||
-                    repository.Branches.Exists(br => br.ParentBranch == branchId))
-                    throw new CmException("BRANCH_NOT_EMPTY", branch.Name);
+                if (repository.Changesets.Values.Any(cset => cset.BranchId == branchId))
+                    throw new CmException("CANT_REMOVE_BRANCH_WITH_CHANGESETS", branch.Name);
+                if (repository.Branches.Exists(br => br.ParentBranch == branchId))
+                    throw new CmException("CANT_REMOVE_BRANCH_WITH_CHILD_BRANCHES", branch.Name);
 
                 mStore.Replace(repository.Branches, branch, null);
             }

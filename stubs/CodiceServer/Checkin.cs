@@ -185,7 +185,7 @@ namespace CodiceServer
                 result.Size = data.Size;
                 result.Hash = data.Hash;
                 if (!mRepository.Data.ContainsKey(result.Id))
-                    throw new CmException("REVISION_DATA_NOT_FOUND", changed.Name);
+                    throw new CmException("CI_MISSING_REVISION_DATA", changed.Name);
             }
             else if (isFile && copied != null)
             {

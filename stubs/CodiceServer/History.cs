@@ -166,7 +166,7 @@ namespace CodiceServer
         {
             RevisionInfo revision;
             if (!repository.Revisions.TryGetValue(revisionId, out revision))
-                throw new CmException("REVISION_NOT_FOUND", revisionId);
+                throw new CmException("REV_NOT_FOUND_IN_REP", revisionId);
 
             AnnotateNode result = new AnnotateNode { RevInfo = revision };
             if (repository.Revisions.ContainsKey(revision.ParentId))

@@ -166,7 +166,7 @@ namespace CodiceServer
             {
                 Repository repository = mStore.Find(repname);
                 if (repository == null)
-                    throw new CmException("REPOSITORY_NOT_FOUND", repname);
+                    throw new CmException("REP_NOT_FOUND", repname);
 
                 return repository.LockRule;
             }
@@ -398,14 +398,15 @@ namespace CodiceServer
         }
 
         // Only a changeset that no other comes from, no other branch starts from and no label marks; its branch has
-        // its parent as head again.
+        // its parent as head again. Changeset 0's parent, -1, is the first shelve's id, not a changeset it comes from.
         public bool DeleteChangeset(RepId repId, long changesetId)
         {
             lock (mStore)
             {
                 Repository repository = mStore.Get(repId);
                 ChangesetInfo changeset = repository.GetChangeset(changesetId);
-                if (changesetId == 0 || repository.Changesets.Values.Any(cset => cset.ParentId == changesetId) ||
+                if (changesetId == 0 ||
+                    repository.Changesets.Values.Any(cset => cset.ParentId == changesetId && cset.ChangesetId != 0) ||
                     repository.Branches.Exists(br => br.Changeset == changesetId && br.Id != changeset.BranchId) ||
                     repository.Labels.Exists(label => label.Changeset == changesetId))
                     throw new CmException("CHANGESET_CANNOT_BE_DELETED", changesetId);

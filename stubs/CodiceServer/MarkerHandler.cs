@@ -24,7 +24,7 @@ namespace CodiceServer
             {
                 Repository repository = mStore.Get(repId);
                 if (repository.Labels.Exists(label => label.Name == mkInfo.Name))
-                    throw new CmException("LABEL_ALREADY_EXISTS", mkInfo.Name);
+                    throw new CmException("MK_ALREADY_EXISTS", mkInfo.Name);
 
                 MarkerInfo result = repository.New(new MarkerInfo
                 {
@@ -55,7 +55,7 @@ namespace CodiceServer
                 Repository repository = mStore.Get(repId);
                 MarkerInfo label = GetLabel(repository, markerId);
                 if (repository.Labels.Exists(lb => lb.Name == newName))
-                    throw new CmException("LABEL_ALREADY_EXISTS", newName);
+                    throw new CmException("MK_ALREADY_EXISTS", newName);
 
                 label.Name = newName;
             }

@@ -67,7 +67,7 @@ namespace CodiceServer
             if (result.MergeResult.ResultStatus != MergeResultStatus.AncestorCalculated)
                 return result;
             if (changes.FileConflicts.Count > 0)
-                throw new CmException("CANNOT_MERGETO_WITH_CONFLICTS");
+                throw new CmException("MERGE_TO_FOUND_CONFLICTS");
 
             ChangesetInfo changeset = mRepository.New(new ChangesetInfo
             {

@@ -34,7 +34,7 @@ namespace CodiceServer
             lock (mStore)
             {
                 if (CheckRepositoryExists(repositoryName))
-                    throw new CmException("REPOSITORY_ALREADY_EXISTS", repositoryName);
+                    throw new CmException("REP_ALREADY_EXISTS", repositoryName);
 
                 RepositoryInfo result = RepositoryInfo.CreateRepositoryInfoFromNetwork(
                     new RepId((uint)(mStore.Repositories.Count + mStore.Deleted.Count) + 1), repositoryName, null, repGuid,
@@ -109,7 +109,7 @@ namespace CodiceServer
                 if (repository == null)
                     throw new CmException("REP_NOT_FOUND", repositoryDb);
                 if (CheckRepositoryExists(repositoryName))
-                    throw new CmException("REPOSITORY_ALREADY_EXISTS", repositoryName);
+                    throw new CmException("REP_ALREADY_EXISTS", repositoryName);
 
                 mStore.Deleted.Remove(repository);
                 repository.Info.Name = repositoryName;
@@ -133,7 +133,7 @@ namespace CodiceServer
             lock (mStore)
             {
                 if (CheckRepositoryExists(newName))
-                    throw new CmException("REPOSITORY_ALREADY_EXISTS", newName);
+                    throw new CmException("REP_ALREADY_EXISTS", newName);
 
                 mStore.Get(repId).Info.Name = newName;
             }

@@ -58,7 +58,7 @@ namespace CodiceServer
         {
             Repository result = Repositories.Find(rep => rep.Info.Id.Equals(repId));
             if (result == null)
-                throw new CmException("REPOSITORY_NOT_FOUND", repId);
+                throw new CmException("REP_NOT_FOUND", repId);
 
             return result;
         }

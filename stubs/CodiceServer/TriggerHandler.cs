@@ -27,7 +27,7 @@ namespace CodiceServer
                 if (trigger.Position < 0)
                     trigger.Position = sameKind.Length == 0 ? 1 : sameKind[sameKind.Length - 1].Position + 1;
                 else if (Array.Exists(sameKind, other => other.Position == trigger.Position))
-                    throw new CmException("TRIGGER_POSITION_IN_USE", trigger.Position);
+                    throw new CmException("TRIGGER_INVALID_POSITION", trigger.Position);
 
                 trigger.Id = mStore.Triggers.Count == 0 ? 1 : mStore.Triggers[mStore.Triggers.Count - 1].Id + 1;
                 trigger.Owner = Repository.Caller();
@@ -76,7 +76,7 @@ namespace CodiceServer
                     throw new CmException("TRIGGER_NOT_EXISTS");
                 if (Array.Exists(GetTriggerList(trigger.Type, trigger.EventType),
                     other => other.Id != trigger.Id && other.Position == trigger.Position))
-                    throw new CmException("TRIGGER_POSITION_IN_USE", trigger.Position);
+                    throw new CmException("TRIGGER_INVALID_POSITION", trigger.Position);
 
                 mStore.Triggers[index] = trigger;
             }

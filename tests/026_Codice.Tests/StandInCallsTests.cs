@@ -160,5 +160,36 @@ public class StandInCallsTests
         Assert.DoesNotContain("announce", StandInFixture.Cm(wk, "trigger", "list", server).Output);
     }
 
+    [Fact]
+    public void TheFirstShelveIsDeletedAndAChangesetWithChildrenIsStillRefused()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("firstshelve");
+        string wk = wkInfo.ClientPath, player = StandInFixture.PathOf(wkInfo, "Player.cs");
+        File.WriteAllText(player, "class Player { int health; }\n");
+        StandInFixture.CheckIn(wkInfo, "health");
+        StandInFixture.Cm(wk, "checkout", player);
+        File.WriteAllText(player, "class Player { int lives; }\n");
+        StandInFixture.Cm(wk, "shelveset", "create", player, "-c=wip");
+
+        Assert.Equal(0, StandInFixture.Cm(wk, "shelveset", "delete", "sh:1").ExitCode);
+        Assert.DoesNotContain("wip", StandInFixture.Cm(wk, "find", "shelves", "--nototal").Output);
+        Assert.Equal(1, StandInFixture.Cm(wk, "changeset", "delete", "cs:1").ExitCode);
+    }
+
+    [Fact]
+    public void RefusalsOfTakenNamesAndOfABranchWithChangesetsPrintTheirKeys()
+    {
+        string wk = mFixture.NewWorkspace("refusals").ClientPath;
+        StandInFixture.Cm(wk, "attribute", "create", "status");
+        StandInFixture.Cm(wk, "label", "create", "lb:ripe", "cs:1");
+        StandInFixture.Cm(wk, "label", "create", "lb:sweet", "cs:1");
+
+        Assert.Contains("REP_ALREADY_EXISTS", StandInFixture.Cm(wk, "repository", "create", "refusals").Output);
+        Assert.Contains("ATT_ALREADY_EXISTS", StandInFixture.Cm(wk, "attribute", "create", "status").Output);
+        Assert.Contains("MK_ALREADY_EXISTS", StandInFixture.Cm(wk, "label", "rename", "lb:sweet", "ripe").Output);
+        Assert.Contains("CANT_REMOVE_BRANCH_WITH_CHANGESETS",
+            StandInFixture.Cm(wk, "branch", "delete", "br:/main").Output);
+    }
+
     readonly StandInFixture mFixture;
 }

@@ -39,6 +39,22 @@ public class ConsoleCommandFaultsTests
     }
 
     [Fact]
+    public void PartialCheckinOfACheckedOutEditedFilePrintsNoIgnoredError()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard-partial-co");
+        string wk = wkInfo.ClientPath;
+        Assert.Equal(0, StandInFixture.Cm(wk, "partial", "configure", "+/").ExitCode);
+        Assert.Equal(0, StandInFixture.Cm(wk, "partial", "update").ExitCode);
+        Assert.Equal(0, StandInFixture.Cm(wk, "partial", "co", "Assets/Player.cs").ExitCode);
+        File.AppendAllText(StandInFixture.PathOf(wkInfo, "Player.cs"), "// lives\n");
+
+        (int exitCode, string output) = StandInFixture.Cm(wk, "partial", "checkin", "-c=lives", "Assets/Player.cs");
+
+        Assert.Equal(0, exitCode);
+        Assert.DoesNotContain("CmdMessageCiIgnoredError", output);
+    }
+
+    [Fact]
     public void FindFillsTheRepositoryColumnOfItsDefaultFormats()
     {
         string wk = mFixture.NewWorkspace("orchard-find").ClientPath;

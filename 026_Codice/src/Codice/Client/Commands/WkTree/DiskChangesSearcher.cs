@@ -158,6 +158,7 @@ namespace Codice.Client.Commands.WkTree
         {
             Walker walker = new Walker();
             walker.WkInfo = wkInfo;
+            walker.Options = options;
             walker.IgnoredFilter = ignoredFilter;
             walker.CloakedFilter = cloakedFilter;
             walker.TypesToSearch = typesToSearch;
@@ -175,6 +176,7 @@ namespace Codice.Client.Commands.WkTree
         class Walker
         {
             internal WorkspaceInfo WkInfo;
+            internal WorkspaceStatusOptions Options;
             internal IIgnoredFilter IgnoredFilter;
             internal ICloakedFilter CloakedFilter;
             internal ChangeTypes TypesToSearch;
@@ -208,7 +210,7 @@ namespace Codice.Client.Commands.WkTree
 
                 if (bControlled)
                 {
-                    types |= GetLocalTypes(path, fsNode, wkNode, chgNode);
+                    types |= GetLocalTypes(path, fsNode, wkNode, chgNode, types);
                 }
                 else
                 {
@@ -312,7 +314,8 @@ namespace Codice.Client.Commands.WkTree
             }
 
             ChangeTypes GetLocalTypes(
-                string path, FsNode fsNode, WorkspaceTreeNode wkNode, TreeChangedNode chgNode)
+                string path, FsNode fsNode, WorkspaceTreeNode wkNode, TreeChangedNode chgNode,
+                ChangeTypes types)
             {
                 if (chgNode != null && (chgNode.Deleted || chgNode.MovedSrc))
                     return ChangeTypes.None;
@@ -321,6 +324,10 @@ namespace Codice.Client.Commands.WkTree
                     return ChangeTypes.LocallyDeleted;
 
                 if (fsNode.IsDir || wkNode == null || wkNode.LocalInfo == null)
+                    return ChangeTypes.None;
+
+                if (ChangeTypesOperator.ContainsAny(types, ChangeTypes.CheckedOut) &&
+                    SearchChanges.OptionEnabled.Is(Options, WorkspaceStatusOptions.SkipCheckIsCheckedoutChanged))
                     return ChangeTypes.None;
 
                 if (!IsChanged(path, fsNode, wkNode.LocalInfo))

@@ -18,7 +18,6 @@ public static class CmProgram
     {
         // The user config folder (PLASTIC_HOME moves it) holds client.conf, which the connection reads.
         UserConfigFolder.Initialize("plastic4");
-        ClientHandlers.Register();
         return Run(args);
     }
 
@@ -52,13 +51,17 @@ public static class CmProgram
             }
 
             string errorMessage;
-            if (!CommandLineArguments.TryApplyClientConfigurationArguments(cla, out errorMessage))
+            if (cla.IsCommandThatRequiresClientConfigured() &&
+                !CommandLineArguments.TryApplyClientConfigurationArguments(cla, out errorMessage))
             {
                 Console.Error.WriteLine(errorMessage);
                 return BaseCommandsConstants.EXIT_CODE_ERROR;
             }
 
-            if (cla.IsCommandThatRequiresClientConfigured() && !ClientConfig.IsConfigured())
+            // After the command line's client options: the connection reads the client config they name.
+            ClientHandlers.Register();
+
+            if (cla.IsCommandThatRequiresClientConfigured() && !ClientConfig.Get().IsInitialized())
             {
                 Console.Error.WriteLine(
                     $"The client is not configured: {ConfigFileLocation.GetConfigFilePath("client.conf")} " +

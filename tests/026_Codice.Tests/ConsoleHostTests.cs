@@ -305,6 +305,31 @@ public class ConsoleHostTests
     }
 
     [Fact]
+    public void ConfigureClientWritesTheClientConfItIsGivenAndACommandUsesIt()
+    {
+        // No client.conf in the user config folder: only the one the command line names.
+        string clientConf = Ok(mFixture.Work, "getconfig", "location").Trim();
+        string altConf = Path.Combine(mFixture.Work, "hostalt", "client.conf");
+        File.Move(clientConf, clientConf + ".hostalt");
+        try
+        {
+            Ok(mFixture.Work, "configureclient", "--clientconf=" + altConf, "--language=en",
+                "--workingmode=UPWorkingMode", "--username=alice", "--password=s3cret", $"--server={mFixture.Server}");
+            // The next process: its connection starts from the client config its command line names.
+            ClientConfig.Reset();
+            CmConnection.Reset();
+
+            Ok(mFixture.Work, "repository", "create", "hostaltrep", "--clientconf=" + altConf);
+            Assert.Contains("hostaltrep@", Ok(mFixture.Work, "repository", "list", "--clientconf=" + altConf));
+        }
+        finally
+        {
+            File.Move(clientConf + ".hostalt", clientConf);
+            RestartClient();
+        }
+    }
+
+    [Fact]
     public void ProfileIsCreatedListedAndDeleted()
     {
         Ok(mFixture.Work, "profile", "create", $"--server={mFixture.Server}", "--username=alice",

@@ -1,6 +1,6 @@
 // Does the host's part for 026's console commands, as its command-line program `cm`: the client's start-up (user
-// config folder, in-process handlers), the command table built with CommandWithName, and a command line run by the
-// command it names, whose exit code is the program's.
+// config folder, in-process handlers, the console's credentials prompt), the command table built with
+// CommandWithName, and a command line run by the command it names, whose exit code is the program's.
 // usage: mono cm.exe <command> [arguments]; cm help [command]
 using System;
 using System.Collections.Generic;
@@ -10,6 +10,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Admin;
 using Codice.Client.Commands;
 using Codice.Client.Common;
+using Codice.Client.Common.Connection;
 using Codice.Utils;
 
 public static class CmProgram
@@ -18,6 +19,7 @@ public static class CmProgram
     {
         // The user config folder (PLASTIC_HOME moves it) holds client.conf, which the connection reads.
         UserConfigFolder.Initialize("plastic4");
+        PlasticMethodExceptionHandling.InitializeAskCredentialsUi(new ConsoleAskCredentials());
         return Run(args);
     }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common;
+using Codice.Client.Common.Connection;
 using Codice.CM.Common;
 using Codice.CM.WorkspaceServer.Tree;
 using PlasticGui;
@@ -325,6 +326,32 @@ public class ConsoleHostTests
         finally
         {
             File.Move(clientConf + ".hostalt", clientConf);
+            RestartClient();
+        }
+    }
+
+    [Fact]
+    public void InteractiveConfigureClientAsksForTheUserAndPasswordAndRefusesAWrongOne()
+    {
+        string clientConf = Path.Combine(mFixture.Work, "hostasked", "client.conf");
+        TextReader stdin = Console.In;
+        AskCredentialsToUser.IGui gui = PlasticMethodExceptionHandling.GetCredentialsHandler();
+        // As the program's start-up registers it.
+        PlasticMethodExceptionHandling.InitializeAskCredentialsUi(new ConsoleAskCredentials());
+        try
+        {
+            // Language, server, a wrong password, retry, the right one, no proxy.
+            Console.SetIn(new StringReader($"1\n{mFixture.Server}\nalice\nwrong\n\nalice\ns3cret\n\n"));
+            string output = Ok(mFixture.Work, "configureclient", "--clientconf=" + clientConf);
+
+            Assert.Contains("UpUserName: UpPassword: SECURITY_INVALID_PASSWORD", output);
+            Assert.Contains($"<WorkspaceServer>{mFixture.Server}</WorkspaceServer>", File.ReadAllText(clientConf));
+            Assert.Contains("<SecurityConfig>alice:", File.ReadAllText(clientConf));
+        }
+        finally
+        {
+            Console.SetIn(stdin);
+            PlasticMethodExceptionHandling.InitializeAskCredentialsUi(gui);
             RestartClient();
         }
     }

@@ -5,6 +5,7 @@ using System.Linq;
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common;
+using Codice.Client.Common.Connection;
 using Codice.CM.Common;
 using Codice.CM.WorkspaceServer.Tree;
 using PlasticGui;
@@ -302,6 +303,57 @@ public class ConsoleHostTests
 
         Assert.Contains($"<WorkspaceServer>{mFixture.Server}</WorkspaceServer>", File.ReadAllText(clientConf));
         Assert.Equal("no", Ok(mFixture.Work, "getconfig", "setfileasreadonly").Trim());
+    }
+
+    [Fact]
+    public void ConfigureClientWritesTheClientConfItIsGivenAndACommandUsesIt()
+    {
+        // No client.conf in the user config folder: only the one the command line names.
+        string clientConf = Ok(mFixture.Work, "getconfig", "location").Trim();
+        string altConf = Path.Combine(mFixture.Work, "hostalt", "client.conf");
+        File.Move(clientConf, clientConf + ".hostalt");
+        try
+        {
+            Ok(mFixture.Work, "configureclient", "--clientconf=" + altConf, "--language=en",
+                "--workingmode=UPWorkingMode", "--username=alice", "--password=s3cret", $"--server={mFixture.Server}");
+            // The next process: its connection starts from the client config its command line names.
+            ClientConfig.Reset();
+            CmConnection.Reset();
+
+            Ok(mFixture.Work, "repository", "create", "hostaltrep", "--clientconf=" + altConf);
+            Assert.Contains("hostaltrep@", Ok(mFixture.Work, "repository", "list", "--clientconf=" + altConf));
+        }
+        finally
+        {
+            File.Move(clientConf + ".hostalt", clientConf);
+            RestartClient();
+        }
+    }
+
+    [Fact]
+    public void InteractiveConfigureClientAsksForTheUserAndPasswordAndRefusesAWrongOne()
+    {
+        string clientConf = Path.Combine(mFixture.Work, "hostasked", "client.conf");
+        TextReader stdin = Console.In;
+        AskCredentialsToUser.IGui gui = PlasticMethodExceptionHandling.GetCredentialsHandler();
+        // As the program's start-up registers it.
+        PlasticMethodExceptionHandling.InitializeAskCredentialsUi(new ConsoleAskCredentials());
+        try
+        {
+            // Language, server, a wrong password, retry, the right one, no proxy.
+            Console.SetIn(new StringReader($"1\n{mFixture.Server}\nalice\nwrong\n\nalice\ns3cret\n\n"));
+            string output = Ok(mFixture.Work, "configureclient", "--clientconf=" + clientConf);
+
+            Assert.Contains("UpUserName: UpPassword: SECURITY_INVALID_PASSWORD", output);
+            Assert.Contains($"<WorkspaceServer>{mFixture.Server}</WorkspaceServer>", File.ReadAllText(clientConf));
+            Assert.Contains("<SecurityConfig>alice:", File.ReadAllText(clientConf));
+        }
+        finally
+        {
+            Console.SetIn(stdin);
+            PlasticMethodExceptionHandling.InitializeAskCredentialsUi(gui);
+            RestartClient();
+        }
     }
 
     [Fact]

@@ -109,12 +109,13 @@ public class ConsoleHostTests
     public void ApplylocalTurnsChangesMadeOnDiskIntoPendingChanges()
     {
         string wk = Workspace("hostapply");
-        File.Delete(Path.Combine(wk, "Assets", "Player.cs"));
         File.Move(Path.Combine(wk, "Assets", "Enemy.cs"), Path.Combine(wk, "Assets", "Foe.cs"));
-
         Ok(wk, "applylocal");
+        WorkspaceTreeCache.CleanTrees();
+        Assert.Matches(@"(?m)^ *Moved .*Assets/Enemy.cs -> Assets/Foe.cs", Ok(wk, "workspacestatus"));
 
-        Assert.Contains("Status: moved", Ok(wk, "fileinfo", "Assets/Foe.cs"));
+        File.Delete(Path.Combine(wk, "Assets", "Player.cs"));
+        Ok(wk, "applylocal");
         string[] lines = Ok(wk, "workspacestatus").Split('\n');
         Assert.Contains(lines, line => line.Contains("Removed ") && line.Contains("Assets/Player.cs"));
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Codice.Client.BaseCommands.LocalChangesApplier;
 using Codice.Client.Commands;
 using Codice.CM.Common;
+using Codice.CM.WorkspaceServer;
 
 namespace Codice.Client.BaseCommands
 {
@@ -78,7 +79,19 @@ namespace Codice.Client.BaseCommands
             mAddedApplier.ApplyPendingAdded(result);
 
             foreach (ChangeInfo move in moved)
-                mMovedApplier.ApplyMoved(move, result);
+            {
+                TransactionManager.Get().CreateWorkspaceTransaction(mWkInfo, LockingOperationType.Move);
+                try
+                {
+                    mMovedApplier.ApplyMoved(move, result);
+                    TransactionManager.Get().CommitWorkspaceTransaction(mWkInfo);
+                }
+                catch
+                {
+                    TransactionManager.Get().RollbackWorkspaceTransaction(mWkInfo);
+                    throw;
+                }
+            }
 
             mChangedApplier.ApplyPendingCOs(result);
             mDeletedApplier.ApplyPendingDeleted(result);

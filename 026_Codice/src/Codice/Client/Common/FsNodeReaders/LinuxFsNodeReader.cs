@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace Codice.Client.Common.FsNodeReaders
 {
@@ -47,8 +48,9 @@ namespace Codice.Client.Common.FsNodeReaders
         static bool Is64BitOperatingSystem()
         {
             // Checks pointer size, so this reflects the process's bitness, not the OS. The native
-            // Stat layout is only mapped for 64-bit.
-            return IntPtr.Size == 8;
+            // Stat layout is only mapped for 64-bit x86; other 64-bit processors lay it out otherwise.
+            return IntPtr.Size == 8
+                && RuntimeInformation.ProcessArchitecture == Architecture.X64;
         }
     }
 }

@@ -64,8 +64,17 @@ public class ConsoleHostTests
         Ok(wk, "add", "Assets/Npc.cs");
         Ok(wk, "checkout", "Assets/Player.cs");
         File.AppendAllText(Path.Combine(wk, "Assets", "Enemy.cs"), "// edited\n");
+        // Added files that are then deleted or renamed on disk.
+        File.WriteAllText(Path.Combine(wk, "Assets", "Gone.cs"), "class Gone { }\n");
+        File.WriteAllText(Path.Combine(wk, "Assets", "Fresh.cs"), "class Fresh { }\n");
+        Ok(wk, "add", "Assets/Gone.cs", "Assets/Fresh.cs");
+        File.Delete(Path.Combine(wk, "Assets", "Gone.cs"));
+        File.Move(Path.Combine(wk, "Assets", "Fresh.cs"), Path.Combine(wk, "Assets", "Renamed.cs"));
 
         string[] lines = Ok(wk, "workspacestatus").Split('\n');
+        Assert.Contains(lines, line => line.Contains("RemovedLocally") && line.Contains("Assets/Gone.cs"));
+        Assert.Contains(lines, line => line.Contains("RemovedLocally") && line.Contains("Assets/Fresh.cs"));
+        Assert.Contains(lines, line => line.Contains("Private") && line.Contains("Assets/Renamed.cs"));
         Assert.Contains(lines, line => line.Contains("Private") && line.Contains("Assets/Boss.cs"));
         Assert.Contains(lines, line => line.Contains("Added") && line.Contains("Assets/Npc.cs"));
         Assert.Contains(lines, line => line.Contains("CheckedOut") && line.Contains("Assets/Player.cs"));
@@ -118,6 +127,15 @@ public class ConsoleHostTests
         Ok(wk, "applylocal");
         string[] lines = Ok(wk, "workspacestatus").Split('\n');
         Assert.Contains(lines, line => line.Contains("Removed ") && line.Contains("Assets/Player.cs"));
+
+        // Into a new folder: the move's dependencies, the private folder, are applied with it.
+        Directory.CreateDirectory(Path.Combine(wk, "Assets", "Foes"));
+        File.Move(Path.Combine(wk, "Assets", "Foe.cs"), Path.Combine(wk, "Assets", "Foes", "Foe.cs"));
+        Ok(wk, "applylocal", "--dependencies");
+        WorkspaceTreeCache.CleanTrees();
+        lines = Ok(wk, "workspacestatus").Split('\n');
+        Assert.Contains(lines, line => line.Contains("Moved ") && line.Contains("Assets/Enemy.cs -> Assets/Foes/Foe.cs"));
+        Assert.Contains(lines, line => line.Contains("Added ") && line.Contains("Assets/Foes"));
     }
 
     [Fact]

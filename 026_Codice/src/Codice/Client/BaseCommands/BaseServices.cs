@@ -272,7 +272,7 @@ namespace Codice.Client.BaseCommands
                 return size;
             }
 
-            if (Directory.Exists(path))
+            if (Directory.Exists(path) || !File.Exists(path))
                 return 0;
 
             return new FileInfo(path).Length;

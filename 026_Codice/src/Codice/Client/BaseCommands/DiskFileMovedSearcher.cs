@@ -25,7 +25,7 @@ namespace Codice.Client.BaseCommands
 
         protected override bool IsSearchedKind(ChangeInfo removed)
         {
-            return !removed.IsDirectory;
+            return !removed.IsDirectory && removed.WkLocalInfo != null;
         }
 
         readonly MovedMatchingOptions mMatchingOptions;

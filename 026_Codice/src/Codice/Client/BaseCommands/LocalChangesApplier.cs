@@ -9,10 +9,10 @@ namespace Codice.Client.BaseCommands
 {
     /// <summary>
     /// Turns local changes into pending changes of the workspace: private items are added (with
-    /// the parents they need), local moves are recorded as moves, changed files are checked out
-    /// and locally deleted items are removed, in that order. Only the change types asked for
-    /// are applied; the controlled changes of the list are kept up to date as the appliers
-    /// rewrite them.
+    /// the parents they need), local moves are recorded as moves (their destinations' missing
+    /// parents added first), changed files are checked out and locally deleted items are removed,
+    /// in that order. Only the change types asked for are applied; the controlled changes of the
+    /// list are kept up to date as the appliers rewrite them.
     /// </summary>
     public class LocalChangesApplier<T> where T : class
     {
@@ -67,7 +67,10 @@ namespace Codice.Client.BaseCommands
                 }
 
                 if (ChangeTypesOperator.ContainsAny(types, ChangeTypes.LocallyMoved))
+                {
+                    mAddedApplier.AddNeededParents(mWkInfo, info.Path);
                     moved.Add(info);
+                }
 
                 if (ChangeTypesOperator.ContainsAny(types, ChangeTypes.Changed))
                     mChangedApplier.AddPendingCheckout(info.Path);

@@ -272,10 +272,9 @@ namespace Codice.Client.BaseCommands
                 return size;
             }
 
-            if (Directory.Exists(path) || !File.Exists(path))
-                return 0;
-
-            return new FileInfo(path).Length;
+            // A folder, or a path that is gone, has no length.
+            FileInfo fileInfo = new FileInfo(path);
+            return fileInfo.Exists ? fileInfo.Length : 0;
         }
 
         public static string CalcHashCode(string path)

@@ -148,7 +148,7 @@ namespace Burst.Burstc
                         Options = _options.ToCompilerServerOptions().ToTransferrableString()
                     };
 
-                    Task.Run(async () =>
+                    var compileTask = Task.Run(async () =>
                     {
                         try
                         {
@@ -159,6 +159,7 @@ namespace Burst.Burstc
                             var serverCallTask = server.Compile(request, responseStream, System.Threading.CancellationToken.None).ContinueWith((t) =>
                             {
                                 responseStream.Complete();
+                                t.GetAwaiter().GetResult();
                             });
 
                             await foreach (var message in responseStream.ReadAllAsync())
@@ -182,7 +183,7 @@ namespace Burst.Burstc
                             }
 
                             // Awaited so that a fault in the server call reaches the task; the
-                            // continuation above has already swallowed its own outcome.
+                            // continuation above passes its outcome on.
                             await serverCallTask;
                         }
                         finally
@@ -193,9 +194,10 @@ namespace Burst.Burstc
                         }
                     });
 
-                    // Exceptions thrown inside the task are not observed here, because only the
-                    // event is waited on, not the task.
+                    // Exceptions thrown inside the task are rethrown here once the event is set,
+                    // so the catch below reports them.
                     resetEvent.Wait();
+                    compileTask.GetAwaiter().GetResult();
 
                     foreach (var crash in Crashes)
                     {

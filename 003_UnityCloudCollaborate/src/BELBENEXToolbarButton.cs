@@ -31,7 +31,7 @@ namespace Unity.Cloud.Collaborate
             // Draw the button at the center of the container
             rect = new Rect(rect.x + rect.width / 2 - calc.TotalWidth / 2, rect.y + 5, calc.TotalWidth, 24);
             // Draw the dropdown menu
-            if (EditorGUI.DropdownButton(rect, new GUIContent("Collaborate"), FocusType.Delayed,
+            if (EditorGUI.DropdownButton(rect, new GUIContent("Collaborate"), FocusType.Passive,
                 Styles.Button))
             {
                 // Display the collaboration window

@@ -4,7 +4,6 @@ namespace UnityEngine
     public enum FocusType
     {
         Passive,
-        Keyboard,
-        Delayed
+        Keyboard
     }
 }

@@ -44,7 +44,7 @@ public partial class GameManager : MonoBehaviour
         multiText.text = "Multi: x" + currentMultiplier;
 
         // Uses the multiplier after it may have risen on this hit, so at x2 a note adds 200.
-        currentScore += scorePerNote * currentMultiplier;
+        currentScore += scorePerNote * Mathf.Max(currentMultiplier, 1);
 
         scoreText.text = "Score: " + currentScore;
     }

@@ -29,11 +29,13 @@ public class RhythmTests
         manager.NoteHit();
         manager.NoteHit();
         manager.NoteHit();
-        Assert.Equal(0 + 100 + 100, manager.currentScore);
+        Assert.Equal(100 + 100 + 100, manager.currentScore);
         Assert.Equal("Multi: x1", manager.multiText.text);
         manager.NodeMissed();
         Assert.Equal("Multi: x0", manager.multiText.text);
-        Assert.Equal("Score: 200", manager.scoreText.text);
+        Assert.Equal("Score: 300", manager.scoreText.text);
+        manager.NoteHit();
+        Assert.Equal("Score: 400", manager.scoreText.text);
     }
 
     [Fact]

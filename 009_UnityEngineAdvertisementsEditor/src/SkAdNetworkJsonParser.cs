@@ -25,12 +25,13 @@ namespace UnityEngine.Advertisements.Editor {
 
         public HashSet<string> ParseSource(
             ISkAdNetworkSource source) {
-            var fs = source.Open();
-            var sr = new StreamReader(fs);
-
-            // JsonUtility needs the Serializable wrapper classes above, because it cannot
-            // deserialize a bare top-level array.
-            var requiredIdObj = JsonUtility.FromJson<SkAdNetworkIdArray>(sr.ReadToEnd());
+            SkAdNetworkIdArray requiredIdObj;
+            using (var fs = source.Open())
+            using (var sr = new StreamReader(fs)) {
+                // JsonUtility needs the Serializable wrapper classes above, because it cannot
+                // deserialize a bare top-level array.
+                requiredIdObj = JsonUtility.FromJson<SkAdNetworkIdArray>(sr.ReadToEnd());
+            }
             var requiredIds = new HashSet<string>(from i in requiredIdObj.skadnetwork_ids select i.skadnetwork_id);
             // Entries lacking the field arrive as null or empty and are dropped here.
             requiredIds.RemoveWhere(id => String.IsNullOrEmpty(id));

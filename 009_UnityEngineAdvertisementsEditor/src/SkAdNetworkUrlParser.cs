@@ -25,8 +25,8 @@ namespace UnityEngine.Advertisements.Editor {
                     foundIds.Add(match.Value);
             });
 
-            var fs = source.Open();
-            var sr = new StreamReader(fs);
+            using (var fs = source.Open())
+            using (var sr = new StreamReader(fs)) {
 
             // The source address itself is checked as well, so a source that is an App Store link
             // yields its own id.
@@ -46,6 +46,7 @@ namespace UnityEngine.Advertisements.Editor {
                     continue;
 
                 cleanIds(url.Value);
+            }
             }
 
             return foundIds;

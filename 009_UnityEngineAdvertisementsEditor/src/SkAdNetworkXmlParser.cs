@@ -16,8 +16,9 @@ namespace UnityEngine.Advertisements.Editor {
             var plist = new XmlDocument();
             // With no resolver, external entities and DTDs are not fetched while loading.
             plist.XmlResolver = null;
-            var fs = source.Open();
-            plist.Load(fs);
+            using (var fs = source.Open()) {
+                plist.Load(fs);
+            }
 
             var requiredIds = new HashSet<string>();
             var fetchIdNode = new List<XmlNode>();

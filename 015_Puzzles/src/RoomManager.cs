@@ -12,17 +12,26 @@ public class RoomManager : MonoBehaviour
     public static RoomManager Instance;
     public FaceSnapPoint FacePoint;
 
+    private RoomState _currentRoomState;
+
     public RoomState CurrentRoomState
     {
-        get;
-        set;
+        get { return _currentRoomState; }
+        set
+        {
+            if (_currentRoomState != value)
+            {
+                PreviousRoomState = _currentRoomState;
+            }
+            _currentRoomState = value;
+        }
     }
 
     public event Action<RoomState> OnRoomStateUpdated;
     /// <summary>
     /// Room that was current before the last change, kept for transition lookups.
     /// </summary>
-    public RoomState PreviousRoomState { get; }
+    public RoomState PreviousRoomState { get; private set; }
 
     public RoomBase Get(RoomState state)
     {

@@ -52,6 +52,15 @@ public class AutoGameOver : MonoBehaviour
         }
     }
 
+    void OnDisable()
+    {
+        // Update does not run on an inactive object, so deactivation is handled here.
+        if (!gameObject.activeInHierarchy)
+        {
+            ShowGameOverImage();
+        }
+    }
+
     void ShowGameOverImage()
     {
         if (gameOverImage != null)

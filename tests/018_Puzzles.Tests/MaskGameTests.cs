@@ -69,6 +69,21 @@ public class MaskGameTests : Scene
     }
 
     [Fact]
+    public void PlayerFallingAtZeroShowsTheGameOverImage()
+    {
+        var image = Obj("GameOverImage").AddComponent<Image>();
+        var player = Obj("Player", "Player");
+        var personaje = Add<Personaje>(player);
+        Add<AutoGameOver>(player, "gameOverImage", image);
+        player.SetActive(true);
+        Host.Step();
+        Assert.False(image.gameObject.activeSelf);
+        personaje.RecibirDano(3);
+        Host.Step();
+        Assert.True(image.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void MeleeEnemyChasesThenHitsInReach()
     {
         var player = Player(out var personaje, out var health);

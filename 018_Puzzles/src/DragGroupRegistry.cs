@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Static, so groups outlive scene loads; entries are never removed.
+/// Static, so groups outlive scene loads; destroyed entries are dropped on register and lookup.
 /// </summary>
 public static class DragGroupRegistry
 {
@@ -12,6 +12,7 @@ public static class DragGroupRegistry
     {
         if (!groups.ContainsKey(groupID))
             groups[groupID] = new List<SharedObjectsDraggable>();
+        groups[groupID].RemoveAll(d => d == null);
 
         // Registering again has no effect, so forced and repeated calls stay harmless.
         if (!groups[groupID].Contains(sharedObjectsDraggable))
@@ -24,6 +25,7 @@ public static class DragGroupRegistry
         if (!groups.ContainsKey(groupID)) 
             return new List<SharedObjectsDraggable >();
         
+        groups[groupID].RemoveAll(d => d == null);
         return groups[groupID];
     }
 }

@@ -60,6 +60,7 @@ public class Evolver : MonoBehaviour
     private IEnumerator checkEvolve()
     {
         float elapsedTime = 0f;
+        isEvolve = false;
 
         while (elapsedTime < 10f)
         {

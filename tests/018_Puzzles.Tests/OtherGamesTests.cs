@@ -51,6 +51,27 @@ public class OtherGamesTests : Scene
     }
 
     [Fact]
+    public void AfterOneEvolveACycleWithoutEvolvingLosesTheGame()
+    {
+        var player = Obj("Player", "Player");
+        player.AddComponent<Rigidbody2D>();
+        player.AddComponent<BoxCollider2D>();
+        Add<Player>(player);
+        player.SetActive(true);
+        var loseUi = Obj("LoseUI");
+        var canvas = Obj("Canvas");
+        canvas.AddComponent<Canvas>();
+        Add<gamelose>(canvas, "GameLoseUI", loseUi);
+        canvas.SetActive(true);
+        var evolver = Active<Evolver>("Evolver", "playerrr", player);
+        Host.StepSeconds(15f);
+        Host.Send(evolver.gameObject, "OnTriggerEnter2D", player.GetComponent<Collider2D>());
+        Host.StepSeconds(23f);
+        Assert.True(loseUi.activeSelf);
+        Assert.True(player == null);
+    }
+
+    [Fact]
     public void RunnerStartsOnClickTurnsOnClickAndEndsWhenItFalls()
     {
         var manager = Active<GameManager>("GameManager");

@@ -352,14 +352,13 @@ public class FishingController : MonoBehaviour
             // Page 1 shows fish 5 to 8; a short last page gives fewer than four entries.
             var window = data.fish.Skip(page * pageSize).Take(pageSize).ToList();
 
-            // On a short page, indexing past the window throws; slots filled before it keep what
-            // they were given.
+            // On a short page, slots past the window are given null.
             try
             {
-                GameObject.Find("Fish 1").GetComponent<PrefabFishDisplay>().fish = window[0];
-                GameObject.Find("Fish 2").GetComponent<PrefabFishDisplay>().fish = window[1];
-                GameObject.Find("Fish 3").GetComponent<PrefabFishDisplay>().fish = window[2];
-                GameObject.Find("Fish 4").GetComponent<PrefabFishDisplay>().fish = window[3];
+                GameObject.Find("Fish 1").GetComponent<PrefabFishDisplay>().fish = window.ElementAtOrDefault(0);
+                GameObject.Find("Fish 2").GetComponent<PrefabFishDisplay>().fish = window.ElementAtOrDefault(1);
+                GameObject.Find("Fish 3").GetComponent<PrefabFishDisplay>().fish = window.ElementAtOrDefault(2);
+                GameObject.Find("Fish 4").GetComponent<PrefabFishDisplay>().fish = window.ElementAtOrDefault(3);
             }
             catch (Exception)
             {

@@ -50,6 +50,9 @@ public class PrefabFishDisplay : MonoBehaviour
 
     void OnMouseDown()
     {
+        // A slot past the end of a short last page holds no fish.
+        if (fish == null) return;
+
         // Only caught fish open the close-up; others just show a hint.
         if (fishingController.GetComponent<FishingController>().collectedFish.Contains(fish.id))
         {

@@ -20,8 +20,8 @@ public class InputManager : MonoBehaviour
 
         HandleHover(mousePos);
         
-        // Press, hold and release are handled as exclusive branches, so a frame with a press never
-        // also sends OnDrag.
+        // Press and hold are handled as exclusive branches, so a frame with a press never
+        // also sends OnDrag; release is checked separately.
         if (Input.GetMouseButtonDown(0))
         {
             HandleMouseDown(mousePos);
@@ -30,7 +30,7 @@ public class InputManager : MonoBehaviour
         {
             currentDraggable.OnDrag(mousePos);
         }
-        else if (Input.GetMouseButtonUp(0) && currentDraggable != null)
+        if (Input.GetMouseButtonUp(0) && currentDraggable != null)
         {
             currentDraggable.OnDragEnd();
             currentDraggable = null;

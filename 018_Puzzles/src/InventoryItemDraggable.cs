@@ -81,7 +81,7 @@ public class InventoryItemDraggable : DraggableBase
         foreach (var hit in hits)
         {
             if (!hit.TryGetComponent<InventorySpot>(out var spot)) continue;
-            // Emptiness is tested with IsEmpty, which only looks at currentDraggableItem.
+            // Emptiness is tested with IsEmpty, which looks at both kinds of occupant.
             if (!spot.IsEmpty()) continue;
 
             float dist = Vector2.Distance(origin, hit.transform.position);

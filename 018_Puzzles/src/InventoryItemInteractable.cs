@@ -38,8 +38,8 @@ public class InventoryItemInteractable : MonoBehaviour, IInteractable
         ItemDraggable itemDraggable = inventoryItemPrefab.GetComponent<ItemDraggable>();
         if (itemDraggable != null)
         {
-            // Only ItemDraggable counts toward IsEmpty; the item is shown even when that component
-            // is missing.
+            // Only an ItemDraggable is assigned to the spot here; the item is shown even when that
+            // component is missing.
             freeSpot.AssignItem(itemDraggable);
         }
         else

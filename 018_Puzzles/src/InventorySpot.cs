@@ -3,15 +3,14 @@ using UnityEngine;
 public class InventorySpot : MonoBehaviour
 {
     /// <summary>
-    /// Two item slots, but IsEmpty only checks currentDraggableItem, so a spot holding only
-    /// currentItem still reads as empty.
+    /// Two item slots; IsEmpty checks both, so a spot holding either one reads as occupied.
     /// </summary>
     public InventoryItemDraggable currentItem;
     public ItemDraggable currentDraggableItem;
 
     public bool IsEmpty()
     {
-        return currentDraggableItem == null;
+        return currentItem == null && currentDraggableItem == null;
     }
 
     public void AssignItem(InventoryItemDraggable item)

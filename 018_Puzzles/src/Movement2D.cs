@@ -12,8 +12,8 @@ public class Movement2D : MonoBehaviour
     private CapsuleCollider2D _collider;
     private Rigidbody2D _rigidbody;
     public Vector2 Velocity { get; }
-    public CapsuleCollider2D Collider { get; }
-    public Rigidbody2D Rigidbody { get; }
+    public CapsuleCollider2D Collider => _collider;
+    public Rigidbody2D Rigidbody => _rigidbody;
     /// <summary>
     /// Awake runs once before the first Update, so the cached references are ready there.
     /// </summary>

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;
 using System.IO;
+using System.Globalization;
 using MathNet.Numerics.Distributions;
 
 /// <summary>
@@ -178,9 +179,9 @@ public class NonSimulationScript : MonoBehaviour {
         // The CSV uses one-based round numbers. Values written before the tie-break keep any exact
         // tie.
         int roundCount = run + 1;
-        // avgCompetence is written in the current culture's format; a comma decimal separator
-        // would add an extra column.
-        csvWriter.WriteLine(roundCount + "," + right + "," + wrong + "," + numGurus + "," + highestPower + "," + avgCompetence); 
+        // avgCompetence is written in the invariant culture's format so the decimal separator
+        // never adds an extra column.
+        csvWriter.WriteLine(roundCount + "," + right + "," + wrong + "," + numGurus + "," + highestPower + "," + avgCompetence.ToString(CultureInfo.InvariantCulture)); 
         
         if(right == wrong) {
             if(UnityEngine.Random.Range(0,2)==0) {
@@ -223,8 +224,8 @@ public class NonSimulationScript : MonoBehaviour {
         // The guru and power totals are ints, so their averages use integer division; for 7 gurus
         // over 2 rounds the average is written as 3.
         csvWriter.WriteLine(
-            StatsManager.instance.correct + "," + StatsManager.instance.incorrect + "," + (StatsManager.instance.numGurusTotal/StatsManager.instance.numRounds) + "," +
-            (StatsManager.instance.highestPowerTotal/StatsManager.instance.numRounds) + "," + (StatsManager.instance.avgCompetenceTotal/StatsManager.instance.numRounds));
+            StatsManager.instance.correct + "," + StatsManager.instance.incorrect + "," + (StatsManager.instance.numGurusTotal/StatsManager.instance.numRounds).ToString(CultureInfo.InvariantCulture) + "," +
+            (StatsManager.instance.highestPowerTotal/StatsManager.instance.numRounds).ToString(CultureInfo.InvariantCulture) + "," + (StatsManager.instance.avgCompetenceTotal/StatsManager.instance.numRounds).ToString(CultureInfo.InvariantCulture));
         
         // Closing flushes the CSV. It is only reached when all rounds have finished, so an
         // interrupted run may leave buffered rows unwritten.

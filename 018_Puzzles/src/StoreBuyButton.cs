@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -9,7 +10,11 @@ public class StoreBuyButton : MonoBehaviour
 
     private void OnMouseDown()
     {
-        // Throws on the last rod, since there is no next index.
+        // Nothing to buy on the last rod, since there is no next index.
+        if (fishingController.GetComponent<FishingController>().currentRodIndex + 1 >= fishingController.GetComponent<FishingController>().data.rods.Count())
+        {
+            return;
+        }
         var nextRod = fishingController.GetComponent<FishingController>().data.rods[fishingController.GetComponent<FishingController>().currentRodIndex + 1];
 
         // Money is compared before it is spent, so it never goes negative here.

@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -34,13 +35,18 @@ public class StoreScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Indexes the next rod, so it throws when the last rod is already owned.
+    /// Indexes the next rod; the rod texts are left as they are when the last rod is already owned.
     /// </summary>
     public void ActivateShop()
     {
         // Int overload excludes the max, so every dialogue line can be chosen; an empty array
         // throws.
         storeText.GetComponent<TextMeshPro>().text = storeKeeperDialogue[Random.Range(0, storeKeeperDialogue.Length)];
+
+        if (fishingController.GetComponent<FishingController>().currentRodIndex + 1 >= fishingController.GetComponent<FishingController>().data.rods.Count())
+        {
+            return;
+        }
 
         var nextRod = fishingController.GetComponent<FishingController>().data.rods[fishingController.GetComponent<FishingController>().currentRodIndex + 1];
 

@@ -363,10 +363,10 @@ public class VoterHandler : MonoBehaviour
             delegates = true;
 
             int considered = 0;
-            // Stops at the first voter not clearly better. Nothing bounds the index, so some entry
-            // must fall below competence + alpha; this voter's own entry does so when its
-            // perceived value is no higher than its competence.
-            while (voterNetwork[considered].percievedCompetence >= competence + alpha)
+            // Stops at the first voter not clearly better, or at the end of the array; this
+            // voter's own entry stops it when its perceived value is no higher than its
+            // competence.
+            while (considered < voterNetwork.Length && voterNetwork[considered].percievedCompetence >= competence + alpha)
             {
                 considered++;
             }

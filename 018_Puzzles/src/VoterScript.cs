@@ -156,7 +156,7 @@ public class VoterScript : MonoBehaviour
             // VoterHandler, this voter's own entry is never taken out of the prefix; the
             // delegators check still keeps downstream voters out, and the own-entry test can drop
             // it too when its guru is prevGuru.
-            while (voterNetwork[considered].percievedCompetence >= competence + alpha)
+            while (considered < voterNetwork.Length && voterNetwork[considered].percievedCompetence >= competence + alpha)
             {
                 considered++;
             }

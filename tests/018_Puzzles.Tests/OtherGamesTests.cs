@@ -33,6 +33,19 @@ public class OtherGamesTests : Scene
     }
 
     [Fact]
+    public void VoterWhomEveryoneOutshinesDelegatesInsteadOfRunningOffTheList()
+    {
+        var a = Active<VoterScript>("A", "voterID", 0, "delegationChance", 100f);
+        var b = Active<VoterScript>("B", "voterID", 1);
+        Host.Step();
+        a.percievedCompetence = b.percievedCompetence = 1.0;
+        ((System.Collections.Generic.Dictionary<int, VoterScript>)Get(a, "localNetwork")).Add(1, b);
+        a.GuruOrDelegator(new[] { b, a });
+        Assert.False(a.IsGuru());
+        Assert.Same(b, Get(a, "guru"));
+    }
+
+    [Fact]
     public void PlayerShrinksUntilAPowerupShieldsIt()
     {
         var player = Obj("Player", "Player");

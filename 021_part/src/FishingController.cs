@@ -74,6 +74,11 @@ public class FishingController : MonoBehaviour
     /// Seconds each narrative line stays up before input is read again.
     /// </summary>
     public float NARRATIVE_WAIT = 1.0f;
+    private bool narrativeRunning;
+    private bool nextLineRunning;
+    private bool endingStarted;
+    private Coroutine fishWait;
+    private Coroutine catchWait;
 
     /// <summary>
     /// Hides every fishing and catalogue panel so the scene opens showing only the intro, then
@@ -105,17 +110,24 @@ public class FishingController : MonoBehaviour
         switch (state)
         {
             case State.Narrative :
-                StartCoroutine(StartNarrative());
+                if (!narrativeRunning)
+                {
+                    narrativeRunning = true;
+                    StartCoroutine(StartNarrative());
+                }
                 break;
 
             case State.NarrativeActive:
                 if (Input.GetKeyDown(KeyCode.Space))
+                {
                     StartCoroutine(StartNarrative());
                     state = State.NarrativeEnd;
+                }
                 break;
 
             case State.NarrativeEnd:
-                StartCoroutine(doNextLine());
+                if (!nextLineRunning)
+                    StartCoroutine(doNextLine());
                 break;
 
             case State.Start:
@@ -140,18 +152,25 @@ public class FishingController : MonoBehaviour
                 break;
 
             case State.Fishing:
-                if (Input.GetKeyDown(KeyCode.Space))
+                if (Input.GetKeyDown(KeyCode.Space) && fishWait == null)
                 {
                     // The timer and bar stay visible until WaitForFish hides them after its wait.
                     timer.SetActive(true);
                     bar.SetActive(true);
 
-                    StartCoroutine(WaitForFish());
+                    fishWait = StartCoroutine(WaitForFish());
                 }
 
                 // C backs out to the spot without casting.
                 if (Input.GetKeyDown(KeyCode.C))
                 {
+                    if (fishWait != null)
+                    {
+                        StopCoroutine(fishWait);
+                        fishWait = null;
+                        timer.SetActive(false);
+                        bar.SetActive(false);
+                    }
                     state = State.CanFish;
                     description.SetActive(false);
 
@@ -179,7 +198,7 @@ public class FishingController : MonoBehaviour
                 arrow.transform.position = currentPosition;
                 
 
-                if (Input.GetMouseButtonUp(0))
+                if (Input.GetMouseButtonUp(0) && catchWait == null)
                 {
                     float barMin = -4.31f;
                     float barMax =  -1.5f;
@@ -188,7 +207,7 @@ public class FishingController : MonoBehaviour
                     if (arrow.transform.position.y > barMin && arrow.transform.position.y < barMax)
                     {
                         pullvoice.Play();
-                        StartCoroutine(CatchFish());
+                        catchWait = StartCoroutine(CatchFish());
                         break;
 
                     }
@@ -320,7 +339,11 @@ public class FishingController : MonoBehaviour
 
             case State.Ending :
 
-                StartCoroutine(EndingNarrative());
+                if (!endingStarted)
+                {
+                    endingStarted = true;
+                    StartCoroutine(EndingNarrative());
+                }
 
                 break;
            
@@ -391,6 +414,7 @@ public class FishingController : MonoBehaviour
             // Space is only read after this wait, so one press cannot skip several lines.
             yield return new WaitForSeconds(NARRATIVE_WAIT);
 
+            narrativeRunning = false;
             state = State.NarrativeActive;
         
 
@@ -404,6 +428,7 @@ public class FishingController : MonoBehaviour
     {
         if(state == State.NarrativeEnd)
         {
+            nextLineRunning = true;
             // Get a reference to the animator component of the object
             Animator textAnimator = speechText.GetComponent<Animator>();
 
@@ -462,6 +487,7 @@ public class FishingController : MonoBehaviour
 
            
             yield return new WaitForSeconds(NARRATIVE_WAIT);
+            nextLineRunning = false;
             state = State.NarrativeActive;
         }
     }
@@ -497,7 +523,7 @@ public class FishingController : MonoBehaviour
 
         
             // Each rod index lowers every band by 10. Rod 0: 0-50 gives fish[0], 51-75 fish[2],
-            // 76-99 fish[4]. Rod 1: 0-40 fish[1], 41-65 fish[3], 66-90 fish[5].
+            // 76-99 fish[4]. Rod 1: 0-40 fish[1], 41-65 fish[3], 66-99 fish[5].
             if (randomNumber >= 0 && randomNumber <= 50 - currentRodIndex * 10)
             {
                 // Rod 0 draws from even indexes and every later rod from odd ones, so data.fish
@@ -522,7 +548,7 @@ public class FishingController : MonoBehaviour
                     currentFish = data.fish[3];
 
             }
-            else if (randomNumber >= 76 - currentRodIndex * 10 && randomNumber <= 100 - currentRodIndex * 10)
+            else
             {
 
                 if (currentRodIndex == 0)
@@ -551,6 +577,7 @@ public class FishingController : MonoBehaviour
         bar.SetActive(false);
         description.SetActive(false);
 
+        fishWait = null;
         SetState(State.FishOnLine);
     }
     /// <summary>
@@ -563,6 +590,7 @@ public class FishingController : MonoBehaviour
         
         yield return new WaitForSeconds(2.0f);
 
+        catchWait = null;
         SetState(State.FishCaught);
     }
     /// <summary>

@@ -31,7 +31,7 @@ namespace UnityEditor.Il2Cpp
         {
             // Built lazily, so the path is computed only when the caller enumerates; this is the
             // only argument supplied.
-            yield return "--tool-chain-path/" + SysrootInstallDirectory();
+            yield return "--tool-chain-path=" + SysrootInstallDirectory();
         }
     }
 }

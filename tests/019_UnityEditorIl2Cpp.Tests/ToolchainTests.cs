@@ -33,7 +33,7 @@ public class ToolchainTests
         SysrootPackage.EditorRoot = new ToolchainPath("/editor");
         var sysroot = new SysrootLinuxX86_64();
 
-        Assert.Equal("--tool-chain-path/" + Path.Combine("/editor", "Packages", "Unity.Sysroot.Linux_x86_64")
+        Assert.Equal("--tool-chain-path=" + Path.Combine("/editor", "Packages", "Unity.Sysroot.Linux_x86_64")
             + "/x86_64-unknown-linux-gnu/x86_64-unknown-linux-gnu", sysroot.GetIl2CppArguments().Single());
     }
 }

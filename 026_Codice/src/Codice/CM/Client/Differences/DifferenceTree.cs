@@ -218,7 +218,7 @@ namespace Codice.CM.Client.Differences
         {
             int parentDiagonal = parentNode.BaseIndex - parentNode.CompareIndex;
             int currentDiagonal = currentNode.BaseIndex - currentNode.CompareIndex;
-            if (currentDiagonal == parentDiagonal + 1)
+            if (currentDiagonal == parentDiagonal + mSense)
             {
                 return false;
             }

@@ -10,12 +10,12 @@ namespace Codice.CM.Client.Differences.Graphic
     public static class SaveFileOperations
     {
         /// <summary>
-        /// Clears the read-only attribute so the StreamWriter can overwrite the file. The file must
-        /// already exist, because GetAttributes is called on it.
+        /// Clears the read-only attribute so the StreamWriter can overwrite the file. A file that
+        /// does not exist yet is left alone, because there is no attribute to clear.
         /// </summary>
         public static void SetWritable(string file)
         {
-            if (!IsReadOnly(file))
+            if (!File.Exists(file) || !IsReadOnly(file))
                 return;
 
             File.SetAttributes(file, FileAttributes.Normal);

@@ -623,24 +623,37 @@ namespace Codice.CM.Client.Differences.Merge
                 }
             }
 
-            // Leftover blocks of one side after the other is exhausted become an automatic piece
-            // up to the current block's end. Only the current block is consumed here, not any
-            // later ones.
-            if (srcBlockIndex < conflict.SrcDifferencesBlocks.Count)
+            // Leftover blocks of one side after the other is exhausted become automatic pieces,
+            // each up to its block's end. Every remaining block of that side is consumed here.
+            while (srcBlockIndex < conflict.SrcDifferencesBlocks.Count)
             {
                 if (isDestinationContributor)
                     return null;
+                if (srcDifferenceIndex == -1)
+                {
+                    srcBlock = (DifferencesBlock)conflict.SrcDifferencesBlocks[srcBlockIndex];
+                    srcDifferenceIndex = 0;
+                }
                 resolution = ObtainConflictResolution(srcBlock.EndBasePosition, ref srcDifferenceIndex, srcBlock, true);
                 conflictResolution.Add(resolution);
+                srcDifferenceIndex = -1;
+                srcBlockIndex++;
             }
 
-            if (dstBlockIndex < conflict.DstDifferencesBlocks.Count)
+            while (dstBlockIndex < conflict.DstDifferencesBlocks.Count)
             {
                 if (isSourceContributor)
                     return null;
+                if (dstDifferenceIndex == -1)
+                {
+                    dstBlock = (DifferencesBlock)conflict.DstDifferencesBlocks[dstBlockIndex];
+                    dstDifferenceIndex = 0;
+                }
                 resolution = ObtainConflictResolution(
                     dstBlock.EndBasePosition, ref dstDifferenceIndex, dstBlock, false);
                 conflictResolution.Add(resolution);
+                dstDifferenceIndex = -1;
+                dstBlockIndex++;
             }
 
             return conflictResolution;
@@ -796,7 +809,7 @@ namespace Codice.CM.Client.Differences.Merge
                     AddedLinesOrigins(LineOriginTypes.FromSource, addedDifferences.Count, ref origins);
                 }
                 else if (DifferenceType.Added.Equals(dstDiff.DiffType) &&
-                    srcDiff.BasePosition + 1 == dstDiff.BasePosition)
+                    dstDiff.BasePosition + 1 == srcDiff.BasePosition)
                 {
                     addedDifferences = ObtainAddDifferences(
                         dstDifferencesBlock.Differences, ref dstDifferenceIndex,

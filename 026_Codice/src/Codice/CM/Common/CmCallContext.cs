@@ -313,6 +313,7 @@ namespace Codice.CM.Common
 			{
 				if (CmCallContext.Current.Get() == null)
 					return;
+				CmCallContext.Current.Get().mImportAuthorSeid = null;
 				CmCallContext.Current.Get().mImportAuthor = author;
 			}
 
@@ -323,6 +324,7 @@ namespace Codice.CM.Common
 			{
 				if (CmCallContext.Current.Get() == null)
 					return;
+				CmCallContext.Current.Get().mImportAuthorSeid = null;
 				CmCallContext.Current.Get().mImportAuthor = null;
 			}
 

@@ -141,9 +141,16 @@ namespace Codice.CM.Common.Encryption
             byte[] dataBuffer = GetDecryptionBuffer(size);
             try
             {
-                // The return value of Read is not checked, so the reader is expected to supply all
-                // size bytes.
-                reader.Read(dataBuffer, 0, size);
+                // Read may return fewer bytes than requested, so keep reading until all size bytes
+                // are in the buffer.
+                int bytesRead = 0;
+                while (bytesRead < size)
+                {
+                    int read = reader.Read(dataBuffer, bytesRead, size - bytesRead);
+                    if (read == 0)
+                        throw new EndOfStreamException();
+                    bytesRead += read;
+                }
                 return Decrypt(dataBuffer, size, encryption, decryptedDataBuffer);
             }
             finally

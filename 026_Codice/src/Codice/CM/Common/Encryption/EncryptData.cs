@@ -40,8 +40,8 @@ namespace Codice.CM.Common.Encryption
                 }
                 // Neither "encryptedBuffer" nor "dataBuffer" are the right size.
                 bufferPool.ReturnBuffer(dataBuffer);
-                // Taken from the shared pool rather than the bufferPool argument.
-                dataBuffer = FlexibleBufferPool.Shared.TakeBuffer(dataLength, 0);
+                // Taken from the bufferPool argument.
+                dataBuffer = bufferPool.TakeBuffer(dataLength, 0);
                 Buffer.BlockCopy(encryptedBuffer, 0, dataBuffer, 0, dataLength);
                 bufferPool.ReturnBuffer(encryptedBuffer);
             }

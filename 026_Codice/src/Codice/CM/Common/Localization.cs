@@ -176,8 +176,12 @@ namespace Codice.CM.Common
             AddResource(resxName, asm);
 
             ResourceManager rm;
-            if (Get().m_resourceManagers.TryGetValue(resxName, out rm))
-                return rm.GetString(name, Get().m_AplicationCulture);
+            Localization loc = Get();
+            bool found;
+            lock (loc.mSyncLock)
+                found = loc.m_resourceManagers.TryGetValue(resxName, out rm);
+            if (found)
+                return rm.GetString(name, loc.m_AplicationCulture);
 
             return null;
         }

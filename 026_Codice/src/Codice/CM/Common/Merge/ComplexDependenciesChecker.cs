@@ -306,10 +306,10 @@ namespace Codice.CM.Common.Merge
                 move.RevInfo,
                 move.ItemFSProtection);
 
-            // Inserting tmpDstMove at the same index pushes srcTmpMoved one place later. The list
-            // then holds tmp→dst before src→tmp.
-            mMoved[moveIndex] = srcTmpMoved;
-            mMoved.Insert(moveIndex, tmpDstMove);
+            // Inserting srcTmpMoved at the same index pushes tmpDstMove one place later. The list
+            // then holds src→tmp before tmp→dst.
+            mMoved[moveIndex] = tmpDstMove;
+            mMoved.Insert(moveIndex, srcTmpMoved);
 
             mOpsCache.UpdateMoveWithTmps(move, srcTmpMoved, tmpDstMove);
         }

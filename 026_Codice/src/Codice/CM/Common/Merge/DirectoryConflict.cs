@@ -56,9 +56,9 @@ namespace Codice.CM.Common.Merge
         /// </summary>
         public virtual bool HasDestinationResolution()
         {
-            // A null operation to apply means keeping the destination, which needs no further work
-            // on the tree.
-            return mOpToApply == null;
+            // Only a resolved conflict with neither an operation to apply nor one to undo keeps
+            // the destination, which needs no further work on the tree.
+            return bIsResolved && mOpToApply == null && mOpToUndo == null;
         }
 
         /// <summary>

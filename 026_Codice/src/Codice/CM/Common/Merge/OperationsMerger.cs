@@ -31,7 +31,7 @@ namespace Codice.CM.Common.Merge
             if (IsMoved(opToUndo) && IsMoved(opToApply))
                 return MergeMoveOperations(opToUndo as DiffMoved, opToApply as DiffMoved);
 
-            if (IsDeleted(opToApply) && IsMoved(opToUndo))
+            if (IsChanged(opToApply) && IsMoved(opToUndo))
                 return MergeDeleteMoveOperations(opToUndo as DiffMoved, opToApply);
 
             if (IsDeleted(opToApply) && IsChanged(opToUndo))

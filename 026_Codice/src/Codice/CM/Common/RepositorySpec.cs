@@ -46,13 +46,12 @@ namespace Codice.CM.Common
         }
 
         /// <summary>
-        /// Hashes the raw name plus server. Two specs that Equals finds equal through server
-        /// aliasing or different case can hash differently, so hashed collections may treat them as
-        /// distinct.
+        /// Hashes the name only, because Equals may treat different server names as the same
+        /// server.
         /// </summary>
         public override int GetHashCode()
         {
-            return (Name + Server).GetHashCode();
+            return Name == null ? 0 : Name.GetHashCode();
         }
 
         private bool IsSameServer(string server)

@@ -122,11 +122,14 @@ namespace Codice.CM.Common.Serialization
 
                     if (zlibError != ZLibError.Z_BUF_ERROR)
                     {
-                        log.ErrorFormat("Error {0} while uncompressing, continuing.", zlibError);
+                        log.ErrorFormat("Error {0} while uncompressing.", zlibError);
 
-                        // Returns true even on a non-buffer error, so a true result does not
-                        // guarantee valid output.
-                        return true;
+                        // A non-buffer error means the data cannot be decoded, so the pooled
+                        // buffer goes back and the error is raised.
+                        Codice.Utils.Buffers.FlexibleBufferPool.Shared.ReturnBuffer(outData);
+                        outData = null;
+                        throw new InvalidDataException(
+                            string.Format("Error {0} while uncompressing.", zlibError));
                     }
 
                     // Buffer too small: doubling the size, 5 MB then 10 MB, 20 MB and so on, until

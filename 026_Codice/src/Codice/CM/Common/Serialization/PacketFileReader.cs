@@ -144,7 +144,14 @@ namespace Codice.CM.Common.Serialization
             if (IsReadOptionEnabled(options, ReadOptions.AllocateBuffer))
                 result.Data = new byte[size];
 
-            reader.Read(result.Data, 0, size);
+            int read = 0;
+            while (read < size)
+            {
+                int n = reader.Read(result.Data, read, size - read);
+                if (n == 0)
+                    throw new EndOfStreamException();
+                read += n;
+            }
 
             return size;
         }

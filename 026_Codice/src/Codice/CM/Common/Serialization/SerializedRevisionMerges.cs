@@ -35,6 +35,7 @@ namespace Codice.CM.Common.Serialization
             if (mData == null)
             {
                 bw.WriteInt32(0);
+                bw.WriteInt32(0);
                 return;
             }
 

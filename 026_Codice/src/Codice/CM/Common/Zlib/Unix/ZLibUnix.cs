@@ -13,11 +13,18 @@ namespace Codice.CM.Common.Zlib.Unix
 
         public string ZlibVersion()
         {
-            return zlibVersion();
+            return Marshal.PtrToStringAnsi(zlibVersionPtr());
         }
 
         public ZLibError Compress(byte[] dest, ref int destLength, byte[] source, int sourceLength)
         {
+            if (use_64bit_signature) {
+                long lDest = destLength;
+                ZLibError ret64 = compress64(dest, ref lDest, source, sourceLength);
+                destLength = (int)lDest;
+                return ret64;
+            }
+
             int iDest = destLength;
             ZLibError ret = compress(dest, ref iDest, source, sourceLength);
             destLength = iDest;
@@ -26,6 +33,13 @@ namespace Codice.CM.Common.Zlib.Unix
 
         public ZLibError Compress2(byte[] dest, ref int destLength, byte[] source, int sourceLength, ZLibCompressionLevel level)
         {
+            if (use_64bit_signature) {
+                long lDest = destLength;
+                ZLibError ret64 = compress2_64(dest, ref lDest, source, sourceLength, level);
+                destLength = (int)lDest;
+                return ret64;
+            }
+
             int iDest = destLength;
             ZLibError ret = compress2(dest, ref iDest, source, sourceLength, level);
             destLength = iDest;
@@ -55,8 +69,26 @@ namespace Codice.CM.Common.Zlib.Unix
         [DllImport("z", EntryPoint = "zlibVersion")]
         static extern string zlibVersion();
 
+        [DllImport("z", EntryPoint = "zlibVersion")]
+        static extern IntPtr zlibVersionPtr();
+
+        [DllImport("z", EntryPoint = "compress")]
+        static extern ZLibError compress64(
+            byte[] dest,
+            ref long destLength,
+            byte[] source,
+            long sourceLength);
+
+        [DllImport("z", EntryPoint = "compress2")]
+        static extern ZLibError compress2_64(
+            byte[] dest,
+            ref long destLength,
+            byte[] source,
+            long sourceLength,
+            ZLibCompressionLevel level);
+
         /// <summary>
-        /// compress and compress2 keep int lengths in every process, unlike uncompress.
+        /// int-length compress and compress2 bindings, used outside 64-bit processes.
         /// </summary>
         [DllImport("z", EntryPoint = "compress")]
         static extern ZLibError compress(

@@ -13,7 +13,7 @@ namespace Codice.CM.Common.Zlib.Win
         private const string ZLIB_DLL = "zlibPlastic";
 
         [DllImport(ZLIB_DLL, EntryPoint = "zlibVersion")]
-        private static extern string zlibVersion();
+        private static extern System.IntPtr zlibVersion();
 
         [DllImport(ZLIB_DLL, EntryPoint = "compress")]
         private static extern ZLibError compress(
@@ -43,7 +43,7 @@ namespace Codice.CM.Common.Zlib.Win
 
         public string ZlibVersion()
         {
-            return zlibVersion();
+            return Marshal.PtrToStringAnsi(zlibVersion());
         }
 
         public ZLibError Compress(byte[] dest, ref int destLength, byte[] source, int sourceLength)

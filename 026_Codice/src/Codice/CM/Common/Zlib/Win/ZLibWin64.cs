@@ -15,7 +15,7 @@ namespace Codice.CM.Common.Zlib.Win
 
         public string ZlibVersion()
         {
-            return zlibVersion();
+            return Marshal.PtrToStringAnsi(zlibVersion());
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Codice.CM.Common.Zlib.Win
         #region Externals
 
         [DllImport(ZLIB_DLL, EntryPoint = "zlibVersion")]
-        private static extern string zlibVersion();
+        private static extern System.IntPtr zlibVersion();
 
         [DllImport(ZLIB_DLL, EntryPoint = "compress")]
         private static extern ZLibError compress(

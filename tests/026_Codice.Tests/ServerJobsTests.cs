@@ -182,6 +182,33 @@ public class ServerJobsTests
     }
 
     [Fact]
+    public void BeforeUpdateTriggerGetsAWorkspacePathWithDoubleQuotesAsOneArgument()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("quoted");
+        WorkspaceInfo other = Plastic.API.CreateWorkspace(
+            Path.Combine(mFixture.Work, "the \"big\" game"), "quoted2", Plastic.API.GetRepositorySpec(wkInfo).ToString());
+        string script = Path.Combine(mFixture.Work, "onepath.sh");
+        File.WriteAllText(script, "[ $# -eq 1 ] && [ -d \"$1\" ]\n");
+        BaseCommandsImpl commands = new BaseCommandsImpl();
+        TriggerInfo trigger = commands.MkTrigger(new TriggerInfo
+        {
+            Name = "onepath", Type = EnumTriggerType.update, EventType = EnumTriggerEventType.before,
+            Path = "/bin/sh " + script + " @WKSPACE_PATH"
+        }, mFixture.Server);
+
+        try
+        {
+            Plastic.API.UpdateToLatest(other, UpdateFlags.None, null, null);
+        }
+        finally
+        {
+            commands.RemoveTrigger(trigger, mFixture.Server);
+        }
+
+        Assert.Equal("class Player { }\n", File.ReadAllText(StandInFixture.PathOf(other, "Player.cs")));
+    }
+
+    [Fact]
     public void FileOutsideTheWorkspaceIsNotAdded()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("outside");

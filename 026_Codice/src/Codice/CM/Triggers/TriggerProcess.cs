@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 
 using Codice.CM.Common;
 
@@ -51,6 +52,7 @@ namespace Codice.CM.Triggers
         const char DOUBLE_QUOTE_SEPARATOR = '"';
         const char SINGLE_QUOTE_SEPARATOR = '\'';
         const char WHITESPACE_SEPARATOR = ' ';
+        const char VALUE_QUOTE_PLACEHOLDER = '\0';
 
         public static void ExecuteTrigger(
             EnumTriggerEventType eventtype,
@@ -286,11 +288,18 @@ namespace Codice.CM.Triggers
             // The array is changed in place, so the Arguments of the cmd passed in are altered
             // too.
             string[] arguments = cmd.Arguments;
+            Dictionary<string, string> argumentVariables = plasticVariables.ToDictionary(
+                variable => variable.Key,
+                variable => variable.Value == null
+                    ? null
+                    : variable.Value.Replace(DOUBLE_QUOTE_SEPARATOR, VALUE_QUOTE_PLACEHOLDER));
             for (int i = 0; i < arguments.Length; i++)
             {
-                arguments[i] = ReplaceVariables(arguments[i], plasticVariables);
+                arguments[i] = ReplaceVariables(arguments[i], argumentVariables);
 
                 arguments[i] = GetPlatformSpecificString(arguments[i]);
+
+                arguments[i] = EscapeValueQuotes(arguments[i]);
 
                 // A value that gained spaces from substitution is wrapped in double quotes so it
                 // stays a single argument. Example: @path becoming "a b" turns into "\"a b\"".
@@ -401,6 +410,29 @@ namespace Codice.CM.Triggers
             // Length greater than 1 prevents a single quote character from counting as both the
             // opening and the closing quote.
             return arg.Length > 1 && (arg[0] == quoteSymbol) && (arg[arg.Length - 1] == quoteSymbol);
+        }
+
+        static string EscapeValueQuotes(string arg)
+        {
+            if (arg.IndexOf(VALUE_QUOTE_PLACEHOLDER) < 0)
+                return arg;
+
+            StringBuilder result = new StringBuilder();
+            int backslashes = 0;
+            foreach (char c in arg)
+            {
+                if (c == VALUE_QUOTE_PLACEHOLDER)
+                {
+                    result.Append('\\', backslashes + 1);
+                    result.Append(DOUBLE_QUOTE_SEPARATOR);
+                    backslashes = 0;
+                    continue;
+                }
+
+                backslashes = c == '\\' ? backslashes + 1 : 0;
+                result.Append(c);
+            }
+            return result.ToString();
         }
 
         static bool NeedsQuotes(string arg, char quoteSymbol)

@@ -97,13 +97,15 @@ namespace Codice.CM.Triggers
         {
             foreach (TriggerInfo trigger in triggers)
             {
-                if (!FilterInput(trigger.Filter, block.Input, block.TriggerFilter, block.RepName))
+                List<string> input = new List<string>(block.Input);
+
+                if (!FilterInput(trigger.Filter, input, block.TriggerFilter, block.RepName))
                     continue;
 
                 TriggerProcess.ExecuteTrigger(
                     eventtype,
                     trigger,
-                    block.Input,
+                    input,
                     block.Variables,
                     block.TriggerVariables,
                     bFailOnMissing,
@@ -132,8 +134,8 @@ namespace Codice.CM.Triggers
             if (MatchesAnyNonRepositoryFilter(filters, fieldToFilter))
                 return true;
 
-            // Otherwise the trigger runs only if some input lines match, and the shared input list
-            // is narrowed to those lines. Later triggers see the reduced list.
+            // Otherwise the trigger runs only if some input lines match, and its input list is
+            // narrowed to those lines. Each trigger gets its own copy of the list.
             return RemoveMatchingInputs(filters, inputList);
         }
 

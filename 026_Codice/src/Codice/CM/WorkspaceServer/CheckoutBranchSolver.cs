@@ -77,10 +77,13 @@ namespace Codice.CM.WorkspaceServer
         /// </summary>
         public void EnableResolvedBranchCache()
         {
-            if (IsCacheEnabled())
-                return;
+            lock (mCacheLock)
+            {
+                if (IsCacheEnabled())
+                    return;
 
-            mSolvedBranches = new Dictionary<MountPointId, BranchInfo>();
+                mSolvedBranches = new Dictionary<MountPointId, BranchInfo>();
+            }
         }
 
         /// <summary>
@@ -89,16 +92,19 @@ namespace Codice.CM.WorkspaceServer
         /// </summary>
         public void DisableResolverdBranchCache()
         {
-            if (!IsCacheEnabled())
-                return;
+            lock (mCacheLock)
+            {
+                if (!IsCacheEnabled())
+                    return;
 
-            if (mSolvedBranches != null)
-                mSolvedBranches.Clear();
+                if (mSolvedBranches != null)
+                    mSolvedBranches.Clear();
 
-            mRulesUpdater = null;
-            mXlinkFinder = null;
+                mRulesUpdater = null;
+                mXlinkFinder = null;
 
-            mSolvedBranches = null;
+                mSolvedBranches = null;
+            }
         }
 
         /// <summary>
@@ -170,13 +176,16 @@ namespace Codice.CM.WorkspaceServer
             MountPointWithPath mount,
             BranchInfo brInfo)
         {
-            if (mSolvedBranches == null)
-                return;
+            lock (mCacheLock)
+            {
+                if (mSolvedBranches == null)
+                    return;
 
-            if (brInfo == null)
-                return;
+                if (brInfo == null)
+                    return;
 
-            mSolvedBranches[mount.Id] = brInfo;
+                mSolvedBranches[mount.Id] = brInfo;
+            }
         }
 
         internal BranchInfo GetPathWorkingBranch(string path, bool bAllowBranchExpansion)
@@ -435,15 +444,18 @@ namespace Codice.CM.WorkspaceServer
 
         BranchInfo GetCheckoutBranchFromCache(MountPointWithPath mount)
         {
-            if (mSolvedBranches == null)
+            lock (mCacheLock)
+            {
+                if (mSolvedBranches == null)
+                    return null;
+
+                BranchInfo result;
+
+                if (mSolvedBranches.TryGetValue(mount.Id, out result))
+                    return result;
+
                 return null;
-
-            BranchInfo result;
-
-            if (mSolvedBranches.TryGetValue(mount.Id, out result))
-                return result;
-
-            return null;
+            }
         }
 
         /// <summary>
@@ -517,6 +529,8 @@ namespace Codice.CM.WorkspaceServer
         IClientXlinkFinder mXlinkFinder = null;
 
         Dictionary<MountPointId, BranchInfo> mSolvedBranches;
+
+        readonly object mCacheLock = new object();
 
         readonly WorkspaceMainBranchIdCache mMainBrIdCache;
 

@@ -223,17 +223,18 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             name = StorableNodeTranslator.GetCleanName(name, nodeType);
 
             // Older formats lack hash and size in the local info, so they are taken from the
-            // revision; directories and nodes without a revision keep none.
+            // revision; directories, nodes without a revision and nodes saved without local info
+            // keep none.
             if (!LegacyWorkspaceTreeOptions.IsLocalInfoEnabled(options))
             {
-                if (revInfo == null || revInfo.Type == EnumRevisionType.enDirectory)
+                if (revInfo == null || revInfo.Type == EnumRevisionType.enDirectory
+                    || localInfo == null)
                 {
                     localInfo = null;
                 }
                 else
                 {
-                    // localInfo may be null here if the file stored -1 for the time, which then
-                    // throws.
+                    // localInfo is not null here, so its timestamp is kept.
                     localInfo = new FileLocalInfo(
                         localInfo.UtcTimestamp, revInfo.Size, revInfo.Hash);
                 }

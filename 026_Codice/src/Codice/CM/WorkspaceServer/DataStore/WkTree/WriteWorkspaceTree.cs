@@ -252,6 +252,13 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
                     // middle of this rule.
                     WriteMountPointId(rule.MountId, dataPtr, dataBuffer, ref dataOffset, file);
 
+                    if (NeedFlushDataToFile(dataOffset, dataBuffer.Length,
+                        rule.Rule.Path.Length * 2 + 18))
+                    {
+                        file.Write(dataBuffer, 0, dataOffset);
+                        dataOffset = 0;
+                    }
+
                     if (isRepoItem)
                     {
                         CopyGuidToPtr((Guid)rule.ItemId, dataPtr + dataOffset);

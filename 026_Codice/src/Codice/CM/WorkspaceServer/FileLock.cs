@@ -34,8 +34,13 @@ namespace Codice.CM.WorkspaceServer
             }
             catch
             {
-                // If the stream opened but the range lock failed, the stream stays assigned, so
-                // later Lock calls on this instance keep returning false.
+                // If the stream opened but the range lock failed, the stream is closed and cleared,
+                // so later Lock calls on this instance can try again.
+                if (mLockFile != null)
+                {
+                    mLockFile.Close();
+                    mLockFile = null;
+                }
                 return false;
             }
 

@@ -87,8 +87,8 @@ namespace Codice.CM.WorkspaceServer.Lock
         }
 
         /// <summary>
-        /// Mount points with no entries are skipped. A missing lock rule returns from the whole
-        /// loop, so later mount points are not unlocked either.
+        /// Mount points with no entries are skipped. A mount point whose repository has no lock
+        /// rule is skipped too; later mount points are still unlocked.
         /// </summary>
         internal void UnlockItems(LockItemList localLockItemlist)
         {
@@ -103,7 +103,7 @@ namespace Codice.CM.WorkspaceServer.Lock
                 LockRule lockRule = itemHandler.GetLockRule(entry.Key.RepSpec.Name);
 
                 if (lockRule == null)
-                    return;
+                    continue;
 
                 // Local paths are converted to server paths here, before filtering, because the
                 // lock rule filter matches on paths.

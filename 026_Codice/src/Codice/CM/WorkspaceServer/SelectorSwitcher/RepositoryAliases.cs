@@ -95,7 +95,7 @@ namespace Codice.CM.WorkspaceServer.SelectorSwitcher
                 }
 
                 if (!bHasDuplicates)
-                    result[repKey] = repInfo.Name;
+                    result[repKey] = result.ContainsValue(repInfo.Name) ? repKey : repInfo.Name;
             }
 
             return result;

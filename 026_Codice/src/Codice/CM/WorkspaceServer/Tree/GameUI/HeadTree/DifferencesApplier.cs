@@ -54,7 +54,7 @@ namespace Codice.CM.WorkspaceServer.Tree.GameUI.HeadTree
                         break;
 
                     case Difference.DiffNodeStatus.Moved:
-                        ApplyMoved((DiffMoved)diff, tree);
+                        ApplyMoved((DiffMoved)diff, rootTree);
                         break;
 
                     default:

@@ -189,7 +189,7 @@ namespace Codice.CM.WorkspaceServer.Tree
                     existingDifferenceMoved.RevInfo,
                     existingDifferenceMoved.ItemFSProtection,
                     ((DiffMoved)difference).SrcPath,
-                    existingDifferenceMoved.SrcParentItemId,
+                    ((DiffMoved)difference).SrcParentItemId,
                     existingDifferenceMoved.DstPath,
                     existingDifferenceMoved.DstParentItemId);
 

@@ -619,7 +619,7 @@ namespace Codice.CM.WorkspaceServer.Tree
                 // The root node has no usable name, so its path is the workspace path itself.
                 string nodePath = (object)node == (object)mRootNode
                     ? mWkInfo.ClientPath
-                    : Path.Combine(dir, node.Name);
+                    : string.IsNullOrEmpty(itemName) ? dir : Path.Combine(dir, node.Name);
 
                 return WorkspaceNodeCloner.CloneNode(node, nodePath);
             }

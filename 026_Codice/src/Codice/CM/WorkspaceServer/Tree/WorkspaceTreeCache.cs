@@ -35,7 +35,7 @@ namespace Codice.CM.WorkspaceServer.Tree
 
         public static void RemoveWorkspaceTree(WorkspaceInfo wkInfo)
         {
-            if (wkInfo == null)
+            if (wkInfo == null || wkInfo.ClientPath == null)
                 return;
 
             lock (mSyncLock)
@@ -63,7 +63,7 @@ namespace Codice.CM.WorkspaceServer.Tree
             WorkspaceTree tree;
             lock(mSyncLock)
             {
-                if (!mWorkspaceTrees.TryGetValue(wkInfo.ClientPath, out tree))
+                if (wkInfo.ClientPath == null || !mWorkspaceTrees.TryGetValue(wkInfo.ClientPath, out tree))
                     return;
 
                 // The tree is unlinked while locked and cleaned afterwards; later lookups build a

@@ -31,6 +31,9 @@ namespace Codice.CM.WorkspaceServer
         internal WorkspaceTreeNode GetWkTreeNode(string path)
         {
             WorkspaceTreeNode nodeToClone = GetNodeFromPath(path);
+            if (nodeToClone == null)
+                return null;
+
             WorkspaceTreeNode node = WorkspaceNodeCloner.CloneNode(nodeToClone, path);
             return node;
         }
@@ -63,8 +66,8 @@ namespace Codice.CM.WorkspaceServer
 
         WorkspaceTreeNode GetNodeFromPath(string path)
         {
-            // A path contained on the base path yields null.
-            if (PathHelper.IsContainedOn(path, mBasePath))
+            // A path not contained on the base path yields null.
+            if (!PathHelper.IsContainedOn(path, mBasePath))
                 return null;
 
             WorkspaceTreeNode node;

@@ -53,11 +53,16 @@ namespace Codice.CM.WorkspaceServer
             try
             {
                 // First delete operation file
-                if (File.Exists(mOperationNamePath))
-                    File.Delete(mOperationNamePath);
-
-                // Then release the lock
-                mFileLock.Unlock();
+                try
+                {
+                    if (File.Exists(mOperationNamePath))
+                        File.Delete(mOperationNamePath);
+                }
+                finally
+                {
+                    // Then release the lock
+                    mFileLock.Unlock();
+                }
             }
             catch (Exception ex)
             {

@@ -304,13 +304,15 @@ namespace Codice.CM.WorkspaceServer
             if (wkTree == null)
                 return;
 
-            // With OpenOrCreate an existing longer file is not truncated, so bytes past the new
-            // content can remain at the end. The 81920-byte buffer size batches the writes.
+            // With OpenOrCreate an existing file is not truncated on open, so it is emptied
+            // before writing. The 81920-byte buffer size batches the writes.
             FileStream file = new FileStream(
                 wkTreeFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Write, 81920);
 
             try
             {
+                file.SetLength(0);
+
                 SerializeWorkspaceContentOnFile(
                     file, wkTree, loadedChangesetId, rules, bufferPool,
                     ClientConfig.Get().IsNewWorkspaceTreeFormatEnabled());

@@ -116,7 +116,8 @@ namespace Codice.Client.BaseCommands.Annotate.ForDifferences
             // Lines older than the parents are attributed to the parents, which are outside the
             // changeset.
             foreach(AnnotateNode node in graph.Ancestors)
-                node.Ancestors.Clear();
+                if (node.Ancestors != null)
+                    node.Ancestors.Clear();
 
             return graph;
         }

@@ -75,7 +75,7 @@ namespace Codice.Client.BaseCommands
         bool IsMoveDependency(ChangeInfo change, ChangeInfo candidate)
         {
             // The candidate moved an item away from the path this change now uses.
-            if (change.OldPath != null
+            if (candidate.OldPath != null
                 && PathHelper.IsSameCleanPath(candidate.OldPath, change.Path))
             {
                 return true;

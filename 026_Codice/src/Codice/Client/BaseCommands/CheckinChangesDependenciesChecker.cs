@@ -36,7 +36,7 @@ namespace Codice.Client.BaseCommands
             }
 
             if (ChangeTypesOperator.ContainsAny(candidate.ChangeTypes, MOVED_TYPES) &&
-                change.OldPath != null &&
+                candidate.OldPath != null &&
                 PathHelper.IsSameCleanPath(candidate.OldPath, change.Path))
                 return true;
 

@@ -55,7 +55,7 @@ namespace Codice.Client.BaseCommands
             finally
             {
                 // Only the temporary copy is deleted, never the original executable.
-                if (elevationRequired)
+                if (elevationRequired && nonElevatedPatchPath != exePath)
                     BaseServices.DeleteFile(nonElevatedPatchPath);
             }
         }

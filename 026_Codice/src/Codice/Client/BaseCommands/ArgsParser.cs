@@ -14,7 +14,7 @@ namespace Codice.Client.BaseCommands
         {
             mNoWindow = bNoWindow;
 
-            if (args == string.Empty || args == null)
+            if (args == null || args.Trim() == string.Empty)
                 return;
 
             string parsedArguments;
@@ -35,6 +35,9 @@ namespace Codice.Client.BaseCommands
                     mArgs = remainingString;
                     return;
             }
+
+            if (remainingString.Trim() == string.Empty)
+                return;
 
             Parse(remainingString, out parsedArguments, out remainingString);
 

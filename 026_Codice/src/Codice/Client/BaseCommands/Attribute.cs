@@ -132,8 +132,10 @@ namespace Codice.Client.BaseCommands
             // handler.
             attInfo.Comment = newComment;
 
+            RepositoryInfo repInfoFromSpec = specResolver.GetRepInfo(attSpec.repSpec);
+
             CmConnection.Get().GetItemHandler(
-                repInfo.Server).UpdateObject(repInfo.Id, attInfo);
+                repInfoFromSpec.Server).UpdateObject(repInfoFromSpec.Id, attInfo);
         }
 
         public static void Unset(

@@ -39,8 +39,10 @@ namespace Codice.Client.BaseCommands
         }
         public static void InvalidateAll()
         {
-            // Clears without taking the lock the lookups use.
-            Get().mBranches.Clear();
+            // Clears under the same lock the lookups use.
+            BranchCache cache = Get();
+            lock(cache.mBranches)
+                cache.mBranches.Clear();
         }
         List<BranchInfo> DoGetBranches(RepositoryInfo repInfo, List<long> brIds)
         {
@@ -57,15 +59,17 @@ namespace Codice.Client.BaseCommands
             {
                 foreach (long brId in brIds)
                 {
-                    string hash = branchesHashes[brId];
+                    string hash;
+                    if (!branchesHashes.TryGetValue(brId, out hash))
+                        continue;
 
                     BranchInfo cachedBranch;
                     if (!mBranches.TryGetValue(hash, out cachedBranch))
                         continue;
 
                     result.Add(cachedBranch);
-                    // Removing a found id means a duplicate later in brIds hits the dictionary
-                    // indexer on a missing key and throws KeyNotFoundException.
+                    // Removing a found id means a duplicate later in brIds finds no entry
+                    // and is skipped.
                     branchesHashes.Remove(brId);
                 }
             }
@@ -152,8 +156,10 @@ namespace Codice.Client.BaseCommands
         void DoInvalidateBranchEntry(
             RepositoryInfo repInfo, BranchInfo brInfo)
         {
-            // Runs without the lock, unlike the lookups.
-            mBranches.Remove(BuildHash(repInfo.Name, repInfo.Server, brInfo.Id));
+            // Runs under the same lock as the lookups.
+            string hash = BuildHash(repInfo.Name, repInfo.Server, brInfo.Id);
+            lock(mBranches)
+                mBranches.Remove(hash);
         }
 
         string BuildHash(string name, string server, long brId)

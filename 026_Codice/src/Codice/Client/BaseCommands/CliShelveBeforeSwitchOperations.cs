@@ -43,6 +43,11 @@ namespace Codice.Client.BaseCommands
                 partialCheckin.PartialCheckin(paths, comment,
                     true, false, true, out errors);
 
+                if (errors != null && errors.Count > 0)
+                    throw new System.Exception(
+                        string.Join(System.Environment.NewLine, errors.ConvertAll(
+                            error => error.Path + ": " + error.Error.Message)));
+
                 return;
             }
 

@@ -300,7 +300,7 @@ namespace Codice.Client.BaseCommands
             IWorkspaceTreeHandler wkTreeHandler =
                 CmConnection.Get().GetWorkspaceTreeHandler();
 
-            WorkspaceTreeNode wkNode = wkTreeHandler.GetWorkspaceTree(member.path);
+            WorkspaceTreeNode wkNode = wkTreeHandler.WkGetWorkspaceTreeNode(member.path);
 
             if (wkNode == null)
                 return false;

@@ -40,11 +40,11 @@ namespace Codice.Client.BaseCommands
             }
 
             string format = cla["--format"];
-            // Format placeholders 1, 2 and 3 map to changed, added and deleted, matching the
+            // Format placeholders 0, 1 and 2 map to changed, added and deleted, matching the
             // string.Format call below.
             format = FormatString.GetInfoFormatString(format,
                 BaseCommandsLocalization.GetString(BaseCommandsLocalization.Name.DefaultFormatDiffmetrics),
-                1, 2, 3);
+                0, 1, 2);
 
             string filespec1 = cla.ReadArgument();
             if (filespec1 == null)

@@ -29,6 +29,7 @@ namespace Codice.Client.BaseCommands.FastExport
             // Marks share one counter for changesets and blobs, seeded from the highest mark
             // already in csetMap so that new marks never collide with earlier ones.
             mMarks = new Marks(csetMap);
+            mCsetMap = csetMap;
             mbCreateEmptyData = bCreateEmptyData;
             mBranches = branches;
             mBranchSeparator = branchSeparator;
@@ -83,7 +84,7 @@ namespace Codice.Client.BaseCommands.FastExport
             // repository using labels. It enforces a label to be exported only if there's a changeset associated that
             // he can link to. Failed to do so, the label will be discarded. Not being able to find the changeset means
             // it has been discarded because it was empty and thus the tag will be as well
-            long csetMark = mMarks.GetCsetMark(changeset);
+            long csetMark = GetExistingCsetMark(changeset);
             // A mark of -1 means the changeset has no mark in the map.
             if (csetMark == -1L)
             {
@@ -307,9 +308,8 @@ namespace Codice.Client.BaseCommands.FastExport
             // And the merges after the parent... obviously...
             foreach (FastExportCmdImpl.Merge merge in merges)
             {
-                // GetCsetMark allocates a fresh mark when the source changeset has none, so a -1
-                // here would only come from the map itself.
-                long markId = mMarks.GetCsetMark(merge.SrcCset);
+                // A source changeset with no mark in the map gives -1 and the merge is skipped.
+                long markId = GetExistingCsetMark(merge.SrcCset);
 
                 if (markId == -1L)
                 {
@@ -324,6 +324,11 @@ namespace Codice.Client.BaseCommands.FastExport
         private bool IsChangeset0(FastExportCmdImpl.FastExportChangeset csInfoParent)
         {
             return FastExportCmdImpl.IsChangeset0(csInfoParent);
+        }
+
+        private long GetExistingCsetMark(FastExportCmdImpl.FastExportChangeset csInfo)
+        {
+            return mCsetMap.GetMarkFromCsetId(csInfo.ChangesetId);
         }
 
         private void WriteComment(string comment)
@@ -456,6 +461,7 @@ namespace Codice.Client.BaseCommands.FastExport
         IItemHandler mItemHandler = null;
         bool mbCreateEmptyData;
         Marks mMarks;
+        MarkCsetMap mCsetMap;
         List<BranchInfo> mBranches = null;
 
         class Marks

@@ -385,9 +385,12 @@ namespace Codice.Client.BaseCommands.FastImport
                 merge.Source = CheckCsetFromMark(strMark, strMark, c);
             }
 
-            // -1 means the source was missing and was only notified; the merge is skipped rather
-            // than recorded.
+            // -1 means the source or base was missing and was only notified; the merge is skipped
+            // rather than recorded.
             if (merge.Source == -1)
+                return;
+
+            if (merge.Type == Commit.MergeType.Interval && merge.Base == -1)
                 return;
 
             AddMerge(c, merge);

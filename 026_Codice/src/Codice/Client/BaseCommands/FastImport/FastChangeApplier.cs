@@ -166,7 +166,7 @@ namespace Codice.Client.BaseCommands.FastImport
 
                 // Loaded and merged nodes point at the same revision, so copying it would add
                 // nothing to the changeset.
-                if (loaded.RevInfo.Id == mergeNode.RevInfo.Id)
+                if (loaded.RevInfo != null && loaded.RevInfo.Id == mergeNode.RevInfo.Id)
                 {
                     mLog.InfoFormat(
                         "Copy merge of {0} is discarded because revisions " +

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
@@ -197,6 +198,23 @@ public class ConsoleCommandFaultsTests
         Assert.Equal(0, StandInFixture.Cm(wk, "switch", "br:/feature").ExitCode);
         Assert.Equal("hello\n", File.ReadAllText(Path.Combine(wk, "src", "deep", "a.txt")));
         Assert.Equal("bye\n", File.ReadAllText(Path.Combine(wk, "src", "deep", "b.txt")));
+    }
+
+    [Fact]
+    public void FastImportReadsALineLongerThanAThousandBytes()
+    {
+        Plastic.API.CreateRepository(mFixture.Server, "orchard-import-long");
+        string stream = Path.Combine(mFixture.Work, "orchard-import-long.txt");
+        string longPath = string.Join("/", Enumerable.Repeat(new string('d', 200), 5)) + "/a.txt";
+        File.WriteAllText(stream, FAST_EXPORT_STREAM.Replace("src/deep/a.txt", longPath));
+
+        Assert.Equal(0, StandInFixture.Cm(
+            mFixture.Work, "fastimport", "orchard-import-long@" + mFixture.Server, stream).ExitCode);
+
+        Assert.Equal(
+            "first|second|",
+            StandInFixture.Cm(mFixture.Work, "find", "changesets", "where", "changesetid>0", "on", "repository",
+                "'orchard-import-long'", "--format={comment}|", "--nototal").Output.Replace(Environment.NewLine, ""));
     }
 
     [Fact]

@@ -77,6 +77,10 @@ namespace Codice.Client.BaseCommands.FastImport
 
                 if (iRead < count)
                 {
+                    // The stream ended before count bytes.
+                    if (Eof)
+                        break;
+
                     // read new buffer
                     ReadBuffer();
                 }
@@ -206,7 +210,7 @@ namespace Codice.Client.BaseCommands.FastImport
 
         void CopyStream(Stream input, Stream output, long size)
         {
-            int iCopied = 0;
+            long iCopied = 0;
 
             while (iCopied < size)
             {
@@ -216,6 +220,8 @@ namespace Codice.Client.BaseCommands.FastImport
                     (int)iLeft : mCopyStreamBuffer.Length;
 
                 int iRead = input.Read(mCopyStreamBuffer, 0, iBufferLen);
+                if (iRead <= 0)
+                    break;
                 output.Write(mCopyStreamBuffer, 0, iRead);
 
                 iCopied += iRead;
@@ -252,7 +258,7 @@ namespace Codice.Client.BaseCommands.FastImport
 
         /// <summary>
         /// Reads bytes up to a newline and decodes them. Empty lines are skipped until end of file.
-        /// Lines are limited to the 1000-byte line buffer.
+        /// The line buffer grows when a line is longer than it.
         /// </summary>
         string GetNextLine(System.Text.Encoding enc)
         {
@@ -264,6 +270,8 @@ namespace Codice.Client.BaseCommands.FastImport
                 byte currentByte;
                 while ((currentByte = ReadByte()) != Eol)
                 {
+                    if (iCharCount >= mLineBuffer.Length)
+                        Array.Resize(ref mLineBuffer, mLineBuffer.Length * 2);
                     mLineBuffer[iCharCount++] = currentByte;
                 }
 

@@ -97,7 +97,9 @@ namespace Codice.Client.BaseCommands.FastImport
 
                     odi.Data = FlexibleBufferPool.Shared.TakeBuffer(fragmentSize, READER_WAIT_TIME);
 
-                    odi.Length = ReadData(fragmentSize, fileDataPath, odi.Data);
+                    odi.Length = fileDataPath != null
+                        ? ReadFileSegment(fileDataPath, pos, fragmentSize, odi.Data)
+                        : ReadData(fragmentSize, fileDataPath, odi.Data);
 
                     if (revType == EnumRevisionType.enSymLink)
                     {
@@ -155,6 +157,23 @@ namespace Codice.Client.BaseCommands.FastImport
                 return mReader.ReadFileData(fileDataPath, data);
             else
                 return mReader.ReadBlobFragment(fragmentSize, data);
+        }
+
+        static int ReadFileSegment(string path, long offset, int length, byte[] data)
+        {
+            using (System.IO.FileStream fs = new System.IO.FileStream(
+                path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
+            {
+                fs.Seek(offset, System.IO.SeekOrigin.Begin);
+                int total = 0;
+                while (total < length)
+                {
+                    int read = fs.Read(data, total, length - total);
+                    if (read == 0) break;
+                    total += read;
+                }
+                return total;
+            }
         }
 
         ImportFileReader mReader;

@@ -150,7 +150,7 @@ namespace Codice.Client.BaseCommands.FastImport
                 if (!mod.UploadData)
                 {
                     // With made-up or directory data the blob may be null here.
-                    if (blob.TmpFile != null) tmpFiles.Add(blob.TmpFile);
+                    if (blob != null && blob.TmpFile != null) tmpFiles.Add(blob.TmpFile);
                     continue;
                 }
 

@@ -169,6 +169,8 @@ namespace Codice.Client.BaseCommands.Fileinfo
                     result.IsUnderXlink = false;
                     return;
                 }
+
+                mountPoint = mountOfPathContainer;
             }
 
             // ServerPath becomes relative to the linked repository and stops being the

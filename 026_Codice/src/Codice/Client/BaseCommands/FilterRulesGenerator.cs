@@ -92,8 +92,8 @@ namespace Codice.Client.BaseCommands
             // example "C:\wk\src\a.cs" with workspace "C:\wk" becomes "/src/a.cs".
             string relPath = path.Replace(workspacePath, "").Replace("\\", "/");
 
-            // An empty relPath, for a path equal to the workspace itself, makes this index throw.
-            if (relPath[0] != '/')
+            // An empty relPath, for a path equal to the workspace itself, becomes "/".
+            if (relPath.Length == 0 || relPath[0] != '/')
             {
                 relPath = '/' + relPath;
             }

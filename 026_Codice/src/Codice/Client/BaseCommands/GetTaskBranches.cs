@@ -107,9 +107,8 @@ namespace Codice.Client.BaseCommands
                     string brName =
                         ExtensionServices.GetBranchNameFromFullBranchName(br.Name).ToLower();
 
-                    // The name is lowercased but the prefix is not, so a prefix containing
-                    // capitals never matches here.
-                    if (!brName.StartsWith(taskPrefix))
+                    // The name is lowercased, so the prefix is compared ignoring case.
+                    if (!brName.StartsWith(taskPrefix, StringComparison.InvariantCultureIgnoreCase))
                         continue;
 
                     // Leading zeros after the prefix are dropped, so with prefix "task" and number

@@ -34,6 +34,7 @@ namespace Codice.Client.BaseCommands.Import
             // leaks into the next.
             mTreeOps.SetServerTree(mServerTree.Root);
             mTreeOps.CleanChanges();
+            mDirsReplacedByFile.Clear();
 
             GetLocalItemIdSequencer().Reset();
 
@@ -77,6 +78,7 @@ namespace Codice.Client.BaseCommands.Import
                 }
 
                 LogPendingChangesToProcess();
+                mChanges.Clear();
                 break;
             }
 

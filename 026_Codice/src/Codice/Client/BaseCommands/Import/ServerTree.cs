@@ -140,7 +140,13 @@ namespace Codice.Client.BaseCommands.Import
 
             addInfo.Name = WorkspacePath.GetName(path, cmpath);
 
-            parentNode.AddChild(AddTreeNode(addInfo));
+            TreeNode addedNode = AddTreeNode(addInfo);
+            parentNode.AddChild(addedNode);
+
+            if (mLoadedItemIdsCache == null || addedNode.RevInfo == null)
+                return;
+
+            mLoadedItemIdsCache.UnionWith(BuildLoadedItemCache(addedNode));
         }
 
         internal void Copy(

@@ -193,9 +193,9 @@ namespace Codice.Client.BaseCommands.LocalChangesApplier
             WkCheckoutResult result = CheckoutCmdImpl.RunCheckout(
                 pathsToCheckout, mCoOptions, mOpHandler);
 
-            // The after-trigger also runs whenever any node was checked out, even if triggers are
-            // set to be skipped.
-            if (!bSkipTriggersExecution || result.WkNodes.Count > 0)
+            // The after-trigger runs only when triggers are not skipped and at least one node was
+            // checked out.
+            if (!bSkipTriggersExecution && result.WkNodes.Count > 0)
             {
                 TriggerManager.RunCheckOutTriggers(
                    EnumTriggerType.clientcheckout, EnumTriggerEventType.after,

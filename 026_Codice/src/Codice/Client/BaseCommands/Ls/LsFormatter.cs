@@ -32,10 +32,15 @@ namespace Codice.Client.BaseCommands.Ls
                     "{" + key + "}". ToLower(),
                     "{" + mPairs[key].ToString() + "}");
 
-                // The angle-bracket form becomes a bare number with no braces.
+                // Inside braces the angle-bracket form gives the number, so "{<size>,10}" keeps
+                // its alignment; on its own it becomes the same numbered placeholder in braces.
+                result = result.Replace(
+                    "{<" + key + ">",
+                    "{" + mPairs[key].ToString());
+
                 result = result.Replace(
                     "<" + key + ">".ToLower(),
-                    mPairs[key].ToString());
+                    "{" + mPairs[key].ToString() + "}");
             }
             return result;
         }

@@ -127,38 +127,52 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
         {
             List<Difference> opsToApply = new List<Difference>();
             List<Difference> opsToUndo = new List<Difference>();
+            DirectoryConflicDependencies dependencies = null;
+            List<Difference> allDependencies = null;
 
-            GetOperationsToApplyAndToUndo(
-                deletedRestorer, conflict, opsToApply, opsToUndo, updateProgress);
-
-            // A conflict that needs no operations is still recorded as processed, so it is not
-            // handled again.
-            if (!HasOperations(opsToApply, opsToUndo))
+            try
             {
-                storeMergeProgress.SaveDirectoryConflicts(
-                    mount.Mount, new List<DirectoryConflict>() { conflict });
-                return true;
+                GetOperationsToApplyAndToUndo(
+                    deletedRestorer, conflict, opsToApply, opsToUndo, updateProgress);
+
+                // A conflict that needs no operations is still recorded as processed, so it is not
+                // handled again.
+                if (!HasOperations(opsToApply, opsToUndo))
+                {
+                    storeMergeProgress.SaveDirectoryConflicts(
+                        mount.Mount, new List<DirectoryConflict>() { conflict });
+                    return true;
+                }
+
+                // Dependencies found here are removed from the shared add and move lists. On failure,
+                // RestoreDependencies puts them back so later conflicts can still use them.
+                dependencies = GetConflictDependencies(
+                    timers, opsToApply, opsToUndo, addDependencies, moveDependencies,
+                    sharedAddDependencies, dependenciesTreeFinder);
+
+                allDependencies = GetSortedDependencies(
+                    wkInfo, mount, timers, treeHandler, dependencies, pathResolver);
+
+                // Drops undo and dependency operations that fall under a delete this conflict applies,
+                // since the delete removes those items anyway.
+                opsToUndo = DirectoryConflictOperationsFilter.FilterOpsUnderDeleteToApply(
+                    opsToApply, opsToUndo, dependenciesTreeFinder, updateProgress);
+
+                if (allDependencies != null && allDependencies.Count > 0)
+                {
+                    allDependencies = DirectoryConflictOperationsFilter.FilterOpsUnderDeleteToApply(
+                        opsToApply, new List<Difference>(allDependencies), dependenciesTreeFinder, 
+                        updateProgress);
+                }
             }
-
-            // Dependencies found here are removed from the shared add and move lists. On failure,
-            // RestoreDependencies puts them back so later conflicts can still use them.
-            DirectoryConflicDependencies dependencies = GetConflictDependencies(
-                timers, opsToApply, opsToUndo, addDependencies, moveDependencies,
-                sharedAddDependencies, dependenciesTreeFinder);
-
-            List<Difference> allDependencies = GetSortedDependencies(
-                wkInfo, mount, timers, treeHandler, dependencies, pathResolver);
-
-            // Drops undo and dependency operations that fall under a delete this conflict applies,
-            // since the delete removes those items anyway.
-            opsToUndo = DirectoryConflictOperationsFilter.FilterOpsUnderDeleteToApply(
-                opsToApply, opsToUndo, dependenciesTreeFinder, updateProgress);
-
-            if (allDependencies != null && allDependencies.Count > 0)
+            catch (Exception ex)
             {
-                allDependencies = DirectoryConflictOperationsFilter.FilterOpsUnderDeleteToApply(
-                    opsToApply, new List<Difference>(allDependencies), dependenciesTreeFinder, 
-                    updateProgress);
+                RestoreDependencies(
+                    timers, dependencies, addDependencies, moveDependencies);
+
+                NotifyNonApplicableConflict(
+                    mount, mergeNotifier, conflict, bIsCherrypickMerge, ex);
+                return false;
             }
 
             // Order inside the transaction: dependencies first, because they create parents and

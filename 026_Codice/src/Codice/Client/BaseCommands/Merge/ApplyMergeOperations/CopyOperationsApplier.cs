@@ -205,15 +205,22 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
             // download throws out of DownloadRevisions before any unlock happens here.
             if (bContinueOnException)
             {
-                // wkNodes is passed in and also received as an out parameter, so from here on the
-                // local list leaves out failed items.
+                // Failed items are removed from the caller's wkNodes list in place, so from here on
+                // it leaves out failed items.
+                List<WorkspaceTreeNode> downloadedWkNodes;
                 ProcessDownloadErrors(
                     itemLoader.GetDownloader().GetFailedDownloadedFileInfo(repSpec),
                     wkNodes,
                     notifyMergeMessage,
                     timers,
-                    out wkNodes,
+                    out downloadedWkNodes,
                     out failedRevInfos);
+
+                if (downloadedWkNodes != wkNodes)
+                {
+                    wkNodes.Clear();
+                    wkNodes.AddRange(downloadedWkNodes);
+                }
             }
 
             UnlockFailedCopiedCandidates(

@@ -68,6 +68,31 @@ public class MergeAndShelveTests
     }
 
     [Fact]
+    public void FileOfADirectoryAddedOnBothSidesGoesWithTheSourceDirectoryToItsFreePath()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("pathinuse");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        string levels = StandInFixture.PathOf(wkInfo, "Levels");
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        Directory.CreateDirectory(levels);
+        File.WriteAllText(Path.Combine(levels, "Level1.txt"), "level 1\n");
+        StandInFixture.CheckIn(wkInfo, "level 1");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main"), null, null, null, null);
+        Directory.CreateDirectory(levels);
+        File.WriteAllText(Path.Combine(levels, "Menu.txt"), "menu\n");
+        StandInFixture.CheckIn(wkInfo, "menu");
+
+        Merge(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task"));
+
+        string level1 = Assert.Single(Directory.GetFiles(
+            Path.Combine(wkInfo.ClientPath, "Assets"), "Level1.txt", SearchOption.AllDirectories));
+        Assert.Equal(new[] { "Menu.txt" }, Directory.GetFiles(levels).Select(Path.GetFileName));
+        Assert.NotEqual(levels, Path.GetDirectoryName(level1));
+        Assert.NotNull(Plastic.API.GetWorkspaceTreeNode(level1));
+    }
+
+    [Fact]
     public void BranchHistoryHoldsTheMergesIntoAndOutOfTheBranch()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("brhist");

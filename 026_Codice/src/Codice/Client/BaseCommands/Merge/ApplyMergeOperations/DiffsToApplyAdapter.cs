@@ -55,8 +55,17 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
                 {
                     // Only added items get a new path; the chosen path is then marked used so
                     // later additions in the batch avoid it too.
-                    wkPath = TryFixUsedPath(
+                    string fixedWkPath = TryFixUsedPath(
                         wkPath, diff.ItemId, pathsInUse);
+
+                    if (fixedWkPath != wkPath)
+                    {
+                        differencePath = differencePath.Substring(
+                            0, differencePath.Length - System.IO.Path.GetFileName(wkPath).Length)
+                            + System.IO.Path.GetFileName(fixedWkPath);
+                    }
+
+                    wkPath = fixedWkPath;
 
                     mGroupPathInUseChecker.AddUsedPath(wkPath);
                 }

@@ -42,7 +42,7 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
         internal bool DoMerge()
         {
             // The tool is chosen from the first conflict's source revision type and path, so every
-            // file in the group shares one tool. This throws if that conflict has no source.
+            // file in the group shares one tool. If that conflict has no source, no tool is chosen.
             mMergeToolData = GetMergeTool(mConflicts[0]);
             if (mMergeToolData == null)
             {
@@ -339,6 +339,9 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
         /// </summary>
         private Codice.Client.Common.MergeToolData GetMergeTool(FileConflictWithPath conflict)
         {
+            if (conflict.Conflict.Src == null)
+                return null;
+
             return Codice.Client.Common.ClientConfig.Get().GetMergeTools(
                 conflict.Conflict.Src.RevInfo.Type, conflict.Path);
         }

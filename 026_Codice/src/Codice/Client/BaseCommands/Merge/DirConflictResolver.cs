@@ -40,10 +40,15 @@ namespace Codice.Client.BaseCommands.Merge
             // the index relative to its own list.
             int baseIndex = 0;
 
-            return DoResolveConflict(
+            MergeResult result = DoResolveConflict(
                 wkInfo, mergeCmd, mergeSource, mergeResult, mount, changedTree, storeMergeProgress,
                 cloakedRulesLoader, solvedConflicts, indexToFind,
                 resolutionOption, resolutionInfo, ref baseIndex);
+
+            if (result == null && mergeResult != null && mergeResult.ResultConflicts != null)
+                throw new CmClientException("WRONG_CONFLICT_TO_RESOLVE", indexToFind);
+
+            return result;
         }
 
         static MergeResult DoResolveConflict(
@@ -88,7 +93,7 @@ namespace Codice.Client.BaseCommands.Merge
             baseIndex += unsolvedDirectoryConflicts.Count;
 
             if (mergeResult.ResultConflicts.WritableXlinkConflicts.Count == 0)
-                throw new CmClientException("WRONG_CONFLICT_TO_RESOLVE", conflictIndex);
+                return null;
 
             foreach (ClientWritableXlinkConflict xlinkConflict in mergeResult.ResultConflicts.WritableXlinkConflicts)
             {
@@ -112,8 +117,8 @@ namespace Codice.Client.BaseCommands.Merge
                     resolutionInfo,
                     ref baseIndex);
 
-                // A null result means this xlink had no conflict list, so the search moves on to
-                // the next xlink.
+                // A null result means the target is not within this xlink, so the search moves on
+                // to the next xlink.
                 if (newResult == null)
                     continue;
 
@@ -123,8 +128,8 @@ namespace Codice.Client.BaseCommands.Merge
                 return mergeResult;
             }
 
-            // The index ran past the last conflict of every level.
-            throw new CmClientException("WRONG_CONFLICT_TO_RESOLVE", conflictIndex);
+            // The index ran past the last conflict of this level and its xlinks.
+            return null;
         }
 
         static MergeResult UpdateMergeResultIfNeeded(

@@ -360,15 +360,35 @@ namespace Codice.Client.BaseCommands.Merge.FsLock
         /// </summary>
         static bool IsDirectoryLocked(string path)
         {
+            string tmpPath = null;
             try
             {
-                string tmpPath = GetTmpPath(path, true);
+                tmpPath = GetTmpPath(path, true);
                 Directory.Move(path, tmpPath);
                 Directory.Move(tmpPath, path);
                 return false;
             }
             catch (Exception ex)
             {
+                // The rename back failed, so the directory is held and is put back where it was.
+                if (tmpPath != null && !Directory.Exists(path) && Directory.Exists(tmpPath))
+                {
+                    try
+                    {
+                        Directory.Move(tmpPath, path);
+                    }
+                    catch (Exception restoreEx)
+                    {
+                        mLog.DebugFormat(
+                            "The directory '{0}' cannot be renamed back from '{1}'. Error: {2}",
+                            path, tmpPath, restoreEx.Message);
+                    }
+
+                    mLog.DebugFormat("The directory '{0}' is locked. Error: {1}",
+                        path, ex.Message);
+                    return true;
+                }
+
                 if (!Directory.Exists(path))
                     return false;
 

@@ -78,7 +78,7 @@ namespace Codice.Client.BaseCommands.Merge.IncomingChanges
 
                 parent.AddChild(node);
 
-                if (!child.HasChildren)
+                if (!child.HasChildren || wkXlink == null)
                     continue;
 
                 // The detached node becomes the root of the nested tree, so its name, xlink and

@@ -142,6 +142,11 @@ namespace Codice.Client.BaseCommands.Merge.IncomingChanges
             MergeResult mergeResult,
             Dictionary<MountPointId, FileConflictsPerMount> allConflicts)
         {
+            // A missing nested result has nothing to walk; its mount's stored conflicts stay in
+            // the dictionary and are plugged in afterwards.
+            if (mergeResult == null)
+                return;
+
             FileConflictsPerMount fileConflictsPerMount;
             if (allConflicts.TryGetValue(mountId, out fileConflictsPerMount))
             {
@@ -157,8 +162,10 @@ namespace Codice.Client.BaseCommands.Merge.IncomingChanges
                     mergeResult.ResultConflicts.FileConflicts);
             }
 
-            // Expects ResultConflicts to be set; only the root result is given an empty one before
-            // the walk.
+            // A nested result's ResultConflicts may be missing; there is nothing to walk then.
+            if (mergeResult.ResultConflicts == null)
+                return;
+
             foreach (ClientWritableXlinkConflict xlinkConflict
                 in mergeResult.ResultConflicts.WritableXlinkConflicts)
             {
@@ -270,6 +277,13 @@ namespace Codice.Client.BaseCommands.Merge.IncomingChanges
             mergeResult.ResultConflicts.FileConflicts.AddRange(
                 fileConflictsPerMount.FileConflicts);
 
+            if (conflict.XlinkMergeResult != null &&
+                conflict.XlinkMergeResult.ResultConflicts != null)
+            {
+                mergeResult.ResultConflicts.WritableXlinkConflicts.AddRange(
+                    conflict.XlinkMergeResult.ResultConflicts.WritableXlinkConflicts);
+            }
+
             MergeSource mergeSource = new MergeSource();
 
             mergeSource.srcCsetId = fileConflictsPerMount.SourceCsetId;
@@ -337,7 +351,7 @@ namespace Codice.Client.BaseCommands.Merge.IncomingChanges
                 (MergeTreeResult)mergeResult.ResultConflicts.Clone();
 
             foreach (ClientWritableXlinkConflict conflict
-                in mergeResult.ResultConflicts.WritableXlinkConflicts)
+                in clonedResult.ResultConflicts.WritableXlinkConflicts)
             {
                 conflict.XlinkMergeResult =
                     CloneMergeResult(conflict.XlinkMergeResult);

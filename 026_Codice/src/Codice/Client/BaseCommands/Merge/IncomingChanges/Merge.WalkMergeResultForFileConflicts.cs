@@ -72,7 +72,8 @@ namespace Codice.Client.BaseCommands.Merge.IncomingChanges
                 if (!writableXlinkConflict.IsResolved())
                     continue; //it will be deleted
 
-                if (writableXlinkConflict.XlinkMergeSource == null)
+                if (writableXlinkConflict.XlinkMergeSource == null
+                    || writableXlinkConflict.XlinkMergeResult == null)
                     continue;
 
                 DoWalk(

@@ -42,15 +42,18 @@ namespace Codice.Client.BaseCommands.Merge
         }
 
         /// <summary>
-        /// Counts without taking the lock, unlike the other accessors on the map.
+        /// Counts under the same lock as the other accessors on the map.
         /// </summary>
         public int GetCount()
         {
-            int count = 0;
-            foreach (var mountId in mResultFilesByMountAndItemId.Keys)
-                count += mResultFilesByMountAndItemId[mountId].Count;
+            lock (mResultFilesByMountAndItemId)
+            {
+                int count = 0;
+                foreach (var mountId in mResultFilesByMountAndItemId.Keys)
+                    count += mResultFilesByMountAndItemId[mountId].Count;
 
-            return count;
+                return count;
+            }
         }
 
         public void AddResolveFile(MountPointId mountId, long itemId, string resultFile)

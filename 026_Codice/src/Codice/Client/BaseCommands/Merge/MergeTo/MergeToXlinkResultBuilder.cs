@@ -52,7 +52,7 @@ namespace Codice.Client.BaseCommands.Merge.MergeTo
                 conflict.Src.Path,
                 conflict.Src.ParentItemId,
                 Difference.DiffNodeStatus.Changed,
-                conflict.Src.Xlink,
+                conflict.Src.BaseXlink,
                 conflict.Src.BaseItemFSProtection);
         }
 

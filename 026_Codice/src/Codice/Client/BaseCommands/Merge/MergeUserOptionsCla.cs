@@ -164,7 +164,8 @@ namespace Codice.Client.BaseCommands.Merge
                 options.mergeResolutionType = "forced";
             }
 
-            bool bIsRevert = options.bCherryPicking || options.bSubtractive;
+            bool bIsRevert = options.bCherryPicking || options.bSubtractive ||
+                (options.ancestor != null && options.strategy != MergeStrategy.Manual);
 
             if (options.bForced && !bIsRevert)
             {

@@ -396,12 +396,11 @@ namespace Codice.Client.BaseCommands.Merge
                 if (conflict == null)
                     continue;
 
-                // Saved by SrcDiff.ItemId, but MergeProgressContains.FileConflict looks up
-                // Src.ItemId.
-                if (progress.FileConflictItemIds.Contains(conflict.SrcDiff.ItemId))
+                // Saved by Src.ItemId, the same id MergeProgressContains.FileConflict looks up.
+                if (progress.FileConflictItemIds.Contains(conflict.Src.ItemId))
                     continue;
 
-                progress.FileConflictItemIds.Add(conflict.SrcDiff.ItemId);
+                progress.FileConflictItemIds.Add(conflict.Src.ItemId);
             }
         }
 

@@ -13,12 +13,13 @@ namespace Codice.Client.BaseCommands
             // Has to begin with '\\' but must not be a long path ('\\?\...')
             const int MARK_TO_ESCAPE_LONG_PATH = 3;
 
-            // Rejects anything starting with three separators, which also excludes "\\?\" long
-            // paths since the first index checked after the prefix is 3.
+            // Rejects anything starting with three separators, and also excludes "\\?\" long
+            // paths by checking the third character.
             if (path.Length <= MIN_LENGTH || 
                 path[0] != PATH_DELIMITER ||
                 path[1] != PATH_DELIMITER ||
-                path[2] == PATH_DELIMITER)
+                path[2] == PATH_DELIMITER ||
+                path[2] == '?')
                 return false;
 
             // The search starts after the leading "\\" so the separator found ends the server

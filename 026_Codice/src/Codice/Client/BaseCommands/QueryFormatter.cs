@@ -276,7 +276,9 @@ namespace Codice.Client.BaseCommands
                     "basechangeset",
                     "basebranch",
                     "src",
-                    "dst"
+                    "dst",
+                    "srcpath",
+                    "dstpath"
                 }));
 
             mFomatters.Add(EnumQueryObjectType.Attribute, new List<string>(
@@ -335,7 +337,10 @@ namespace Codice.Client.BaseCommands
                     "dstpath",
                     "dstitem",
                     "comment",
-                    "date"
+                    "date",
+                    "changeset",
+                    "branch",
+                    "path"
                 }));
             mFomatters.Add(EnumQueryObjectType.ReplicationSource, new List<string>(
                 new string[] {
@@ -683,8 +688,9 @@ namespace Codice.Client.BaseCommands
 
                 List<string> fields;
 
-                if (mFomatters.TryGetValue(type, out fields))
+                if (!mFomatters.TryGetValue(type, out fields))
                 {
+                    fields = new List<string>();
                 }
 
                 return GetFormatterString(caption, fields);

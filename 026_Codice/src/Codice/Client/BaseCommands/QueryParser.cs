@@ -1318,7 +1318,7 @@ namespace Codice.Client.BaseCommands
 
 
       		c = c0;
-      		if (n!=null) c.IsNegated = true;
+      		if (n!=null && c != null) c.IsNegated = true;
 
       	}
 
@@ -1407,7 +1407,7 @@ namespace Codice.Client.BaseCommands
       	        	Match(input,RPAREN,Follow._RPAREN_in_condition_pos592); 
 
       	        	  c = c1;
-      	        	  c.IsParented = true;
+      	        	  if (c != null) c.IsParented = true;
 
       	        }
       	        break;
@@ -1486,7 +1486,7 @@ namespace Codice.Client.BaseCommands
 
 
       		pred = pexp;
-      		pred.FieldName = (fld != null) ? fld.Text : null;
+      		if (pred != null) pred.FieldName = (fld != null) ? fld.Text : null;
 
       	}
 

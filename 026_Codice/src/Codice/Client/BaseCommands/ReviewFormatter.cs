@@ -85,9 +85,9 @@ namespace Codice.Client.BaseCommands
             if (review == null)
                 return string.Empty;
                     
-            // The localized status is prefixed with "Status "; an unrecognised id still yields
-            // "Status " followed by nothing.
-            return "Status " + TranslateStatus(review.StatusId);
+            // The localized status is returned as is; an unrecognised id yields
+            // an empty string.
+            return TranslateStatus(review.StatusId);
         }
         
         /// <summary>

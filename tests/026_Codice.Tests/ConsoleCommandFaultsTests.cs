@@ -100,6 +100,21 @@ public class ConsoleCommandFaultsTests
     }
 
     [Fact]
+    public void RemoveOfACloakedFolderAndAFileDeletesOnlyTheFile()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard-rm-cloaked");
+        string wk = wkInfo.ClientPath;
+        File.WriteAllText(Path.Combine(wk, "Readme.txt"), "read me\n");
+        StandInFixture.CheckIn(wkInfo, "readme");
+        File.WriteAllText(Path.Combine(wk, "cloaked.conf"), "/Assets\n");
+
+        Assert.Equal(1, StandInFixture.Cm(wk, "remove", "Assets", "Readme.txt").ExitCode);
+
+        Assert.True(File.Exists(StandInFixture.PathOf(wkInfo, "Player.cs")));
+        Assert.False(File.Exists(Path.Combine(wk, "Readme.txt")));
+    }
+
+    [Fact]
     public void WorkspaceStatusWithoutChangesPrintsTheHeader()
     {
         string wk = mFixture.NewWorkspace("orchard-status").ClientPath;

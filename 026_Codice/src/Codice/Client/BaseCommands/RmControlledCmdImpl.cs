@@ -85,6 +85,9 @@ namespace Codice.Client.BaseCommands
                 // as removed.
                 if (resultPaths.Count == 0)
                 {
+                    if (!isMainTransaction)
+                        transactionManager.RollbackMainWorkspaceTransaction(wkInfo);
+
                     bIsItemRemovedFromDisk = true;
                     return;
                 }
@@ -97,6 +100,15 @@ namespace Codice.Client.BaseCommands
                     erroredPaths.AddRange(cloakedItems);
                 }
 
+                if (resultPaths.Count == 0)
+                {
+                    if (!isMainTransaction)
+                        transactionManager.RollbackMainWorkspaceTransaction(wkInfo);
+
+                    bIsItemRemovedFromDisk = false;
+                    return;
+                }
+
                 List<ItemError> checkoutErros;
 
                 if (ContainsOption(options, DeleteModifiers.CheckOutParent))
@@ -105,9 +117,27 @@ namespace Codice.Client.BaseCommands
                     erroredPaths.AddRange(checkoutErros);
                 }
 
+                if (resultPaths.Count == 0)
+                {
+                    if (!isMainTransaction)
+                        transactionManager.RollbackMainWorkspaceTransaction(wkInfo);
+
+                    bIsItemRemovedFromDisk = false;
+                    return;
+                }
+
                 List<ItemError> deleteErroredPaths;
                 DeleteInWorkspace(resultPaths, options, out deleteErroredPaths);
                 erroredPaths.AddRange(deleteErroredPaths);
+
+                if (resultPaths.Count == 0)
+                {
+                    if (!isMainTransaction)
+                        transactionManager.RollbackMainWorkspaceTransaction(wkInfo);
+
+                    bIsItemRemovedFromDisk = false;
+                    return;
+                }
 
                 // Without DeleteOnDisk a dynamic workspace must fetch the item content so a
                 // private copy stays on disk after the removal.
@@ -162,6 +192,8 @@ namespace Codice.Client.BaseCommands
 
             List<WorkspaceTreeNode> resultWkNodes;
 
+            List<string> nodePaths;
+
             ITransactionManager transactionManager = TransactionManager.Get();
             bool isMainTransaction = transactionManager.ExistsMainWorkspaceTransaction(wkInfo);
 
@@ -176,10 +208,17 @@ namespace Codice.Client.BaseCommands
                     wkInfo, itemPaths, options,
                     out resultWkNodes, out resultPaths, out erroredPaths);
 
+                nodePaths = new List<string>(resultPaths);
+
                 result.AddRange(erroredPaths);
 
                 if (resultPaths.Count == 0)
+                {
+                    if (!isMainTransaction)
+                        transactionManager.RollbackMainWorkspaceTransaction(wkInfo);
+
                     return result;
+                }
 
                 List<ItemError> cloakedItems;
 
@@ -188,7 +227,12 @@ namespace Codice.Client.BaseCommands
                     FilterCloaked(wkInfo, resultPaths, options, out cloakedItems);
                     result.AddRange(cloakedItems);
                     if (resultPaths.Count == 0)
+                    {
+                        if (!isMainTransaction)
+                            transactionManager.RollbackMainWorkspaceTransaction(wkInfo);
+
                         return result;
+                    }
                 }
 
                 List<ItemError> checkoutErrors;
@@ -199,7 +243,12 @@ namespace Codice.Client.BaseCommands
                     result.AddRange(checkoutErrors);
 
                     if (resultPaths.Count == 0)
+                    {
+                        if (!isMainTransaction)
+                            transactionManager.RollbackMainWorkspaceTransaction(wkInfo);
+
                         return result;
+                    }
                 }
 
                 List<ItemError> deleteErroredPaths;
@@ -237,8 +286,12 @@ namespace Codice.Client.BaseCommands
 
             if (ContainsOption(options, DeleteModifiers.DeleteOnDisk))
             {
+                List<WorkspaceTreeNode> diskWkNodes = new List<WorkspaceTreeNode>(resultPaths.Count);
+                foreach (string path in resultPaths)
+                    diskWkNodes.Add(resultWkNodes[nodePaths.IndexOf(path)]);
+
                 List<ItemError> erroredPaths;
-                DeleteItemsOnDisk(resultPaths, resultWkNodes, options, out erroredPaths);
+                DeleteItemsOnDisk(resultPaths, diskWkNodes, options, out erroredPaths);
                 result.AddRange(erroredPaths);
             }
 
@@ -592,7 +645,7 @@ namespace Codice.Client.BaseCommands
         }
 
         /// <summary>
-        /// Writes a request for the first path only, then polls every 500 ms until the file is
+        /// Writes a request for all the paths, then polls every 500 ms until the file is
         /// emptied, with no timeout.
         /// </summary>
         static void DownloadPrivateContentForDynamicWorkspaces(
@@ -601,12 +654,13 @@ namespace Codice.Client.BaseCommands
             string downloadFilesFullPath = WorkspaceConfigFile.GetPlasticWkConfigFile(
                 wkInfo, "vfs_download_files");
 
-            string cmPath = WorkspacePath.ClientToCM(
-                pathsToDelete[0], wkInfo.ClientPath);
+            List<string> cmPaths = new List<string>(pathsToDelete.Count);
+            foreach (string path in pathsToDelete)
+                cmPaths.Add(WorkspacePath.ClientToCM(path, wkInfo.ClientPath));
 
             using (FileStream fs = new FileStream(downloadFilesFullPath, FileMode.Open, FileAccess.ReadWrite))
             {
-                SerializeDownloadFilesRequest.Serialize(fs, new List<string> { cmPath });
+                SerializeDownloadFilesRequest.Serialize(fs, cmPaths);
             }
 
             while (true)

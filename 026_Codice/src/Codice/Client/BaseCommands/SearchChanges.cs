@@ -700,7 +700,7 @@ namespace Codice.Client.BaseCommands
 
             // The changes-tree xlink takes precedence, and the workspace node is used when there
             // is none.
-            ClientXlink xlink = chgNode != null ? chgNode.ClientXLink :
+            ClientXlink xlink = chgNode != null && chgNode.Xlinked ? chgNode.ClientXLink :
                 XlinkWorkspaceTreeNode.GetXlink(wkNode);
 
             return new MountPointWithPath(

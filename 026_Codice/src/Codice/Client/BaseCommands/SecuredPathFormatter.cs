@@ -52,6 +52,8 @@ namespace Codice.Client.BaseCommands
         string SecuredPathTagResolver(object obj)
         {
             ExtendedSecuredPathInfo securedPathInfo = obj as ExtendedSecuredPathInfo;
+            if (securedPathInfo == null)
+                return string.Empty;
 
             // An empty or null tag is shown as NO_TAG.
             if (string.IsNullOrEmpty(securedPathInfo.Tag))

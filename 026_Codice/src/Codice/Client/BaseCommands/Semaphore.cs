@@ -37,9 +37,9 @@ namespace Codice.Client.BaseCommands
             try
             {
                 mCount++;
-                // Pulse wakes only one waiter. If that waiter still lacks enough units it waits
-                // again, and another waiter could be left asleep.
-                System.Threading.Monitor.Pulse(mLock);
+                // PulseAll wakes every waiter. Each one that still lacks enough units waits
+                // again, so none that could proceed is left asleep.
+                System.Threading.Monitor.PulseAll(mLock);
             }
             finally
             {

@@ -198,12 +198,9 @@ namespace Codice.Client.BaseCommands
                         mountPoints.Add(xlinkParentMount);
                 }
 
-                // SEIDs are gathered only from revision info; when RevInfo is null, the replaced
-                // revision's owner is skipped as well.
-                if (change.RevInfo == null)
-                    continue;
-
-                SEID seid = change.RevInfo.Owner;
+                // SEIDs are gathered only from revision info; the replaced revision's owner is
+                // gathered even when RevInfo is null.
+                SEID seid = change.RevInfo != null ? change.RevInfo.Owner : null;
 
                 if (seid != null)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 
 using Codice.CM.Common;
 using PlasticGui;
@@ -40,6 +41,21 @@ public class StandInSecurityAdminTests
         Assert.Matches(@"alice\s+view\s+Yes", StandInFixture.Cm(dir, "showacl", "path:/Assets").Output);
         Assert.Equal("/main alice\n/main/task1 all\n/main/task2 alice\n",
             StandInFixture.Cm(dir, "find", "branch", "--format={name} {owner}", "--nototal").Output);
+    }
+
+    [Fact]
+    public void ShowAclHeadsWithTheObjectsOwnAclWhenItInheritsAndIsOwnedByAnother()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("aclhead");
+        Plastic.API.MkBranch(Plastic.API.GetRepositorySpec(wkInfo), "/main/task1", 1, "task1");
+        string dir = wkInfo.ClientPath;
+        Assert.Equal(0, Cm(dir, "acl", "--user=alice", "-denied=+rmrepository", "rep:aclhead"));
+        Assert.Equal(0, Cm(dir, "acl", "-inherit=rep:aclhead", "br:/main/task1"));
+        Assert.Equal(0, Cm(dir, "setowner", "--user=all", "br:/main/task1"));
+
+        string own = Regex.Match(StandInFixture.Cm(dir, "showacl", "--extended", "br:/main/task1").Output,
+            @"ACL: (\d+) \(br:/main/task1@").Groups[1].Value;
+        Assert.StartsWith($"ACL: {own}\n", StandInFixture.Cm(dir, "showacl", "br:/main/task1").Output);
     }
 
     [Fact]

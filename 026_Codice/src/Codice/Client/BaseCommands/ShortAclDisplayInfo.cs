@@ -24,7 +24,10 @@ namespace Codice.Client.BaseCommands
         public void CalcAclInfo(
             AclInfo info, string server, WorkspaceInfo wkInfo, bool isInherited)
         {
-            mAclInfo = info;
+            // The first call is the top-level one, whose isInherited is the caller's "not owner"
+            // flag; the recursive calls run after it and leave the object's own ACL in place.
+            if (mAclInfo == null)
+                mAclInfo = info;
 
             SpecGenerator specGenerator = new SpecGenerator();
 
@@ -63,8 +66,8 @@ namespace Codice.Client.BaseCommands
             // XML output takes precedence; with it set, nothing is printed to the console.
             if (mXmlOutputConfig != null)
             {
-                // mAclInfo is the last one assigned by CalcAclInfo, which is the deepest inherited
-                // ACL visited. CalcAclInfo must run before this call.
+                // mAclInfo is the object's own ACL, assigned by the top-level CalcAclInfo call.
+                // CalcAclInfo must run before this call.
                 AclEntries aclEntries = new AclEntries(mAclInfo.AclId, mTable.Values);
                 XmlOutputSerializer.Serialize(mXmlOutputConfig, aclEntries);
                 return;

@@ -268,10 +268,10 @@ namespace Codice.Client.BaseCommands.Triggers
                     CmConnection.Get().GetTriggerHandler(repSpec.Server).
                         GetTriggerList(triggerType, eventtype);
 
-                // This returns from the whole method, so later repositories are not processed once
-                // one has no triggers.
+                // A repository with no triggers is skipped, and the remaining repositories are
+                // still processed.
                 if (triggers == null || triggers.Length == 0)
-                    return;
+                    continue;
 
                 TriggerExecutionBlock execBlock = new TriggerExecutionBlock(
                     triggerType,

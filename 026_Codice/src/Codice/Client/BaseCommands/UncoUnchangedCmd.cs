@@ -54,6 +54,7 @@ namespace Codice.Client.BaseCommands
 
             List<string> paths = new List<string>();
             string path;
+            bool hasPathArgs = false;
 
             PathResolver pathResolver = new PathResolver();
             CloakedFilesFilter cloakedFilter = new CloakedFilesFilter(
@@ -62,14 +63,18 @@ namespace Codice.Client.BaseCommands
             while ((path = cla.ReadArgument()) != null)
             {
                 path = pathResolver.GetPath(path, isSymlink);
+                hasPathArgs = true;
 
-                // Cloaked paths are dropped without notice. If all are dropped, an empty list is
-                // passed on.
+                // Cloaked paths are dropped without notice. If all are dropped, nothing is
+                // undone.
                 if (cloakedFilter.IsCloaked(path))
                     continue;
 
                 paths.Add(path);
             }
+
+            if (hasPathArgs && paths.Count == 0)
+                return BaseCommandsConstants.EXIT_CODE_OK;
 
             UncoUnchangedModifiers modifiers = UncoUnchangedModifiers.None;
 

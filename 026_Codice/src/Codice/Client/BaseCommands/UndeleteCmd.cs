@@ -71,7 +71,7 @@ namespace Codice.Client.BaseCommands
 
             // A spec naming a repository must match the workspace's repository; a spec with none
             // uses the workspace's.
-            if (baseRevSpec.repSpec != null && !repInfo.Equals(baseRevSpec.repSpec))
+            if (baseRevSpec.repSpec != null && !repInfo.GetRepSpec().Equals(baseRevSpec.repSpec))
                 throw new CmClientException("MUST_BE_ON_SAME_REP", rev, restorePath);
 
             RevSpec revSpec = ConvertToRevSpec(repInfo, baseRevSpec, rev);

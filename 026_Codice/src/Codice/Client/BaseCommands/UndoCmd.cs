@@ -912,7 +912,8 @@ namespace Codice.Client.BaseCommands
 
             if (IsFlagSet(options.Flags, UndoFlags.Added))
             {
-                statusOptions |= WorkspaceStatusOptions.FindAdded;
+                statusOptions |= WorkspaceStatusOptions.FindAdded |
+                    WorkspaceStatusOptions.FindCopied;
             }
 
             // Changed asks for every kind of finding, so the default All filter gets a full

@@ -239,6 +239,7 @@ namespace Codice.Client.BaseCommands.Update
             DirectoryDiskContent diskContent,
             UpdateCommonData updateData)
         {
+            string oldWkName = wkNode.Name;
             updateData.WkTree.UpdateNodeName(wkNode, child.Name, parentNode.Path);
 
             FsNode fsNode = diskContent.FindChild(child.Name);
@@ -246,7 +247,7 @@ namespace Codice.Client.BaseCommands.Update
                 return;
 
             string childPath = Path.Combine(parentNode.Path, child.Name);
-            string oldWkPath = Path.Combine(parentNode.Path, wkNode.Name);
+            string oldWkPath = Path.Combine(parentNode.Path, oldWkName);
 
             try
             {

@@ -157,10 +157,9 @@ namespace Codice.Client.BaseCommands.Update
             foreach (TreeNode child in dirNode.TreeNode.Children)
             {
                 bool bIsDir = child.IsDirectory();
-                // Directory names are checked as paths, file names as plain names.
-                bool bIsValidChild = bIsDir ?
-                    pathValidator.IsValidPath(child.Name, 0) :
-                    pathValidator.IsValidName(child.Name, 0);
+                // Directory and file names are both checked as plain names, and ".." is no name.
+                bool bIsValidChild =
+                    pathValidator.IsValidName(child.Name, 0) && child.Name != "..";
 
                 if (!bIsValidChild)
                 {

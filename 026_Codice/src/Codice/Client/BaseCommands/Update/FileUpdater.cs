@@ -191,10 +191,10 @@ namespace Codice.Client.BaseCommands.Update
                 if (!isSameRep || node.WkNode.RevInfo.ItemId != node.TreeNode.RevInfo.ItemId)
                 {
                     mUpdateData.MessageManager.NotifyXmlUpdatedItemIfNecessary(node.Path,
-                        node.WkNode.RevInfo, UpdatedItem.Type.Added);
+                        node.WkNode.RevInfo, UpdatedItem.Type.Deleted);
 
                     mUpdateData.MessageManager.NotifyXmlUpdatedItemIfNecessary(node.Path,
-                        node.TreeNode.RevInfo, UpdatedItem.Type.Deleted);
+                        node.TreeNode.RevInfo, UpdatedItem.Type.Added);
                 }
                 else if (isSameRep &&
                             node.WkNode.RevInfo.Id != node.TreeNode.RevInfo.Id &&

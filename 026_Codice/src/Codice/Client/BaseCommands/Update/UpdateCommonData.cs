@@ -188,9 +188,8 @@ namespace Codice.Client.BaseCommands.Update
                 if (PathHelper.IsParentOf(path, originalPath))
                 {
                     string parentUnloaded = mUnloaded[path];
-                    // Replace swaps every occurrence of the ancestor path, not only the leading
-                    // one.
-                    return originalPath.Replace(path, parentUnloaded);
+                    // Only the leading ancestor path is swapped.
+                    return parentUnloaded + originalPath.Substring(path.Length);
                 }
             }
 

@@ -400,11 +400,15 @@ namespace Codice.Client.BaseCommands.Update
         {
             WorkspaceNodeOperations.MoveChildren(oldWkNode, newWkNode);
 
-            // A root node has no parent; the caller then holds the new node, but mRoot is not
-            // changed here.
+            // A root node has no parent; the caller then holds the new node, and mRoot is moved
+            // to it.
             WorkspaceTreeNode parent = oldWkNode.Parent;
             if (parent == null)
+            {
+                if (oldWkNode == mRoot)
+                    mRoot = newWkNode;
                 return;
+            }
 
             WorkspaceNodeOperations.ReplaceChild(oldWkNode, newWkNode);
         }
@@ -418,9 +422,9 @@ namespace Codice.Client.BaseCommands.Update
             if (newPath.Equals(oldPath))
                 return false;
 
-            // Moving a folder into its own subfolder is rejected; for "c:\wk\a\b" moved to
-            // "c:\wk\a", the old path starts with "c:\wk\a\", which throws.
-            if (oldPath.StartsWith(newPath + Path.DirectorySeparatorChar))
+            // Moving a folder into its own subfolder is rejected; for "c:\wk\a" moved to
+            // "c:\wk\a\b", the new path starts with "c:\wk\a\", which throws.
+            if (newPath.StartsWith(oldPath + Path.DirectorySeparatorChar))
             {
                 throw new CmException("CMD_CANT_MOVE_DST_IS_SUBFOLDER_SRC", 
                     oldPath, newPath);

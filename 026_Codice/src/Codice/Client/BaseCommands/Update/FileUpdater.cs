@@ -201,13 +201,13 @@ namespace Codice.Client.BaseCommands.Update
                             node.WkNode.RevInfo.Hash == node.TreeNode.RevInfo.Hash)
                 {
                     mUpdateData.MessageManager.NotifyXmlUpdatedItemIfNecessary(node.Path,
-                       node.WkNode.RevInfo, UpdatedItem.Type.Changed);
+                       node.TreeNode.RevInfo, UpdatedItem.Type.Changed);
                 }
                 else if (node.WkNode.RevInfo.Id != node.TreeNode.RevInfo.Id &&
                          node.WkNode.RevInfo.Hash != node.TreeNode.RevInfo.Hash)
                 {
                     mUpdateData.MessageManager.NotifyXmlUpdatedItemIfNecessary(node.Path,
-                        node.WkNode.RevInfo, UpdatedItem.Type.Changed);
+                        node.TreeNode.RevInfo, UpdatedItem.Type.Changed);
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace Codice.Client.BaseCommands.Update
             }
 
             messageManager.NotifyXmlUpdatedItemIfNecessary(node.Path,
-                node.WkNode.RevInfo, UpdatedItem.Type.Changed);
+                node.TreeNode.RevInfo, UpdatedItem.Type.Changed);
         }
     }
 }

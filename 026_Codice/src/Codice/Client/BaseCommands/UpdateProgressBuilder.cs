@@ -166,8 +166,8 @@ namespace Codice.Client.BaseCommands
         }
 
         /// <summary>
-        /// The ratio is clamped up to 0.01, so the bar and percentage never show zero. There is no
-        /// upper clamp, and BuildProgressBar asserts the ratio is at most 1.
+        /// The ratio is clamped up to 0.01, so the bar and percentage never show zero. It is also
+        /// clamped down to 1, and BuildProgressBar asserts the ratio is at most 1.
         /// </summary>
         static double CalculateTotalProgressRatio(long upload, long totalSize)
         {
@@ -178,6 +178,9 @@ namespace Codice.Client.BaseCommands
 
             if (totalProgress < 0.01)
                 totalProgress = 0.01;
+
+            if (totalProgress > 1)
+                totalProgress = 1;
 
             return totalProgress;
         }

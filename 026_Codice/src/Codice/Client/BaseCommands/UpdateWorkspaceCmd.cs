@@ -106,7 +106,7 @@ namespace Codice.Client.BaseCommands
             // --last forces the update to the latest state of the current branch; without it, that
             // path is taken only when the target is the workspace root and no --changeset is
             // given. Pending-change checks and shelving below are skipped in this case.
-            if (bSwitchToLastFlag || CanSwitchToLast(cla, bIsWkRoot))
+            if (wkInfo != null && (bSwitchToLastFlag || CanSwitchToLast(cla, bIsWkRoot)))
             {
                 if (!bMustShowProgress)
                 {

@@ -115,6 +115,24 @@ public class ConsoleCommandFaultsTests
     }
 
     [Fact]
+    public void WorkspaceDeleteAskingAtTheEndOfInputKeepsTheWorkspace()
+    {
+        string wk = mFixture.NewWorkspace("orchard-wkdelete").ClientPath;
+        TextReader stdin = Console.In;
+        try
+        {
+            Console.SetIn(new EndOfInput());
+            Assert.Equal(0, StandInFixture.Cm(wk, "workspace", "delete").ExitCode);
+        }
+        finally
+        {
+            Console.SetIn(stdin);
+        }
+
+        Assert.Contains(wk, StandInFixture.Cm(mFixture.Work, "workspace", "list").Output);
+    }
+
+    [Fact]
     public void WorkspaceStatusWithoutChangesPrintsTheHeader()
     {
         string wk = mFixture.NewWorkspace("orchard-status").ClientPath;
@@ -242,6 +260,21 @@ public class ConsoleCommandFaultsTests
         Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-e", "Assets", "cs:1"));
         Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-ar", "Assets", "br:/main"));
         Assert.Equal((1, refusal), StandInFixture.Cm(wk, "xlink", "-dr", "Assets", "br:/main"));
+    }
+
+    // Standard input at its end; reading it again after the end fails the run instead of waiting forever.
+    sealed class EndOfInput : TextReader
+    {
+        public override string ReadLine()
+        {
+            if (mbAtEnd)
+                throw new EndOfStreamException("read again after the end of input");
+
+            mbAtEnd = true;
+            return null;
+        }
+
+        bool mbAtEnd;
     }
 
     // Two commits of a fast-export stream, each on a branch of its own, the second on top of the first, with files in

@@ -31,7 +31,12 @@ namespace Codice.Client.BaseCommands
             {
                 mPrinter.WriteLine(message);
 
-                answer = GetAnswer(mReader.ReadLine());
+                string line = mReader.ReadLine();
+
+                if (line == null)
+                    return Answer.NotValid;
+
+                answer = GetAnswer(line);
             }
             while (answer == Answer.NotValid);
 
@@ -72,7 +77,7 @@ namespace Codice.Client.BaseCommands
         }
 
         /// <summary>
-        /// A null reply, such as end of input, matches nothing, so AskYesNo prompts again.
+        /// A null reply, such as end of input, matches nothing.
         /// </summary>
         bool IsValidAnswer(string userAnswer, IList<string> validAnswers)
         {

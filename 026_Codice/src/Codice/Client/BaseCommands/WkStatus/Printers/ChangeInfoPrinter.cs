@@ -63,6 +63,9 @@ namespace Codice.Client.BaseCommands.WkStatus.Printers
 
                 if (File.Exists(change.Path))
                     return File.GetLastWriteTime(change.Path);
+
+                if (change.RevInfo == null)
+                    return DateTime.MinValue;
             }
 
             return change.RevInfo.LocalTimeStamp.ToLocalTime();

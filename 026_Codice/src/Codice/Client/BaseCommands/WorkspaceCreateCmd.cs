@@ -104,7 +104,7 @@ namespace Codice.Client.BaseCommands
 
             string selector = null;
             string selectorFile = cla["--selector"];
-            if (!string.IsNullOrEmpty(selectorFile))
+            if (selectorFile != null)
             {
                 selector = ReadSelector(this, selectorFile);
                 if (string.IsNullOrEmpty(selector))

@@ -137,9 +137,9 @@ namespace Codice.Client.BaseCommands
 
             List<ChangeList> changesLists = new List<ChangeList>();
 
-            // This dereferences statusResult, which is null when bNoChanges is set; for example
-            // "--changelists --header" reaches here with no changes read.
-            if (userOptions.bWithChangelists)
+            // statusResult is null when bNoChanges is set; for example "--changelists --header"
+            // reaches here with no changes read, and then no changelists are built.
+            if (userOptions.bWithChangelists && statusResult != null)
             {
                 finder = GetChangedItemsMergesFinder(userOptions.wkInfo);
                 changesLists = GetChangeLists(userOptions, statusResult.Changes,

@@ -134,7 +134,11 @@ namespace Codice.Client.BaseCommands
                 WkCheckoutResult coResult = baseCommands.CheckOut(itemNames, options);
 
                 if (outputFormat == null)
+                {
+                    if (coResult.HasTriggerFailed)
+                        throw coResult.AfterTriggerException;
                     return 0;
+                }
 
                 foreach (WorkspaceTreeNode wkNode in coResult.WkNodes)
                 {

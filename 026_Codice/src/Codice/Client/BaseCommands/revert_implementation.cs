@@ -379,8 +379,14 @@ namespace Codice.Client.BaseCommands
 
             operationHandler.OpCopy(treeNodes);
 
-            // Read-only xlinks that already existed are edited in place. New ones are created with
+            // Xlinks that already existed are edited in place. New ones are created with
             // the target's file-system protection.
+            foreach (Codice.Client.BaseCommands.Revert.RevertXlinkInfo xlinkInfo in
+                     mountRevertInfo.EditWritableXlinks)
+            {
+                operationHandler.EditXlink(xlinkInfo.Path, xlinkInfo.Xlink);
+            }
+
             foreach (Codice.Client.BaseCommands.Revert.RevertXlinkInfo xlinkInfo in
                      mountRevertInfo.EditReadonlyXlinks)
             {

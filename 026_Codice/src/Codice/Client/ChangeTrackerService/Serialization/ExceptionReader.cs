@@ -19,7 +19,12 @@ namespace Codice.Client.ChangeTrackerService.Serialization
             byte[] bytes = new byte[byteCount];
             int totalBytesRead = 0;
             while (totalBytesRead < byteCount)
-                totalBytesRead += reader.Read(bytes, totalBytesRead, byteCount - totalBytesRead);
+            {
+                int bytesRead = reader.Read(bytes, totalBytesRead, byteCount - totalBytesRead);
+                if (bytesRead == 0)
+                    throw new EndOfStreamException();
+                totalBytesRead += bytesRead;
+            }
 
             using (MemoryStream mem = new MemoryStream(bytes))
             {

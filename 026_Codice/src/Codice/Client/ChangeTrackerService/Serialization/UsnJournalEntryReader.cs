@@ -23,7 +23,12 @@ namespace Codice.Client.ChangeTrackerService.Serialization
                 {
                     int totalRead = 0;
                     while (totalRead < PartSize)
-                        totalRead += reader.Read(buffer, totalRead, PartSize - totalRead);
+                    {
+                        int read = reader.Read(buffer, totalRead, PartSize - totalRead);
+                        if (read == 0)
+                            throw new EndOfStreamException();
+                        totalRead += read;
+                    }
 
                     entry = *pEntry;
 

@@ -273,7 +273,7 @@ namespace Codice.Client.Commands.Matcher
             }
 
             // **/name/
-            if (rule.Length > 5 && rule[rule.Length-1] == DIR_SEPARATOR && pathValidator.IsValidName(rule, 3, rule.Length-4))
+            if (rule.Length > 5 && rule[2] == DIR_SEPARATOR && rule[rule.Length-1] == DIR_SEPARATOR && pathValidator.IsValidName(rule, 3, rule.Length-4))
             {
                 name = rule.Substring(3, rule.Length-4);
 

@@ -58,7 +58,7 @@ namespace Codice.Client.Common
 
             // Only a leading and a trailing quote are stripped; a lone quote character is returned
             // as it is.
-            if (str.IndexOf('\"') == 0 && str.LastIndexOf('\"') == str.Length - 1)
+            if (str.Length > 1 && str.IndexOf('\"') == 0 && str.LastIndexOf('\"') == str.Length - 1)
             {
                 str = str.Substring(1);
                 str = str.Substring(0, str.Length - 1);

@@ -106,7 +106,7 @@ namespace Codice.Client.Common
 
         private static string SetupPartialExactMatch(string pattern)
         {
-            return pattern.Substring(1, pattern.Length - 1);
+            return "^" + pattern.Substring(1, pattern.Length - 1);
         }
     }
 }

@@ -496,8 +496,8 @@ namespace Codice.Client.Common
 
         /// <summary>
         /// Stamps the running edition and fills default diff/merge tools before writing.
-        /// Serialization errors are logged and swallowed, but a failure to open the file throws to
-        /// the caller.
+        /// Serialization errors are logged and rethrown, and a failure to open the file also throws
+        /// to the caller.
         /// </summary>
         internal static void Save(string file, ClientConfigData data)
         {
@@ -537,6 +537,7 @@ namespace Codice.Client.Common
                     "Failed to serialize client config data to file [{0}]. Calculated LastRunningEdition value was: [{1}]. Error: {2}", 
                     file, data == null ? string.Empty : data.LastRunningEdition, ex.Message);
                 mLog.DebugFormat("Stacktrace: {0}", ex.StackTrace);
+                throw;
             }
             finally
             {

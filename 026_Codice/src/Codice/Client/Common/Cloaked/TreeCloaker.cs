@@ -77,7 +77,7 @@ namespace Codice.Client.Common.Cloaked
 
             // Nothing to do unless some exception rule lies under this path. IsLeaftCloaked only
             // keeps xlinks in that case.
-            if (!cloakedFilter.ContainsExceptionsUnder(treeCmPath))
+            if (!cloakedFilter.ContainsExceptionsUnder(GetMoutTreePath(treeCmPath, mountPath)))
                 return tree;
 
             string newTreeCmPath = GetMoutTreePath(treeCmPath, mountPath);
@@ -172,7 +172,7 @@ namespace Codice.Client.Common.Cloaked
             string[] xlinkRelativePathLvls)
         {
             List<DirInfo> result = new List<DirInfo>();
-            result.Add(new DirInfo(treeCmPath, tree));
+            result.Add(new DirInfo(treeCmPath == "/" ? string.Empty : treeCmPath, tree));
 
             string path = treeCmPath == "/" ? string.Empty : treeCmPath;
 

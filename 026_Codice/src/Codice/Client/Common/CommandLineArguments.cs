@@ -57,6 +57,8 @@ namespace Codice.Client.Common
         {
             CommandLineArguments cla = new CommandLineArguments(args, 0);
             cla.mTranslatePlasticNetworkProtocolArguments = true;
+            cla.mOptions = new StringDictionary();
+            cla.ParseArguments();
             return cla;
         }
 

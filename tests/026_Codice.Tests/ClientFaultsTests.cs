@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 
 using Codice.Client.BaseCommands;
+using Codice.Client.Common.Connection;
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Interfaces;
@@ -98,6 +100,20 @@ public class ClientFaultsTests : IDisposable
         read.Deserialize(new PlasticBinaryReader(new InParts(sent.ToArray())));
 
         Assert.Equal(data, read.DataPacket.GetBuffer().Take(data.Length));
+    }
+
+    [Fact]
+    public void TokenSavedWithoutSeidDataIsReadBack()
+    {
+        string file = Path.Combine(NewFolder(), "tokens.conf");
+        AuthTokenCache.Store.ToFile(file, new List<AuthTokenCache.AuthTokenEntry>
+        {
+            new AuthTokenCache.AuthTokenEntry("acme@cloud", "alice", "TOKENabc", string.Empty)
+        });
+
+        AuthTokenCache.AuthTokenEntry read = Assert.Single(AuthTokenCache.Store.FromFile(file));
+        Assert.Equal("TOKENabc", read.Token);
+        Assert.Equal(string.Empty, read.SeidData);
     }
 
     string NewFolder()

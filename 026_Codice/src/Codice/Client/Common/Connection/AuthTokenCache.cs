@@ -170,14 +170,18 @@ namespace Codice.Client.Common.Connection
                         lineKeys.Add(key.ToLower(), value);
                     }
 
-                    // All four keys, seiddata included, must be present for a line to produce an
-                    // entry. A missing one discards the line with a warning.
+                    // The server, user and token keys must be present for a line to produce an
+                    // entry. A missing one discards the line with a warning. A missing seiddata
+                    // means empty seid data, as written by ToFile.
                     foreach (string requiredKey in remainingRequiredKeys)
                     {
                         string key = requiredKey;
 
                         if (!lineKeys.ContainsKey(key))
                         {
+                            if (key == "seiddata")
+                                continue;
+
                             mLog.WarnFormat(
                                 "Can't parse {0}. Line '{1}'. The following key is not defined: {2}",
                                 filePath, line, key);
@@ -189,7 +193,7 @@ namespace Codice.Client.Common.Connection
                         lineKeys["server"],
                         lineKeys["user"],
                         lineKeys["token"],
-                        lineKeys["seiddata"]);
+                        lineKeys.ContainsKey("seiddata") ? lineKeys["seiddata"] : string.Empty);
                 }
             }
         }

@@ -445,11 +445,13 @@ namespace Codice.Client.Common.Connection
 
                     foreach(UiCredentialsResponse response in mCredentialsResponses)
                     {
-                        // An entry is pruned when older than two seconds, yet it may still be
-                        // returned by this same lookup, since expiry and matching are checked
-                        // independently. When several entries match, the last one added wins.
+                        // An entry is pruned when older than two seconds and is then not
+                        // returned. When several entries match, the last one added wins.
                         if ((now - response.When).TotalSeconds > 2)
+                        {
                             toRemove.Add(response);
+                            continue;
+                        }
 
                         if (response.Server.EqualsTo(server))
                             result = response;

@@ -68,11 +68,17 @@ namespace Codice.Client.Common
                     Int32* intPtr = (Int32*)objPtr;
                     int len = obj.Length;
 
-                    // Each pass consumes four chars (two Int32 reads) but checks only the first
-                    // two for non-ASCII; it runs while len > 2, so a 3-char tail is read in the
+                    // Each pass consumes four chars (two Int32 reads) and checks all four for
+                    // non-ASCII; it runs while len > 2, so a 3-char tail is read in the
                     // last pass.
                     while (len > 2)
                     {
+                        if ((*objPtr++) > LAST_ASCII)
+                            return StringComparer.InvariantCulture.GetHashCode(obj);
+
+                        if ((*objPtr++) > LAST_ASCII)
+                            return StringComparer.InvariantCulture.GetHashCode(obj);
+
                         if ((*objPtr++) > LAST_ASCII)
                             return StringComparer.InvariantCulture.GetHashCode(obj);
 
@@ -88,7 +94,7 @@ namespace Codice.Client.Common
 
                     if (len > 0)
                     {
-                        if ((*objPtr) > LAST_ASCII)
+                        if ((*objPtr) > LAST_ASCII || objPtr[1] > LAST_ASCII)
                             return StringComparer.InvariantCulture.GetHashCode(obj);
 
                         hash1 = ((hash1 << 5) + hash1 + (hash1 >> 27)) ^ *intPtr;

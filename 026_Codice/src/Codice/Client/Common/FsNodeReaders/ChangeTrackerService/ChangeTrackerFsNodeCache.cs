@@ -36,7 +36,7 @@ namespace Codice.Client.Common.FsNodeReaders.ChangeTrackerService
             {
                 List<FsNode> children;
                 // A parent that is not cached has nothing to update.
-                if (!mFsNodesCache.TryGetValue(parentPath, out children))
+                if (!mFsNodesCache.TryGetValue(parentPath, out children) || children == null)
                     return;
 
                 int childIndex = FindChildIndex(name, children, pathComparer);
@@ -94,7 +94,7 @@ namespace Codice.Client.Common.FsNodeReaders.ChangeTrackerService
             lock (mSyncLock)
             {
                 List<FsNode> srcChildren;
-                if (!mFsNodesCache.TryGetValue(srcParentPath, out srcChildren))
+                if (!mFsNodesCache.TryGetValue(srcParentPath, out srcChildren) || srcChildren == null)
                     return;
 
                 int srcChildIndex = FindChildIndex(srcName, srcChildren, pathComparer);
@@ -118,12 +118,12 @@ namespace Codice.Client.Common.FsNodeReaders.ChangeTrackerService
                 srcChildren.RemoveAt(srcChildIndex);
 
                 List<FsNode> dstChildren;
-                if (!mFsNodesCache.TryGetValue(dstParentPath, out dstChildren))
+                if (!mFsNodesCache.TryGetValue(dstParentPath, out dstChildren) || dstChildren == null)
                 {
-                    // When the destination has no entry, a new one is created holding only the
+                    // When the destination has no listing, a new one is created holding only the
                     // moved node.
                     dstChildren = new List<FsNode>();
-                    mFsNodesCache.Add(dstParentPath, dstChildren);
+                    mFsNodesCache[dstParentPath] = dstChildren;
                 }
 
                 dstChildren.Add(dstInfo);
@@ -185,9 +185,9 @@ namespace Codice.Client.Common.FsNodeReaders.ChangeTrackerService
 
             lock (mSyncLock)
             {
-                // On a hit the cached list itself is returned, not a copy.
+                // On a hit a copy of the cached list is returned, not the list itself.
                 if (mFsNodesCache.TryGetValue(directory, out children))
-                    return children;
+                    return children == null ? null : new List<FsNode>(children);
             }
 
             // Inside the workspace a cache miss returns null without reading the disk. Only paths

@@ -37,6 +37,12 @@ namespace Codice.Client.Common.FsNodeReaders
                 {
                     IntPtr ftsp = OpenFtsStream(directory);
 
+                    if (ftsp == IntPtr.Zero)
+                    {
+                        LogLastError("fts_open");
+                        return false;
+                    }
+
                     try
                     {
                         IntPtr firstEntryPtr = Fts.Read(ftsp);
@@ -85,6 +91,13 @@ namespace Codice.Client.Common.FsNodeReaders
             try
             {
                 IntPtr ftsp = OpenFtsStream(path);
+
+                if (ftsp == IntPtr.Zero)
+                {
+                    LogLastError("fts_open");
+                    directories = null;
+                    return false;
+                }
 
                 try
                 {

@@ -86,7 +86,7 @@ namespace Codice.Client.Common.FsNodeReaders
             }
             // StartWatching runs outside the lock and only for the caller that created the entry,
             // so concurrent callers never start the same watcher twice.
-            if (flag)
+            if (flag && watcherFsReader != null)
             {
                 watcherFsReader.StartWatching();
             }
@@ -111,8 +111,11 @@ namespace Codice.Client.Common.FsNodeReaders
                 }
                 mWatcherReaders.Remove(wkInfo.ClientPath);
             }
-            // A cached null entry would reach Close here.
-            watcherFsReader.Close();
+            // A cached null entry is skipped here.
+            if (watcherFsReader != null)
+            {
+                watcherFsReader.Close();
+            }
         }
         public bool IsWatcherEnabled(WorkspaceInfo wkInfo)
         {
@@ -179,7 +182,10 @@ namespace Codice.Client.Common.FsNodeReaders
             {
                 foreach (IWatcherFsReader current in mWatcherReaders.Values)
                 {
-                    current.Close();
+                    if (current != null)
+                    {
+                        current.Close();
+                    }
                 }
                 mWatcherReaders.Clear();
             }

@@ -63,10 +63,15 @@ namespace Codice.Client.GameUI.Checkin
                     ciResult = ConfirmCheckinOnServer(
                         dedicatedServer, ciTree, comment);
 
-                    // A null result ends the call without committing, and the workspace
-                    // transaction stays open. ciTree.bIsCommited stays false.
+                    // A null result rolls back both transactions and ends the call without
+                    // committing. ciTree.bIsCommited stays false.
                     if (ciResult == null)
+                    {
+                        TransactionManager.Get().RollbackServerTransaction(dedicatedServer);
+                        if (!ciTree.IsShelve)
+                            TransactionManager.Get().RollbackWorkspaceTransaction(mWkInfo);
                         return;
+                    }
 
                     // A shelve only commits on the server and records the new changeset. Workspace
                     // data, permissions and new directories are left alone.

@@ -202,8 +202,8 @@ namespace Codice.Client.GameUI.Checkin
                 if (!LocalFsFiller.FillFsInfo(mWkInfo, filteredChgTreeToCi, bIgnoreErrors, ignoredErrors))
                     continue;
                 
-                // Starts again from the whole unfiltered tree rather than the filtered one.
-                filteredChgTreeToCi = CleanSameData(changedTreeToCi, wkXlinks, readonlySetter);
+                // Continues from the filtered tree.
+                filteredChgTreeToCi = CleanSameData(filteredChgTreeToCi, wkXlinks, readonlySetter);
                 if (filteredChgTreeToCi == null)
                     return null;
 

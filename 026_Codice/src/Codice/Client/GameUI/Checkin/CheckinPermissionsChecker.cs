@@ -111,11 +111,9 @@ namespace Codice.Client.GameUI.Checkin
                     ignoredErrors.Add(
                         new ItemError(localChgFinder.GetChangeCmPath(mountId, e.ItemId), e.Exception));
 
-                    // ErrorType is not a flags enum; this OR only works because result is either
-                    // None or OutOfDateHead here, and OutOfDateHead | NotAllowedChanges equals
-                    // NotAllowedChanges (1 | 2 = 3 is not produced, since 1 | 2 yields 3 only if
-                    // OutOfDateHead was set first).
-                    result |= ErrorType.NotAllowedChanges;
+                    // ErrorType is not a flags enum; a not-allowed change replaces any earlier
+                    // stale-head result.
+                    result = ErrorType.NotAllowedChanges;
                     continue;
                 }
 

@@ -90,7 +90,7 @@ namespace Codice.Client.GameUI.Checkin.Confirm
                     string.Format("The result node cannot be found for {0}", path));
 
             // An entry may exist under the server item id, and it is removed so the result is
-            // keyed only by the local item id. Permissions stay keyed by the server id.
+            // keyed only by the local item id. Permissions are rekeyed the same way.
             finder.RemoveResultRevision(
                 ciTreeNode.RevInfo.ItemId);
 
@@ -100,7 +100,7 @@ namespace Codice.Client.GameUI.Checkin.Confirm
 
             finder.RemoveResultFsProtection(ciTreeNode.RevInfo.ItemId);
             finder.UpdateResultFsProtection(
-                ciTreeNode.RevInfo.ItemId, ciTreeNode.ItemFSProtection);
+                addedChg.RevInfo.ItemId, ciTreeNode.ItemFSProtection);
         }
 
         static List<TreeChangedNode> GetChangedNodesBasedOnStatus(

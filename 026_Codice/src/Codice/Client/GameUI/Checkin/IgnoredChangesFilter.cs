@@ -28,9 +28,13 @@ namespace Codice.Client.GameUI.Checkin
             if (chgTree == null)
                 return null;
 
-            // An ignored root discards the whole tree.
+            // An ignored root keeps only its structure role; its own change is reset.
             if (ignoredChanges.IsIgnored(chgTree))
-                return null;
+            {
+                ConvertToStructureNode(chgTree);
+                if (PruneUnnededStructureNodes(chgTree, chgTree) == null)
+                    return null;
+            }
 
             Queue<TreeChangedNode> queue = new Queue<TreeChangedNode>();
 

@@ -37,7 +37,15 @@ namespace Codice.Client.GameUI.Checkin
                     out resultFile))
                 return false;
 
-            // The checked-out revision is rebased onto the conflict source before the result is
+            // Returns false when applying the result fails, before any rebase happens.
+            if (!MergeFileResultApplier.ApplyResult(
+                    resultFile,
+                    wkFilePath,
+                    conflict.Base.Type,
+                    null))
+                return false;
+
+            // The checked-out revision is rebased onto the conflict source after the result is
             // written. Otherwise the workspace copy would still record the old base and conflict
             // again.
             IOperationsHandler operationsHandler =
@@ -48,13 +56,7 @@ namespace Codice.Client.GameUI.Checkin
                         conflict.Source,
                         wkFilePath);
 
-            // Returns false when applying the result fails, even though the rebase above has
-            // already happened.
-            return MergeFileResultApplier.ApplyResult(
-                resultFile,
-                wkFilePath,
-                conflict.Base.Type,
-                null);
+            return true;
         }
         /// <summary>
         /// Same as Merge but keeps the workspace revision as it is, for callers that handle the

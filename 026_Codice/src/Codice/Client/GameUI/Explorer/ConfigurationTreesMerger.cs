@@ -55,11 +55,16 @@ namespace Codice.Client.GameUI.Explorer
                 localChild.SetAsLoadedOnServer();
 
                 // The local child is replaced by a copy that carries the head's unresolved xlink.
-                // The loop keeps the old localChild reference, so the recursive call below still
-                // works on the replaced node.
+                // The copy is appended last, and localChild is moved to it so the recursive call
+                // below merges into the node that stays in the tree.
                 if (headChild.IsUnresolvedXlink)
+                {
                     SetUnresolvedXlinkChild(
                         headChild.Xlink, localChild, localTree);
+
+                    foreach (ConfigurationTreeNode child in localTree.Children)
+                        localChild = child;
+                }
 
                 if (!headChild.HasChildren)
                     continue;

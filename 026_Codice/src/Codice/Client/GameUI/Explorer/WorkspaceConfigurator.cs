@@ -200,7 +200,7 @@ namespace Codice.Client.GameUI.Explorer
 
             // Items in the top level are checked by default. They must be checked
             // even if there's a name conflict, otherwise the user has to solve it
-            if (bIsParentLoaded && IsPathAlreadyUsed(node))
+            if (!bIsParentLoaded && IsPathAlreadyUsed(node))
                 return false;
 
             node.ToggleCheck();

@@ -92,10 +92,10 @@ namespace Codice.Client.GameUI.Update
                      IsValidParent(parent, mountId);
                      parent = localTreeCache.Cache.GetParent(parent))
                 {
-                    // The lookup uses RevInfo.ItemId but stores parent.ItemId, and the removal
-                    // below matches against the latter.
+                    // The lookup and the stored id both use RevInfo.ItemId, which the removal
+                    // below matches against.
                     if (deletesCache.Contains(parent.RevInfo.ItemId))
-                        repeatedIds.Add(parent.ItemId);
+                        repeatedIds.Add(parent.RevInfo.ItemId);
                 }
             }
 

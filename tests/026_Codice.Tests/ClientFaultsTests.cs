@@ -4,20 +4,35 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Threading.Tasks;
 
 using Codice.Client.BaseCommands;
+using Codice.Client.BaseCommands.Merge;
+using Codice.Client.BaseCommands.Triggers;
+using Codice.Client.Commands;
+using Codice.Client.Commands.Mount;
 using Codice.Client.Common.Connection;
+using Codice.Client.GameUI.Update;
 using Codice.CM.Common;
+using Codice.CM.Common.Merge;
 using Codice.CM.Common.Serialization;
+using Codice.CM.Common.Tree;
 using Codice.CM.Interfaces;
+using Codice.Utils.Buffers;
 using Mono.Unix;
 using PlasticPipe.PlasticProtocol.Messages;
 using PlasticPipe.PlasticProtocol.Server;
 using PlasticPipe.PlasticProtocol.Server.Stubs;
 using Xunit;
 
+[Collection("stand-in server")]
 public class ClientFaultsTests : IDisposable
 {
+    public ClientFaultsTests(StandInFixture fixture)
+    {
+        mFixture = fixture;
+    }
+
     public void Dispose()
     {
         Directory.Delete(mFolder, true);
@@ -116,6 +131,30 @@ public class ClientFaultsTests : IDisposable
         Assert.Equal(string.Empty, read.SeidData);
     }
 
+    [Fact]
+    public void UpdateCancelledWhileAMountDownloadsReturnsItNotAndRunsNoAfterUpdateTriggers()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard-cancelled-update");
+        UpdateProgress progress = new UpdateProgress();
+        AfterUpdateTriggers triggers = new AfterUpdateTriggers();
+        OutOfDateItemsByMount root = new OutOfDateItemsByMount
+        {
+            Mount = Mount(MountPointId.WORKSPACE_ROOT, "/")
+        };
+
+        List<OutOfDateItemsByMount> processed = new OutOfDateUpdate(
+            wkInfo, new CancelledWhileDownloading(progress), triggers, progress, new MergeSolvedFileConflicts(), null)
+            .RunSkippingFileConflicts(new List<OutOfDateItemsByMount> { root }, null);
+
+        Assert.Empty(processed);
+        Assert.False(triggers.Ran);
+    }
+
+    static MountPointWithPath Mount(MountPointId id, string path)
+    {
+        return new MountPointWithPath(id, new RepositorySpec { Name = "game", Server = "localhost:8087" }, path);
+    }
+
     string NewFolder()
     {
         return Directory.CreateDirectory(Path.Combine(mFolder, Guid.NewGuid().ToString("N"))).FullName;
@@ -129,6 +168,40 @@ public class ClientFaultsTests : IDisposable
         writer.Flush();
         stream.Position = 0;
         return new PlasticBinaryReader(stream);
+    }
+
+    // The user cancels the update while its downloads run.
+    class CancelledWhileDownloading : IUpdateDownloader
+    {
+        internal CancelledWhileDownloading(UpdateProgress progress)
+        {
+            mProgress = progress;
+        }
+
+        public void DownloadFile(RepositorySpec repSpec, RevisionInfo revInfo, string path, int fsProtection, bool bExist)
+        {
+        }
+
+        public void DownloadPending()
+        {
+            mProgress.Cancel();
+        }
+
+        readonly UpdateProgress mProgress;
+    }
+
+    class AfterUpdateTriggers : IPartialUpdateTriggerRunner
+    {
+        internal bool Ran;
+
+        public void RunBeforeUpdateTriggers(string path)
+        {
+        }
+
+        public void RunAfterUpdateTriggers(string path, TriggerManager.IUpdatedItems updatedItems)
+        {
+            Ran = true;
+        }
     }
 
     // A stream that hands its data over a thousand bytes at a time, as a network stream may.
@@ -166,6 +239,7 @@ public class ClientFaultsTests : IDisposable
         readonly object mAnswer;
     }
 
+    readonly StandInFixture mFixture;
     readonly string mFolder = Directory.CreateDirectory(
         Path.Combine(Path.GetTempPath(), "026_Codice.Tests." + Guid.NewGuid().ToString("N"))).FullName;
 }

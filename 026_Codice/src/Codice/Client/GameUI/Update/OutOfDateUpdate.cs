@@ -100,8 +100,11 @@ namespace Codice.Client.GameUI.Update
                         return processedAndChanged;
 
                     UpdateItemsByMount(itemsByMount, wkTreeHandler);
-                    // This runs even if UpdateItemsByMount returned early on cancellation. The
-                    // loop then exits on its next check, before that mount is added to the result.
+
+                    // A mount interrupted by cancellation is neither saved nor added to the result.
+                    if (mProgress.IsCanceled)
+                        return processedAndChanged;
+
                     SaveNewDirectoriesAsFullyControlled(
                         mWkInfo, itemsByMount.Mount.Mount, itemsByMount.Added);
 

@@ -132,6 +132,29 @@ public class ClientFaultsTests : IDisposable
     }
 
     [Fact]
+    public void PartialUpdateKeepsNoAdditionOfAnUnselectedMountButThoseOfANewXlinkItKeeps()
+    {
+        MountPointId lib = MountPointId.BuildForXlink(Guid.NewGuid(), MountPointId.WORKSPACE_ROOT);
+        MountPointId newLib = MountPointId.BuildForXlink(Guid.NewGuid(), MountPointId.WORKSPACE_ROOT);
+        OutOfDateItems outOfDate = new OutOfDateItems();
+        outOfDate.AddAdded(Mount(MountPointId.WORKSPACE_ROOT, "/"), new DiffXlinkChanged(
+            new Xlink { GUID = newLib.Id }, 0, "/src/NewLib", 1, Difference.DiffNodeStatus.Added));
+        outOfDate.AddAdded(Mount(lib, "/Lib"), Added(7, "/b.txt"));
+        outOfDate.AddAddedMount(Mount(newLib, "/src/NewLib"));
+        outOfDate.AddAdded(Mount(newLib, "/src/NewLib"), Added(8, "/c.txt"));
+
+        PartialUpdateFilter.FilterSelectedOutOfDateItems(null, outOfDate,
+            SelectedItemsCache.Builder.BuildForTesting(new Dictionary<MountPointId, Dictionary<object, object>>
+            {
+                { MountPointId.WORKSPACE_ROOT, new Dictionary<object, object> { { 1L, null } } }
+            }),
+            new List<ErrorMessage>());
+
+        Assert.Equal(new[] { "/src/NewLib", "/c.txt" },
+            outOfDate.GetOutOfDateItemsByMountList().SelectMany(m => m.Added).Select(a => a.Path));
+    }
+
+    [Fact]
     public void UpdateCancelledWhileAMountDownloadsReturnsItNotAndRunsNoAfterUpdateTriggers()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard-cancelled-update");
@@ -153,6 +176,12 @@ public class ClientFaultsTests : IDisposable
     static MountPointWithPath Mount(MountPointId id, string path)
     {
         return new MountPointWithPath(id, new RepositorySpec { Name = "game", Server = "localhost:8087" }, path);
+    }
+
+    static DiffChanged Added(long itemId, string path)
+    {
+        return new DiffChanged(
+            new RevisionInfo { ItemId = itemId }, 0, path, 1, Difference.DiffNodeStatus.Added);
     }
 
     string NewFolder()

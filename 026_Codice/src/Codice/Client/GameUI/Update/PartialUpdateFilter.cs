@@ -5,6 +5,7 @@ using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
+using Codice.Client.Commands.Mount;
 using Codice.Client.Common;
 using Codice.Client.Common.GameUI;
 
@@ -47,19 +48,44 @@ namespace Codice.Client.GameUI.Update
                 Dictionary<object, object> selectedItems =
                     itemsCache.GetSelectedItemsByMount(item.Mount.Id);
 
-                // When a mount has no selection, changes, deletes and moves are cleared but
-                // additions are kept.
+                // When a mount has no selection, changes, deletes and moves are cleared, and so are
+                // additions unless the mount is a new xlink's that came with a kept addition.
                 if (selectedItems == null)
                 {
                     item.Changed.Clear();
                     item.Deleted.Clear();
                     item.Moved.Clear();
+
+                    if (!IsKeptNewXlinkMount(outOfDateItems, item.Mount.Id))
+                        item.Added.Clear();
                     continue;
                 }
 
                 FilterOutOfDateItems(
                     wkInfo, item, selectedItems, errors);
             }
+        }
+
+        /// <summary>
+        /// A parent mount comes before its new xlink mounts in the list, so its additions are
+        /// already filtered here.
+        /// </summary>
+        static bool IsKeptNewXlinkMount(OutOfDateItems outOfDateItems, MountPointId mountId)
+        {
+            foreach (OutOfDateItemsByMount parent in outOfDateItems.GetOutOfDateItemsByMountList())
+            {
+                if (!parent.Mount.Id.Equals(mountId.Parent))
+                    continue;
+
+                foreach (DiffChanged added in parent.Added)
+                {
+                    DiffXlinkChanged xlink = added as DiffXlinkChanged;
+                    if (xlink != null && xlink.Xlink.GUID == mountId.Id)
+                        return true;
+                }
+            }
+
+            return false;
         }
 
         static void FilterOutOfDateItems(

@@ -155,6 +155,18 @@ public class ClientFaultsTests : IDisposable
     }
 
     [Fact]
+    public void BufferPoolGrowsToAMaximumOfAGigabyte()
+    {
+        FlexibleBufferPool pool = FlexibleBufferPool.BuildPool(
+            1024, 1024 * 1024, new Dictionary<int, int>(), new Dictionary<int, int>());
+
+        Task<bool> grow = Task.Run(() => pool.TryIncrementMaxBufferSize(1 << 30));
+
+        Assert.True(grow.Wait(10000) && grow.Result);
+        Assert.Equal(1 << 30, pool.MaxBufferSize);
+    }
+
+    [Fact]
     public void UpdateCancelledWhileAMountDownloadsReturnsItNotAndRunsNoAfterUpdateTriggers()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard-cancelled-update");

@@ -263,7 +263,7 @@ namespace Codice.Utils.Buffers
                     return false;
 
                 int newSize = mMaxBufferSize * 2;
-                while (newSize <= maxBufferSize)
+                while (newSize > 0 && newSize <= maxBufferSize)
                 {
                     if (!mPoolsBySize.ContainsKey(newSize))
                         mPoolsBySize.Add(newSize,

@@ -513,7 +513,7 @@ namespace GluonGui.WorkspaceWindow.Views.Checkin.Operations
 
             // The undo question is asked only for shelves and after the comment is saved.
             // Declining it, or a shelve that created nothing, still ends in Finish.
-            if (bShelve && UserWantsUndoChangesAfterShelve())
+            if (bShelve && checkinResult != null && UserWantsUndoChangesAfterShelve())
             {
                 UndoChangesAndFinish(paths, checkinResult, endOperationDelegate);
                 return;

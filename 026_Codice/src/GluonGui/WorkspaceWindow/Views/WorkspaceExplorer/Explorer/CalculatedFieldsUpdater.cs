@@ -95,6 +95,12 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
                         mCurrentRefreshCancelToken = null;
                     }
 
+                    if (waiter.Exception != null)
+                    {
+                        ExceptionsHandler.DisplayException(waiter.Exception);
+                        return;
+                    }
+
                     updateTree(mStatusLoader, CalculatedSizes);
                 });
         }

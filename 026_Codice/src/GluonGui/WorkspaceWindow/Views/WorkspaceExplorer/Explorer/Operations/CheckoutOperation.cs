@@ -174,8 +174,6 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
 
                     if (waiter.Exception != null)
                     {
-                        // Unlike plain Checkout, this success path does not call the end delegate
-                        // or refresh LocksView.
                         HandleException(viewHost, progressControls, guiMessage,
                             paths.ToArray(), isModalOperation, waiter.Exception, endOperationDelegate, wkInfo);
                         return;
@@ -185,6 +183,10 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
                     viewHost.RefreshView(ViewType.CheckinView);
                     viewHost.RefreshView(ViewType.IncomingChangesView);
                     viewHost.RefreshView(ViewType.SearchView);
+                    viewHost.RefreshView(ViewType.LocksView);
+
+                    if (endOperationDelegate != null)
+                        endOperationDelegate();
                 });
         }
             

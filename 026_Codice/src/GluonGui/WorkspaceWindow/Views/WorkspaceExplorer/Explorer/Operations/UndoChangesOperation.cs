@@ -63,6 +63,8 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer.Operations
 
                      if (waiter.Exception != null)
                      {
+                         mUpdateProgress.EndProgress();
+                         mProgress = null;
                          ExceptionsHandler.DisplayException(
                              waiter.Exception);
                          return;

@@ -93,7 +93,7 @@ namespace GluonGui.WorkspaceWindow.Views.WorkspaceExplorer.Explorer
 
                 // Adding private children here makes a directory with only private content count
                 // as having children.
-                if (fsChildren != null && fsChildren.Count > 0)
+                if (!bExcludePrivateSizes && fsChildren != null && fsChildren.Count > 0)
                     ProcessPrivateChildren(dir, fsChildren, dirsToProcessContent);
 
                 // This is the case of a directory with no children.

@@ -5,6 +5,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
+using PlasticGui.Configuration.CloudEdition;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using Xunit;
@@ -77,6 +78,12 @@ public class GuiTests
         Assert.Equal(new[] { "/wk/new.cs" }, GetPaths(categories[1]));
         Assert.True(((PendingChangeCategory)categories[0]).IsPartiallyChecked());
         Assert.False(((PendingChangeCategory)categories[1]).IsChecked());
+    }
+
+    [Fact]
+    public void OrganizationNameThatHoldsTheCloudAliasIsKeptWhole()
+    {
+        Assert.Equal("cloudcraft", CloudOrganizationName.GetFromCloudServer("cloudcraft@cloud"));
     }
 
     static ChangeInfo BuildChange(string path, ChangeTypes types)

@@ -22,7 +22,7 @@ namespace PlasticGui.Configuration.CloudEdition
 
                 // The extra one removes the separator character that precedes the alias.
                 return cloudServer.Substring(
-                    0, cloudServer.IndexOf(aliasDotNumber) - 1);
+                    0, cloudServer.Length - aliasDotNumber.Length - 1);
             }
 
             return null;

@@ -100,9 +100,9 @@ namespace PlasticGui.Configuration.CloudEdition.Welcome
             if (desiredFlavor == PlasticFlavor.Plastic)
                 return PlasticGui.GetProcessName.ForPlastic();
 
-            // Any non-Plastic choice picks ForGluon only when the current flavor is Gluon, and
+            // Any non-Plastic choice picks ForGluon only when the desired flavor is Gluon, and
             // ForGluonX otherwise.
-            return currentFlavor == PlasticFlavor.Gluon ?
+            return desiredFlavor == PlasticFlavor.Gluon ?
                 PlasticGui.GetProcessName.ForGluon() : PlasticGui.GetProcessName.ForGluonX();
         }
 

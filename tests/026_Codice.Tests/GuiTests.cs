@@ -6,6 +6,7 @@ using Codice.Client.Commands;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using PlasticGui.Configuration.CloudEdition;
+using PlasticGui.Diff;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using Xunit;
@@ -84,6 +85,16 @@ public class GuiTests
     public void OrganizationNameThatHoldsTheCloudAliasIsKeptWhole()
     {
         Assert.Equal("cloudcraft", CloudOrganizationName.GetFromCloudServer("cloudcraft@cloud"));
+    }
+
+    [Fact]
+    public void TwoLabelsDiffLinkKeepsHyphenatedLabelNames()
+    {
+        string[] specs = GetDiffPlasticLinkSpec.GetTwoSpecs(
+            GetDiffPlasticLinkSpec.LinkType.Label,
+            "plastic://srv:8087/repos/game/labels/rel-1..rel-2/diff");
+
+        Assert.Equal(new[] { "lb:rel-1@rep:game@srv:8087", "lb:rel-2@rep:game@srv:8087" }, specs);
     }
 
     static ChangeInfo BuildChange(string path, ChangeTypes types)

@@ -84,9 +84,9 @@ namespace PlasticGui.Diff
 
             string specList = uri.Segments[startSegment + 1];
 
-            // ".." is rewritten to "-" before the split, so "10..12" becomes "10" and "12". A name
-            // that itself contains "-" is split as well.
-            string[] specs = specList.Trim('/').Replace("..", "-").Split('-');
+            // The split is on "..", so "10..12" becomes "10" and "12". A name
+            // that itself contains "-" is kept whole.
+            string[] specs = specList.Trim('/').Split(new[] { ".." }, StringSplitOptions.None);
             RepositorySpec repspec =
                 CreateRepSpecFromUri.GetRepSpecFromUri(uri, GetEnumDescription(type));
 

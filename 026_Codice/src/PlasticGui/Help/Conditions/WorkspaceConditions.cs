@@ -82,10 +82,10 @@ namespace PlasticGui.Help.Conditions
         static string GetPathToTest(string wkPath, string rule)
         {
             if (rule == RENAMED_PRIVATE_REGEXP)
-                return Path.Combine(wkPath, TEST_PATH + @"/HumanoidForm.prefab.private.13");
+                return wkPath + TEST_PATH + @"/HumanoidForm.prefab.private.13";
 
             if (rule == RENAMED_PRIVATE_META_REGEXP)
-                return Path.Combine(wkPath, TEST_PATH + @"/HumanoidForm.prefab.private.13.meta");
+                return wkPath + TEST_PATH + @"/HumanoidForm.prefab.private.13.meta";
 
             if (rule.StartsWith("**/"))
                 return Path.Combine(wkPath, rule.Substring(3));

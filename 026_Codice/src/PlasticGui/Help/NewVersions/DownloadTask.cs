@@ -41,7 +41,9 @@ namespace PlasticGui.Help.NewVersions
                     progress,
                     downloadCancellationToken);
 
-                DeleteOldInstallers(installerDir, destinationFile);
+                // A cancelled download leaves no file; the caller still gets its path.
+                if (File.Exists(destinationFile))
+                    DeleteOldInstallers(installerDir, destinationFile);
 
                 return destinationFile;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
@@ -7,6 +8,7 @@ using Codice.Client.Common.Threading;
 using Codice.CM.Common;
 using PlasticGui.Configuration.CloudEdition;
 using PlasticGui.Diff;
+using PlasticGui.Help.NewVersions;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using Xunit;
@@ -95,6 +97,26 @@ public class GuiTests
             "plastic://srv:8087/repos/game/labels/rel-1..rel-2/diff");
 
         Assert.Equal(new[] { "lb:rel-1@rep:game@srv:8087", "lb:rel-2@rep:game@srv:8087" }, specs);
+    }
+
+    [Fact]
+    public void NewVersionNoticeShownHoursAgoStaysHiddenForTheRestOfTheDay()
+    {
+        NewVersionNotificationStorage.SetConfigFileForTesting(Path.GetTempFileName());
+        try
+        {
+            NewVersionNotificationControl control = NewVersionNotificationControl.CreateForManualUpgrade();
+            control.SetNewVersion(new NewVersionResponse { Version = "11.0.16.8000" });
+            DateTime shown = new DateTime(2024, 5, 6, 9, 0, 0);
+
+            Assert.NotNull(control.GetNewVersionForManualUpgrade(null, shown));
+            Assert.NotNull(control.GetNewVersionForManualUpgrade(null, shown.AddMinutes(10)));
+            Assert.Null(control.GetNewVersionForManualUpgrade(null, shown.AddHours(3).AddMinutes(5)));
+        }
+        finally
+        {
+            NewVersionNotificationStorage.SetConfigFileForTesting(null);
+        }
     }
 
     static ChangeInfo BuildChange(string path, ChangeTypes types)

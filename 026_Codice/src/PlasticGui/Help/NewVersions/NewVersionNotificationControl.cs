@@ -89,7 +89,7 @@ namespace PlasticGui.Help.NewVersions
                     TimeSpan timeBetweenNow = GetTimeSinceLastNotification(now, mNewVersion.Version);
 
                     if (timeBetweenNow.Days < 1)
-                        return timeBetweenNow.Minutes <= 20 ?
+                        return timeBetweenNow.TotalMinutes <= 20 ?
                             mNewVersion :
                             null;
                 }

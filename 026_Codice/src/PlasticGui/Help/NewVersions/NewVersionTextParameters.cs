@@ -57,7 +57,7 @@ namespace PlasticGui.Help.NewVersions
             foreach (string releaseNote in releaseNotes)
             {
                 builder.AppendLine(string.Format("[bold]{0}[/bold]", typeText));
-                builder.Append(releaseNote);
+                builder.AppendLine(releaseNote);
             }
         }
 

@@ -175,6 +175,9 @@ namespace PlasticGui
                 RepositoryInfo repInfo = repSpecResolver.GetRepInfo(
                     csSpec.repSpec);
 
+                if (csInfo == null || repInfo == null)
+                    throw new CmException("DOES_NOT_EXIST", fullShelveSpec);
+
                 return new ChangesetDiff()
                 {
                     ChangesetInfo = csInfo,

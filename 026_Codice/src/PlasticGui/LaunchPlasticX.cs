@@ -18,8 +18,8 @@ namespace PlasticGui
                 return;
             }
 
-            // ClientPath is passed as it stands, with no quoting added here.
-            WithArgs("--wk=" + wkInfo.ClientPath);
+            // ClientPath is quoted so that a path with spaces stays one argument.
+            WithArgs("--wk=\"" + wkInfo.ClientPath + "\"");
         }
 
         public static void WithArgs(string args)
@@ -42,7 +42,7 @@ namespace PlasticGui
                 return;
             }
 
-            WithArgs("--wk=" + wkInfo.ClientPath);
+            WithArgs("--wk=\"" + wkInfo.ClientPath + "\"");
         }
 
         public static void WithArgs(string args)

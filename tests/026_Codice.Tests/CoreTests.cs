@@ -8,6 +8,7 @@ using Codice.CM.WorkspaceServer;
 using PlasticPipe.PlasticProtocol.Messages;
 using PlasticPipe.PlasticProtocol.Server;
 using PlasticPipe.PlasticProtocol.Server.Stubs;
+using PlasticGui;
 using Xunit;
 
 public class CoreTests
@@ -127,5 +128,21 @@ public class CoreTests
         Assert.IsType<RepositoryHandlerStub>(list.FindStub(PlasticMethods.GetWorkingMode));
         Assert.IsNotType<RepositoryHandlerStub>(list.FindStub(PlasticMethods.CreateAttribute));
         Assert.Null(list.FindStub(PlasticMethods.CreateBranch));
+    }
+
+    [Fact]
+    public void PendingCommentsOfOtherWorkspacesSurviveAFailedRead()
+    {
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".conf");
+        Guid kept = Guid.NewGuid();
+        File.WriteAllText(file, "[wk:" + kept + "]\nfix the build\n");
+        PendingChangesCommentsStorage.SetConfigFile(file);
+
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            PendingChangesCommentsStorage.LoadFromConfigFile(file);
+
+        PendingChangesCommentsStorage.SaveComment(Guid.NewGuid(), "draft");
+
+        Assert.Contains("fix the build", File.ReadAllText(file));
     }
 }

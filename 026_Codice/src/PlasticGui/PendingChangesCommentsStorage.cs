@@ -28,6 +28,9 @@ namespace PlasticGui
         {
             Dictionary<string, string> comments = GetComments();
 
+            if (comments == null)
+                return;
+
             // The comment is stored in memory before Save, so a failed write still leaves it
             // available for the rest of the session.
             comments[wkGuid.ToString()] = comment;
@@ -40,7 +43,7 @@ namespace PlasticGui
             Dictionary<string, string> comments = GetComments();
 
             string result;
-            if (comments.TryGetValue(wkGuid.ToString(), out result))
+            if (comments != null && comments.TryGetValue(wkGuid.ToString(), out result))
             {
                 return result;
             }
@@ -87,8 +90,8 @@ namespace PlasticGui
 
             try
             {
-                // A read failure gives an empty set, and the next save then rewrites the file with
-                // only the comments saved after that.
+                // A read failure gives null, so nothing is cached and the file is not rewritten
+                // until a later read succeeds.
                 return DeserializeComments(File.ReadAllLines(configFile));
             }
             catch (Exception e)
@@ -97,7 +100,7 @@ namespace PlasticGui
                     "An error occurred while saving pending changes comments: {0}",
                     e.Message);
                 mLog.DebugFormat("Stack trace {0}: ", e.StackTrace);
-                return new Dictionary<string, string>();
+                return null;
             }
         }
 

@@ -145,4 +145,10 @@ public class CoreTests
 
         Assert.Contains("fix the build", File.ReadAllText(file));
     }
+
+    [Fact]
+    public void ArgumentValueKeepsItsEqualsSigns()
+    {
+        Assert.Equal("/wk/a=b", new PlasticArguments(new[] { "--wk=/wk/a=b" }).WorkspacePath);
+    }
 }

@@ -354,8 +354,8 @@ namespace PlasticGui
         }
 
         /// <summary>
-        /// Split on '=' means a value that itself contains '=' is cut at the first '='. For
-        /// example, "--password=a=b" gives key "--password" and value "a".
+        /// Only the first '=' separates key and value, so a value may itself contain '='. For
+        /// example, "--password=a=b" gives key "--password" and value "a=b".
         /// </summary>
         string ReadArgumentKey(string argument)
         {
@@ -364,7 +364,7 @@ namespace PlasticGui
 
         string ReadArgumentValue(string argument)
         {
-            return argument.Split(EQUALS)[1];
+            return argument.Substring(argument.IndexOf(EQUALS) + 1);
         }
 
         bool IsKeyValueArgument(string argument)

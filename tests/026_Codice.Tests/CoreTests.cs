@@ -9,6 +9,7 @@ using PlasticPipe.PlasticProtocol.Messages;
 using PlasticPipe.PlasticProtocol.Server;
 using PlasticPipe.PlasticProtocol.Server.Stubs;
 using PlasticGui;
+using PlasticGui.PreferencesWindow;
 using Xunit;
 
 public class CoreTests
@@ -150,5 +151,11 @@ public class CoreTests
     public void ArgumentValueKeepsItsEqualsSigns()
     {
         Assert.Equal("/wk/a=b", new PlasticArguments(new[] { "--wk=/wk/a=b" }).WorkspacePath);
+    }
+
+    [Fact]
+    public void ToolCommandOfOnlySpacesIsEmpty()
+    {
+        Assert.Equal(string.Empty, ToolCommandParser.GetToolCommand("   ").Program);
     }
 }

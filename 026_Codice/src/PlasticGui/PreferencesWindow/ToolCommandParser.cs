@@ -47,6 +47,9 @@ namespace PlasticGui.PreferencesWindow
 
             args = args.Trim();
 
+            if (args.Length == 0)
+                return result;
+
             char separator = ' ';
             int startIndex = 0;
 

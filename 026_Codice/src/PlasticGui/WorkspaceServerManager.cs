@@ -216,15 +216,23 @@ namespace PlasticGui
 
         public bool IsWorkspaceForCurrentSession(string workspacePath)
         {
-            foreach (WorkspaceInfo wk in GetWorkspacesForCurrentSession())
+            rwLock.AcquireReaderLock(-1);
+            try
             {
-                // Paths are compared case-insensitively with the invariant culture. workspacePath
-                // must not be null.
-                if (workspacePath.Equals(wk.ClientPath, StringComparison.InvariantCultureIgnoreCase))
-                    return true;
-            }
+                foreach (WorkspaceInfo wk in mWorkspaces)
+                {
+                    // Paths are compared case-insensitively with the invariant culture. workspacePath
+                    // must not be null.
+                    if (workspacePath.Equals(wk.ClientPath, StringComparison.InvariantCultureIgnoreCase))
+                        return true;
+                }
 
-            return false;
+                return false;
+            }
+            finally
+            {
+                rwLock.ReleaseReaderLock();
+            }
         }
         
         public void AddWorkspace(WorkspaceInfo info)

@@ -309,7 +309,8 @@ namespace PlasticGui.WorkspaceWindow.BranchExplorer
                 // looked up by id.
                 if (alreadyMapped != null
                     && workingMode == ExtensionWorkingMode.TaskOnBranch
-                    && alreadyMapped.ContainsKey(branch.BranchName))
+                    && alreadyMapped.ContainsKey(branch.BranchName)
+                    && alreadyMapped[branch.BranchName] != null)
                     continue;
 
                 unresolvedBranchIds.Add(branch.BranchId);

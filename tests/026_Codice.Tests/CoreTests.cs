@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 
 using Codice.CM.Common;
@@ -10,6 +11,7 @@ using PlasticPipe.PlasticProtocol.Server;
 using PlasticPipe.PlasticProtocol.Server.Stubs;
 using PlasticGui;
 using PlasticGui.PreferencesWindow;
+using PlasticGui.WorkspaceWindow.CodeReview.Comments;
 using Xunit;
 
 public class CoreTests
@@ -157,5 +159,20 @@ public class CoreTests
     public void ToolCommandOfOnlySpacesIsEmpty()
     {
         Assert.Equal(string.Empty, ToolCommandParser.GetToolCommand("   ").Program);
+    }
+
+    [Fact]
+    public void RepliesToACommentShowOldestFirst()
+    {
+        List<CodeReviewCommentInfo> comments = new List<CodeReviewCommentInfo>
+        {
+            new CodeReviewCommentInfo { Id = 1, Comment = "root" },
+            new CodeReviewCommentInfo { Id = 3, ParentCommentId = 1, Comment = "second", UtcTimeStamp = new DateTime(2020, 1, 3) },
+            new CodeReviewCommentInfo { Id = 2, ParentCommentId = 1, Comment = "first", UtcTimeStamp = new DateTime(2020, 1, 2) },
+        };
+
+        List<string> shown = CodeReviewCommentsIndentation.Build(comments).ConvertAll(c => c.Comment.Comment);
+
+        Assert.Equal(new[] { "root", "first", "second" }, shown);
     }
 }

@@ -133,7 +133,7 @@ namespace PlasticGui.WorkspaceWindow.CodeReview.Comments
                 {
                     indented = new CodeReviewCommentIndented(
                         replies[i], current.Indent + i);
-                    result.Insert(++index, indented);
+                    result.Insert(index + 1, indented);
 
                     if (parentCache.ContainsKey(indented.Comment.Id))
                         parents.Enqueue(indented);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -145,8 +146,8 @@ namespace PlasticGui.WorkspaceWindow.Diff
 
         /// <summary>
         /// The changeset number is put before the extension so the file type stays the same, e.g.
-        /// "Foo.cs" at changeset 12 becomes "Foo_12.cs" in the temp folder. The same revision
-        /// always gets the same path, so it is overwritten each time.
+        /// "Foo.cs" at changeset 12 becomes "Foo_12.cs" in a new folder under the temp folder.
+        /// Each download gets its own folder, so files with the same name do not collide.
         /// </summary>
         static string GetTempFileNameBasedOnRevisionPath(ClientDiffInfo revision)
         {
@@ -156,7 +157,10 @@ namespace PlasticGui.WorkspaceWindow.Diff
                 revision.DiffWithMount.Difference.RevInfo.Changeset,
                 Path.GetExtension(revision.PathString));
 
-            return Path.Combine(Path.GetTempPath(), tempFileName);
+            string tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(tempDir);
+
+            return Path.Combine(tempDir, tempFileName);
         }
     }
 }

@@ -12,6 +12,7 @@ using PlasticPipe.PlasticProtocol.Server.Stubs;
 using PlasticGui;
 using PlasticGui.PreferencesWindow;
 using PlasticGui.WorkspaceWindow.CodeReview.Comments;
+using PlasticGui.WorkspaceWindow.Home;
 using Xunit;
 
 public class CoreTests
@@ -174,5 +175,28 @@ public class CoreTests
         List<string> shown = CodeReviewCommentsIndentation.Build(comments).ConvertAll(c => c.Comment.Comment);
 
         Assert.Equal(new[] { "root", "first", "second" }, shown);
+    }
+
+    [Fact]
+    public void DirectorySizeShowsTheFinalTotal()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "a.txt"), "12345");
+
+        string shown = null;
+        DirectorySizeCalculator.Calculate(dir, s => shown = s, new NoProgress(), new Codice.Utils.CancelToken());
+
+        Assert.Equal("5 bytes", shown);
+    }
+
+    class NoProgress : IProgressControls
+    {
+        public void ShowProgress(string message) { }
+        public void HideProgress() { }
+        public void ShowNotification(string message) { }
+        public void ShowError(string message) { }
+        public void ShowWarning(string message) { }
+        public void ShowSuccess(string message) { }
     }
 }

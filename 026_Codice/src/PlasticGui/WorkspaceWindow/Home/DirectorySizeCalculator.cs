@@ -37,6 +37,8 @@ namespace PlasticGui.WorkspaceWindow.Home
                         ExceptionsHandler.DisplayException(waiter.Exception);
 
                     progressControls.HideProgress();
+
+                    updateSize(BaseServices.GetFileSizeStr(totalSize));
                 },
                 /*updateProgress*/ delegate
                 {

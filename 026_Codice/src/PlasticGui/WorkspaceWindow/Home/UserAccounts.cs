@@ -364,7 +364,7 @@ namespace PlasticGui.WorkspaceWindow.Home
             if (clientConfigData == null)
                 return;
 
-            if (!clientConfigData.WorkspaceServer.Equals("*@cloud"))
+            if (clientConfigData.WorkspaceServer != "*@cloud")
                 return;
 
             clientConfigData.WorkspaceServer = cloudServer;

@@ -76,10 +76,10 @@ namespace PlasticGui.WorkspaceWindow.Items
 
                         if (!String.IsNullOrEmpty(errorMessage))
                         {
-                            // A non-empty message after the trigger is thrown from the completion
-                            // delegate and is not passed to ExceptionsHandler like waiter errors;
-                            // the views below are then not refreshed.
-                            throw new Exception(errorMessage);
+                            // A non-empty message after the trigger is shown through
+                            // ExceptionsHandler; the items were added, so the views below
+                            // are still refreshed.
+                            ExceptionsHandler.DisplayException(new Exception(errorMessage));
                         }
 
                         List<string> checkChanges = GetPathsToCheck(result.AddWkTreeNode);

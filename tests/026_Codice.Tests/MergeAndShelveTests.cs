@@ -9,6 +9,7 @@ using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.Items;
 using PlasticGui.WorkspaceWindow.Merge;
 using Xunit;
 
@@ -153,6 +154,21 @@ public class MergeAndShelveTests
         Assert.Equal("class Player { int lives; }\n", File.ReadAllText(player));
         Assert.Equal("class Enemy { int speed; }\n", File.ReadAllText(enemy));
         Assert.Equal(1, Plastic.API.GetBranchInfo(Plastic.API.GetRepositorySpec(wkInfo), "/main").Changeset);
+    }
+
+    [Fact]
+    public void ItemsViewSelectionOfAFileAndTheRootTellsTheWorkspaceIsNotEmpty()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("itemsroot");
+        ExpandedTree tree = new ExpandedTree(wkInfo, null, null);
+        tree.Reload();
+        ExpandedTreeNode root = tree.GetRootNode();
+        ExpandedTreeNode player = tree.GetChild(tree.GetChild(root, "Assets"), "Player.cs");
+
+        SelectedPathsGroupInfo info = tree.GetSelectedGroupInfo(new List<ExpandedTreeNode> { player, root });
+
+        Assert.True(info.IsRootSelected);
+        Assert.False(info.IsEmptyWorkspace);
     }
 
     // As the merge view calculates a merge into the workspace from the object the user picked.

@@ -231,10 +231,9 @@ namespace PlasticGui.WorkspaceWindow.Items
                     groupInfo.FilterInfo.CommonFullPath = null;
             }
 
-            // This reads the children of the first node, not of the root; the result is only
-            // meaningful when the root is the first selected node.
+            // This reads the children of the root node, wherever the root is in the selection.
             groupInfo.IsEmptyWorkspace =
-                groupInfo.IsRootSelected && nodes[0].GetChildren().Count == 0;
+                groupInfo.IsRootSelected && mRootNode.GetChildren().Count == 0;
 
             return groupInfo;
         }

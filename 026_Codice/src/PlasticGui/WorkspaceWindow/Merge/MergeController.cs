@@ -273,10 +273,6 @@ namespace PlasticGui.WorkspaceWindow.Merge
                 // until a new calculation runs. The merge source is recalculated because the
                 // workspace may now be partly merged.
                 mMergeResult = null;
-                // Clearing this before the finally block means CleanAllAppliedResolvedConflicts
-                // has nothing to prune after a failure, so every directory resolution is lost and
-                // must be chosen again.
-                mSolvedConflicts.Clear();
                 throw;
             }
             finally

@@ -171,6 +171,30 @@ public class MergeAndShelveTests
         Assert.False(info.IsEmptyWorkspace);
     }
 
+    [Fact]
+    public void MergeFromAnotherBranchWhileOneIsInProgressStillChecksThePendingChanges()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("otherinprogress");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+        BranchInfo task2 = Plastic.API.MkBranch(repSpec, "/main/task2", 1, "task2");
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        File.WriteAllText(enemy, "class Enemy { int speed; }\n");
+        StandInFixture.CheckIn(wkInfo, "speed");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main"), null, null, null, null);
+        File.WriteAllText(enemy, "sealed class Enemy { }\n");
+        StandInFixture.CheckIn(wkInfo, "sealed");
+
+        // No merge tool is set up for the conflict, so the merge from task stops and stays in progress.
+        Assert.ThrowsAny<System.Exception>(() => Merge(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task")));
+
+        Assert.False(new MergeController(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task"), null,
+            EnumMergeType.BranchLabelMerge, false, new PlasticNotifier(), null).IsPendingChangesInWorkspaceCheckNeeded());
+        Assert.True(new MergeController(wkInfo, task2, null,
+            EnumMergeType.BranchLabelMerge, false, new PlasticNotifier(), null).IsPendingChangesInWorkspaceCheckNeeded());
+    }
+
     // As the merge view calculates a merge into the workspace from the object the user picked.
     static MergeController Calculate(
         WorkspaceInfo wkInfo, ObjectInfo source, EnumMergeType type = EnumMergeType.BranchLabelMerge)

@@ -10,8 +10,8 @@ namespace PlasticGui.WorkspaceWindow.Merge
     public static class MergeInProgress
     {
         /// <summary>
-        /// A merge counts as in progress when the pending link has the same type and shares either
-        /// the source or the base changeset, not necessarily both.
+        /// A merge counts as in progress when the pending link has the same type and shares both
+        /// the source and the base changeset.
         /// </summary>
         public static bool IsInProgress(
             WorkspaceInfo wkInfo,
@@ -28,7 +28,7 @@ namespace PlasticGui.WorkspaceWindow.Merge
             if (pendingLink.MergeType != mergeType)
                 return false;
 
-            return pendingLink.SourceChangesetId == srcCsetId ||
+            return pendingLink.SourceChangesetId == srcCsetId &&
                 pendingLink.BaseChangesetId == ancestorCsetId;
         }
 

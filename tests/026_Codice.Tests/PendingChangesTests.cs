@@ -4,11 +4,15 @@ using System.IO;
 using System.Linq;
 
 using Codice.Client.BaseCommands;
+using Codice.Client.BaseCommands.Changelist;
 using Codice.Client.Commands;
 using Codice.Client.Commands.CheckIn;
 using Codice.CM.Common;
+using Codice.Utils;
 using PlasticGui;
+using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.PendingChanges;
+using PlasticGui.WorkspaceWindow.QueryViews;
 using Xunit;
 
 // The pending changes view's undo, check-in and shelve of changes that are already controlled (checked out, added,
@@ -105,6 +109,17 @@ public class PendingChangesTests
         Assert.Equal(new[] { "/Assets/Player.cs" }, Plastic.API.GetChangesetDifferences(
             Plastic.API.GetRepositorySpec(wkInfo), Plastic.API.GetChangesetInfoFromId(wkInfo, shelve.LastCreatedChangesetId))
             .Select(diff => diff.Diff.Path));
+    }
+
+    [Fact]
+    public void OpenWithProgramSavedWithoutArgumentsIsReadBack()
+    {
+        OpenWithDataStore.Save(new List<OpenWithProgram>
+        {
+            new OpenWithProgram { Header = "Editor", Path = "/usr/bin/gedit", Arguments = string.Empty },
+        });
+
+        Assert.Equal(new[] { "/usr/bin/gedit" }, OpenWithDataStore.GetOpenWithOptions().Select(program => program.Path));
     }
 
     readonly StandInFixture mFixture;

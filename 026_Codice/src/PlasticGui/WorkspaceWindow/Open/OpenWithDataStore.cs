@@ -104,10 +104,7 @@ namespace PlasticGui.WorkspaceWindow.Open
             if (string.IsNullOrEmpty(ret.Path))
                 return null;
             ret.Arguments = match.Groups[3].Value;
-            // Entries with an empty argument string are dropped, so Save must not write empty
-            // Arguments.
-            if (string.IsNullOrEmpty(ret.Arguments))
-                return null;
+            // Entries with an empty argument string are kept with empty Arguments.
             return ret;
         }
 

@@ -112,6 +112,21 @@ public class PendingChangesTests
     }
 
     [Fact]
+    public void FilteredChangelistGivesTheCategoryItShowsFirstPositionZero()
+    {
+        ChangeList changeList = new ChangeList(new ChangeListInfo { Name = "Default" });
+        changeList.Changes.Add(new ChangeInfo { Path = "/wk/Player.cs", ChangeTypes = ChangeTypes.Changed });
+        changeList.Changes.Add(new ChangeInfo { Path = "/wk/Enemy.cs", ChangeTypes = ChangeTypes.Private });
+        ITreeViewNode changelist = (ITreeViewNode)new PendingChangesTree(
+            "/wk", new List<ChangeList> { changeList }, new PendingChangesViewCheckedStateManager()).GetNodes()[0];
+
+        ((IPendingChangesNode)changelist).ApplyFilter(new Filter("Enemy"),
+            new List<string> { PlasticLocalization.GetString(PlasticLocalization.Name.ItemColumn) });
+
+        Assert.Equal(0, changelist.GetChildPosition(changelist.GetChild(0)));
+    }
+
+    [Fact]
     public void OpenWithProgramSavedWithoutArgumentsIsReadBack()
     {
         OpenWithDataStore.Save(new List<OpenWithProgram>

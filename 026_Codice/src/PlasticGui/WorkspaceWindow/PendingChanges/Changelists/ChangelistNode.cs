@@ -64,6 +64,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
             if (filter.IsEmpty)
             {
                 mFilteredCategories = null;
+                UpdatePositionsCache();
 
                 foreach (IPendingChangesNode child in mCategories)
                 {
@@ -84,6 +85,8 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges.Changelists
                 if (child.GetChildrenCount() > 0)
                     mFilteredCategories.Add(child);
             }
+
+            UpdatePositionsCache();
         }
 
         List<PendingChangeInfo> IPendingChangesNode.GetCurrentChanges()

@@ -48,6 +48,12 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                 },
                 delegate
                 {
+                    if (waiter.Exception != null)
+                    {
+                        ExceptionsHandler.DisplayException(waiter.Exception);
+                        return;
+                    }
+
                     // The title shows the current branch, which changed with the switch.
                     window.UpdateTitle();
 

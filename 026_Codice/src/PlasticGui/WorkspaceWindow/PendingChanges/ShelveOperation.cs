@@ -105,8 +105,8 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     LocalChangesApplierResult result = LocalChangesApplier.ApplyLocalChanges(
                         mWkInfo, selectedItems, LocalChangesApplier.Operation.Checkin);
 
-                    // A null applier result leaves the value null, and new List<string>(null)
-                    // below would then throw.
+                    // A null applier result leaves the value null, and the shelve then stops
+                    // below.
                     pathsToShelve.Value = result == null ? null : result.PendingChangesPaths.ToArray();
                 },
                 /*afterOperationDelegate*/ delegate
@@ -118,6 +118,9 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                         ExceptionsHandler.DisplayException(waiter.Exception);
                         return;
                     }
+
+                    if (pathsToShelve.Value == null)
+                        return;
 
                     Shelve(
                         selectedItems,

@@ -122,8 +122,11 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     // merge view is opened.
                     if (latestChangeset == null || repInfo == null)
                     {
-                        mProgressControls.ShowWarning(
-                            PlasticLocalization.GetString(PlasticLocalization.Name.CouldNotLoadNewChanges));
+                        if (mProgressControls != null)
+                        {
+                            mProgressControls.ShowWarning(
+                                PlasticLocalization.GetString(PlasticLocalization.Name.CouldNotLoadNewChanges));
+                        }
 
                         return;
                     }

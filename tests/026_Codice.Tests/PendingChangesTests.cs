@@ -137,5 +137,21 @@ public class PendingChangesTests
         Assert.Equal(new[] { "/usr/bin/gedit" }, OpenWithDataStore.GetOpenWithOptions().Select(program => program.Path));
     }
 
+    [Fact]
+    public void QueriesStoredInTheOldSharedLayoutAreKeptByItsConversion()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("oldqueries");
+        File.WriteAllText(Path.Combine(UserConfigFolder.GetFolder(), "queries.conf"),
+            "Codice.CM.Client.Gui.BranchViewInfo=find branch where owner = 'me'\n#\n" +
+            "Codice.CM.Client.Gui.ChangesetViewInfo=find changeset where date > '1/1/2024'\nfind changeset\n#\n");
+        ViewQueryStorer.Reset();
+
+        Assert.Equal("find branch where owner = 'me'",
+            ViewQueryStorer.Get(wkInfo).GetDefaultQuery(ViewType.BranchesView));
+        Assert.Equal(new[] { "find changeset where date > '1/1/2024'", "find changeset" },
+            ViewQueryStorer.Get(wkInfo).GetQueriesOrderedByDate(ViewType.ChangesetsView));
+        ViewQueryStorer.Reset();
+    }
+
     readonly StandInFixture mFixture;
 }

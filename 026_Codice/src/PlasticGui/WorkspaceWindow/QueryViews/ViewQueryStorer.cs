@@ -16,12 +16,14 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
         /// </summary>
         public static ViewQueryStorer Get(WorkspaceInfo wkInfo)
         {
+            // Set first: converting an old file copies its queries to this workspace.
+            mWkInfo = wkInfo;
+
             if (mInstance == null)
             {
                 mInstance = new ViewQueryStorer();
             }
 
-            mWkInfo = wkInfo;
             return mInstance;
         }
 

@@ -212,11 +212,11 @@ namespace PlasticGui.WorkspaceWindow.QueryViews
                         currentWorkspace = sr.ReadLine();
                     }
 
-                    // Class keys that do not resolve to a loaded Type are skipped, so those
+                    // Class keys that match no view type are skipped, so those
                     // preferences are not carried over.
-                    Type type = Type.GetType(classKey);
-                    if (type != null)
-                        result.Add(type, querySet);
+                    ViewType type = GetViewType(classKey);
+                    if (type != ViewType.None)
+                        result[type] = querySet;
 
                     currentWorkspace = sr.ReadLine();
                 }

@@ -74,8 +74,8 @@ namespace PlasticGui.WorkspaceWindow.Update
 
                     if (waiter.Exception == null)
                     {
-                        // On failure the end delegate is not called for branches; for changesets
-                        // it runs before the outcome is checked, whatever it is.
+                        // For branches the end delegate runs after the outcome is checked; for
+                        // changesets it runs before the outcome is checked, whatever it is.
                         FinishSwitchOperation(workingObjectInfo);
 
                         if (endOperationDelegate != null)
@@ -84,6 +84,10 @@ namespace PlasticGui.WorkspaceWindow.Update
                     else
                     {
                         mWorkspaceWindow.EndUpdateProgress();
+
+                        if (endOperationDelegate != null)
+                            endOperationDelegate();
+
                         ExceptionsHandler.DisplayException(waiter.Exception);
                     }
                 });
@@ -124,7 +128,7 @@ namespace PlasticGui.WorkspaceWindow.Update
                     if (mNewIncomingChangesUpdater != null)
                         mNewIncomingChangesUpdater.Update(DateTime.Now);
 
-                    // Unlike the branch switch, this runs even when the switch threw.
+                    // Unlike the branch switch, this runs before the outcome is checked.
                     if (endOperationDelegate != null)
                         endOperationDelegate();
 

@@ -94,6 +94,9 @@ namespace PlasticPipe.Certificates
         internal static CertOperationResult AcceptServerCertificate(
             PlasticCertInfo cert)
         {
+            if (mHandler == null)
+                return CertOperationResult.Cancel;
+
             // A certificate whose subject is already in the store counts as changed. The user sees
             // a different prompt for it.
             if (cert.bAlreadyInstalledOnServer)

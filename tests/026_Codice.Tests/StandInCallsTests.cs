@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 
 using Codice.CM.Common;
+using PlasticPipe.Certificates;
 using Xunit;
 
 // The console commands' calls on repositories, branches, labels, changesets, revisions, attributes and triggers,
@@ -189,6 +190,14 @@ public class StandInCallsTests
         Assert.Contains("MK_ALREADY_EXISTS", StandInFixture.Cm(wk, "label", "rename", "lb:sweet", "ripe").Output);
         Assert.Contains("CANT_REMOVE_BRANCH_WITH_CHANGESETS",
             StandInFixture.Cm(wk, "branch", "delete", "br:/main").Output);
+    }
+
+    [Fact]
+    public void ANewServerCertificateIsRefusedWhileNoPromptIsRegistered()
+    {
+        PlasticCertInfo cert = new PlasticCertInfo { Subject = "CN=orchard", CertHashString = "00AA" };
+
+        Assert.Equal(CertOperationResult.Cancel, CertificateUi.AcceptServerCertificateForServer(cert));
     }
 
     readonly StandInFixture mFixture;

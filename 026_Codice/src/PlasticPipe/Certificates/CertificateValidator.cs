@@ -219,8 +219,8 @@ namespace PlasticPipe.Certificates
         {
             try
             {
-                // OpenExistingOnly never creates the store. An exception from Open is not caught
-                // here but by the caller's handler.
+                // OpenExistingOnly never creates the store. A store that cannot be opened counts
+                // as not installed.
                 store.Open(OpenFlags.OpenExistingOnly);
 
                 foreach(X509Certificate2 item in store.Certificates)
@@ -237,6 +237,13 @@ namespace PlasticPipe.Certificates
                         return true;
                 }
 
+                return false;
+            }
+            catch (CryptographicException ex)
+            {
+                ValidatorLogger.Log.DebugFormat(
+                    "IsCertificateInstalled. The store '{0}' at '{1}' cannot be open. Error: {2}",
+                    store.Name, store.Location, ex.Message);
                 return false;
             }
             finally

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 
 using Codice.CM.Common;
+using PlasticPipe;
 using PlasticPipe.Certificates;
 using Xunit;
 
@@ -198,6 +199,20 @@ public class StandInCallsTests
         PlasticCertInfo cert = new PlasticCertInfo { Subject = "CN=orchard", CertHashString = "00AA" };
 
         Assert.Equal(CertOperationResult.Cancel, CertificateUi.AcceptServerCertificateForServer(cert));
+    }
+
+    [Fact]
+    public void ABufferedStreamOverAnotherWritesAfterReadingAhead()
+    {
+        MemoryStream file = new MemoryStream(Encoding.ASCII.GetBytes("abcdefgh"));
+        PlasticBufferedStream outer = PlasticBufferedStream.CreateForTesting(
+            PlasticBufferedStream.CreateForTesting(file, 16), 16);
+
+        Assert.Equal('a', outer.ReadByte());
+        outer.Write(Encoding.ASCII.GetBytes("XY"), 0, 2);
+        outer.Flush();
+
+        Assert.Equal("aXYdefgh", Encoding.ASCII.GetString(file.ToArray()));
     }
 
     readonly StandInFixture mFixture;

@@ -723,9 +723,21 @@ namespace PlasticPipe
 
         public override long Seek(long offset, SeekOrigin origin)
         {
-            // Arbitrary seeking is not supported. Use the Position setter, which flushes and
-            // resets the buffers.
-            throw new NotSupportedException();
+            // Pending writes are flushed and the read-ahead is discarded before seeking, the same
+            // as the Position setter.
+            EnsureNotClosed();
+            EnsureCanSeek();
+
+            if (this.mWritePos > 0)
+                this.FlushWrite();
+
+            if (origin == SeekOrigin.Current)
+                offset += this.mReadPos - this.mReadLen;
+
+            this.mReadPos = 0;
+            this.mReadLen = 0;
+
+            return this.mUnderlyingStream.Seek(offset, origin);
         }
 
         public override void SetLength(long value)

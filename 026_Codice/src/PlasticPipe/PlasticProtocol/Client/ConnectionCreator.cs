@@ -120,7 +120,7 @@ namespace PlasticPipe.PlasticProtocol.Client
             byte IPlasticProtocolClientConnection.ProtocolVersion
             {
                 get { return mProtocolVersion; }
-                set { mProtocolVersion = 0; }
+                set { mProtocolVersion = value; }
             }
 
             /// <summary>

@@ -125,6 +125,13 @@ namespace PlasticPipe.PlasticProtocol.Lz4
 
         public override void Write(byte[] buffer, int offset, int count)
         {
+            // Writes above the reader's chunk buffer size are sent raw so the reader streams them.
+            if (count > MAX_CHUNK_BUFFER_SIZE)
+            {
+                WriteToStream(mTarget, CreateHeader(false, count), buffer, offset, count, mBufferPool);
+                return;
+            }
+
             // The output buffer is only as large as the input, so compression only pays off when
             // LZ4 shrinks the data into it.
             byte[] compressedBuffer = mBufferPool.TakeBuffer(

@@ -16,8 +16,9 @@ namespace PlasticPipe.PlasticProtocol.Messages
             MethodVersion.Serialize(writer, Version);
 
             SerializedObjectManager.SerializeGUID(Guid, writer);
-            // The source is written for every version, but it is read back only for version 1.
-            writer.WriteInt16((short)Source);
+            // The source is written and read back only for version 1.
+            if (Version == 1)
+                writer.WriteInt16((short)Source);
         }
 
         public void Deserialize(PlasticBinaryReader reader)

@@ -6,8 +6,8 @@ using Codice.CM.Common.Serialization;
 namespace PlasticPipe.PlasticProtocol.Messages
 {
     /// <summary>
-    /// Version 1 appends a 32-bit timeout, and Serialize always writes it because Version defaults
-    /// to 1.
+    /// Version 1 appends a 32-bit timeout, which Serialize writes unless Version is 0; Version
+    /// defaults to 1.
     /// </summary>
     public class RestoreTransactionAliveMessage : INetworkMessage
     {
@@ -15,7 +15,8 @@ namespace PlasticPipe.PlasticProtocol.Messages
         {
             MethodVersion.Serialize(writer, Version);
 
-            writer.WriteInt32(TimeOut);
+            if (Version != 0)
+                writer.WriteInt32(TimeOut);
         }
 
         public void Deserialize(PlasticBinaryReader reader)

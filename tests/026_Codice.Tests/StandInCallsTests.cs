@@ -4,8 +4,10 @@ using System.IO;
 using System.Text;
 
 using Codice.CM.Common;
+using Codice.CM.Common.Serialization;
 using PlasticPipe;
 using PlasticPipe.Certificates;
+using PlasticPipe.PlasticProtocol.Messages;
 using Xunit;
 
 // The console commands' calls on repositories, branches, labels, changesets, revisions, attributes and triggers,
@@ -213,6 +215,28 @@ public class StandInCallsTests
         outer.Flush();
 
         Assert.Equal("aXYdefgh", Encoding.ASCII.GetString(file.ToArray()));
+    }
+
+    [Fact]
+    public void AnEmptyHistoryAndVersionZeroMergeResultsLeaveTheNextMessageReadable()
+    {
+        MemoryStream stream = new MemoryStream();
+        PlasticBinaryWriter writer = new PlasticBinaryWriter(stream);
+        new HistoryBaseArrayResponseMessage { History = new HistoryBase[0] }.Serialize(writer);
+        new MergeResultResponseMessage { Version = 0, MergeResult = new MergeResult() }.Serialize(writer);
+        new MergeToResultResponseMessage { Version = 0,
+            MergeToResult = new MergeToResult { MergeResult = new MergeResult(), CreatedChangesetId = 7 } }.Serialize(writer);
+        writer.Flush();
+
+        stream.Position = 0;
+        PlasticBinaryReader reader = new PlasticBinaryReader(stream);
+        new HistoryBaseArrayResponseMessage().Deserialize(reader);
+        new MergeResultResponseMessage().Deserialize(reader);
+        MergeToResultResponseMessage read = new MergeToResultResponseMessage();
+        read.Deserialize(reader);
+
+        Assert.Equal(7, read.MergeToResult.CreatedChangesetId);
+        Assert.Equal(stream.Length, stream.Position);
     }
 
     readonly StandInFixture mFixture;

@@ -235,8 +235,7 @@ namespace PlasticPipe.PlasticProtocol.Messages
         {
             Version = MethodVersion.DeserializeCheckVersionZeroOrOne(reader);
 
-            // The reader is not passed the version, even though the writer's layout depends on it.
-            MergeResult = PlasticPipe.PlasticProtocol.Messages.Serialization.ItemHandlerMessagesSerialization.Merge.DeserializeMergeResult(reader);
+            MergeResult = PlasticPipe.PlasticProtocol.Messages.Serialization.ItemHandlerMessagesSerialization.Merge.DeserializeMergeResult(reader, Version == 1);
         }
     }
 

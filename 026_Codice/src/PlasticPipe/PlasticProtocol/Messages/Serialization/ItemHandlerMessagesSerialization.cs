@@ -585,7 +585,7 @@ namespace PlasticPipe.PlasticProtocol.Messages.Serialization
             public static void SerializeHistoryBaseArray(
                 HistoryBase[] hsArray, PlasticBinaryWriter writer, byte version)
             {
-                if (hsArray == null)
+                if (hsArray == null || hsArray.Length == 0)
                 {
                     writer.WriteInt32(0);
                     return;
@@ -897,7 +897,7 @@ namespace PlasticPipe.PlasticProtocol.Messages.Serialization
             {
                 MergeToResult mergeToResult = new MergeToResult();
 
-                mergeToResult.MergeResult = DeserializeMergeResult(reader);
+                mergeToResult.MergeResult = DeserializeMergeResult(reader, version != 0);
                 mergeToResult.CreatedChangesetId = reader.ReadInt64();
 
                 if (version < 2)
@@ -961,7 +961,8 @@ namespace PlasticPipe.PlasticProtocol.Messages.Serialization
                 }
             }
 
-            public static MergeResult DeserializeMergeResult(PlasticBinaryReader reader)
+            public static MergeResult DeserializeMergeResult(
+                PlasticBinaryReader reader, bool bDeserializeVirtualAncestors)
             {
                 MergeResult mergeResult = new MergeResult();
 
@@ -977,7 +978,7 @@ namespace PlasticPipe.PlasticProtocol.Messages.Serialization
                 mergeResult.ResultStatus = (MergeResultStatus)reader.ReadByte();
                 mergeResult.ResultConflicts = DeserializeMergeTreeResult(reader);
 
-                int vAncestorsLen = reader.ReadInt32();
+                int vAncestorsLen = bDeserializeVirtualAncestors ? reader.ReadInt32() : 0;
 
                 mergeResult.VirtualAncestors = new List<VirtualAncestor>(vAncestorsLen);
 

@@ -71,10 +71,10 @@ namespace PlasticPipe.PlasticProtocol.Messages.Serialization
 
             SEID[] seidArray = helper.DeserializeSEIDArray(reader);
 
-            // Resolves every entry in destination, including ones present before this call.
-            foreach (T diff in destination)
+            // Resolves only the entries added by this call.
+            for (i = destination.Count - diffCount; i < destination.Count; i++)
             {
-                Difference d = (Difference)diff;
+                Difference d = (Difference)destination[i];
 
                 helper.ResolveSEIDFielsDifference(d, seidArray);
             }

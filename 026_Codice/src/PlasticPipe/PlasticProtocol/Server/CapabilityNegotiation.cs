@@ -123,9 +123,10 @@ namespace PlasticPipe.PlasticProtocol.Server
             ClientCapabilitiesMessage clientCapabilities,
             FlexibleBufferPool lz4BufferPool)
         {
-            AskClientToStartSsl(
-                st, ref reader, ref writer,
-                clientAddress, cert, enforceSsl);
+            if (!clientCapabilities.StartSsl())
+                AskClientToStartSsl(
+                    st, ref reader, ref writer,
+                    clientAddress, cert, enforceSsl);
 
             if (lz4BufferPool != null)
                 AskClientToStartLz4(

@@ -3,6 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 
 using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
@@ -10,6 +13,9 @@ using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
 using Codice.Client.GameUI.Checkin;
 using Codice.CM.Common;
+using Codice.Utils.Buffers;
+using PlasticPipe.PlasticProtocol.Server;
+using PlasticPipe.Server;
 using PlasticGui;
 using PlasticGui.Configuration;
 using PlasticGui.Configuration.TeamEdition;
@@ -270,6 +276,28 @@ public class ServerJobsTests
         Assert.Equal("lives", Plastic.API.GetChangesetInfoFromId(wkInfo, checkin.CreatedChangesetId).Comment);
         Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
         Assert.Empty(StandInFixture.Status(wkInfo));
+    }
+
+    [Fact]
+    public void ServerStoppedRightAfterStartAcceptsNoConnection()
+    {
+        int[] ports = new int[3];
+        for (int i = 0; i < ports.Length; i++)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            ports[i] = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            IPlasticProtocolServer server = new ServerBasedOnTcpSocket(null, FlexibleBufferPool.Shared, null, null,
+                new IPEndPoint(IPAddress.Loopback, ports[i]), new SocketSettings(), true, false, AcceptLoopParams.None);
+
+            server.Start();
+            server.Stop();
+        }
+        Thread.Sleep(500);
+
+        foreach (int port in ports)
+            Assert.ThrowsAny<SocketException>(() => new TcpClient("127.0.0.1", port).Close());
     }
 
     // As the configuration dialog's button checks them: the error it shows, or null when it shows none.

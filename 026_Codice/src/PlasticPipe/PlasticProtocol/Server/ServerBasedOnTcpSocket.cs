@@ -55,10 +55,11 @@ namespace PlasticPipe.PlasticProtocol.Server
             StopServer();
 
             // If no listener is active, this returns without joining the thread.
-            if (mListener == null)
+            TcpListener listener = mListener;
+            if (listener == null)
                 return;
 
-            mListener.Stop();
+            listener.Stop();
             mThread.Join();
         }
 
@@ -102,6 +103,12 @@ namespace PlasticPipe.PlasticProtocol.Server
                     }
 
                     mListener = StartListening(mBindEndPoint, mRejectRemoteRequests, mReuseAddress);
+
+                    if (IsServerStopped())
+                    {
+                        TryStopTcpListener(mListener);
+                        break;
+                    }
 
                     if (mRejectRemoteRequests)
                     {

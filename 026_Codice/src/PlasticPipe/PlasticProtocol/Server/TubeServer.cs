@@ -27,13 +27,16 @@ namespace PlasticPipe.PlasticProtocol.Server
             X509Certificate x509Certificate)
         {
             // With no certificate supplied, a self-signed one is created; it can still be null if
-            // loading the generated file fails, and that null goes to the listener.
+            // loading the generated file fails, and then the tube is not started.
             if (x509Certificate == null)
                 x509Certificate = AutoGenerateSslCert();
 
             mTubeListener = new TubeListener(
                 stubList, lz4BufferPool, checkNetworkAllowList, denyAccessToUser, x509Certificate);
             mDnsNameToIp = dnsNameToIp;
+
+            if (x509Certificate == null)
+                return;
 
             AsyncConnectToPlasticTube(connTimeoutMillisec);
         }
@@ -179,6 +182,10 @@ namespace PlasticPipe.PlasticProtocol.Server
             catch (ThreadAbortException)
             {
                 mLog.InfoFormat("The tube control connection thread was aborted.");
+            }
+            catch (Exception ex)
+            {
+                mLog.WarnFormat("the tube control connection thread stopped. {0}", ex.Message);
             }
         }
 

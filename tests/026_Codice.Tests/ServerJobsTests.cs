@@ -14,6 +14,7 @@ using Codice.Client.Common;
 using Codice.Client.GameUI.Checkin;
 using Codice.CM.Common;
 using Codice.Utils.Buffers;
+using PlasticPipe;
 using PlasticPipe.PlasticProtocol.Server;
 using PlasticPipe.Server;
 using PlasticGui;
@@ -298,6 +299,17 @@ public class ServerJobsTests
 
         foreach (int port in ports)
             Assert.ThrowsAny<SocketException>(() => new TcpClient("127.0.0.1", port).Close());
+    }
+
+    [Fact]
+    public void ServerWhoseNameStartsLikeTheTubePrefixIsAPlainHost()
+    {
+        PlasticServer server = new BuildPlasticServer().FromString("tubeworks:8087");
+
+        Assert.Equal("tubeworks", server.Host);
+        Assert.Equal(8087, server.Port);
+        Assert.False(server.IsTube);
+        Assert.True(new BuildPlasticServer().FromString("tube:alice").IsTube);
     }
 
     // As the configuration dialog's button checks them: the error it shows, or null when it shows none.

@@ -134,7 +134,7 @@ namespace PlasticPipe
             string detectedAlias = string.Empty;
 
             // A colon counts as a port separator only after at least one character.
-            if (uri.StartsWith(TUBE_PREFIX))
+            if (uri.StartsWith(TUBE_PREFIX + ":"))
                 ParseTube(uri, out host, out port, out bIsTube);
             else if (uri.IndexOf(':') > 0)
                 ParseHostWithPort(uri, out host, out port);

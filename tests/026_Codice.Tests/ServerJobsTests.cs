@@ -15,6 +15,7 @@ using Codice.Client.GameUI.Checkin;
 using Codice.CM.Common;
 using Codice.Utils.Buffers;
 using PlasticPipe;
+using PlasticPipe.PlasticProtocol.Messages;
 using PlasticPipe.PlasticProtocol.Server;
 using PlasticPipe.Server;
 using PlasticGui;
@@ -302,6 +303,31 @@ public class ServerJobsTests
     }
 
     [Fact]
+    public void CallsAboutOnceASecondCountOnlyTheLastMinute()
+    {
+        MonitorStats stats = new MonitorStats();
+        DateTime start = new DateTime(2024, 5, 6, 10, 0, 0, DateTimeKind.Utc);
+        for (int period = 0; period < 100; period++)
+            foreach (int ms in new[] { 700, 1000, 2400 })
+                Call(stats, start.AddMilliseconds(3000 * period + ms));
+
+        Assert.Equal(60, stats.GetCurrentData(start.AddMilliseconds(299400)).LastMinuteRequestCount);
+    }
+
+    [Fact]
+    public void CallsAfterAPauseLongerThanAMinuteAreAllCounted()
+    {
+        MonitorStats stats = new MonitorStats();
+        DateTime start = new DateTime(2024, 5, 6, 10, 0, 0, DateTimeKind.Utc);
+        for (int second = 0; second < 120; second++)
+            Call(stats, start.AddSeconds(second));
+        for (int second = 300; second < 330; second++)
+            Call(stats, start.AddSeconds(second));
+
+        Assert.Equal(30, stats.GetCurrentData(start.AddSeconds(329)).LastMinuteRequestCount);
+    }
+
+    [Fact]
     public void ServerWhoseNameStartsLikeTheTubePrefixIsAPlainHost()
     {
         PlasticServer server = new BuildPlasticServer().FromString("tubeworks:8087");
@@ -310,6 +336,12 @@ public class ServerJobsTests
         Assert.Equal(8087, server.Port);
         Assert.False(server.IsTube);
         Assert.True(new BuildPlasticServer().FromString("tube:alice").IsTube);
+    }
+
+    static void Call(MonitorStats stats, DateTime utcNow)
+    {
+        stats.Add(new PlasticMethodCall("plastic", PlasticMethods.GetObjectData, "127.0.0.1", IPAddress.Loopback,
+            0, false, false, false, false, false, utcNow), 5, 1, utcNow);
     }
 
     // As the configuration dialog's button checks them: the error it shows, or null when it shows none.

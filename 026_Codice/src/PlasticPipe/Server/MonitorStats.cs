@@ -450,13 +450,12 @@ namespace PlasticPipe.Server
                 if (mAreSameTimeFunc(mPrevTime, utcNow))
                     return;
 
-                int timeUnitsBetween = mUnitsBetweenFunc(mPrevTime, utcNow);
+                int timeUnitsBetween = Math.Max(1, mUnitsBetweenFunc(mPrevTime, utcNow));
 
                 mPrevTime = utcNow;
 
-                // After a gap longer than the window, all history is stale. Only column 0 is
-                // cleared here, while totals reset fully; other columns keep old values that come
-                // out later when those columns are reused.
+                // After a gap longer than the window, all history is stale. Every column is
+                // cleared here, and totals reset fully.
                 if (timeUnitsBetween > mTrack.GetLength(1))
                 {
                     mColumn = 0;
@@ -466,6 +465,8 @@ namespace PlasticPipe.Server
                         mTotals[ii] = 0;
                         mTrack[ii, mColumn] = 0;
                     }
+
+                    Array.Clear(mTrack, 0, mTrack.Length);
 
                     return;
                 }

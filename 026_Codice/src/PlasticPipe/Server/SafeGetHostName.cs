@@ -11,9 +11,9 @@ namespace PlasticPipe.Server
 
             try
             {
-                // Resolving IPAddress.Any gives the local host entry. The result can be a literal
+                // Resolving the local host name gives the local host entry. The result can be a literal
                 // address, which is thrown away.
-                result = Dns.GetHostEntry(IPAddress.Any).HostName;
+                result = Dns.GetHostEntry(Dns.GetHostName()).HostName;
 
                 // sometimes returns an ip instead of a machine name...
                 IPAddress ip;

@@ -26,7 +26,7 @@ namespace PlasticPipe.Tube
                 return null;
             }
 
-            string[] splittedAuthLine = tubeConfFileLines[0].Split(':');
+            string[] splittedAuthLine = tubeConfFileLines[0].Split(new char[] { ':' }, 2);
             if (splittedAuthLine.Length < 2)
             {
                 mLog.Error("Wrong 'tube.conf' format (wrong auth spec user:passwd)");

@@ -20,7 +20,7 @@ namespace PlasticPipe.Tube
 
             foreach (X509ChainStatus status in chain.ChainStatus)
             {
-                if (status.Status == X509ChainStatusFlags.UntrustedRoot)
+                if (status.Status == X509ChainStatusFlags.NoError)
                 {
                     continue;
                 }

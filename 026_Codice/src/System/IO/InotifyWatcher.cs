@@ -186,14 +186,11 @@ namespace System.IO
                 if ((long)mFD == -1)
                     mFD = GetInotifyInstance();
 
-                // A reader thread left over from an earlier run is reused as long as it has not
-                // exited yet. That thread clears mThread when it ends.
-                if (mThread == null)
-                {
-                    mThread = new Thread(EventsMonitor);
-                    mThread.IsBackground = true;
-                    mThread.Start();
-                }
+                // Each run gets its own reader thread. A thread left over from an earlier run
+                // ends once it sees that it is no longer the current one.
+                mThread = new Thread(EventsMonitor);
+                mThread.IsBackground = true;
+                mThread.Start();
 
                 if (mMvCandidateCleanerTimer == null)
                     mMvCandidateCleanerTimer = new Timer(ProcessOutOfDateMovedFromEvents);
@@ -308,12 +305,15 @@ namespace System.IO
                 // bytesRead prefix.
                 byte[] buffer = new byte[4096];
 
-                while (!IsStopped())
+                while (!IsStopped() && mThread == Thread.CurrentThread)
                 {
                     int bytesRead = ReadFromFD(mFD, buffer, (IntPtr)buffer.Length);
 
+                    if (mThread != Thread.CurrentThread)
+                        break;
+
                     // A failed read, such as an interrupted call, is retried. The loop only ends
-                    // when IsStopped is true.
+                    // when IsStopped is true or a newer reader thread has replaced this one.
                     if (bytesRead == -1)
                         continue;
 
@@ -359,7 +359,11 @@ namespace System.IO
             }
             finally
             {
-                mThread = null;
+                lock (mSyncLock)
+                {
+                    if (mThread == Thread.CurrentThread)
+                        mThread = null;
+                }
             }
         }
 
@@ -556,6 +560,8 @@ namespace System.IO
                 mLog.DebugFormat("InotifyWatcher. MovedFrom event not found for {0} (name {1}). An added event will be used",
                     evt.WatchDescriptor, evt.Name);
                 GenerateEvent(WatcherEvent.EventType.Created, path, IsSet(InotifyMask.Directory, evt.Mask));
+                if (bIsDir)
+                    StartMonitoringDirectory(path);
                 return;
             }
 

@@ -94,13 +94,25 @@ public class TokenStreamWithHiddenTokens : ITokenStream
 
         for (;;)
         {
-            type = ((IIntStream)mInnerStream).LA(i);
+            type = ((IIntStream)mInnerStream).LA(i < 1 ? i : 1);
 
             if (!mHiddenTokenIds.Contains(type))
-                return type;
+                break;
 
             ((IIntStream)mInnerStream).Consume();
         }
+
+        int pos = 1;
+        for (int n = 1; n < i; n++)
+        {
+            do
+            {
+                pos++;
+                type = ((IIntStream)mInnerStream).LA(pos);
+            } while (mHiddenTokenIds.Contains(type));
+        }
+
+        return type;
     }
 
     IToken ITokenStream.LT(int k)
@@ -110,17 +122,29 @@ public class TokenStreamWithHiddenTokens : ITokenStream
         if (k < 0)
             return mInnerStream.LT(k);
 
+        IToken token;
+
         for (;;)
         {
-            IToken token;
-
-            token = mInnerStream.LT(k);
+            token = mInnerStream.LT(k < 1 ? k : 1);
 
             if (!mHiddenTokenIds.Contains(token.Type))
-                return token;
+                break;
 
             ((IIntStream)mInnerStream).Consume();
         }
+
+        int pos = 1;
+        for (int n = 1; n < k; n++)
+        {
+            do
+            {
+                pos++;
+                token = mInnerStream.LT(pos);
+            } while (mHiddenTokenIds.Contains(token.Type));
+        }
+
+        return token;
     }
 
 

@@ -461,10 +461,7 @@ namespace PlasticPipe.Server
                     mColumn = 0;
 
                     for (int ii = 0; ii < mTrack.GetLength(0); ii++)
-                    {
                         mTotals[ii] = 0;
-                        mTrack[ii, mColumn] = 0;
-                    }
 
                     Array.Clear(mTrack, 0, mTrack.Length);
 

@@ -102,7 +102,7 @@ namespace CodiceServer
             {
                 string field = match.Groups["where"].Success ? Column(obj, match.Groups["where"].Value) : null;
                 if (!match.Groups["where"].Success || (field != null && Compare(field, value) == 0))
-                    table.Rows.Add(columns.Select(column => (object)Column(obj, column)).ToArray());
+                    table.Rows.Add(columns.Select(column => Column(obj, column)).ToArray());
             }
 
             DataSet result = new DataSet("queryResult");
@@ -245,7 +245,7 @@ namespace CodiceServer
                 case EnumQueryAttributeType.AttributeTypeCommon:
                     return AttributeValuesOf(obj).Select(value => (object)value.IdAttribute);
                 case EnumQueryAttributeType.AttributeValueCommon:
-                    return AttributeValuesOf(obj).Select(value => (object)value.Value);
+                    return AttributeValuesOf(obj).Select(value => value.Value);
             }
 
             RevisionInfo revision = obj as RevisionInfo;

@@ -756,7 +756,7 @@ namespace Burst.Bcl
             if (isByReference)
                 type = type.MakeByReferenceType();
 
-            return isGenericParameter ? (TypeReference) type : module.ImportReference(type);
+            return isGenericParameter ? type : module.ImportReference(type);
         }
 
         /// <summary>

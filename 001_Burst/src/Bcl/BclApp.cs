@@ -1325,7 +1325,7 @@ namespace Burst.Bcl
 
             var userModule = userJobStructRef.Module;
             // Find delegate to be created
-            var delegateTypeRef = userModule.ImportReference((jobUtilityDef.NestedTypes.First(i => i.Name == "ManagedJobForEachDelegate" || i.Name == "ManagedJobExecuteDelegate") as TypeReference).Resolve());
+            var delegateTypeRef = userModule.ImportReference(jobUtilityDef.NestedTypes.First(i => i.Name == "ManagedJobForEachDelegate" || i.Name == "ManagedJobExecuteDelegate").Resolve());
             // Get the delegate's constructor method
             var delegateConstructor = userModule.ImportReference(delegateTypeRef.Resolve().Methods[0]);
 

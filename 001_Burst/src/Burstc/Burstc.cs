@@ -110,9 +110,9 @@ namespace Burst.Burstc
                     }
                 }
 
-                var backend = _options.EnableDebugLogging ? CompilerServerDebugLoggingMode.Detailed : CompilerServerDebugLoggingMode.None;
+                var debugLoggingMode = _options.EnableDebugLogging ? CompilerServerDebugLoggingMode.Detailed : CompilerServerDebugLoggingMode.None;
                 // A thread count of 0 is passed when no count was given.
-                var options = new CompilerServerInitializationOptions(_options.Threads ?? 0, _options.CacheDirectory, backend);
+                var options = new CompilerServerInitializationOptions(_options.Threads ?? 0, _options.CacheDirectory, debugLoggingMode);
 
                 server = new CompilerServer(options);
                 server.DisableCaching = _options.NoCache;

@@ -55,7 +55,6 @@ namespace Codice.Client.Common.FsNodeReaders
                     StartWatching();
             }
 
-            // GDA bug #7712074 / bug #7233172 / bug #7145784
             // The watcher mark of a directory (created, deleted, moved...) can be propagated
             // to the parent directory AND to some subdirectories. The watcher couldn't guarantee
             // the event order, so sometimes there are some problems, for example an entry cleaned in the cache

@@ -24,7 +24,7 @@ namespace CodiceApp
             {
                 mLog.InfoFormat(
                     "The pid file '{0}' cannot be written. Error:{1}{2}{3}",
-                    (object)pidFilePath, e.Message, Environment.NewLine, e.StackTrace);
+                    pidFilePath, e.Message, Environment.NewLine, e.StackTrace);
             }
         }
 
@@ -42,7 +42,7 @@ namespace CodiceApp
             catch (Exception e)
             {
                 mLog.InfoFormat("The pid file '{0}' cannot be deleted. Error:{1}{2}{3}",
-                    (object)pidFilePath, e.Message, Environment.NewLine, e.StackTrace);
+                    pidFilePath, e.Message, Environment.NewLine, e.StackTrace);
             }
         }
 

@@ -139,12 +139,12 @@ namespace MacFsWatcher
             FSEvent[] events = new FSEvent[numEventsInt];
             for(int i = 0; i < events.Length; i++)
             {
-                byte* eventPath = (byte*) (*(eventPaths + i));
+                byte* eventPath = *(eventPaths + i);
 
                 Debug.Assert(eventPath != null);
 
                 events[i].Id = eventIds[i];
-                events[i].Flags = (FSEventStreamEventFlags)eventFlags[i];
+                events[i].Flags = eventFlags[i];
 
                 events[i].Path = Marshal.PtrToStringAuto(new IntPtr(eventPath));
             }

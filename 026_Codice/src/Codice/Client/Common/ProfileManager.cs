@@ -453,7 +453,7 @@ namespace Codice.Client.Common
                 System.Xml.Serialization.XmlSerializer serializer =
                     new System.Xml.Serialization.XmlSerializer(typeof(ServerProfileData));
                 System.Xml.XmlWriter xmlWriter =
-                    System.Xml.XmlWriter.Create((Stream)stream, settings);
+                    System.Xml.XmlWriter.Create(stream, settings);
                 try
                 {
                     serializer.Serialize(xmlWriter, data);
@@ -462,7 +462,7 @@ namespace Codice.Client.Common
                 {
                     // Disposing the writer flushes the buffered XML before the stream is closed.
                     if (xmlWriter != null)
-                        ((IDisposable)xmlWriter).Dispose();
+                        xmlWriter.Dispose();
                 }
                 stream.Close();
             }

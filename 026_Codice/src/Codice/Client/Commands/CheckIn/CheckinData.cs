@@ -50,12 +50,12 @@ namespace Codice.Client.Commands.CheckIn
             result.ChangedTree = treeHandler.GetChangesTreeForPaths(
                 wkInfo, checkinParams.paths, true, false, out ignoredErrors);
 
-            result.Mount = ((IWorkspaceMountFinder)treeHandler).GetMountPointFromCmPath(
+            result.Mount = treeHandler.GetMountPointFromCmPath(
                 wkInfo, "/");
             result.RepInfo = RepositorySpecResolverProvider.Get().GetRepInfo(
                 result.Mount.RepSpec);
             result.WorkingBranch = treeHandler.GetWorkingBranch(wkInfo, result.Mount);
-            result.LoadedChangesetId = ((IWorkspaceLoadedChangesetFinder)treeHandler)
+            result.LoadedChangesetId = treeHandler
                 .GetLoadedChangeset(wkInfo, result.Mount);
             result.PendingMergeLinks = CmConnection.Get().GetOperationsHandler()
                 .GetPendingMergesToCheckin(wkInfo, result.Mount.Mount);

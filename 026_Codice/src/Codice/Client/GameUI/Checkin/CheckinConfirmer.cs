@@ -190,11 +190,11 @@ namespace Codice.Client.GameUI.Checkin
             ciSource.comment = comment;
             // An empty set of pending merge links is sent, and the new changeset's parent is the
             // head the changes were computed from.
-            ciSource.pendingMergeLinks = new SerializedPendingMergeLinks((PendingMergeLink[])null);
+            ciSource.pendingMergeLinks = new SerializedPendingMergeLinks(null);
             ciSource.parentCset = ciTree.HeadChangeset;
 
             return itemHandler.CheckIn(ciTree.RepInfo.Id, ciTree.GetBranchId(),
-                new SerializedTreeChangedNode(ciTree.RepInfo.Id, (ChangedNode)ciTree.HeadChgTree, true),
+                new SerializedTreeChangedNode(ciTree.RepInfo.Id, ciTree.HeadChgTree, true),
                 ciSource);
         }
 

@@ -162,7 +162,7 @@ namespace Codice.Client.GameUI.Checkin
 
                 diffTree.Changed.Add(
                     new DiffXlinkChanged(
-                        (Xlink)wkXlinks.GetByPath(chg.GetCmPath()),
+                        wkXlinks.GetByPath(chg.GetCmPath()),
                         ciFsProtection,
                         relativeCmPath,
                         ciParentItemId,

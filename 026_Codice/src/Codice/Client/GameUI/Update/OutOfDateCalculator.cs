@@ -338,7 +338,7 @@ namespace Codice.Client.GameUI.Update
             {
                 bool bIsXlinkChangedOnServer =
                     XlinkChangedChecker.IsChanged(
-                        (Xlink)localNode.Xlink, (Xlink)headNode.Xlink);
+                        localNode.Xlink, headNode.Xlink);
 
                 if (bIsXlinkChangedOnServer ||
                     localNode.ItemFsProtection != headNode.ItemFsProtection)
@@ -765,11 +765,11 @@ namespace Codice.Client.GameUI.Update
             bool bIsXlinkChangedOnServer)
         {
             DiffXlinkChanged diffXlink = new DiffXlinkChanged(
-                bIsXlinkChangedOnServer ? (Xlink)headNode.Xlink : (Xlink)localNode.Xlink,
+                bIsXlinkChangedOnServer ? headNode.Xlink : localNode.Xlink,
                 headNode.ItemFsProtection,
                 cmPath, localParent.RevInfo.ItemId,
                 Difference.DiffNodeStatus.Changed,
-                bIsXlinkChangedOnServer ? (Xlink)localNode.Xlink : null,
+                bIsXlinkChangedOnServer ? localNode.Xlink : null,
                 localNode.ItemFsProtection);
 
             diffXlink.SetRevisionInfo(
@@ -814,7 +814,7 @@ namespace Codice.Client.GameUI.Update
                 cmPath,
                 localParent.RevInfo.ItemId,
                 Difference.DiffNodeStatus.Changed,
-                (RevisionInfo)null,
+                null,
                 localNode.ItemFsProtection);
         }
 

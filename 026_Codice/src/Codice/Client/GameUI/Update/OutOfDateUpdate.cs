@@ -445,7 +445,7 @@ namespace Codice.Client.GameUI.Update
                         continue;
 
                     totalsElements++;
-                    totalsBytes += (long)diff.RevInfo.Size;
+                    totalsBytes += diff.RevInfo.Size;
                 }
 
                 foreach (Difference diff in item.Changed)
@@ -454,7 +454,7 @@ namespace Codice.Client.GameUI.Update
                         continue;
 
                     totalsElements++;
-                    totalsBytes += (long)diff.RevInfo.Size;
+                    totalsBytes += diff.RevInfo.Size;
                 }
             }
 

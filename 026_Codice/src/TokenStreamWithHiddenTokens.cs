@@ -58,22 +58,22 @@ public class TokenStreamWithHiddenTokens : ITokenStream
 
     int IIntStream.Index
     {
-        get { return ((IIntStream)mInnerStream).Index; }
+        get { return mInnerStream.Index; }
     }
 
     int IIntStream.Count
     {
-        get { return ((IIntStream)mInnerStream).Count; }
+        get { return mInnerStream.Count; }
     }
 
     string IIntStream.SourceName
     {
-        get { return ((IIntStream)mInnerStream).SourceName; }
+        get { return mInnerStream.SourceName; }
     }
 
     void IIntStream.Consume()
     {
-        ((IIntStream)mInnerStream).Consume();
+        mInnerStream.Consume();
     }
 
     IToken ITokenStream.Get(int i)
@@ -90,16 +90,16 @@ public class TokenStreamWithHiddenTokens : ITokenStream
         int type;
 
         if (i < 0)
-            return ((IIntStream)mInnerStream).LA(i);
+            return mInnerStream.LA(i);
 
         for (;;)
         {
-            type = ((IIntStream)mInnerStream).LA(i < 1 ? i : 1);
+            type = mInnerStream.LA(i < 1 ? i : 1);
 
             if (!mHiddenTokenIds.Contains(type))
                 break;
 
-            ((IIntStream)mInnerStream).Consume();
+            mInnerStream.Consume();
         }
 
         int pos = 1;
@@ -108,7 +108,7 @@ public class TokenStreamWithHiddenTokens : ITokenStream
             do
             {
                 pos++;
-                type = ((IIntStream)mInnerStream).LA(pos);
+                type = mInnerStream.LA(pos);
             } while (mHiddenTokenIds.Contains(type));
         }
 
@@ -131,7 +131,7 @@ public class TokenStreamWithHiddenTokens : ITokenStream
             if (!mHiddenTokenIds.Contains(token.Type))
                 break;
 
-            ((IIntStream)mInnerStream).Consume();
+            mInnerStream.Consume();
         }
 
         int pos = 1;
@@ -150,27 +150,27 @@ public class TokenStreamWithHiddenTokens : ITokenStream
 
     int IIntStream.Mark()
     {
-        return ((IIntStream)mInnerStream).Mark();
+        return mInnerStream.Mark();
     }
 
     void IIntStream.Release(int marker)
     {
-        ((IIntStream)mInnerStream).Release(marker);
+        mInnerStream.Release(marker);
     }
 
     void IIntStream.Rewind(int marker)
     {
-        ((IIntStream)mInnerStream).Rewind(marker);
+        mInnerStream.Rewind(marker);
     }
 
     void IIntStream.Rewind()
     {
-        ((IIntStream)mInnerStream).Rewind();
+        mInnerStream.Rewind();
     }
 
     void IIntStream.Seek(int index)
     {
-        ((IIntStream)mInnerStream).Seek(index);
+        mInnerStream.Seek(index);
     }
 
     string ITokenStream.ToString(int start, int stop)

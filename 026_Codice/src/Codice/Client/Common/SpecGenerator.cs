@@ -532,8 +532,7 @@ namespace Codice.Client.Common
             if (wkTreeHandler == null)
                 return null;
 
-            RepositoryInfo repository = wkTreeHandler.GetRepositoryFromPath(Platform.GetSymLinkPath(path));
-            return repository;
+            return wkTreeHandler.GetRepositoryFromPath(Platform.GetSymLinkPath(path));
         }
 
         /// <summary>

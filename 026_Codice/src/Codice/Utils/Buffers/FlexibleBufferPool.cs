@@ -125,8 +125,7 @@ namespace Codice.Utils.Buffers
             if (waitTime < -1)
                 waitTime = pool.WaitTimeToCreateANewBuffer;
 
-            byte[] buffer = pool.GetBuffer(waitTime);
-            return buffer;
+            return pool.GetBuffer(waitTime);
         }
 
         public void ReturnBuffer(byte[] buffer)

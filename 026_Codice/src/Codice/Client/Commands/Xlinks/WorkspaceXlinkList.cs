@@ -53,10 +53,8 @@ namespace Codice.Client.Commands.Xlinks
         /// </summary>
         public List<WorkspaceXlink> GetXLinksList()
         {
-            List<WorkspaceXlink> xlinkList = new List<WorkspaceXlink>(
+            return new List<WorkspaceXlink>(
                 mListByPath.Values);
-
-            return xlinkList;
         }
 
         Dictionary<string, WorkspaceXlink> mListByPath =

@@ -173,10 +173,7 @@ namespace Codice.Client.GameUI.Checkin
 
         static MergeProgressEventArgs BuildMergeEventArgs()
         {
-            MergeProgressEventArgs eventArgs =
-                new MergeProgressEventArgs();
-
-            return eventArgs;
+            return new MergeProgressEventArgs();
         }
 
         static MergeResolutionOptions

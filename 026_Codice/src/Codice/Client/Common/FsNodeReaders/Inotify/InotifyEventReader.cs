@@ -16,38 +16,38 @@ namespace Codice.Client.Common.FsNodeReaders.Inotify
             {
                 return -1;
             }
-            uint num = 0u;
+            uint nameLength = 0u;
             fixed (byte* ptr = source)
             {
-                int num2 = off;
-                evt.WatchDescriptor = *(int*)(ptr + num2);
-                num2 += 4;
-                evt.Mask = (InotifyMask)(*(uint*)(ptr + num2));
-                num2 += 4;
-                evt.Cookie = *(uint*)(ptr + num2);
-                num2 += 4;
-                num = *(uint*)(ptr + num2);
+                int position = off;
+                evt.WatchDescriptor = *(int*)(ptr + position);
+                position += 4;
+                evt.Mask = (InotifyMask)(*(uint*)(ptr + position));
+                position += 4;
+                evt.Cookie = *(uint*)(ptr + position);
+                position += 4;
+                nameLength = *(uint*)(ptr + position);
             }
-            if (num == 0u)
+            if (nameLength == 0u)
             {
                 evt.Name = null;
                 return 16;
             }
             // Done in long so a huge name length cannot overflow; e.g. size 40, off 8, length 16
             // passes since 8 <= 24-16.
-            if ((long)off > (long)(size - 16) - (long)num)
+            if ((long)off > (long)(size - 16) - (long)nameLength)
             {
                 return -1;
             }
-            int num3 = (int)num;
-            string @string = Encoding.UTF8.GetString(source, off + 16, num3);
+            int nameSize = (int)nameLength;
+            string name = Encoding.UTF8.GetString(source, off + 16, nameSize);
             // The name field is padded with NULs to the stated length, so padding is stripped; the
             // padding still counts in the returned length.
-            evt.Name = @string.Trim(new char[]
+            evt.Name = name.Trim(new char[]
             {
                 '\0'
             });
-            return 16 + num3;
+            return 16 + nameSize;
         }
     }
 }

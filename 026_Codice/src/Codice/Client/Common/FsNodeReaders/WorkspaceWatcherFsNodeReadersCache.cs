@@ -67,7 +67,7 @@ namespace Codice.Client.Common.FsNodeReaders
             {
                 return null;
             }
-            bool flag = false;
+            bool bCreated = false;
             IWatcherFsReader watcherFsReader;
             lock (mSyncLock)
             {
@@ -77,7 +77,7 @@ namespace Codice.Client.Common.FsNodeReaders
                     // without retrying the build.
                     watcherFsReader = BuildWatcherFsReader(wkInfo, DefaultFsNodeReader.GetDefaultReader(), macFsWatcherBuilder, buildIsRelevantNewChange.Build(wkInfo));
                     mWatcherReaders[wkInfo.ClientPath] = watcherFsReader;
-                    flag = true;
+                    bCreated = true;
                 }
             }
             if (PlatformIdentifier.IsMac())
@@ -86,7 +86,7 @@ namespace Codice.Client.Common.FsNodeReaders
             }
             // StartWatching runs outside the lock and only for the caller that created the entry,
             // so concurrent callers never start the same watcher twice.
-            if (flag && watcherFsReader != null)
+            if (bCreated && watcherFsReader != null)
             {
                 watcherFsReader.StartWatching();
             }
@@ -130,8 +130,8 @@ namespace Codice.Client.Common.FsNodeReaders
         }
         public static IWatcherFsReader BuildWatcherFsReader(WorkspaceInfo wkInfo, IFsNodeReader defaultReader, WorkspaceWatcherFsNodeReadersCache.IMacFsWatcherBuilder macFsWatcherBuilder, IIsRelevantNewChange isRelevantNewChange)
         {
-            string text = Path.Combine(wkInfo.ClientPath, ClientConfig.Get().GetWkConfigDir());
-            WatcherFsNodeReader.IFsWatcher watcher = WorkspaceWatcherFsNodeReadersCache.BuildWatcher(wkInfo.ClientPath, text, macFsWatcherBuilder);
+            string wkConfigDir = Path.Combine(wkInfo.ClientPath, ClientConfig.Get().GetWkConfigDir());
+            WatcherFsNodeReader.IFsWatcher watcher = WorkspaceWatcherFsNodeReadersCache.BuildWatcher(wkInfo.ClientPath, wkConfigDir, macFsWatcherBuilder);
             if (watcher == null)
             {
                 return null;

@@ -719,7 +719,7 @@ namespace Codice.Client.GameUI.Update
             if (localNode.IsXlink)
             {
                 DiffXlinkChanged diffXlink = new DiffXlinkChanged(
-                    (Codice.CM.Common.Tree.Xlink)localNode.Xlink,
+                    localNode.Xlink,
                     localNode.ItemFsProtection,
                     cmPath,
                     localParent.RevInfo.ItemId,

@@ -278,7 +278,7 @@ namespace Codice.Client.Common.FsNodeReaders
                     if (evt.Type == WatcherEvent.EventType.Changed)
                         return;
 
-                    // GDA bug 7015202 (case 5 - renaming root directory crashing the switch process)
+                    // Renaming the root directory crashed the switch process.
                     // Clean cache anytime that the root directory is created or removed.
                     // Removing the stopping state from changed event because, in some cases,
                     // the watch is not really removed or the event is not raised.

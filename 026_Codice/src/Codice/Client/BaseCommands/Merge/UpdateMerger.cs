@@ -48,7 +48,7 @@ namespace Codice.Client.BaseCommands.Merge
 
             // File system locks are checked before the workspace lock, so a failure leaves the
             // workspace untouched.
-            // As unityplastic's update does it, the lock detection resolves file conflicts as
+            // As FastUpdateCmdImpl does it, the lock detection resolves file conflicts as
             // KeepDestination.
             DetectFileSystemLocks.Check(wkInfo, initialMount,
                 merges, null,

@@ -35,7 +35,7 @@ namespace Codice.Client.BaseCommands
         /// </summary>
         public override int Execute(CommandLineArguments cla)
         {
-            ICmdNotifier notifier = (ICmdNotifier)this;
+            ICmdNotifier notifier = this;
 
             string[] options = {
                 "--format"       ,

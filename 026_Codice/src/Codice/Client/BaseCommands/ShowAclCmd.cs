@@ -32,7 +32,7 @@ namespace Codice.Client.BaseCommands
         {
             // Each argument is one object whose ACL is shown; a failure on one still lets the rest
             // be processed, and the exit code is 1 if any returned 1.
-            ICmdNotifier Notifier = (ICmdNotifier)this;
+            ICmdNotifier Notifier = this;
 
             string[] Options = { "--extended", "--branches", "--xml", "--encoding" };
 

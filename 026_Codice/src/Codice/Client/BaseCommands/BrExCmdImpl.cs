@@ -35,10 +35,8 @@ namespace Codice.Client.BaseCommands
             HiddenBranchManager hiddenBranchManager = 
                 HiddenBranchManager.GetManagerForRepository(repInfo.Name);
 
-            BrExLayout layout = builder.CalculateLayout(
+            return builder.CalculateLayout(
                 explorerTree, hiddenBranchManager, options, true);
-
-            return layout;
         }
 
         public BrExTree GetExplorerTree(

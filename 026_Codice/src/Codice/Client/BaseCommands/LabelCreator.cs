@@ -83,8 +83,7 @@ namespace Codice.Client.BaseCommands
             }
 
             IMarkerHandler markerHandler = CmConnection.Get().GetMarkerHandler(repInfo.Server);
-            MarkerInfo result = markerHandler.CreateMarker(repInfo.Id, marker);
-            return result;
+            return markerHandler.CreateMarker(repInfo.Id, marker);
         }
 
         static IList<long> GetLabeledCsetsForRep(RepositoryInfo repInfo,

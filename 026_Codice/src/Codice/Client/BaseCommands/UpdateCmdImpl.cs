@@ -503,8 +503,7 @@ namespace Codice.Client.BaseCommands
         CmCallContext SetClientContext()
         {
             CmConnection.Get().InitCallContextWithDefaultUser();
-            CmCallContext ctx = CmCallContext.Current.Get();
-            return ctx;
+            return CmCallContext.Current.Get();
         }
 
         IList ProcessUpdateException(

@@ -10,7 +10,7 @@ using Codice.Client.Common;
 using Codice.Client.GameUI.Update;
 
 using TransactionManager = Codice.CM.WorkspaceServer.TransactionManager;
-using SelectorManager = Codice.Client.BaseCommands.Triggers.TriggerManager;
+using TriggerManager = Codice.Client.BaseCommands.Triggers.TriggerManager;
 
 namespace Codice.Client.BaseCommands
 {
@@ -212,7 +212,7 @@ namespace Codice.Client.BaseCommands
         static WorkspaceSelector SetSelector(
             WorkspaceInfo wkInfo, string selector)
         {
-            SelectorManager.RunSetSelectorTriggers(
+            TriggerManager.RunSetSelectorTriggers(
                 EnumTriggerEventType.before, wkInfo, selector);
 
             // Whitespace-only selectors are rejected the same as null or empty ones.
@@ -223,7 +223,7 @@ namespace Codice.Client.BaseCommands
                SetSelector(wkInfo, selector);
 
             // The after triggers run only once the selector has been set without throwing.
-            SelectorManager.RunSetSelectorTriggers(
+            TriggerManager.RunSetSelectorTriggers(
                 EnumTriggerEventType.after, wkInfo, selector);
 
             return result;

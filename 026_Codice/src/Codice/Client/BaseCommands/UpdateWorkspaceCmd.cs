@@ -185,7 +185,7 @@ namespace Codice.Client.BaseCommands
 
             // Null only comes from LaunchUpdate when a needed merge was reported instead of run.
             if (result2 == null)
-                return 2;
+                return MERGE_NEEDED_ERROR_CODE;
 
             if (!bMustShowProgress)
                 return result2.HasErrors() ? 1 : 0;

@@ -9,10 +9,9 @@ namespace Codice.Client.BaseCommands
     {
         public static long ConvertToBytes(long sizeInMBytes)
         {
-            long bytes = sizeInMBytes;
             // Multiplies twice by 1024, so 5 MB gives 5,242,880 bytes; inputs above roughly 8.7
             // million MB overflow long silently.
-            return bytes * BYTES_IN_KB * BYTES_IN_KB;
+            return sizeInMBytes * BYTES_IN_KB * BYTES_IN_KB;
         }
 
         public static long ConvertToMegaBytes(long sizeInBytes)

@@ -148,14 +148,14 @@ namespace PlasticPipe
             // Try to fill the buffer
 
             int totalUserBytes =
-                checked(mWritePos + (Int32)count);
+                checked(mWritePos + count);
 
             // if totalUserBytes < mBufferSize, we know that it cannot overflow
             // or be too big. Just let the code do the normal job.
             // If totalUserBytes >= mBufferSize, we only enter this block when
             // it is guaranteed that (totalUserBytes + mBufferSize) is small enough.
             bool fitsIn2BuffersSize =
-                checked(totalUserBytes + (Int32)count < mBufferSize + mBufferSize);
+                checked(totalUserBytes + count < mBufferSize + mBufferSize);
 
             // For example, with mBufferSize 4096, mWritePos 100 and count 5000, the test is 5100 +
             // 5000 < 8192, which is false, so the data skips the copy-through path.
@@ -377,7 +377,7 @@ namespace PlasticPipe
             // mReadPos - mReadLen is zero or negative, so this seeks backwards. For example, with
             // 100 bytes read ahead and 30 consumed, it seeks -70.
             if (this.mReadPos - this.mReadLen != 0)
-                this.mUnderlyingStream.Seek((long)(this.mReadPos - this.mReadLen), SeekOrigin.Current);
+                this.mUnderlyingStream.Seek(this.mReadPos - this.mReadLen, SeekOrigin.Current);
 
             this.mReadPos = 0;
             this.mReadLen = 0;

@@ -478,9 +478,8 @@ namespace PlasticGui
             MovedMatchingOptions matchingOptions)
         {
             WorkspaceStatusCmdImpl impl = new WorkspaceStatusCmdImpl(null);
-            WorkspaceStatusResult result = impl.GetChanges(
+            return impl.GetChanges(
                 wkInfo, options, matchingOptions);
-            return result;
         }
 
         public List<Codice.Client.BaseCommands.ChangeInfo> SearchMatches(

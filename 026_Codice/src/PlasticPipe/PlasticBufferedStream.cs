@@ -26,10 +26,8 @@ namespace PlasticPipe
         {
             byte[] buffer = pool.TakeBuffer(bufferSize, 100);
 
-            PlasticBufferedStream result = new PlasticBufferedStream(
+            return new PlasticBufferedStream(
                 stream, buffer, bufferSize, pool);
-
-            return result;
         }
 
         /// <summary>

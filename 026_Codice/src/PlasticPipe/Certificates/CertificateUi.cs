@@ -87,8 +87,7 @@ namespace PlasticPipe.Certificates
             if (j == -1)
                 return ss;
 
-            string result = ss.Substring(0, j);
-            return result;
+            return ss.Substring(0, j);
         }
 
         internal static CertOperationResult AcceptServerCertificate(

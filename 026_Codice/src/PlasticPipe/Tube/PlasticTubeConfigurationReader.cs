@@ -37,12 +37,10 @@ namespace PlasticPipe.Tube
             string password = splittedAuthLine[1];
             string server = tubeConfFileLines.Length == 1 ? DEFAULT_SERVER : tubeConfFileLines[1];
 
-            PlasticTubeConfiguration plasticTubeConf = new PlasticTubeConfiguration(
+            return new PlasticTubeConfiguration(
                 userName,
                 password,
                 server);
-
-            return plasticTubeConf;
         }
 
         public static void SetTubeConfigurationFilePath(string path)

@@ -364,12 +364,10 @@ namespace PlasticGui.Help.NewVersions
 
                 try
                 {
-                    string result = DownloadTask.Download(
+                    return DownloadTask.Download(
                         releaseUri,
                         progress,
                         downloadCancellationToken);
-
-                    return result;
                 }
                 finally
                 {

@@ -931,8 +931,7 @@ namespace PlasticPipe.PlasticProtocol.Server
 
             try
             {
-                INetworkMessage res = stub.ProcessMessage(method, reader, onReadFinished);
-                return res;
+                return stub.ProcessMessage(method, reader, onReadFinished);
             }
             finally
             {

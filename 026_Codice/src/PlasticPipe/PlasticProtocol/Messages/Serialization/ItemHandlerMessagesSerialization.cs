@@ -397,10 +397,8 @@ namespace PlasticPipe.PlasticProtocol.Messages.Serialization
             {
                 SerializedObjectManager manager = new SerializedObjectManager(null, false, false);
 
-                BaseObjectDataInfo dataInfo = DeserializeBaseObjectDataInfo(
+                return DeserializeBaseObjectDataInfo(
                     manager, reader, buffer);
-
-                return dataInfo;
             }
 
             public static void SerializeBaseObjectDataInfoArray(

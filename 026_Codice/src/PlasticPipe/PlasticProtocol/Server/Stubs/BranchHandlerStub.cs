@@ -148,8 +148,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
             // surface as an exception from the handler.
             mBranchHandler.DeleteBranch(message.RepId, message.BranchId);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         INetworkMessage RenameBranch(PlasticBinaryReader reader, IStubReadFinished finished)
@@ -161,8 +160,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mBranchHandler.RenameBranch(message.RepId, message.BranchId, message.NewName);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         /// <summary>
@@ -275,8 +273,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mBranchHandler.UpdateBranchHead(message.RepId, message.BranchId, message.ChangesetId);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         INetworkMessage IsBranchEmpty(PlasticBinaryReader reader, IStubReadFinished finished)

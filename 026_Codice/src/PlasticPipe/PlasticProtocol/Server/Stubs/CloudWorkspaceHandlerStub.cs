@@ -65,8 +65,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mCloudWorkspaceHandler.Create(message.Info);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         INetworkMessage GetList(PlasticBinaryReader reader, IStubReadFinished finished)
@@ -108,8 +107,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mCloudWorkspaceHandler.SetConfig(message.NwkId, message.Config);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         INetworkMessage Delete(PlasticBinaryReader reader, IStubReadFinished finished)
@@ -121,8 +119,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mCloudWorkspaceHandler.Delete(message.Guid);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         INetworkMessage AddMount(PlasticBinaryReader reader, IStubReadFinished finished)
@@ -136,8 +133,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
             // errors reach the client only as exceptions.
             mCloudWorkspaceHandler.AddMount(message.NwkId, message.Mount);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         INetworkMessage DeleteMount(PlasticBinaryReader reader, IStubReadFinished finished)
@@ -149,8 +145,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mCloudWorkspaceHandler.DeleteMount(message.NwkId, message.MountId);
 
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         /// <summary>

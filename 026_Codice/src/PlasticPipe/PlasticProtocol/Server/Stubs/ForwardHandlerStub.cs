@@ -98,8 +98,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
             finished.Notify();
 
             mForwardHandler.ContactServer(msg.Str);
-            VoidMessage response = new VoidMessage();
-            return response;
+            return new VoidMessage();
         }
 
         INetworkMessage InstallServerCertificate(PlasticBinaryReader reader, IStubReadFinished finished)

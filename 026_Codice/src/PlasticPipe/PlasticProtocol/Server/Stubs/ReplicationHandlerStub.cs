@@ -121,8 +121,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mReplicationHandler.Cancel(netMessage.Guid);
 
-            VoidMessage message = new VoidMessage();
-            return message;
+            return new VoidMessage();
         }
 
         INetworkMessage ContactServer(PlasticBinaryReader reader, IStubReadFinished finished)
@@ -134,8 +133,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mReplicationHandler.ContactServer(netMessage.Str);
 
-            VoidMessage message = new VoidMessage();
-            return message;
+            return new VoidMessage();
         }
 
         INetworkMessage FilterBranchesCandidates(PlasticBinaryReader reader, IStubReadFinished finished)
@@ -166,8 +164,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mReplicationHandler.Finish(netMessage.Guid);
 
-            VoidMessage message = new VoidMessage();
-            return message;
+            return new VoidMessage();
         }
 
         INetworkMessage GetBranchesCandidates(PlasticBinaryReader reader, IStubReadFinished finished)

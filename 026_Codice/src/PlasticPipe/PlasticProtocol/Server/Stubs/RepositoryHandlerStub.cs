@@ -147,8 +147,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             // Operations with no result still reply with a VoidMessage so the client always gets a
             // response it can read.
-            VoidMessage result = new VoidMessage();
-            return result;
+            return new VoidMessage();
         }
 
         INetworkMessage DeleteRepository(
@@ -162,8 +161,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
             mRepHandler.DeleteRepository(
                 msg.RepId);
 
-            VoidMessage result = new VoidMessage();
-            return result;
+            return new VoidMessage();
         }
 
         INetworkMessage RenameRepository(
@@ -178,8 +176,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
                 msg.RepId,
                 msg.NewName);
 
-            VoidMessage result = new VoidMessage();
-            return result;
+            return new VoidMessage();
         }
 
         /// <summary>
@@ -243,8 +240,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mRepHandler.RepCommitTransaction(msg.TrId);
 
-            VoidMessage result = new VoidMessage();
-            return result;
+            return new VoidMessage();
         }
 
         INetworkMessage RepRollbackTransaction(
@@ -257,8 +253,7 @@ namespace PlasticPipe.PlasticProtocol.Server.Stubs
 
             mRepHandler.RepRollbackTransaction(msg.TrId);
 
-            VoidMessage result = new VoidMessage();
-            return result;
+            return new VoidMessage();
         }
 
         INetworkMessage GetRepositoryServerInfo(

@@ -1027,7 +1027,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 OutOfDateCalculator.Options processOptions =
                     OutOfDateCalculator.GetOptionsForWorkspace(wkInfo);
 
-                OutOfDateItems result = OutOfDateUpdater.CalculateOutOfDateItemsWithTrees(
+                return OutOfDateUpdater.CalculateOutOfDateItemsWithTrees(
                     wkInfo,
                     localTree,
                     headTree,
@@ -1035,8 +1035,6 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                     errorMessages,
                     involvedChangedItems,
                     processOptions);
-
-                return result;
             }
 
             void IOutOfDateItemsOperations.FilterItemsThatCannotBeCheckedout(

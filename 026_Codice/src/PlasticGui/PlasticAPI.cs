@@ -777,8 +777,7 @@ namespace PlasticGui
 
         public long GetLoadedChangeset(WorkspaceInfo wkInfo)
         {
-            return ((IWorkspaceLoadedChangesetFinder)
-                CmConnection.Get().GetWorkspaceTreeHandler()).GetLoadedChangeset(wkInfo);
+            return CmConnection.Get().GetWorkspaceTreeHandler().GetLoadedChangeset(wkInfo);
         }
 
         /// <summary>
@@ -1265,8 +1264,7 @@ namespace PlasticGui
 
         public long GetCurrentChangesetOnWorkspace(WorkspaceInfo wkInfo)
         {
-            return ((IWorkspaceLoadedChangesetFinder)
-                CmConnection.Get().GetWorkspaceTreeHandler()).GetLoadedChangeset(wkInfo);
+            return CmConnection.Get().GetWorkspaceTreeHandler().GetLoadedChangeset(wkInfo);
         }
 
         public IDictionary<MountPoint, IList<PendingMergeLink>>
@@ -1602,8 +1600,7 @@ namespace PlasticGui
             if (mount == null)
                 return -1;
 
-            return ((IWorkspaceLoadedChangesetFinder)
-                CmConnection.Get().GetWorkspaceTreeHandler()).GetLoadedChangeset(
+            return CmConnection.Get().GetWorkspaceTreeHandler().GetLoadedChangeset(
                     wkInfo, mount);
         }
 
@@ -2386,8 +2383,7 @@ namespace PlasticGui
         BranchInfo GetBranchFromWorkingLabel(
             WorkspaceInfo wkInfo)
         {
-            long changeset = ((IWorkspaceLoadedChangesetFinder)
-                CmConnection.Get().GetWorkspaceTreeHandler()).GetLoadedChangeset(wkInfo);
+            long changeset = CmConnection.Get().GetWorkspaceTreeHandler().GetLoadedChangeset(wkInfo);
 
             RepositoryInfo rootRepInfo = GetRootRepositoryInfo(wkInfo.ClientPath);
 

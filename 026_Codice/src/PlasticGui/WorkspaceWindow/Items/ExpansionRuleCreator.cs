@@ -124,7 +124,7 @@ namespace PlasticGui.WorkspaceWindow.Items
                 IWorkspaceTreeHandler wkTreeHandler)
             {
                 long loadedChangeset =
-                    ((IWorkspaceLoadedChangesetFinder)wkTreeHandler)
+                    wkTreeHandler
                     .GetLoadedChangeset(
                         wkInfo, mount);
 

@@ -74,7 +74,7 @@ namespace PlasticPipe.PlasticProtocol.Messages.Serialization
             // Resolves only the entries added by this call.
             for (i = destination.Count - diffCount; i < destination.Count; i++)
             {
-                Difference d = (Difference)destination[i];
+                Difference d = destination[i];
 
                 helper.ResolveSEIDFielsDifference(d, seidArray);
             }

@@ -42,7 +42,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 {
                     foreach (IncomingChangeInfo changeInfo in category.GetChanges())
                     {
-                        IncomingChangeInfo incomingChange = changeInfo as IncomingChangeInfo;
+                        IncomingChangeInfo incomingChange = changeInfo;
 
                         RevisionInfo revisionInfo = incomingChange.GetRevision();
 
@@ -76,7 +76,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 // Every remaining category is counted as a deletion.
                 foreach (IncomingChangeInfo changeInfo in category.GetChanges())
                 {
-                    IncomingChangeInfo incomingChange = changeInfo as IncomingChangeInfo;
+                    IncomingChangeInfo incomingChange = changeInfo;
 
                     RevisionInfo revisionInfo = incomingChange.GetRevision();
 

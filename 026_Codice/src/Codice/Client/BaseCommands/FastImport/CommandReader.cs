@@ -50,7 +50,7 @@ namespace Codice.Client.BaseCommands.FastImport
                 if (!Int32.TryParse(rawtime, out seconds))
                     return DateTime.Now;
 
-                DateTime utc = new DateTime(1970, 1, 1).AddSeconds((double)seconds);
+                DateTime utc = new DateTime(1970, 1, 1).AddSeconds(seconds);
 
                 return utc;
             }

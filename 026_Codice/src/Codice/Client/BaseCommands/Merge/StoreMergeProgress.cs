@@ -329,7 +329,7 @@ namespace Codice.Client.BaseCommands.Merge
 
             foreach (T item in differencesList)
             {
-                Difference difference = (Difference)item;
+                Difference difference = item;
                 if (!MergeProgressContains.Difference(progress, difference))
                     return false;
             }
@@ -349,7 +349,7 @@ namespace Codice.Client.BaseCommands.Merge
 
             foreach (T item in differences)
             {
-                Difference difference = (Difference)item;
+                Difference difference = item;
                 if (difference == null)
                     continue;
 

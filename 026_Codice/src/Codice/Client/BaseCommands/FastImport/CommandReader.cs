@@ -280,8 +280,7 @@ namespace Codice.Client.BaseCommands.FastImport
             int place = source.LastIndexOf(find);
             // The caller only calls this when the name contains "/", so LastIndexOf never returns
             // -1 here.
-            string result = source.Remove(place, find.Length).Insert(place, replace);
-            return result;
+            return source.Remove(place, find.Length).Insert(place, replace);
         }
 
         void CacheCommitBranch(Commit c, long brId)

@@ -306,8 +306,7 @@ namespace Codice.Client.BaseCommands.FastImport
 
         string[] GetFiles(string directoryPath)
         {
-            string[] files = Directory.GetFiles(directoryPath, "*.*", SearchOption.AllDirectories);
-            return files;
+            return Directory.GetFiles(directoryPath, "*.*", SearchOption.AllDirectories);
         }
 
         double getRandomNumber(double minimum, double maximum)

@@ -62,9 +62,7 @@ namespace Codice.Client.BaseCommands.FastImport
 
             byte[] bytesToConvert = latin1.GetBytes(latin1String);
 
-            string result = Encoding.UTF8.GetString(bytesToConvert);
-
-            return result;
+            return Encoding.UTF8.GetString(bytesToConvert);
         }
 
         static List<string> SplitArguments(string line)

@@ -529,8 +529,7 @@ namespace Codice.Client.BaseCommands.Import
             AddInfoBuilder builder = new AddInfoBuilder();
             builder.ItemAttributesChecker = checker;
 
-            List<AddInfo> addInfos = builder.BuildAddInfos(missing, new AddOptions(), new List<ItemError>());
-            return addInfos;
+            return builder.BuildAddInfos(missing, new AddOptions(), new List<ItemError>());
         }
 
         protected List<string> GetParentsToAdd(string path)

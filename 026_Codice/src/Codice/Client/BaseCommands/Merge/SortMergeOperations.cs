@@ -19,8 +19,7 @@ namespace Codice.Client.BaseCommands.Merge
         internal static List<Difference> Sort(WorkspaceInfo wkInfo, MountPointWithPath mount, MergePathResolver pathResolver, IWorkspaceTreeHandler treeHandler, MergeResult merges)
         {
             var dependenciesChecker = new WorkspaceDependenciesChecker(wkInfo, mount, pathResolver, treeHandler);
-            List<Difference> differencesSorted = dependenciesChecker.GetSortedOperations(merges.ResultConflicts);
-            return differencesSorted;
+            return dependenciesChecker.GetSortedOperations(merges.ResultConflicts);
         }
     }
 }

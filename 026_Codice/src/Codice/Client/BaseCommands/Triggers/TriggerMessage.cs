@@ -21,7 +21,7 @@ namespace Codice.Client.BaseCommands.Triggers
             long dstCsetId,
             string user)
         {
-            var message = new HumanReadableMessage
+            return new HumanReadableMessage
             {
                 Action = EnumTriggerType.update,
                 Author = user,
@@ -31,8 +31,6 @@ namespace Codice.Client.BaseCommands.Triggers
                 Server = GetPrettyServerName(repInfo.Server, repInfo.Name),
                 IsAfterAction = false,
             };
-
-            return message;
         }
 
         internal static HumanReadableMessage ForAfterUpdate(
@@ -43,7 +41,7 @@ namespace Codice.Client.BaseCommands.Triggers
             string user,
             string workspaceName)
         {
-            var message = new HumanReadableMessage
+            return new HumanReadableMessage
             {
                 Action = EnumTriggerType.update,
                 Author = user,
@@ -54,8 +52,6 @@ namespace Codice.Client.BaseCommands.Triggers
                 IsAfterAction = true,
                 ItemName = workspaceName,
             };
-
-            return message;
         }
 
         internal static HumanReadableMessage ForCheckIn(
@@ -66,7 +62,7 @@ namespace Codice.Client.BaseCommands.Triggers
             string user,
             string branchName)
         {
-            var message = new HumanReadableMessage
+            return new HumanReadableMessage
             {
                 Action = EnumTriggerType.clientcheckin,
                 Author = user,
@@ -79,8 +75,6 @@ namespace Codice.Client.BaseCommands.Triggers
                     GenerateChangesetLink(repInfo.Server, repInfo.Name, result.LastCreatedChangesetId),
                 Branch = branchName,
             };
-
-            return message;
         }
 
         internal static HumanReadableMessage ForCheckOut(
@@ -90,7 +84,7 @@ namespace Codice.Client.BaseCommands.Triggers
             RepositorySpec repSpec,
             string user)
         {
-            var message = new HumanReadableMessage
+            return new HumanReadableMessage
             {
                 Action = EnumTriggerType.clientcheckout,
                 Author = user,
@@ -100,8 +94,6 @@ namespace Codice.Client.BaseCommands.Triggers
                 Server = GetPrettyServerName(repSpec.Server, repSpec.Name),
                 IsAfterAction = eventtype == EnumTriggerEventType.after,
             };
-
-            return message;
         }
 
         internal static HumanReadableMessage ForSetSelector(
@@ -123,15 +115,13 @@ namespace Codice.Client.BaseCommands.Triggers
                 selectorText = selector;
             }
 
-            var message = new HumanReadableMessage
+            return new HumanReadableMessage
             {
                 Action = EnumTriggerType.setselector,
                 Author = user,
                 ItemName = selectorText,
                 IsAfterAction = eventtype == EnumTriggerEventType.after,
             };
-
-            return message;
         }
 
         internal static HumanReadableMessage ForCreateWorkspace(
@@ -146,7 +136,7 @@ namespace Codice.Client.BaseCommands.Triggers
             string repSpec = repName == string.Empty ?
                 server : string.Format("{0}@{1}", repName, GetPrettyServerName(server, repName));
 
-            var message = new HumanReadableMessage
+            return new HumanReadableMessage
             {
                 Action = EnumTriggerType.mkworkspace,
                 Author = user,
@@ -156,8 +146,6 @@ namespace Codice.Client.BaseCommands.Triggers
                 Server = repSpec,
                 IsAfterAction = eventtype == EnumTriggerEventType.after,
             };
-
-            return message;
         }
 
         internal static HumanReadableMessage ForCreateDynamicWorkspace(
@@ -170,7 +158,7 @@ namespace Codice.Client.BaseCommands.Triggers
             string repSpec = repName == string.Empty ?
                 server : string.Format("{0}@{1}", repName, GetPrettyServerName(server, repName));
 
-            var message = new HumanReadableMessage
+            return new HumanReadableMessage
             {
                 Action = EnumTriggerType.mkworkspace,
                 Author = user,
@@ -180,8 +168,6 @@ namespace Codice.Client.BaseCommands.Triggers
                 Server = repSpec,
                 IsAfterAction = eventType == EnumTriggerEventType.after,
             };
-
-            return message;
         }
 
         internal static string GetPrettyServerName(string serverName, string repoName)

@@ -80,9 +80,7 @@ namespace Codice.Client.BaseCommands.TubeClient
                 string.Format("rep:{0}@{1}", repInfo.Name, server)
             };
 
-            CommandLineArguments cla = new CommandLineArguments(args);
-
-            return cla;
+            return new CommandLineArguments(args);
         }
 
         /// <summary>

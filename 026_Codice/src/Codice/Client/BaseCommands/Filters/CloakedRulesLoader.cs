@@ -79,8 +79,8 @@ namespace Codice.Client.BaseCommands.Filters
             if (!File.Exists(filePath))
                 return false;
 
-            WorkspaceTreeNode rulesFileNode = ((IWorkspaceWkNodeFinder)CmConnection.Get()
-                .GetWorkspaceTreeHandler()).GetWorkspaceTree(filePath);
+            WorkspaceTreeNode rulesFileNode = CmConnection.Get()
+                .GetWorkspaceTreeHandler().GetWorkspaceTree(filePath);
 
             // Could not get the workspace tree representation of the rules file
             // Probably the file is not checked in, so we assume it is new

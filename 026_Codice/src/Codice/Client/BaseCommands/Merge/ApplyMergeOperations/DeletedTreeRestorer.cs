@@ -334,7 +334,7 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
             return new DeletedTreeRestorer(
                 wkInfo.ClientPath,
                 mount,
-                ((IWorkspaceWkNodeFinder)treeHandler).GetWorkspaceTree(wkInfo, wkInfo.ClientPath, true),
+                treeHandler.GetWorkspaceTree(wkInfo, wkInfo.ClientPath, true),
                 transformerRules,
                 GetMountChangedItems(wkInfo, mount, transformerRules, treeHandler));
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Codice.CM.Common.Merge
 {
-    class DirectoryConflicDependencies
+    class DirectoryConflictDependencies
     {
         internal bool IsEmpty()
         {
@@ -21,7 +21,7 @@ namespace Codice.CM.Common.Merge
     /// </summary>
     static class DirectoryConflictDependenciesFinder
     {
-        internal static DirectoryConflicDependencies GetConflictDependencies(
+        internal static DirectoryConflictDependencies GetConflictDependencies(
             List<Difference> opsToApply,
             List<Difference> opsToUndo,
             List<DiffChanged> addDependencies,
@@ -30,7 +30,7 @@ namespace Codice.CM.Common.Merge
             IItemLoadedChecker loadedChecker,
             IItemUnderFolderChecker underFolderChecker)
         {
-            DirectoryConflicDependencies result = new DirectoryConflicDependencies();
+            DirectoryConflictDependencies result = new DirectoryConflictDependencies();
 
             // This removes matching entries from moveDependencies, so the caller's list is
             // changed.
@@ -111,7 +111,7 @@ namespace Codice.CM.Common.Merge
             Queue<Difference> candiates,
             List<DiffChanged> addDependencies,
             Dictionary<object, Difference> sharedAddDependencies,
-            DirectoryConflicDependencies dependencies,
+            DirectoryConflictDependencies dependencies,
             IItemLoadedChecker loadedChecker)
         {
             while (candiates.Count > 0)

@@ -127,7 +127,7 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
         {
             List<Difference> opsToApply = new List<Difference>();
             List<Difference> opsToUndo = new List<Difference>();
-            DirectoryConflicDependencies dependencies = null;
+            DirectoryConflictDependencies dependencies = null;
             List<Difference> allDependencies = null;
 
             try
@@ -274,7 +274,7 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
             return opsToUndo != null && opsToUndo.Count > 0;
         }
 
-        static DirectoryConflicDependencies GetConflictDependencies(
+        static DirectoryConflictDependencies GetConflictDependencies(
             ApplyMerge.Timers timers,
             List<Difference> opsToApply,
             List<Difference> opsToUndo,
@@ -308,7 +308,7 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
         /// </summary>
         static void RestoreDependencies(
             ApplyMerge.Timers timers,
-            DirectoryConflicDependencies dependencies,
+            DirectoryConflictDependencies dependencies,
             List<DiffChanged> addDependencies,
             List<DiffMoved> moveDependencies)
         {
@@ -340,7 +340,7 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
             MountPointWithPath mount,
             ApplyMerge.Timers timers,
             IWorkspaceTreeHandler treeHandler,
-            DirectoryConflicDependencies dependencies,
+            DirectoryConflictDependencies dependencies,
             MergePathResolver pathResolver)
         {
             if (dependencies == null || dependencies.IsEmpty())

@@ -382,9 +382,7 @@ namespace Codice.CM.Common
             //Use the reduced buffer to calculate the hash code
             byte[] hash = CryptoServices.GetHashAlgorithm(isFIPSCompliant).ComputeHash(reducedBuffer);
             // The digest is returned Base64-encoded.
-            String encodeS = Convert.ToBase64String(hash);
-
-            return encodeS;
+            return Convert.ToBase64String(hash);
         }
 
         /// <summary>

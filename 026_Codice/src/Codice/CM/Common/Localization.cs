@@ -147,9 +147,7 @@ namespace Codice.CM.Common
 
             // A missing key yields a visible "[[UNLOCALIZED: name, AsmTranslations]]" marker,
             // never null.
-            string localizer = GetUnlocalizedString(name, assembly);
-
-            return localizer;
+            return GetUnlocalizedString(name, assembly);
         }
 
         /// <summary>

@@ -34,8 +34,7 @@ namespace Codice.CM.WorkspaceServer
             if (nodeToClone == null)
                 return null;
 
-            WorkspaceTreeNode node = WorkspaceNodeCloner.CloneNode(nodeToClone, path);
-            return node;
+            return WorkspaceNodeCloner.CloneNode(nodeToClone, path);
         }
 
         void BrowseAndCachePaths(

@@ -657,8 +657,7 @@ namespace Codice.CM.WorkspaceServer.Tree
                     return null;
 
                 string nodePath = WorkspaceNodeOperations.GetPath(node, mWkInfo.ClientPath, mPathSeparator);
-                WorkspaceTreeNode result = WorkspaceNodeCloner.CloneNode(node, nodePath);
-                return result;
+                return WorkspaceNodeCloner.CloneNode(node, nodePath);
             }
             finally
             {

@@ -14,8 +14,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.Merge
             if (long.TryParse(id, out itemId))
                 return itemId;
 
-            Guid guid = new Guid(id);
-            return guid;
+            return new Guid(id);
         }
     }
 }

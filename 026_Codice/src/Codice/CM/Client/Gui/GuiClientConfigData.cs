@@ -163,7 +163,7 @@ namespace Codice.CM.Client.Gui
             // log shows the value as stored in the file.
             if (res.AnnotateBackColorOlder == GuiClientConfig.DEPRECATED_ANNOTATE_REGIONS_DEFAULT_OLDER_COLOR_CODE)
             {
-                res.AnnotateBackColorOlder = (int)GuiClientConfig.ANNOTATE_REGIONS_DEFAULT_OLDER_COLOR_CODE;
+                res.AnnotateBackColorOlder = GuiClientConfig.ANNOTATE_REGIONS_DEFAULT_OLDER_COLOR_CODE;
             }
 
             return res;

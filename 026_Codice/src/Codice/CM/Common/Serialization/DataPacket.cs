@@ -439,7 +439,7 @@ namespace Codice.CM.Common.Serialization
             long segment = reader.ReadInt64();    
             r.bLastSegment = reader.ReadBoolean();
 
-            int len = (int)reader.ReadInt32();
+            int len = reader.ReadInt32();
 
             r.Data = new byte[len];
 
@@ -455,7 +455,7 @@ namespace Codice.CM.Common.Serialization
         {
             long revId = reader.ReadInt64();
 
-            int count = (int)reader.ReadInt32();
+            int count = reader.ReadInt32();
 
             ChildItem[] result = new ChildItem[count];
 

@@ -95,7 +95,7 @@ namespace Codice.CM.Common.Serialization
             SerializationHelper serializationHelper = new SerializationHelper();
 
             for (int i = 0; i < count; i++)
-                mData.Add((object)mng.DeserializeRevisionInfo(br));
+                mData.Add(mng.DeserializeRevisionInfo(br));
 
             // The SEID table follows all the elements, in the order Serialize wrote it.
             SEID[] seidArray = serializationHelper.DeserializeSEIDArray(br);

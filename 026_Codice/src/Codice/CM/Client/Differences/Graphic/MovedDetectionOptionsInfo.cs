@@ -38,7 +38,7 @@ namespace Codice.CM.Client.Differences.Graphic
                 minLines = 1;
 
             // With 80 percent similarity the allowed error rate is 0.2.
-            mErrorRateAllowed = (double)((100 - mSimilarPercent) / 100.0);
+            mErrorRateAllowed = (100 - mSimilarPercent) / 100.0;
             mMinLines = minLines;
 
             mbAllowMoveDetection = bAllowed;

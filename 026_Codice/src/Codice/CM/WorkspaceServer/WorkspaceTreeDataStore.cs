@@ -366,19 +366,19 @@ namespace Codice.CM.WorkspaceServer
             WorkspaceInfo wkInfo,
             byte fileVersion)
         {
-            if (fileVersion > 9)
+            if (fileVersion > WriteWorkspaceTree.VERSION)
             {
                 mLog.ErrorFormat(
                     "Newer workspace tree version for workspace '{0}': {1} (current: {2})",
-                    wkInfo.ClientPath, fileVersion, (byte)9);
+                    wkInfo.ClientPath, fileVersion, WriteWorkspaceTree.VERSION);
 
                 WriteExternalLogFile.WriteWorkspaceVersionMismatch(
-                    wkInfo, fileVersion, 9);
+                    wkInfo, fileVersion, WriteWorkspaceTree.VERSION);
 
                 throw new CmClientException("NEWER_WORKSPACE_VERSION", wkInfo.ClientPath);
             }
 
-            if (fileVersion == 9)
+            if (fileVersion == WriteWorkspaceTree.VERSION)
                 return;
 
             if (!ClientConfig.Get().IsNewWorkspaceTreeFormatEnabled()
@@ -387,7 +387,7 @@ namespace Codice.CM.WorkspaceServer
 
             mLog.InfoFormat(
                 "Old workspace tree version for workspace '{0}': {1} (current: {2})",
-                wkInfo.ClientPath, fileVersion, (byte)9);
+                wkInfo.ClientPath, fileVersion, WriteWorkspaceTree.VERSION);
         }
 
         /// <summary>
@@ -404,14 +404,14 @@ namespace Codice.CM.WorkspaceServer
         {
             using (FileStream file = OpenFileForReading.Open(filePath))
             {
-                if (file == null || file.Length < 49)
+                if (file == null || file.Length < WriteWorkspaceTree.Headers.SIZE)
                     return new Content(null, -1, null);
 
                 // This cast assumes the file is under 2 GB.
                 int dataLength = (int) file.Length;
 
                 int headerLength = dataLength > bufferPool.MaxBufferSize ?
-                    49 :
+                    WriteWorkspaceTree.Headers.SIZE :
                     dataLength;
 
                 int maxBufferSize = Math.Min(dataLength, bufferPool.MaxBufferSize);
@@ -426,12 +426,12 @@ namespace Codice.CM.WorkspaceServer
                     {
                         // The version byte sits at offset 24. The reader for each version starts
                         // parsing at offset 25.
-                        fileVersion = *(bufPtr + 24);
+                        fileVersion = *(bufPtr + WriteWorkspaceTree.TREE_HEADER_SIZE);
 
                         CheckIsValidVersion(wkInfo, fileVersion);
                     }
 
-                    if (fileVersion == 9)
+                    if (fileVersion == WriteWorkspaceTree.VERSION)
                     {
                         var result = ReadWorkspaceTree.Read(
                             dataLength, file, buffer,

@@ -116,16 +116,16 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
                 return false;
 
             // The header is 49 bytes; a shorter file cannot be a tree saved in this format.
-            if (file.Length < 49)
+            if (file.Length < WriteWorkspaceTree.Headers.SIZE)
             {
                 return false;
             }
 
             // A single Read may return fewer bytes than asked, and that case is treated as not
             // updatable.
-            int bytesRead = file.Read(dataBuffer, 0, 49);
+            int bytesRead = file.Read(dataBuffer, 0, WriteWorkspaceTree.Headers.SIZE);
 
-            if (bytesRead < 49)
+            if (bytesRead < WriteWorkspaceTree.Headers.SIZE)
             {
                 return false;
             }
@@ -137,7 +137,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
                 fixed (byte* pData = dataBuffer)
                 {
                     // The version byte sits at offset 24 of the header.
-                    version = *(pData + 24);
+                    version = *(pData + WriteWorkspaceTree.TREE_HEADER_SIZE);
 
                     // Called before the version test so an unsupported version is reported through
                     // CheckIsValidVersion.
@@ -145,7 +145,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
                 }
             }
 
-            return version == 9;
+            return version == WriteWorkspaceTree.VERSION;
         }
 
         static bool ContainsType(

@@ -82,7 +82,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             try
             {
                 // Offset 25 is where the loaded changeset id lives in the header.
-                file.Seek(25, SeekOrigin.Begin);
+                file.Seek(WriteWorkspaceTree.Headers.LoadedChangesetIdOffset, SeekOrigin.Begin);
                 writer.WriteInt32(loadedChangesetId);
             }
             finally
@@ -105,7 +105,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
 
             // Reads the existing fixed 70-byte record so fields not rebuilt here, such as the name
             // index, are kept.
-            file.Read(dataBuffer, 0, 70);
+            file.Read(dataBuffer, 0, RawWorkspaceTreeNode.SIZE);
             MountPointId mountId =
                 TransformedWorkspaceTreeNode.GetTransformedMountId(wkNode);
 
@@ -131,17 +131,17 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
                     (RawWorkspaceTreeNode*)pData;
                 *pNode = rawNode;
 
-                writeCount += 70;
+                writeCount += RawWorkspaceTreeNode.SIZE;
 
                 // Only file nodes carry the extra 36-byte local info block after the 70-byte
                 // record, so a file rewrite covers 106 bytes.
-                if (rawNode.Type == 1) //File
+                if (rawNode.Type == Codice.Utils.NodeType.FILE)
                 {
-                    int localInfoOffset = 70;
+                    int localInfoOffset = RawWorkspaceTreeNode.SIZE;
                     WriteWorkspaceTree.WriteFileLocalInfo(
                         wkNode.LocalInfo, pData, ref localInfoOffset);
 
-                    writeCount += 36;
+                    writeCount += RawFileInfo.SIZE;
                 }
             }
 
@@ -163,7 +163,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             int actuallyRead = file.Read(
                 dataBuffer,
                 0, //buffer offset
-                49);
+                WriteWorkspaceTree.Headers.SIZE);
 
             // The first 25 bytes precede the headers, which occupy the next 24 bytes, 49 in total.
             int dataOffset = 25;
@@ -172,7 +172,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             { 
                 ReadWorkspaceTree.Headers longHeaders =
                     *((ReadWorkspaceTree.Headers*)(pData + dataOffset));
-                dataOffset += 24;
+                dataOffset += ReadWorkspaceTree.Headers.SIZE;
 
                 // Repositories are read from their own offset, and owner data is expected after
                 // them, ending at SeidDataOffset.
@@ -226,7 +226,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
                 if (writeCount > 0)
                     file.Write(dataBuffer, 0, writeCount);
 
-                writeCount = 49;
+                writeCount = WriteWorkspaceTree.Headers.SIZE;
                 file.Position = 0;
             }
 

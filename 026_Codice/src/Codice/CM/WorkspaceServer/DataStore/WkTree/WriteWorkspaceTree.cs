@@ -72,7 +72,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             ref int dataOffset,
             ShortStringIndex xlinkRootIndex, FileStream file)
         {
-            if (NeedFlushDataToFile(dataOffset, dataBuffer.Length, 40))
+            if (NeedFlushDataToFile(dataOffset, dataBuffer.Length, RawXlinkInfo.SIZE))
             {
                 file.Write(dataBuffer, 0, dataOffset);
                 dataOffset = 0;
@@ -87,7 +87,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             rawXlinkInfo.RelativeServer = xlink.RelativeServer;
             RawXlinkInfo* pointerXlinkInfo = (RawXlinkInfo*)(dataPtr + dataOffset);
             *pointerXlinkInfo = rawXlinkInfo;
-            dataOffset += 40;
+            dataOffset += RawXlinkInfo.SIZE;
 
             // Only writable xlinks carry expansion rules: a 4-byte count followed by one 33-byte
             // record per rule.
@@ -99,7 +99,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             // All rules are checked for space at once so the count and its records stay together
             // in the buffer.
             if (NeedFlushDataToFile(dataOffset, dataBuffer.Length,
-                xlinkExpansionRulesSize * 33 + 4))
+                xlinkExpansionRulesSize * RawXlinkExpansionRuleInfo.SIZE + 4))
             {
                 file.Write(dataBuffer, 0, dataOffset);
                 dataOffset = 0;
@@ -120,7 +120,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
 
                 RawXlinkExpansionRuleInfo* pointerXlinkExpansionRuleInfo = (RawXlinkExpansionRuleInfo*)(dataPtr + dataOffset);
                 *pointerXlinkExpansionRuleInfo = xlinkExpansionRuleInfo;
-                dataOffset += 33;
+                dataOffset += RawXlinkExpansionRuleInfo.SIZE;
             }
         }
 
@@ -145,7 +145,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             RawFileInfo* pointerFileInfo = (RawFileInfo*)(dataPtr + dataOffset);
             *pointerFileInfo = rawFileInfo;
             // Every file info record is 36 bytes, whether or not local info is present.
-            dataOffset += 36;
+            dataOffset += RawFileInfo.SIZE;
         }
 
         public unsafe static void WriteNonTreeContent(
@@ -404,7 +404,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.WkTree
             // Every node starts with a fixed 70-byte record. Type decides what follows: file info
             // only for files, file info plus mount id for file links, and a child count for
             // directories, optionally followed by a mount id or an xlink.
-            dataOffset += 70;
+            dataOffset += RawWorkspaceTreeNode.SIZE;
 
             if (rawNode.Type == Codice.Utils.NodeType.FILE ||
                 rawNode.Type == Codice.Utils.NodeType.FILE_MOUNT_POINT_LINK)

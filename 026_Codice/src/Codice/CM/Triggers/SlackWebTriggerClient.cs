@@ -109,7 +109,7 @@ namespace Codice.CM.Triggers
 
             request.ContentType = "application/json";
             request.Method = "POST";
-            request.Timeout = 5000;
+            request.Timeout = BuildWebTriggerHttpRequest.WEB_TRIGGER_TIMEOUT;
             request.Headers.Add(HttpRequestHeader.Authorization, string.Format("Bearer {0}", token));
 
             return request;

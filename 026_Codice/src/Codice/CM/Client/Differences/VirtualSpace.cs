@@ -183,7 +183,7 @@ namespace Codice.CM.Client.Differences
             this.mVirtualLines = new ArrayList();
             this.mLongestLine = null;
             mStringMeasurer = null;
-            this.mTabSpaces = 8;
+            this.mTabSpaces = DEFAULT_TAB_SIZE;
         }
 
         int GetLongestLineIndex()

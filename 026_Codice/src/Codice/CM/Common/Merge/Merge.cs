@@ -214,7 +214,7 @@ namespace Codice.CM.Common.Merge
         /// </summary>
         public object Clone()
         {
-            MergeTreeResult result = new MergeTreeResult()
+            return new MergeTreeResult()
             {
                 mFileConflicts = mFileConflicts.Clone(),
                 mFilesModifiedOnSource = mFilesModifiedOnSource.Clone(),
@@ -249,7 +249,6 @@ namespace Codice.CM.Common.Merge
                 mAddDependencies = new List<DiffChanged>(mAddDependencies),
                 mMoveDependencies = new List<DiffMoved>(mMoveDependencies)
             };
-            return result;
         }
 
         MergeConflictArray mFileConflicts = new MergeConflictArray();

@@ -998,7 +998,7 @@ namespace Codice.CM.Common.Serialization
             if (!bHasResultRevInfo)
                 return;
 
-            SerializeRevisionInfo((RevisionInfo)conflict.ResultRevision, writer);
+            SerializeRevisionInfo(conflict.ResultRevision, writer);
         }
 
         void SerializeFileConflict(FileConflict conflict, PlasticBinaryWriter writer)

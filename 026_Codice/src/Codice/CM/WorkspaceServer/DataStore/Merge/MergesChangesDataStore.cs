@@ -511,7 +511,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.Merge
                 change.Type = MergeChangeTypesOperator
                     .ContainsAny(storedChange.Type, MergeChangeType.Copied) ?
                         storedChange.Type :
-                        (MergeChangeType)change.Type | storedChange.Type;
+                        change.Type | storedChange.Type;
 
                 // The entry now refers to the new change object, but the checks below still
                 // compare and update storedChange, which is no longer in the dictionary.
@@ -523,7 +523,7 @@ namespace Codice.CM.WorkspaceServer.DataStore.Merge
 
             // Other types are added to the stored flags, e.g. stored Moved plus Merged becomes
             // Moved|Merged, written as "IM".
-            storedChange.Type = (MergeChangeType)storedChange.Type | change.Type;
+            storedChange.Type = storedChange.Type | change.Type;
         }
 
         /// <summary>

@@ -71,8 +71,8 @@ namespace Codice.CM.WorkspaceServer
             mTokenStreamWithHiddenTokens = new TokenStreamWithHiddenTokens(tokens);
 
             // These token types are skipped by the parser but stay in the underlying stream.
-            mTokenStreamWithHiddenTokens.Hide(30);
-            mTokenStreamWithHiddenTokens.Hide(11);
+            mTokenStreamWithHiddenTokens.Hide(SelectorLexer.WS);
+            mTokenStreamWithHiddenTokens.Hide(SelectorLexer.COMMENT);
 
             mParser = new SelectorParser(mTokenStreamWithHiddenTokens);
 

@@ -22,11 +22,11 @@ namespace Unity.Cloud.Collaborate
             calc.TextSize = Styles.DropDown.CalcSize(new GUIContent("Collaborate  "));
 
             // Width is icon slot (16) plus measured text plus dropdown arrow slot (12); e.g. text
-            // 80 wide gives 108. The literals match ICON_SIZE and DROPDOWN_ICON_SIZE in Layout.
-            calc.TotalWidth = 16 + calc.TextSize.x + 12;
-            calc.DropDownIconX = 16 / 2 + 12;
+            // 80 wide gives 108.
+            calc.TotalWidth = Layout.ICON_SIZE + calc.TextSize.x + Layout.DROPDOWN_ICON_SIZE;
+            calc.DropDownIconX = Layout.ICON_SIZE / 2 + Layout.DROPDOWN_ICON_SIZE;
             calc.IconX = 0;
-            calc.TextX = 16 / 2;
+            calc.TextX = Layout.ICON_SIZE / 2;
 
             // Draw the button at the center of the container
             rect = new Rect(rect.x + rect.width / 2 - calc.TotalWidth / 2, rect.y + 5, calc.TotalWidth, 24);

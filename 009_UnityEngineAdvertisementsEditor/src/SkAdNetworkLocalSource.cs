@@ -8,8 +8,7 @@ namespace UnityEngine.Advertisements.Editor {
         public string Path { get; internal set; }
 
         public Stream Open() {
-            var fs = new FileStream(this.Path, FileMode.Open, FileAccess.Read);
-            return fs;
+            return new FileStream(this.Path, FileMode.Open, FileAccess.Read);
         }
     }
 }

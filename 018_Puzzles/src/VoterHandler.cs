@@ -453,9 +453,9 @@ public class VoterHandler : MonoBehaviour
         }
 
         int count = 0;
-        // The float overload returns a value from 0 up to numWeights, and the cast floors it. With
-        // "<=", a draw equal to a total falls to the earlier candidate.
-        int result = (int)Random.Range(0, numWeights);
+        // The int overload returns a value from 0 up to numWeights - 1. With "<=", a draw equal to
+        // a total falls to the earlier candidate.
+        int result = Random.Range(0, numWeights);
         foreach (int w in weights) {
             if (result <= w) {
                 break;

@@ -233,7 +233,7 @@ public class VoterScript : MonoBehaviour
         }
 
         int count = 0;
-        int result = (int)Random.Range(0, numWeights);
+        int result = Random.Range(0, numWeights);
         foreach (int w in weights) {
             if (result <= w) {
                 break;

@@ -20,7 +20,7 @@ static class AkWwiseIDConverter
 	/// Priority 200 places this entry among the Assets/Wwise menu items; changing the path string
 	/// moves it.
 	/// </summary>
-	[MenuItem("Assets/Wwise/Convert Wwise SoundBank IDs", false, 200)]
+	[MenuItem("Assets/Wwise/Convert Wwise SoundBank IDs", false, (int)AkWwiseMenuOrder.ConvertIDs)]
 	public static void ConvertWwiseSoundBankIDs()
 	{
 	}
@@ -32,7 +32,7 @@ static class AkWwiseIDConverter
 /// </summary>
 public class AkWwiseMenu_Mac
 {
-	[MenuItem("Help/Wwise Help/Mac", false, 200)]
+	[MenuItem("Help/Wwise Help/Mac", false, (int)AkWwiseHelpOrder.WwiseHelpOrder)]
 	public static void OpenDoc()
 	{
 	}
@@ -40,7 +40,7 @@ public class AkWwiseMenu_Mac
 
 public class AkWwiseMenu_Windows
 {
-	[MenuItem("Help/Wwise Help/Windows", false, 200)]
+	[MenuItem("Help/Wwise Help/Windows", false, (int)AkWwiseHelpOrder.WwiseHelpOrder)]
 	public static void OpenDoc()
 	{
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class AkWwisePicker : EditorWindow
 {
-    [MenuItem("Window/Wwise Picker", false, 2300)]
+    [MenuItem("Window/Wwise Picker", false, (int)AkWwiseWindowOrder.WwisePicker)]
     public static void InitPickerWindow()
     {
     }

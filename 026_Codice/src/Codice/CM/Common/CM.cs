@@ -306,7 +306,7 @@ namespace Codice.CM.Common
 
         public ChildItem this[int index]
         {
-            get { return (ChildItem)mItems[index]; }
+            get { return mItems[index]; }
             set { mItems[index] = value; }
         }
 

@@ -503,7 +503,7 @@ namespace Codice.CM.WorkspaceServer
             foreach (TreeNode child in resultNode.Children)
             {
                 FillXlinkRootRevisions(
-                    child as TreeNode,
+                    child,
                     parentRepInfo, ciServer);
             }
         }

@@ -196,7 +196,7 @@ namespace Codice.CM.Client.Differences
 			{
 				if(blocks.Count==1)
 				{
-					DifferencesBlock block = (DifferencesBlock)blocks[0];
+					DifferencesBlock block = blocks[0];
 
 					CheckBlock(block);
 				}
@@ -207,7 +207,7 @@ namespace Codice.CM.Client.Differences
 
 			for(int i=1;i<blocks.Count;i++)
 			{
-				DifferencesBlock block = (DifferencesBlock)blocks[i];
+				DifferencesBlock block = blocks[i];
 
 				if(olderBlock.EndBasePosition >= block.InitialBasePosition)
 				{

@@ -78,7 +78,7 @@ namespace Codice.CM.Common.Serialization
             if (bHaveSerializedData)
             {
                 SerializedPendingMergeLinks plinks =
-                    new SerializedPendingMergeLinks((PendingMergeLink[]) null);
+                    new SerializedPendingMergeLinks(null);
                 plinks.Deserialize(br);
                 mData.pendingMergeLinks = plinks;
             }

@@ -1208,7 +1208,7 @@ namespace Codice.CM.WorkspaceServer.Tree
             if (xlink.Root == "/")
                 return;
 
-            SelectorSolver.TreeSolver.GetXlinkedRootRevision(xlink, (RepositoryInfo)null);
+            SelectorSolver.TreeSolver.GetXlinkedRootRevision(xlink, null);
         }
 
         /// <summary>

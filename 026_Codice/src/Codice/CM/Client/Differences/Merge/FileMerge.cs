@@ -274,7 +274,7 @@ namespace Codice.CM.Client.Differences.Merge
             List<DifferencesBlock> differencesBlock, int blockIndex)
         {
             if (blockIndex < differencesBlock.Count)
-                return (DifferencesBlock)differencesBlock[blockIndex];
+                return differencesBlock[blockIndex];
 
             return null;
         }
@@ -296,7 +296,7 @@ namespace Codice.CM.Client.Differences.Merge
                 return false;
 
             DifferencesBlock lastBlock =
-                (DifferencesBlock)blocksInCurrrentConflict[blocksInCurrrentConflict.Count - 1];
+                blocksInCurrrentConflict[blocksInCurrrentConflict.Count - 1];
 
             if (block.InitialBasePosition < lastBlock.EndBasePosition)
                 return true;
@@ -400,7 +400,7 @@ namespace Codice.CM.Client.Differences.Merge
 
             // The base range comes from the first block only, so a group of several blocks from
             // one contributor is reported with the first block's range.
-            DifferencesBlock block = (DifferencesBlock)blocks[0];
+            DifferencesBlock block = blocks[0];
 
             FileConflict conflict;
 
@@ -564,17 +564,17 @@ namespace Codice.CM.Client.Differences.Merge
             {
                 if (srcDifferenceIndex == -1)
                 {
-                    srcBlock = (DifferencesBlock)conflict.SrcDifferencesBlocks[srcBlockIndex];
+                    srcBlock = conflict.SrcDifferencesBlocks[srcBlockIndex];
                     srcDifferenceIndex = 0;
                 }
                 if (dstDifferenceIndex == -1)
                 {
-                    dstBlock = (DifferencesBlock)conflict.DstDifferencesBlocks[dstBlockIndex];
+                    dstBlock = conflict.DstDifferencesBlocks[dstBlockIndex];
                     dstDifferenceIndex = 0;
                 }
 
-                ItemDiff srcDiff = (ItemDiff)srcBlock.Differences[srcDifferenceIndex];
-                ItemDiff dstDiff = (ItemDiff)dstBlock.Differences[dstDifferenceIndex];
+                ItemDiff srcDiff = srcBlock.Differences[srcDifferenceIndex];
+                ItemDiff dstDiff = dstBlock.Differences[dstDifferenceIndex];
 
                 if (srcDiff.BasePosition < dstDiff.BasePosition)
                 {
@@ -631,7 +631,7 @@ namespace Codice.CM.Client.Differences.Merge
                     return null;
                 if (srcDifferenceIndex == -1)
                 {
-                    srcBlock = (DifferencesBlock)conflict.SrcDifferencesBlocks[srcBlockIndex];
+                    srcBlock = conflict.SrcDifferencesBlocks[srcBlockIndex];
                     srcDifferenceIndex = 0;
                 }
                 resolution = ObtainConflictResolution(srcBlock.EndBasePosition, ref srcDifferenceIndex, srcBlock, true);
@@ -646,7 +646,7 @@ namespace Codice.CM.Client.Differences.Merge
                     return null;
                 if (dstDifferenceIndex == -1)
                 {
-                    dstBlock = (DifferencesBlock)conflict.DstDifferencesBlocks[dstBlockIndex];
+                    dstBlock = conflict.DstDifferencesBlocks[dstBlockIndex];
                     dstDifferenceIndex = 0;
                 }
                 resolution = ObtainConflictResolution(
@@ -722,8 +722,8 @@ namespace Codice.CM.Client.Differences.Merge
             // combined line by line. An addition one line before the other side's change is taken
             // from that side alone. Any other shape returns null, and the conflict stays
             // unresolved.
-            ItemDiff srcDiff = (ItemDiff)srcDifferencesBlock.Differences[srcDifferenceIndex];
-            ItemDiff dstDiff = (ItemDiff)dstDifferencesBlock.Differences[dstDifferenceIndex];
+            ItemDiff srcDiff = srcDifferencesBlock.Differences[srcDifferenceIndex];
+            ItemDiff dstDiff = dstDifferencesBlock.Differences[dstDifferenceIndex];
 
             DifferencesBlock srcConflictResolution = new DifferencesBlock();
             DifferencesBlock dstConflictResolution = new DifferencesBlock();
@@ -829,12 +829,12 @@ namespace Codice.CM.Client.Differences.Merge
                 if (srcDifferenceIndex == srcDifferencesBlock.Differences.Count)
                     break;
 
-                srcDiff = (ItemDiff)srcDifferencesBlock.Differences[srcDifferenceIndex];
+                srcDiff = srcDifferencesBlock.Differences[srcDifferenceIndex];
 
                 if (dstDifferenceIndex == dstDifferencesBlock.Differences.Count)
                     break;
 
-                dstDiff = (ItemDiff)dstDifferencesBlock.Differences[dstDifferenceIndex];
+                dstDiff = dstDifferencesBlock.Differences[dstDifferenceIndex];
             } while (srcDiff.BasePosition <= srcConflictResolution.EndBasePosition &&
                 dstDiff.BasePosition <= srcConflictResolution.EndBasePosition);
 
@@ -910,7 +910,7 @@ namespace Codice.CM.Client.Differences.Merge
             endComparePosition = -1;
             DiffCollection resolution = new DiffCollection();
 
-            ItemDiff diff = (ItemDiff)differences[differenceIndex];
+            ItemDiff diff = differences[differenceIndex];
 
             while (diff.BasePosition <= endBasePosition)
             {
@@ -935,7 +935,7 @@ namespace Codice.CM.Client.Differences.Merge
                 if (differenceIndex == differences.Count)
                     break;
 
-                diff = (ItemDiff)differences[differenceIndex];
+                diff = differences[differenceIndex];
             }
 
             if (endComparePosition == -1)
@@ -961,7 +961,7 @@ namespace Codice.CM.Client.Differences.Merge
             initialComparePosition = -1;
             endComparePosition = -1;
             DiffCollection resolution = new DiffCollection();
-            ItemDiff diff = (ItemDiff)differences[differenceIndex];
+            ItemDiff diff = differences[differenceIndex];
             int intialBasePosition = diff.BasePosition;
 
             while (diff.BasePosition == intialBasePosition)
@@ -982,7 +982,7 @@ namespace Codice.CM.Client.Differences.Merge
                 if (differenceIndex == differences.Count)
                     break;
 
-                diff = (ItemDiff)differences[differenceIndex];
+                diff = differences[differenceIndex];
             }
 
             if (endComparePosition == -1)

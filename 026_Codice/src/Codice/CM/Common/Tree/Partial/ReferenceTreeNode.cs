@@ -12,7 +12,7 @@ namespace Codice.CM.Common.Tree.Partial
     {
         public ReferenceTreeNode(
             string name, long revId, int itemFsProt, EnumRevisionType type)
-            : base (name, (RevisionInfo)null, itemFsProt)
+            : base (name, null, itemFsProt)
         {
             mRevId = revId;
             mType = type;

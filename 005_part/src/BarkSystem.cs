@@ -39,26 +39,26 @@ public class BarkSystem : MonoBehaviour
         {
             case 1: // Sets off fast joke
                 AudioManager.Instance.PlayAudioEvent(AudioManager.AudioEventNames.Fast_Joke);
-                var temp = UnityEngine.Random.Range(0, shortPuns.Length);
+                var punIndex = UnityEngine.Random.Range(0, shortPuns.Length);
                 blubl.SetActive(true);
-                textl.text = shortPuns[temp];
+                textl.text = shortPuns[punIndex];
                 textr.text = "";
                 break;
             case 2: // Sets off double-stage joke
                 // The int Range upper bound is exclusive, so the last buildUp entry is never
                 // picked here.
-                var temp2 = UnityEngine.Random.Range(0, buildUps.Length - 1);
+                var buildUpIndex = UnityEngine.Random.Range(0, buildUps.Length - 1);
                 // One reroll only, so a repeat of the compared index is less likely but still
                 // possible.
-                if (lastBuildUP + 3 == temp2)
+                if (lastBuildUP + 3 == buildUpIndex)
                 {
-                    temp2 = UnityEngine.Random.Range(0, buildUps.Length - 1);
+                    buildUpIndex = UnityEngine.Random.Range(0, buildUps.Length - 1);
                 }
-                textl.text = buildUps[temp2];
+                textl.text = buildUps[buildUpIndex];
                 blubl.SetActive(true);
                 // delayJoke reads punchLine at this index, so punchLine must have at least as many
                 // entries as buildUps.
-                lastBuildUP = temp2;
+                lastBuildUP = buildUpIndex;
                 AudioManager.Instance.PlayAudioEvent(AudioManager.AudioEventNames.Two_Stage_Setup);
                 StartCoroutine(delayJoke());
                 break;

@@ -236,8 +236,8 @@ public class Kurs : MonoBehaviour
         GibSummeAus(a, b);
 
         // Methode mit Parametern und Rückgabe
-        int temp = BerechneSumme(a, b);
-        ausgabe3.text = "Summe: " + temp.ToString();
+        int summe = BerechneSumme(a, b);
+        ausgabe3.text = "Summe: " + summe.ToString();
 
         //Methode mit Parametern, die "per Referenz" übergeben werden
         int[] zahlen = new int[3];

@@ -1838,8 +1838,8 @@ namespace Codice.Client.BaseCommands
         public WorkspaceTreeNode GetWorkspaceTree(
             WorkspaceInfo wkInfo, string path, bool bRecurse)
         {
-            WorkspaceTreeNode root = ((IWorkspaceWkNodeFinder)CmConnection.Get().
-                GetWorkspaceTreeHandler()).GetWorkspaceTree(wkInfo, path, bRecurse);
+            WorkspaceTreeNode root = CmConnection.Get().
+                GetWorkspaceTreeHandler().GetWorkspaceTree(wkInfo, path, bRecurse);
 
             if (root == null)
                 return null;

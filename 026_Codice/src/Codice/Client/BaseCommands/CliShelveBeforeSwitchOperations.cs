@@ -55,8 +55,7 @@ namespace Codice.Client.BaseCommands
             // which base it was taken from.
             comment = BaseCommandsLocalization.GetString(
                 BaseCommandsLocalization.Name.ShelvePendingChangesShelvesetComment,
-                ((Codice.Client.Commands.IWorkspaceLoadedChangesetFinder)
-                    Codice.Client.Common.CmConnection.Get().GetWorkspaceTreeHandler()).
+                Codice.Client.Common.CmConnection.Get().GetWorkspaceTreeHandler().
                     GetLoadedChangeset(wkInfo));
 
             Shelveset.Create(new Codice.Client.Commands.CheckIn.CheckinParams()

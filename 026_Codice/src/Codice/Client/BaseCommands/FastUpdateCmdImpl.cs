@@ -191,7 +191,7 @@ namespace Codice.Client.BaseCommands
             {
                 return new Codice.Client.BaseCommands.Update.SnapshotInfo()
                 {
-                    ChangesetId = ((Codice.Client.Commands.IWorkspaceLoadedChangesetFinder)mWkTreeHandler).GetLoadedChangeset(wkInfo),
+                    ChangesetId = mWkTreeHandler.GetLoadedChangeset(wkInfo),
                     RepInfo = mWkTreeHandler.GetRepositoryFromPath(wkInfo.ClientPath)
                 };
             }
@@ -548,7 +548,7 @@ namespace Codice.Client.BaseCommands
 
             Codice.CM.Common.Merge.MergePathResolver pathResolver = mount == null
                 ? null
-                : Codice.Client.BaseCommands.Merge.MergePathResolverBuilder.BuildPathResolver(wkInfo, mount, (Codice.Client.Commands.IWorkspaceItemFinder)mWkTreeHandler);
+                : Codice.Client.BaseCommands.Merge.MergePathResolverBuilder.BuildPathResolver(wkInfo, mount, mWkTreeHandler);
 
             foreach (Codice.Client.Commands.Merge.ClientWritableXlinkConflict conflict in conflicts.WritableXlinkConflicts)
             {

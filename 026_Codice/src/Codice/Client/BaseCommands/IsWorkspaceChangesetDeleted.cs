@@ -21,7 +21,7 @@ namespace Codice.Client.BaseCommands
                 if (handler.IsGameUIWorkspace(wkInfo))
                     return false;
 
-                long loadedChangeset = ((IWorkspaceLoadedChangesetFinder)handler).
+                long loadedChangeset = handler.
                     GetLoadedChangeset(wkInfo);
 
                 // A loaded changeset of zero is treated as nothing loaded, so there is nothing to

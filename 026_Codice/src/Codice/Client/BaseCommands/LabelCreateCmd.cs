@@ -230,7 +230,7 @@ namespace Codice.Client.BaseCommands
             IWorkspaceTreeHandler wktreeHandler = CmConnection.Get().GetWorkspaceTreeHandler();
             ApplicableWorkspaceCommandsChecker.CheckCommand(wkInfo, WorkspaceCommandType.Standard);
 
-            return ((IWorkspaceLoadedChangesetFinder)wktreeHandler).
+            return wktreeHandler.
                 GetLoadedChangeset(wkInfo);
         }
 

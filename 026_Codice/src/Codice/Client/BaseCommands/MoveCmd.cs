@@ -170,7 +170,7 @@ namespace Codice.Client.BaseCommands
                 return;
 
             IWorkspaceTreeHandler wkTreeHandler = CmConnection.Get().GetWorkspaceTreeHandler();
-            WorkspaceTreeNode node = ((IWorkspaceWkNodeFinder)wkTreeHandler).GetWorkspaceTree(wkInfo, path, false);
+            WorkspaceTreeNode node = wkTreeHandler.GetWorkspaceTree(wkInfo, path, false);
 
             FileLocalInfo localInfo = new FileLocalInfo(
                 BaseServices.GetLastWriteTimeUtc(path),

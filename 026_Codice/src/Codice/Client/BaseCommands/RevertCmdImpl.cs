@@ -224,7 +224,7 @@ namespace Codice.Client.BaseCommands
                 return false;
 
             Codice.Client.Commands.WkTree.WorkspaceTreeNode wkTreeNode =
-                ((Codice.Client.Commands.IWorkspaceWkNodeFinder)Codice.Client.Common.CmConnection.Get().GetWorkspaceTreeHandler()).
+                Codice.Client.Common.CmConnection.Get().GetWorkspaceTreeHandler().
                     GetWorkspaceTree(wkInfo, path, false);
 
             if (wkTreeNode == null)

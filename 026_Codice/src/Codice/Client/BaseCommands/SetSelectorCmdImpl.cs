@@ -299,7 +299,7 @@ namespace Codice.Client.BaseCommands
 
         void CheckSameChangeset(WorkspaceInfo wkInfo, WorkspaceSelector newWkSel)
         {
-            long loadedChangesetId = ((IWorkspaceLoadedChangesetFinder)mTreeHandler).GetLoadedChangeset(
+            long loadedChangesetId = mTreeHandler.GetLoadedChangeset(
                 wkInfo);
 
             // -1 means the loaded changeset is unknown, and then the changeset check is skipped.

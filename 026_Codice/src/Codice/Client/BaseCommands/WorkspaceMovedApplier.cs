@@ -91,7 +91,7 @@ namespace Codice.Client.BaseCommands
         static bool IsControlled(
             WorkspaceInfo wkInfo, string path, IWorkspaceTreeHandler wkTreeHandler)
         {
-            return ((IWorkspaceWkNodeFinder)wkTreeHandler).GetWorkspaceTree(
+            return wkTreeHandler.GetWorkspaceTree(
                 wkInfo, path, false) != null;
         }
 

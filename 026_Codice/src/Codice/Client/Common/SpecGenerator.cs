@@ -504,8 +504,8 @@ namespace Codice.Client.Common
                 Codice.Client.Commands.IWorkspaceTreeHandler wkTreeHandler =
                     CmConnection.Get().GetWorkspaceTreeHandler();
 
-                Codice.Client.Commands.MountPointWithPath mount = ((Codice.Client.Commands.IWorkspaceMountFinder)
-                    wkTreeHandler).GetMountPointFromRep(wkInfo, repInfo);
+                Codice.Client.Commands.MountPointWithPath mount =
+                    wkTreeHandler.GetMountPointFromRep(wkInfo, repInfo);
 
                 Codice.Client.Commands.WkTree.WorkspaceTreeNode node =
                     wkTreeHandler.GetWorkspaceContentForItem(wkInfo, mount, itemId);

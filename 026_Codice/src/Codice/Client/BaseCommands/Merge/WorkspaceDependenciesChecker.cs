@@ -70,7 +70,7 @@ namespace Codice.Client.BaseCommands.Merge
             mRulesChecker = new TransformerRulesChecker(
                 mMount, mTreeHandler.GetTransformerRules(mWkInfo));
             mPathResolver = MergePathResolverBuilder.BuildPathResolver(
-                mMount, (MergePathResolver.IPathFinder)mOpChecker);
+                mMount, mOpChecker);
         }
 
         /// <summary>

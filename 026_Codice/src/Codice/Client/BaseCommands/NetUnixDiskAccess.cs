@@ -60,8 +60,7 @@ namespace Codice.Client.BaseCommands
 			UnixSymbolicLinkInfo symlinkInfo =
 				new UnixSymbolicLinkInfo(path);
 
-			UnixFileSystemInfo fsInfo = symlinkInfo as
-				UnixFileSystemInfo;
+			UnixFileSystemInfo fsInfo = symlinkInfo;
 
 			fsInfo.Delete();
 		}
@@ -71,8 +70,7 @@ namespace Codice.Client.BaseCommands
 			UnixSymbolicLinkInfo symlinkInfo =
 				new UnixSymbolicLinkInfo(path);
 
-			UnixFileSystemInfo fsInfo = symlinkInfo as
-				UnixFileSystemInfo;
+			UnixFileSystemInfo fsInfo = symlinkInfo;
 
 			return fsInfo.Exists;
 		}
@@ -94,8 +92,7 @@ namespace Codice.Client.BaseCommands
 			UnixSymbolicLinkInfo symlinkInfo =
 				new UnixSymbolicLinkInfo(path);
 
-			UnixFileSystemInfo fsInfo = symlinkInfo as
-				UnixFileSystemInfo;
+			UnixFileSystemInfo fsInfo = symlinkInfo;
 
 			// The existing link is removed first because creating a link over an existing path
 			// fails.

@@ -2024,7 +2024,7 @@ namespace Codice.Client.BaseCommands
 
                 deleted = curr;
 
-                curr = (TreeChangedNode)curr.Parent;
+                curr = curr.Parent;
             }
 
             if (deleted == null)
@@ -2082,7 +2082,7 @@ namespace Codice.Client.BaseCommands
                 if (curr.Xlinked)
                     xlinks.Push(curr.Xlink);
 
-                curr = (TreeChangedNode)curr.Parent;
+                curr = curr.Parent;
             }
 
             string cmPath = curr.GetCmPath();

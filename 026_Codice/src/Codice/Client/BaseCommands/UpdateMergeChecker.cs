@@ -264,7 +264,7 @@ namespace Codice.Client.BaseCommands
             foreach (DiffChanged diff in mergeResult.ResultConflicts.AddsToApply)
             {
                 // Only xlink differences matter; any other kind of difference is ignored.
-                Difference d = diff as Difference;
+                Difference d = diff;
 
                 if (d is DiffXlinkChanged)
                     return true;
@@ -272,7 +272,7 @@ namespace Codice.Client.BaseCommands
 
             foreach (DiffChanged diff in mergeResult.ResultConflicts.DeletesToApply)
             {
-                Difference d = diff as Difference;
+                Difference d = diff;
 
                 if (d is DiffXlinkChanged)
                     return true;

@@ -279,7 +279,7 @@ namespace Codice.Client.BaseCommands.CheckIn
             if (mCmdNotifier == null)
                 return;
 
-            CheckinStatus ciStatus = GetCheckinStatus() as CheckinStatus;
+            CheckinStatus ciStatus = GetCheckinStatus();
             if (ciStatus == null)
                 return;
 

@@ -153,7 +153,7 @@ namespace Codice.Client.BaseCommands.Merge
                 GetWorkspaceTree(mWkInfo, xlinkWkPath, false);
 
             XlinkWorkspaceTreeNode xlinkNode = new XlinkWorkspaceTreeNode(
-                XlinkResolver.Get().GetValidRepositorySpec((Xlink)xlink, mount.RepSpec),
+                XlinkResolver.Get().GetValidRepositorySpec(xlink, mount.RepSpec),
                 currentRootNote.RevInfo, currentRootNote.LocalInfo, xlinkWkPath,
                 currentRootNote.ItemFsProtection, xlink, currentRootNote.FileIndex);
 

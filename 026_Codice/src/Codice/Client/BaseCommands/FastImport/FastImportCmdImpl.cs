@@ -243,7 +243,7 @@ namespace Codice.Client.BaseCommands.FastImport
 
                 NotifyMessage(
                     string.Format("{0:0,0.0} Mb in blobs. {1} blobs",
-                    ((float)blobSize) / 1024f / 1024f, mBlobCollection.GetBlobs().Count));
+                    blobSize / 1024f / 1024f, mBlobCollection.GetBlobs().Count));
             }
             catch (Exception e)
             {

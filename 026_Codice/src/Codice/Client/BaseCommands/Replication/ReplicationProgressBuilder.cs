@@ -241,7 +241,7 @@ namespace Codice.Client.BaseCommands.Replication
                     {
                         metadataCaption = GetLocalizedCaption(
                             EnumReplicationStatus.FetchingFinished,
-                            Common.SizeConverter.ConvertToSizeString((long)status.Progress));
+                            Common.SizeConverter.ConvertToSizeString(status.Progress));
                     }
                 }
                 else

@@ -271,12 +271,12 @@ namespace Codice.Client.Common.FsNodeReaders
 
         static string GetName(ref FtsEnt ftsEnt)
         {
-            return Marshal.PtrToStringAuto(ftsEnt.Name, (int)ftsEnt.NameLen);
+            return Marshal.PtrToStringAuto(ftsEnt.Name, ftsEnt.NameLen);
         }
 
         static string GetPath(ref FtsEnt ftsEnt)
         {
-            return Marshal.PtrToStringAuto(ftsEnt.Path, (int)ftsEnt.PathLen);
+            return Marshal.PtrToStringAuto(ftsEnt.Path, ftsEnt.PathLen);
         }
 
         static void LogLastError(string methodName)

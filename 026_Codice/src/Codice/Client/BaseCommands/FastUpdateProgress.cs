@@ -25,7 +25,7 @@ namespace Codice.Client.BaseCommands
 
                 mCurrentProgress = stage == FastUpdateStage.ApplyingChanges ?
                     new FastUpdateApplierProgress(mNotifier) :
-                    (IFastUpdateProgress)new StageProgress(
+                    new StageProgress(
                         FastUpdateStageLocalizer.GetLocalizedStage(stage));
             }
 

@@ -17,8 +17,8 @@ namespace Codice.Client.BaseCommands.Merge
             // Dynamic workspaces get a wrapper that skips server downloads for stored revisions;
             // every other workspace downloads each contributor through the plain downloader.
             return IsDynamicWorkspace.Check(wkInfo) ?
-                (IMergeDownloader)new DynamicMergeDownloader(readOnlySetter, progress) :
-                (IMergeDownloader)new MergeDownloader(readOnlySetter, progress);
+                new DynamicMergeDownloader(readOnlySetter, progress) :
+                new MergeDownloader(readOnlySetter, progress);
         }
     }
 }

@@ -39,8 +39,8 @@ namespace Codice.Client.GameUI.Update
         static object GetItemId(ChangeInfo change)
         {
             return change.IsXlink ?
-                (object)change.ClientXLink.GUID :
-                (object)change.RevInfo.ItemId;
+                change.ClientXLink.GUID :
+                change.RevInfo.ItemId;
         }
     }
 }

@@ -100,7 +100,7 @@ namespace zzzUnity.Burst.CodeGen
             }
             foreach (var suffix in type.Suffixes)
             {
-                result = suffix == "*" ? result.MakePointerType() : suffix == "&" ? (TypeReference)result.MakeByReferenceType() : result.MakeArrayType();
+                result = suffix == "*" ? result.MakePointerType() : suffix == "&" ? result.MakeByReferenceType() : result.MakeArrayType();
             }
             return result;
         }

@@ -345,7 +345,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                     {
                         //We need to take into account the rename to undo for the parents of the selected object
                         //Also, in case of an undo private it is important to run GetLocalChanges after the 
-                        //implicit hijacks reported in ApplyLocalChanges (Case 635025)
+                        //implicit hijacks reported in ApplyLocalChanges
                         LocalChangesApplierResult applierResult =
                             LocalChangesApplier.ApplyLocalChanges(
                                 wkInfo, selectedItems, LocalChangesApplier.Operation.UndoCheckout);
@@ -405,7 +405,7 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
             List<string> result = new List<string>();
 
             //Ignore these kind of grouped changes applied after update unchange
-            //Changed/CheckedOut -- Case 610819
+            //Changed/CheckedOut
             foreach (ChangeInfo item in selectedItems)
             {
                 // Items whose change types include anything beyond Changed and CheckedOut are

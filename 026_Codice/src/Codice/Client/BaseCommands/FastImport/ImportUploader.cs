@@ -84,8 +84,8 @@ namespace Codice.Client.BaseCommands.FastImport
 
                 blobs.Add(blob);
 
-                // 40960 is the unix mode of a symbolic link (0120000)
-                EnumRevisionType revType = mod.Chmod == 40960 ?
+                // FSProtection.SYMLINK is the unix mode of a symbolic link (0120000)
+                EnumRevisionType revType = mod.Chmod == FSProtection.SYMLINK ?
                     EnumRevisionType.enSymLink : EnumRevisionType.enTextFile;
                 EnumCompressionType compressionType = mCompressionFilter.MatchedCompression(mod.Path);
 

@@ -57,20 +57,14 @@ namespace Codice.Client.BaseCommands
 
 		public void DeleteSymlink(string path)
 		{
-			UnixSymbolicLinkInfo symlinkInfo =
-				new UnixSymbolicLinkInfo(path);
-
-			UnixFileSystemInfo fsInfo = symlinkInfo;
+			UnixFileSystemInfo fsInfo = new UnixSymbolicLinkInfo(path);
 
 			fsInfo.Delete();
 		}
 
 		public bool IsSymlinkOnDisk(string path)
 		{
-			UnixSymbolicLinkInfo symlinkInfo =
-				new UnixSymbolicLinkInfo(path);
-
-			UnixFileSystemInfo fsInfo = symlinkInfo;
+			UnixFileSystemInfo fsInfo = new UnixSymbolicLinkInfo(path);
 
 			return fsInfo.Exists;
 		}
@@ -92,12 +86,10 @@ namespace Codice.Client.BaseCommands
 			UnixSymbolicLinkInfo symlinkInfo =
 				new UnixSymbolicLinkInfo(path);
 
-			UnixFileSystemInfo fsInfo = symlinkInfo;
-
 			// The existing link is removed first because creating a link over an existing path
 			// fails.
-			if (fsInfo.Exists)
-				fsInfo.Delete();
+			if (symlinkInfo.Exists)
+				symlinkInfo.Delete();
 
 			symlinkInfo.CreateSymbolicLinkTo(newTarget);
 		}

@@ -264,17 +264,13 @@ namespace Codice.Client.BaseCommands
             foreach (DiffChanged diff in mergeResult.ResultConflicts.AddsToApply)
             {
                 // Only xlink differences matter; any other kind of difference is ignored.
-                Difference d = diff;
-
-                if (d is DiffXlinkChanged)
+                if (diff is DiffXlinkChanged)
                     return true;
             }
 
             foreach (DiffChanged diff in mergeResult.ResultConflicts.DeletesToApply)
             {
-                Difference d = diff;
-
-                if (d is DiffXlinkChanged)
+                if (diff is DiffXlinkChanged)
                     return true;
             }
 

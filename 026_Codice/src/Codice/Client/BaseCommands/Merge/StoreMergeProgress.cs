@@ -327,9 +327,8 @@ namespace Codice.Client.BaseCommands.Merge
             if (differencesList == null || differencesList.Count == 0)
                 return true;
 
-            foreach (T item in differencesList)
+            foreach (Difference difference in differencesList)
             {
-                Difference difference = item;
                 if (!MergeProgressContains.Difference(progress, difference))
                     return false;
             }
@@ -347,9 +346,8 @@ namespace Codice.Client.BaseCommands.Merge
             if (differences == null || differences.Count == 0)
                 return;
 
-            foreach (T item in differences)
+            foreach (Difference difference in differences)
             {
-                Difference difference = item;
                 if (difference == null)
                     continue;
 

@@ -42,9 +42,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 {
                     foreach (IncomingChangeInfo changeInfo in category.GetChanges())
                     {
-                        IncomingChangeInfo incomingChange = changeInfo;
-
-                        RevisionInfo revisionInfo = incomingChange.GetRevision();
+                        RevisionInfo revisionInfo = changeInfo.GetRevision();
 
                         if (revisionInfo == null)
                             continue;
@@ -76,9 +74,7 @@ namespace PlasticGui.Gluon.WorkspaceWindow.Views.IncomingChanges
                 // Every remaining category is counted as a deletion.
                 foreach (IncomingChangeInfo changeInfo in category.GetChanges())
                 {
-                    IncomingChangeInfo incomingChange = changeInfo;
-
-                    RevisionInfo revisionInfo = incomingChange.GetRevision();
+                    RevisionInfo revisionInfo = changeInfo.GetRevision();
 
                     if (revisionInfo == null)
                         continue;

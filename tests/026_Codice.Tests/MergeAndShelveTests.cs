@@ -69,6 +69,24 @@ public class MergeAndShelveTests
     }
 
     [Fact]
+    public void UpdateMergeWithNothingToApplyStillMovesTheWorkspaceToTheSourceChangeset()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("updmerge");
+        WorkspaceInfo other = mFixture.OtherWorkspace(wkInfo, "updmerge2");
+        File.WriteAllText(StandInFixture.PathOf(other, "Player.cs"), "class Player { int lives; }\n");
+        long head = StandInFixture.CheckIn(other, "lives").LastCreatedChangesetId;
+
+        MergeSource source = new MergeSource
+        {
+            repInfo = Plastic.API.GetRepositoryInfo(Plastic.API.GetRepositorySpec(wkInfo)),
+            srcCsetId = head, dstCsetId = 1
+        };
+        Plastic.API.PerformUpdateMerge(wkInfo, source, new MergeResult(), new PlasticNotifier());
+
+        Assert.Equal(head, Plastic.API.GetLoadedChangeset(wkInfo));
+    }
+
+    [Fact]
     public void FileOfADirectoryAddedOnBothSidesGoesWithTheSourceDirectoryToItsFreePath()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("pathinuse");

@@ -39,10 +39,6 @@ namespace Codice.Client.BaseCommands.Merge
             ApplicableWorkspaceCommandsChecker.CheckCommand(
                 wkInfo, WorkspaceCommandType.Standard);
 
-            // No conflict data means nothing to apply; leaves before locking the workspace.
-            if (merges.ResultConflicts == null)
-                return;
-
             MountPointWithPath initialMount = MountPointWithPath.BuildWorkspaceRootMountPoint(
                 mergeSource.repInfo.GetRepSpec());
 

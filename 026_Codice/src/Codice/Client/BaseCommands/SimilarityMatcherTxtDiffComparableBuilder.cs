@@ -17,9 +17,10 @@ namespace Codice.Client.BaseCommands
 
         internal SimilarityMatcherTxtDiffComparableBuilder(bool bIgnoreEolAndWhitespaces)
         {
-            // When true, the IgnoreEol method is used; otherwise the comparison is plain text.
+            // When true, the IgnoreEolWhiteSpaces method is used; otherwise the comparison is plain
+            // text.
             mComparisonMethod = bIgnoreEolAndWhitespaces ? 
-                    Codice.CM.Client.Differences.ComparisonMethodTypes.IgnoreEol : 
+                    Codice.CM.Client.Differences.ComparisonMethodTypes.IgnoreEolWhiteSpaces : 
                     Codice.CM.Client.Differences.ComparisonMethodTypes.NotIgnore;
         }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
+using Codice.CM.Client.Differences;
 using Codice.CM.Common;
 using Codice.CM.Common.Serialization;
 using Codice.CM.WorkspaceServer;
@@ -111,6 +112,18 @@ public class CoreTests
     {
         Assert.Equal(new HistoryBranch { Id = 8, Name = "main" }, new HistoryBranch { Id = 8, Name = "old" });
         Assert.NotEqual(new HistoryBranch { Id = 8, Name = "main" }, new HistoryBranch { Id = 9, Name = "main" });
+    }
+
+    [Fact]
+    public void ReplacingFourLinesWithOneRemovesTheOtherThree()
+    {
+        TextFile file = new TextFile(System.Text.Encoding.UTF8);
+        foreach (string line in new[] { "a\n", "b\n", "c\n", "d\n", "e\n", "f\n" })
+            file.AddLine(line);
+
+        file.ReplaceRange(1, 4, new System.Collections.Specialized.StringCollection { "X\n" });
+
+        Assert.Equal("a\nX\nf\n", file.GetContent(0, file.NumElements));
     }
 
     [Fact]

@@ -286,11 +286,9 @@ namespace Codice.CM.Client.Differences
                     new TextLine(lines[j], mComparisonMethod, mEncoding);
             }
 
-            // initialPosition is incremented after each RemoveAt, so successive removals skip
-            // every other line instead of removing the next one down.
             for (; j < numberOfRepeatedLines; j++)
             {
-                mLines.RemoveAt(initialPosition++);
+                mLines.RemoveAt(initialPosition);
             }
         }
 

@@ -59,11 +59,6 @@ namespace Codice.CM.Common.Merge.Dependencies
             srcDiffs.Add(tmpSrcMv);
             srcDiffs.Add(tmpDstMv);
 
-            // When source and destination parents match, the destination list is skipped, so it
-            // still holds mv.
-            if (mv.SrcParentItemId == mv.DstParentItemId)
-                return;
-
             // GetDifferenceList returns null for a parent with no moves, so mv must have been
             // indexed through AddMove first.
             List<DiffMoved> dstDiffs = GetDifferenceList<DiffMoved>(

@@ -5,7 +5,9 @@ using System.IO;
 
 using Codice.CM.Client.Differences;
 using Codice.CM.Common;
+using Codice.CM.Common.Replication;
 using Codice.CM.Common.Serialization;
+using Codice.CM.Common.Serialization.Replication;
 using Codice.CM.WorkspaceServer;
 using PlasticPipe.PlasticProtocol.Messages;
 using PlasticPipe.PlasticProtocol.Server;
@@ -145,6 +147,34 @@ public class CoreTests
         Assert.IsType<RepositoryHandlerStub>(list.FindStub(PlasticMethods.GetWorkingMode));
         Assert.IsNotType<RepositoryHandlerStub>(list.FindStub(PlasticMethods.CreateAttribute));
         Assert.Null(list.FindStub(PlasticMethods.CreateBranch));
+    }
+
+    [Fact]
+    public void PackageIndexGivesEachKindTheOffsetOfItsOwnSlot()
+    {
+        string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pkg");
+        using (FileStream stream = new FileStream(file, FileMode.Create))
+        {
+            PlasticBinaryWriter writer = new PlasticBinaryWriter(stream);
+            writer.WriteString(PackageConst.PLASTIC_PACKAGE_VERSION);
+            ReplicationSourceInfoSerializer.SerializeReplicationInfo(writer, new ReplicationOperationInfo
+            {
+                RepId = new RepId(1), Source = new ReplicationSourceInfo { Server = "s", RepositoryName = "r" }
+            });
+            writer.WriteUInt32(0);
+            long counts = stream.Position + 16 * sizeof(long);
+            foreach (ObjectIndex slot in Enum.GetValues(typeof(ObjectIndex)))
+                writer.WriteInt64(slot == ObjectIndex.Reviews ? counts
+                    : slot == ObjectIndex.ReviewComments ? counts + sizeof(uint) : 0);
+            writer.WriteUInt32(2);   // reviews
+            writer.WriteUInt32(5);   // review comments
+            writer.Flush();
+        }
+
+        BasePackageReader reader = new BasePackageReader(file);
+        Assert.Equal(2u, reader.ReadCount(ObjectIndex.Reviews));
+        Assert.Equal(5u, reader.ReadCount(ObjectIndex.ReviewComments));
+        reader.Dispose();
     }
 
     [Fact]

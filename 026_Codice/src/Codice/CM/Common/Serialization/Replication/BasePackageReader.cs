@@ -161,8 +161,8 @@ namespace Codice.CM.Common.Serialization.Replication
             ReadIndexEntry(ObjectIndex.MoveReals);
             ReadIndexEntry(ObjectIndex.Attributes);
             ReadIndexEntry(ObjectIndex.AttributeReals);
-            ReadIndexEntry(ObjectIndex.ReviewComments);
             ReadIndexEntry(ObjectIndex.Reviews);
+            ReadIndexEntry(ObjectIndex.ReviewComments);
             ReadIndexEntry(ObjectIndex.ACLs);
             ReadIndexEntry(ObjectIndex.SEIDs);
             ReadIndexEntry(ObjectIndex.ReplicatedObjects);

@@ -1,6 +1,7 @@
 using System.IO;
 
 using Codice.CM.Common;
+using Codice.CM.Common.Tree;
 using PlasticGui;
 using Xunit;
 
@@ -32,6 +33,17 @@ public class XlinkTests
             Assert.Equal(
                 "class Player { }\n", File.ReadAllText(Path.Combine(workspace, "Library", "Assets", "Player.cs")));
         }
+    }
+
+    [Fact]
+    public void XlinksWithoutARepositorySpecAreEqualAndAnAddedOrDroppedSpecIsAChange()
+    {
+        Xlink plain = new Xlink { Name = "Library" };
+        Xlink withSpec = new Xlink { Name = "Library", RepSpec = new RepositorySpec { Name = "orchard-library" } };
+
+        Assert.False(XlinkChangedChecker.IsChanged(plain, new Xlink { Name = "Library" }));
+        Assert.True(XlinkChangedChecker.IsChanged(plain, withSpec));
+        Assert.True(XlinkChangedChecker.IsChanged(withSpec, plain));
     }
 
     readonly StandInFixture mFixture;

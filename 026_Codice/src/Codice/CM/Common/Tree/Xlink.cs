@@ -151,10 +151,9 @@ namespace Codice.CM.Common.Tree
                 oldXlink.ExpansionRules, newXlink.ExpansionRules))
                 return true;
 
-            // Returns true when old RepSpec is null and new is also null, which reports "changed";
-            // callers depend on this result as it stands.
-            if (oldXlink.RepSpec == null)
-                return (newXlink.RepSpec == null);
+            // Where either lacks a RepSpec, only whether each has one is compared.
+            if (oldXlink.RepSpec == null || newXlink.RepSpec == null)
+                return (oldXlink.RepSpec == null) != (newXlink.RepSpec == null);
 
             // A relative repository is resolved from context, so its stored name is not compared.
             if (!oldXlink.RelativeRepository)

@@ -2,7 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 
+using Codice.Client.ChangeTrackerService.Serialization;
 using Codice.CM.Client.Differences;
 using Codice.CM.Common;
 using Codice.CM.Common.Replication;
@@ -53,6 +56,33 @@ public class CoreTests
         Assert.Equal("ana", read.UserCredentials.User.Data);
         Assert.Equal((short)42, read.FullVersion);
         Assert.Equal("importer", read.ImportAuthor);
+    }
+
+    [Fact]
+    public void ChangeTrackerServiceReplyReadsBackAnExceptionAndRefusesAnyOtherType()
+    {
+        Exception sent = new IOException("disk full", new InvalidOperationException("journal"));
+        sent.Data["drive"] = "C:";
+
+        Exception read = ExceptionReader.Read(ServiceReply(sent));
+
+        Assert.IsType<IOException>(read);
+        Assert.Equal("journal", read.InnerException.Message);
+        Assert.Equal("C:", read.Data["drive"]);
+        Assert.Throws<SerializationException>(() => ExceptionReader.Read(ServiceReply(new ArrayList { "no exception" })));
+    }
+
+    static BinaryReader ServiceReply(object payload)
+    {
+        MemoryStream bytes = new MemoryStream();
+        new BinaryFormatter().Serialize(bytes, payload);
+
+        MemoryStream reply = new MemoryStream();
+        BinaryWriter writer = new BinaryWriter(reply);
+        writer.Write((int)bytes.Length);
+        writer.Write(bytes.ToArray());
+        reply.Position = 0;
+        return new BinaryReader(reply);
     }
 
     [Fact]

@@ -13,6 +13,7 @@ namespace Codice.Client.ChangeTrackerService.Serialization
             StreamingContext context = new StreamingContext(StreamingContextStates.Remoting, null);
             BinaryFormatter formatter = new BinaryFormatter(null, context);
             formatter.AssemblyFormat = FormatterAssemblyStyle.Simple;
+            formatter.Binder = new ExceptionBinder();
 
             int byteCount = reader.ReadInt32();
 
@@ -30,6 +31,28 @@ namespace Codice.Client.ChangeTrackerService.Serialization
             {
                 return (Exception)formatter.Deserialize(mem);
             }
+        }
+
+        /// <summary>
+        /// Lets the formatter build exceptions and the dictionary that holds an exception's Data,
+        /// and no other type: the payload comes from another process.
+        /// </summary>
+        class ExceptionBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, false);
+
+                if (type != null
+                    && (typeof(Exception).IsAssignableFrom(type)
+                        || type == mDataType || type.DeclaringType == mDataType))
+                    return type;
+
+                throw new SerializationException(
+                    string.Format("The type {0} is not an exception.", typeName));
+            }
+
+            static readonly Type mDataType = new Exception().Data.GetType();
         }
     }
 }

@@ -4,8 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
 
 using Codice.Client.ChangeTrackerService.Serialization;
+using Codice.Client.Common;
 using Codice.CM.Client.Differences;
 using Codice.CM.Common;
 using Codice.CM.Common.Replication;
@@ -233,6 +235,28 @@ public class CoreTests
     public void ToolCommandOfOnlySpacesIsEmpty()
     {
         Assert.Equal(string.Empty, ToolCommandParser.GetToolCommand("   ").Program);
+    }
+
+    [Fact]
+    public void SearchStartedTwiceAtOnceRunsOnlyTheSecond()
+    {
+        Searcher searcher = new Searcher();
+        searcher.SetSearchProvider(new EchoingSearch());
+
+        searcher.Start("first");
+        searcher.Start("second");
+        Thread.Sleep(300);
+
+        Assert.Equal(new[] { "second" }, searcher.GetSearchResults().ConvertAll(r => r.Name));
+    }
+
+    class EchoingSearch : ISearchProvider
+    {
+        public void StartSearch(string searchPattern, ISearchNotifier searchNotifier)
+        {
+            if (!searchNotifier.IsCancelled())
+                searchNotifier.NotifySearchResult(new SearchResult(searchPattern, null, null));
+        }
     }
 
     [Fact]

@@ -76,6 +76,10 @@ namespace Codice.Client.Common
                 mSearchResults.Clear();
             }
 
+            // The event is reset before the work item is queued, so a stop requested before it
+            // starts waits for it.
+            ResetEventReset();
+
             // Enqueue normal work item
             ThreadPool.QueueUserWorkItem(new WaitCallback(DoSearch));
         }
@@ -95,10 +99,6 @@ namespace Codice.Client.Common
 
         void DoSearch(object state)
         {
-            // The event is reset on the worker thread itself, so a stop requested before the work
-            // item starts does not wait.
-            ResetEventReset();
-
             SetIsRunning(true);
             
             try

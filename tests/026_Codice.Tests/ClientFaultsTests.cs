@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
@@ -12,6 +13,7 @@ using Codice.Client.BaseCommands.Triggers;
 using Codice.Client.Commands;
 using Codice.Client.Commands.Mount;
 using Codice.Client.Common.Connection;
+using Codice.Client.Common.FsNodeReaders;
 using Codice.Client.GameUI.Update;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
@@ -49,6 +51,20 @@ public class ClientFaultsTests : IDisposable
 
         Assert.False(checker.IsSymlink(file));
         Assert.True(checker.IsSymlink(file + ".link"));
+    }
+
+    [Fact]
+    public void DirectoriesUnderTheMetadataFolderLeaveTheFolderItselfOut()
+    {
+        string metadata = Directory.CreateDirectory(Path.Combine(NewFolder(), ".plastic")).FullName;
+        string sub = Directory.CreateDirectory(Path.Combine(metadata, "sub")).FullName;
+
+        // Internal: the workspace watcher's listing, walked with fts.
+        object found = typeof(LinuxFsNodeReader)
+            .GetMethod("FindDirectoriesUnderPath", BindingFlags.NonPublic | BindingFlags.Static)
+            .Invoke(null, new object[] { metadata });
+
+        Assert.Equal(new[] { sub }, (List<string>)found);
     }
 
     [Fact]

@@ -17,7 +17,7 @@ namespace Codice.Client.Common.FsNodeReaders
         internal long Number;
         internal IntPtr Pointer;
 
-        internal IntPtr Name;
+        internal IntPtr AccPath;
         internal IntPtr Path;
 
         internal int Errno;
@@ -37,6 +37,11 @@ namespace Codice.Client.Common.FsNodeReaders
         internal FtsInstructions Instr;
 
         internal IntPtr Statp;
-        internal IntPtr AccPath;
+
+        /// <summary>
+        /// The first byte of the name: the native entry holds the name inline from here, so it is
+        /// read at the entry's own address plus this field's offset, not from a copy.
+        /// </summary>
+        internal byte Name;
     }
 }

@@ -140,7 +140,8 @@ namespace Codice.Client.Common.FsNodeReaders
             // that a continue cannot skip it.
             while (childPtr != IntPtr.Zero)
             {
-                FtsEnt ftsEnt = (FtsEnt)Marshal.PtrToStructure(childPtr, typeof(FtsEnt));
+                IntPtr ftsEntPtr = childPtr;
+                FtsEnt ftsEnt = (FtsEnt)Marshal.PtrToStructure(ftsEntPtr, typeof(FtsEnt));
                 childPtr = ftsEnt.Link;
 
                 // One entry with an error fails the whole listing, so the caller re-reads with the
@@ -155,7 +156,7 @@ namespace Codice.Client.Common.FsNodeReaders
                     continue;
 
                 Stat stat = (Stat)Marshal.PtrToStructure(ftsEnt.Statp, typeof(Stat));
-                string name = GetName(ref ftsEnt);
+                string name = GetName(ftsEntPtr, ref ftsEnt);
 
                 // The workspace config directory is hidden from listings.
                 if (IsMetadataDir(name, ref stat))
@@ -212,7 +213,7 @@ namespace Codice.Client.Common.FsNodeReaders
                 // Only directories are collected. The metadata directory itself is dropped, but
                 // fts still goes into it, so its subdirectories may still be listed.
                 if (!stat.IsDir()
-                    || IsMetadataDir(GetName(ref ftsEnt), ref stat))
+                    || IsMetadataDir(GetName(ftsentPtr, ref ftsEnt), ref stat))
                 {
                     continue;
                 }
@@ -269,9 +270,10 @@ namespace Codice.Client.Common.FsNodeReaders
             return new FsNode(readable, stat.IsDir(), stat.MTimeUtc, name, stat.Size, (int)stat.Mode, stat.IsSymLink());
         }
 
-        static string GetName(ref FtsEnt ftsEnt)
+        static string GetName(IntPtr ftsEntPtr, ref FtsEnt ftsEnt)
         {
-            return Marshal.PtrToStringAuto(ftsEnt.Name, ftsEnt.NameLen);
+            return Marshal.PtrToStringAuto(
+                ftsEntPtr + (int)Marshal.OffsetOf(typeof(FtsEnt), "Name"), ftsEnt.NameLen);
         }
 
         static string GetPath(ref FtsEnt ftsEnt)

@@ -232,7 +232,7 @@ namespace Codice.Client.BaseCommands
 
         /// <summary>
         /// Loads the stored configuration and lets -u and -p override it for this run only. Here -p
-        /// is reversibly encrypted, unlike the one-way cipher used by config.
+        /// takes the same one-way cipher that config stores.
         /// </summary>
         CmCommon.PlasticTubeConfiguration GetTubeConfiguration(CommandLineArguments cla)
         {
@@ -247,7 +247,8 @@ namespace Codice.Client.BaseCommands
 
             if (cla["-p"] != null)
             {
-                tubeConf.Password = CryptoServices.GetEncryptedPassword(cla["-p"]);
+                tubeConf.Password = CryptoServices.GetOneWayCipherPassword(
+                    cla["-p"], Codice.Client.Common.ClientConfig.IsFIPSCompliant());
             }
 
             return tubeConf;

@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 
 using Codice.Client.BaseCommands;
+using Codice.Client.BaseCommands.Merge;
 using Codice.Client.Commands;
 using Codice.Client.Commands.CheckIn;
+using Codice.Client.Commands.Mount;
 using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.Common.Merge;
@@ -148,6 +150,24 @@ public class MergeAndShelveTests
 
         CmException error = Assert.Throws<CmException>(() => Calculate(wkInfo, gone));
         Assert.Equal("BR_NOT_FOUND", error.KeyMessage);
+    }
+
+    [Fact]
+    public void IncomingChangesWithoutAMergeResultGetPastTheTriggerDecision()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("incomingnone");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        ApplyMerge applyMerge = BuildMerge.ApplyMergeForIncomingChangesWithMergeProgressAndProgressNotifier(
+            wkInfo, BuildMerge.ProgressForIncomingChanges(wkInfo), null);
+
+        // The stand-in server then refuses the cloaked-rules probe; a real one lets the call return.
+        System.Exception error = Record.Exception(() => applyMerge.ProcessIncomingChanges(
+            new MergeSource { repInfo = Plastic.API.GetRepositoryInfo(repSpec), srcCsetId = 1, dstCsetId = 1 },
+            null, null, new MountPointWithPath(MountPointId.WORKSPACE_ROOT, repSpec, "/"),
+            new MergeSolvedFileConflicts(), null, new List<MergeConflict>(),
+            new MergeResolutionOptions(null, MergeContributorType.MergeContributors, false, false)));
+
+        Assert.IsNotType<System.NullReferenceException>(error);
     }
 
     [Fact]

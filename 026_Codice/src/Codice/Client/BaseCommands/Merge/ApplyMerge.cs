@@ -72,7 +72,8 @@ namespace Codice.Client.BaseCommands.Merge
         static bool ShouldRunUpdateTriggers(
             MergeResult mergeResult)
         {
-            if (mergeResult.ResultStatus != MergeResultStatus.AncestorCalculated)
+            if (mergeResult == null ||
+                mergeResult.ResultStatus != MergeResultStatus.AncestorCalculated)
                 return false;
 
             return mergeResult.AncestorCsetIds != null &&

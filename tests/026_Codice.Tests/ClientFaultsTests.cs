@@ -11,6 +11,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Merge;
 using Codice.Client.BaseCommands.Triggers;
 using Codice.Client.Commands;
+using Codice.Client.Commands.Merge;
 using Codice.Client.Commands.Mount;
 using Codice.Client.Common.Connection;
 using Codice.Client.Common.FsNodeReaders;
@@ -168,6 +169,25 @@ public class ClientFaultsTests : IDisposable
 
         Assert.Equal(new[] { "/src/NewLib", "/c.txt" },
             outOfDate.GetOutOfDateItemsByMountList().SelectMany(m => m.Added).Select(a => a.Path));
+    }
+
+    [Fact]
+    public void ShelveFilteredToAPathInsideAnXlinkAppliesNoChangeOfTheOuterMount()
+    {
+        Xlink lib = new Xlink { GUID = Guid.NewGuid(), Writable = true, RepSpec = Mount(MountPointId.WORKSPACE_ROOT, "/").RepSpec };
+        DiffXlinkChanged library = new DiffXlinkChanged(lib, 0, "/Library", 1, Difference.DiffNodeStatus.Changed);
+        ClientWritableXlinkConflict xlink = new ClientWritableXlinkConflict(library, library);
+        xlink.MarkAsResolved();
+        xlink.XlinkMergeResult = new MergeResult { ResultConflicts = new MergeTreeResult() };
+        xlink.XlinkMergeResult.ResultConflicts.AddsToApply.Add(Added(8, "/Lib.cs"));
+        MergeTreeResult merges = new MergeTreeResult();
+        merges.AddsToApply.Add(Added(7, "/Boss.cs"));
+        merges.WritableXlinkConflicts.Add(xlink);
+
+        FilterShelveToApply.Filter(Mount(MountPointId.WORKSPACE_ROOT, "/"), merges, new List<string> { "/Library/Lib.cs" });
+
+        Assert.Empty(merges.AddsToApply);
+        Assert.Equal("/Lib.cs", xlink.XlinkMergeResult.ResultConflicts.AddsToApply.Single().Path);
     }
 
     [Fact]

@@ -73,13 +73,8 @@ namespace Codice.Client.BaseCommands.Merge
                 merges.WritableXlinkConflicts,
                 mountPathsToApply);
 
-            // Every path belonged to a linked repository, so nothing here is to be kept and the
-            // remaining lists are not pruned.
-            if (mountPathsToApply.Count == 0)
-            {
-                return;
-            }
-
+            // When every path belonged to a linked repository, nothing here is kept: every
+            // remaining list is pruned to empty.
             HashSet<string> relativePathsToApply = GetRelativePathsToApply(
                  mount,
                  mountPathsToApply);

@@ -1,5 +1,11 @@
+using System;
 using System.IO;
+using System.Reflection;
 
+using Codice.Client.BaseCommands.Merge.ApplyMergeOperations;
+using Codice.Client.Commands;
+using Codice.Client.Commands.WkTree;
+using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.CM.Common.Tree;
 using PlasticGui;
@@ -44,6 +50,30 @@ public class XlinkTests
         Assert.False(XlinkChangedChecker.IsChanged(plain, new Xlink { Name = "Library" }));
         Assert.True(XlinkChangedChecker.IsChanged(plain, withSpec));
         Assert.True(XlinkChangedChecker.IsChanged(withSpec, plain));
+    }
+
+    [Fact]
+    public void XlinkDeletedByAMergeIsKnownAsDeletedByItsGuid()
+    {
+        mFixture.NewWorkspace("restore-library");
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("restore-game");
+        Assert.Equal(0, StandInFixture.Cm(wkInfo.ClientPath, "partial", "configure", "+/").ExitCode);
+        Assert.Equal(0, StandInFixture.Cm(wkInfo.ClientPath, "xlink", "Library", "/", "cs:1@restore-library@" + mFixture.Server).ExitCode);
+        string library = Path.Combine(wkInfo.ClientPath, "Library");
+        object guid = XlinkWorkspaceTreeNode.GetXlink(Plastic.API.GetWorkspaceTreeNode(library)).GUID;
+
+        // As ApplyDirectoryConflicts records a delete it applies, then asks for it before it restores a moved item.
+        object restorer = Internal(typeof(DeletedTreeRestorer), null, "Build", wkInfo,
+            MountPointWithPath.BuildWorkspaceRootMountPoint(Plastic.API.GetRepositorySpec(wkInfo)),
+            CmConnection.Get().GetWorkspaceTreeHandler());
+        Internal(typeof(DeletedTreeRestorer), restorer, "AddAppliedDeletedItem", library, guid);
+
+        Assert.True((bool)Internal(typeof(DeletedTreeRestorer), restorer, "IsPreviouslyDeletedItem", guid));
+    }
+
+    static object Internal(Type type, object target, string method, params object[] args)
+    {
+        return type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(target, args);
     }
 
     readonly StandInFixture mFixture;

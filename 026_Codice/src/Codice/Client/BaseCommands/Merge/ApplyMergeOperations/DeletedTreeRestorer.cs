@@ -231,13 +231,13 @@ namespace Codice.Client.BaseCommands.Merge.ApplyMergeOperations
         void AddDeletedItem(
             WorkspaceTreeNode node)
         {
-            // Linked nodes and everything below them are never recorded as deleted.
-            if (XlinkWorkspaceTreeNode.IsXlinkWkNode(node))
-                return;
-
             object itemId = GetItemId(node);
 
             mDeletedNodes[itemId] = node;
+
+            // A linked node is recorded by its GUID, but nothing below it is.
+            if (XlinkWorkspaceTreeNode.IsXlinkWkNode(node))
+                return;
 
             if (node.Children == null)
                 return;

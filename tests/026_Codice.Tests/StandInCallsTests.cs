@@ -103,6 +103,23 @@ public class StandInCallsTests
     }
 
     [Fact]
+    public void ChangesetsAreMovedAndDeletedByTheirGuids()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("csguids");
+        string wk = wkInfo.ClientPath, player = StandInFixture.PathOf(wkInfo, "Player.cs");
+        File.WriteAllText(player, "class Player { int health; }\n");
+        StandInFixture.CheckIn(wkInfo, "health");
+        string guid = StandInFixture.Cm(wk, "find", "changesets", "where", "changesetid=2", "--format={guid}",
+            "--nototal").Output.Trim();
+
+        Assert.Equal(0, StandInFixture.Cm(wk, "changeset", "move", "cs:" + guid, "br:/main/moved").ExitCode);
+        Assert.Matches(@"2 +/main/moved .* health", StandInFixture.Cm(wk, "find", "changesets", "--nototal").Output);
+        Assert.Equal(0, StandInFixture.Cm(wk, "switch", "br:/main/moved").ExitCode);
+        Assert.Equal(0, StandInFixture.Cm(wk, "changeset", "delete", "cs:" + guid).ExitCode);
+        Assert.Equal("class Player { }\n", File.ReadAllText(player));
+    }
+
+    [Fact]
     public void RevisionsAreFoundByTheirSpecs()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("revisions");

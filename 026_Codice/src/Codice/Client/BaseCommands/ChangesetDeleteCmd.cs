@@ -54,8 +54,7 @@ namespace Codice.Client.BaseCommands
                     GetRepInfo(parsedChangesetSpec.repSpec);
 
             ChangesetInfo targetCset =
-                CmConnection.Get().GetItemHandler(repInfo.Server).
-                    GetChangesetInfo(repInfo.Id, parsedChangesetSpec.csNumber);
+                new SpecResolver(GetCurrentRepository()).ResolveChangesetSpec(parsedChangesetSpec);
 
             if (targetCset == null)
             {

@@ -69,8 +69,7 @@ namespace Codice.Client.BaseCommands
                 GetRepInfo(branchSpec.repSpec);
 
             ChangesetInfo parsedChangeset =
-                CmConnection.Get().GetItemHandler(repInfo.Server).
-                    GetChangesetInfo(repInfo.Id, csetSpec.csNumber);
+                new SpecResolver(GetCurrentRepository()).ResolveChangesetSpec(csetSpec);
 
             if (parsedChangeset == null)
                 throw new CmClientException(

@@ -1,8 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 
+using Codice.Client.BaseCommands;
+using Codice.Client.Common;
 using Codice.CM.Common;
+using CodiceServer;
 using PlasticGui;
 using Xunit;
 
@@ -71,6 +75,34 @@ public class StandInSecurityAdminTests
         Assert.Equal(1, Cm(dir, "activateuser", "alice"));
         Assert.Equal(1, Cm(dir, "deactivateuser", "alice"));
         Assert.Equal((0, ""), StandInFixture.Cm(dir, "licenseinfo"));
+    }
+
+    [Fact]
+    public void ActivateUserLooksTheUserUpOnTheServerGiven()
+    {
+        // Bob's server runs as a program of its own, beside the fixture's; -wks keeps the fixture's the default one.
+        using (Process other = Process.Start(new ProcessStartInfo(
+            "mono", $"\"{typeof(StandInServer).Assembly.Location}\" bob b0b")
+            { RedirectStandardOutput = true, UseShellExecute = false }))
+        {
+            try
+            {
+                string server = other.StandardOutput.ReadLine();
+                CmConnection.Get().GetProfileManager().SaveTemporaryProfile(ProfileManager.CreateProfile(
+                    server, SEIDWorkingMode.UPWorkingMode,
+                    UserInfo.GetSecurityConfigStr(SEIDWorkingMode.UPWorkingMode, "bob", "b0b")));
+
+                string output = StandInFixture.Cm(
+                    mFixture.Work, "activateuser", "bob", "--server=" + server, "-wks=" + mFixture.Server).Output;
+
+                Assert.DoesNotContain(BaseCommandsLocalization.GetString(
+                    BaseCommandsLocalization.Name.UserDoesntExists, "bob"), output);
+            }
+            finally
+            {
+                other.Kill();
+            }
+        }
     }
 
     [Fact]

@@ -72,10 +72,9 @@ namespace Codice.Client.BaseCommands
         {
             try
             {
-                // The user is looked up on the default server, while activation goes to the server
-                // chosen by --server.
-                SEID userSeid = UserInfo.Get().GetSeidFromNameOnDefaultServer(
-                    userName, bIsGroup: false);
+                // The user is looked up on the server chosen by --server, where activation goes.
+                SEID userSeid = UserInfo.Get().GetSeidFromNameOnServer(
+                    server, userName, bIsGroup: false);
 
                 if (userSeid == null)
                 {

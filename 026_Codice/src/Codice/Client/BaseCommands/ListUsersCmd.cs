@@ -147,21 +147,21 @@ namespace Codice.Client.BaseCommands
                         fmtMessage,
                         member.Name,
                         GetTypeString(member),
-                        verbose ? GetUserData(member) : string.Empty));
+                        verbose ? GetUserData(member, serverName) : string.Empty));
             }
 
             return 0;
         }
 
-        static string GetUserData(SecurityMember member)
+        static string GetUserData(SecurityMember member, string server)
         {
             SEID seid = null;
 
             try
             {
                 // Any failure in the lookup is swallowed, and the member is then shown by name.
-                seid = UserInfo.Get().GetSeidFromNameOnDefaultServer(
-                    member.Name, member.IsGroup);
+                seid = UserInfo.Get().GetSeidFromNameOnServer(
+                    server, member.Name, member.IsGroup);
             }
             catch { }
 

@@ -77,7 +77,7 @@ namespace Codice.Client.BaseCommands.Import
                 return new CheckInResult()
                 {
                     CreatedChangesetId = 0,
-                    Tree = mItemHandler.GetChangesetTree(mRepInfo.Id, 0, "/", TreeOptions.None)
+                    Tree = mItemHandler.GetChangesetTree(mRepInfo.Id, ciSource.parentCset, "/", TreeOptions.None)
                 };
             }
 

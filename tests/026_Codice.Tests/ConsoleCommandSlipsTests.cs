@@ -47,6 +47,21 @@ public class ConsoleCommandSlipsTests
     }
 
     [Fact]
+    public void AfterMergeTriggerIsTakenInEitherOrder()
+    {
+        Assert.Equal(0, StandInFixture.Cm(mFixture.Work, "trigger", "create", "after-merge", "notify", "/bin/notify").ExitCode);
+        try
+        {
+            Assert.Equal((0, "notify|after-merge" + Environment.NewLine),
+                StandInFixture.Cm(mFixture.Work, "trigger", "list", "merge-after", "--format={1}|{4}"));
+        }
+        finally
+        {
+            StandInFixture.Cm(mFixture.Work, "trigger", "delete", "after-merge", "1");
+        }
+    }
+
+    [Fact]
     public void MissingAndExtraArgumentsShowTheUsage()
     {
         string dir = mFixture.Work;

@@ -71,20 +71,11 @@ namespace Codice.Client.Common
         subtype = (EnumTriggerEventType)Enum.Parse( typeof( EnumTriggerEventType ),
           strsubtype, true );
 
-        // merge with after is treated as a failed parse, the same as input Enum.Parse rejects,
-        // because AssignDefaultTrigger uses that same pair as its failure value.
-        if ( type == EnumTriggerType.merge &&
-          subtype == EnumTriggerEventType.after )
-        {
-          return false;
-        }
-
         return true;
       }
       catch
       {
-        // The out parameters must be assigned even on failure. The default pair also tells callers
-        // that parsing failed.
+        // The out parameters must be assigned even on failure.
         AssignDefaultTrigger( out type, out subtype );
 
         return false;

@@ -115,6 +115,21 @@ public class ConsoleCommandFaultsTests
     }
 
     [Fact]
+    public void UndoDirOnlyRecursiveUndoesTheCheckoutOfAFolderBelow()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("orchard-undo-dironly");
+        string wk = wkInfo.ClientPath;
+        Directory.CreateDirectory(Path.Combine(wk, "Assets", "Sprites"));
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, Path.Combine("Sprites", "hero.txt")), "hero\n");
+        StandInFixture.CheckIn(wkInfo, "sprites");
+        Assert.Equal(0, StandInFixture.Cm(wk, "checkout", "Assets/Sprites").ExitCode);
+
+        Assert.Equal(0, StandInFixture.Cm(wk, "undo", "--dir-only", "-r", "Assets").ExitCode);
+
+        Assert.Empty(StandInFixture.Status(wkInfo));
+    }
+
+    [Fact]
     public void WorkspaceDeleteAskingAtTheEndOfInputKeepsTheWorkspace()
     {
         string wk = mFixture.NewWorkspace("orchard-wkdelete").ClientPath;

@@ -121,11 +121,6 @@ namespace Codice.Client.BaseCommands
             result.Symlink = cla["--symlink"] != null;
             result.IsRecursive = cla.IsRecursive();
 
-            // --dir-only and recursion cannot be combined; returning null makes the caller print
-            // the usage.
-            if (result.DirOnly && result.IsRecursive)
-                return null;
-
             result.OnlyCheckedOut = cla["--checkedout"] != null;
             result.OnlyUnchanged = cla["--unchanged"] != null;
 

@@ -75,8 +75,8 @@ namespace Codice.Client.BaseCommands
                     "name",
                     "/path",
                     "owner",
-                    "filter",
-                    "type"});
+                    "type",
+                    "filter"});
             }
             else
             {

@@ -272,8 +272,7 @@ namespace Codice.Client.Common.FsNodeReaders
 
         static string GetName(IntPtr ftsEntPtr, ref FtsEnt ftsEnt)
         {
-            return Marshal.PtrToStringAuto(
-                ftsEntPtr + (int)Marshal.OffsetOf(typeof(FtsEnt), "Name"), ftsEnt.NameLen);
+            return Marshal.PtrToStringAuto(ftsEntPtr + mNameOffset, ftsEnt.NameLen);
         }
 
         static string GetPath(ref FtsEnt ftsEnt)
@@ -315,6 +314,8 @@ namespace Codice.Client.Common.FsNodeReaders
 
             const string LIBC = "libc";
         }
+
+        static readonly int mNameOffset = (int)Marshal.OffsetOf(typeof(FtsEnt), "Name");
 
         static readonly FtsModeLock mModeLock = new FtsModeLock();
         static readonly object mFtsLock = new object();

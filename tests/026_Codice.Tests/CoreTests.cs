@@ -207,6 +207,7 @@ public class CoreTests
         Assert.Equal(2u, reader.ReadCount(ObjectIndex.Reviews));
         Assert.Equal(5u, reader.ReadCount(ObjectIndex.ReviewComments));
         reader.Dispose();
+        File.Delete(file);
     }
 
     [Fact]

@@ -20,18 +20,16 @@ public class InventoryItemInteractable : MonoBehaviour, IInteractable
 
     public void Interact()
     {
-        // The world object hides even when the inventory is full, and the item is then not placed
-        // anywhere.
-        gameObject.SetActive(false);
-
         InventorySpot freeSpot = InventoryManager.Instance.GetFirstEmptySpot();
         
+        // With the inventory full the world object stays, so the item can be picked up later.
         if (freeSpot == null)
         {
             Debug.LogWarning("No empty inventory spot available!");
             return;
         }
         
+        gameObject.SetActive(false);
         inventoryItemPrefab.transform.SetParent(freeSpot.transform);
         inventoryItemPrefab.transform.position = freeSpot.transform.position;
 

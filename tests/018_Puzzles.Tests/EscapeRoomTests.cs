@@ -197,6 +197,21 @@ public class EscapeRoomTests : Scene
     }
 
     [Fact]
+    public void PickupStaysInTheWorldWhenEveryInventorySpotIsFull()
+    {
+        var full = Active("Spot0").AddComponent<InventorySpot>();
+        full.currentDraggableItem = Obj("Held").AddComponent<ItemDraggable>();
+        Wake(Add<InventoryManager>(Obj("Inventory"), "spots", new[] { full }));
+        var item = Obj("InventoryItem");
+        item.AddComponent<BoxCollider2D>();
+        Add<ItemDraggable>(item, "itemSpotGameObject", Obj("Target"));
+        var world = Wake(Add<InventoryItemInteractable>(Obj("WorldItem"), "inventoryItemPrefab", item));
+        world.Interact();
+        Assert.True(world.gameObject.activeSelf);
+        Assert.False(item.activeSelf);
+    }
+
+    [Fact]
     public void InventoryItemDroppedBetweenSpotsGoesIntoTheNearestEmptyOne()
     {
         InventorySpot Spot(float x)

@@ -83,6 +83,10 @@ public class ItemDraggable : DraggableBase
         // IItemSpot never accepts the item.
         if ((isSnapped || Vector2.Distance(transform.position, itemSpotGameObject.transform.position) <= snapDistance) && itemDropSpot != null)
         {
+            // An item used from the inventory leaves its spot empty.
+            InventorySpot inventorySpot = GetComponentInParent<InventorySpot>();
+            if(inventorySpot != null)
+                inventorySpot.Clear();
             // The item is deactivated before Execute runs, so a spot handler sees it already
             // hidden.
             if(disableOnSnapToSlot)

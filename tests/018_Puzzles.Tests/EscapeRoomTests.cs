@@ -212,6 +212,23 @@ public class EscapeRoomTests : Scene
     }
 
     [Fact]
+    public void InventoryItemUsedOnItsTargetFreesItsSpot()
+    {
+        Pointer();
+        var spot = Active("Spot").AddComponent<InventorySpot>();
+        spot.transform.position = new Vector3(5f, 0f, 0f);
+        Wake(Add<InventoryManager>(Obj("Inventory"), "spots", new[] { spot }));
+        var target = Active("Lock").AddComponent<ItemSpot>();
+        var item = Obj("InventoryItem");
+        item.AddComponent<BoxCollider2D>();
+        Add<ItemDraggable>(item, "itemSpotGameObject", target.gameObject);
+        Wake(Add<InventoryItemInteractable>(Obj("WorldItem"), "inventoryItemPrefab", item)).Interact();
+        Drag(new Vector2(5f, 0f), Vector2.zero);
+        Assert.False(item.activeSelf);
+        Assert.True(spot.IsEmpty());
+    }
+
+    [Fact]
     public void InventoryItemDroppedBetweenSpotsGoesIntoTheNearestEmptyOne()
     {
         InventorySpot Spot(float x)

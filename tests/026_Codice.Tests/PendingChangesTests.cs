@@ -13,6 +13,7 @@ using PlasticGui;
 using PlasticGui.WorkspaceWindow.Open;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using PlasticGui.WorkspaceWindow.QueryViews;
+using PlasticGui.WorkspaceWindow.QueryViews.Changesets;
 using Xunit;
 
 // The pending changes view's undo, check-in and shelve of changes that are already controlled (checked out, added,
@@ -74,6 +75,24 @@ public class PendingChangesTests
         Assert.Equal("class Boss { }\n", File.ReadAllText(boss));
         Assert.Equal("class Level { }\n", File.ReadAllText(level));
         Assert.Empty(Plastic.API.ListLocks(repSpec));
+    }
+
+    [Fact]
+    public void UndoOfThePendingPathsBeforeGoingBackUndoesTheEditBesideARemovedFile()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("undopaths");
+        string player = StandInFixture.PathOf(wkInfo, "Player.cs");
+        string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+        File.WriteAllText(player, "class Player { int health; }\n");
+        Plastic.API.DeleteControlled(enemy, DeleteModifiers.DeleteOnDisk | DeleteModifiers.CheckOutParent);
+
+        // As going back to a changeset undoes the paths of every pending change first.
+        new RevertToChangesetOperation.UndoCheckout().UndoPaths(
+            StandInFixture.Status(wkInfo).Select(change => change.Path).ToList(), new PlasticNotifier());
+
+        Assert.Empty(StandInFixture.Status(wkInfo));
+        Assert.Equal("class Player { }\n", File.ReadAllText(player));
+        Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
     }
 
     [Fact]

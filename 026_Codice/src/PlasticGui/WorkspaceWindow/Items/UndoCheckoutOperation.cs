@@ -112,13 +112,16 @@ namespace PlasticGui.WorkspaceWindow.Items
                             CheckoutModifiers.ProcessSymlinks |
                             CheckoutModifiers.SkipLock |
                             CheckoutModifiers.SkipUnderModifiableXlinkCheck |
-                            CheckoutModifiers.SkipTriggersExecution;
+                            CheckoutModifiers.SkipTriggersExecution |
+                            CheckoutModifiers.IgnoreFailed;
 
                         UndoCheckoutModifiers undoCheckoutModifiers =
                             UndoCheckoutModifiers.Recurse | UndoCheckoutModifiers.ProcessSymlinks;
 
-                        // The paths are checked out first, skipping locks, xlink checks and
-                        // triggers, so that the undo that follows applies to every path.
+                        // The paths are checked out first, skipping xlink checks and triggers,
+                        // so that the undo that follows applies to changed paths too. A path that
+                        // cannot be checked out (deleted, already checked out, or locked in
+                        // another workspace) is skipped instead of failing the whole undo.
                         Plastic.API.Checkout(
                             paths.ToArray(),
                             checkoutModifiers);

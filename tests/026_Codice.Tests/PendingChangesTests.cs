@@ -7,6 +7,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.BaseCommands.Changelist;
 using Codice.Client.Commands;
 using Codice.Client.Commands.CheckIn;
+using Codice.Client.Common;
 using Codice.CM.Common;
 using Codice.Utils;
 using PlasticGui;
@@ -96,6 +97,27 @@ public class PendingChangesTests
     }
 
     [Fact]
+    public void IncomingChangesAskedForFromTheCheckinHideTheirProgressWhenTheBranchCannotBeRead()
+    {
+        RepositoryInfo repInfo = Plastic.API.CreateRepository(mFixture.Server, "removedrep");
+        WorkspaceInfo wkInfo = Plastic.API.CreateWorkspace(
+            Path.Combine(mFixture.Work, "removedrep"), "removedrep", $"removedrep@{mFixture.Server}");
+        Plastic.API.RemoveRepository(repInfo);
+        Progress progress = new Progress();
+        GuiMessage.Initialize(new Messages());
+        try
+        {
+            ShowIncomingChanges.FromCheckin(wkInfo, null, progress);
+        }
+        finally
+        {
+            GuiMessage.Initialize(null);
+        }
+
+        Assert.False(progress.Shown);
+    }
+
+    [Fact]
     public void CheckinOfAnAddedAndAnEditedFileHoldsBoth()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("addedit");
@@ -170,6 +192,37 @@ public class PendingChangesTests
         Assert.Equal(new[] { "find changeset where date > '1/1/2024'", "find changeset" },
             ViewQueryStorer.Get(wkInfo).GetQueriesOrderedByDate(ViewType.ChangesetsView));
         ViewQueryStorer.Reset();
+    }
+
+    class Progress : IProgressControls
+    {
+        public bool Shown;
+
+        public void ShowProgress(string message) { Shown = true; }
+        public void HideProgress() { Shown = false; }
+        public void ShowNotification(string message) { }
+        public void ShowError(string message) { }
+        public void ShowWarning(string message) { }
+        public void ShowSuccess(string message) { }
+    }
+
+    class Messages : GuiMessage.IGuiMessage
+    {
+        public void ShowMessage(string title, string message, GuiMessage.GuiMessageType messageType) { }
+        public void ShowError(string message) { }
+        public void ShowError(string title, string message) { }
+        public void ShowWarning(string message) { }
+        public void ShowWarning(string title, string message) { }
+        public bool ShowQuestion(string title, string message, string positiveButtonText) { return false; }
+        public GuiMessage.GuiMessageResponseButton ShowQuestion(string title, string message,
+            string positiveButtonText, string cancelButtonText, string negativeButtonText)
+        { return GuiMessage.GuiMessageResponseButton.Cancel; }
+        public GuiMessage.GuiMessageResponseButton ShowQuestionWithCheckBox(string title, string message,
+            string positiveButtonText, string cancelButtonText, string negativeButtonText,
+            MultiLinkLabelData checkBoxData, out bool bIsCheckBoxChecked)
+        { bIsCheckBoxChecked = false; return GuiMessage.GuiMessageResponseButton.Cancel; }
+        public bool ShowYesNoQuestion(string title, string message) { return false; }
+        public bool ShowYesNoMessage(string title, string message, GuiMessage.GuiMessageType messageType) { return false; }
     }
 
     readonly StandInFixture mFixture;

@@ -86,16 +86,15 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                 },
                 /*afterOperationDelegate*/ delegate
                 {
-                    // On failure the progress indicator is left visible and the merge view is not
-                    // opened.
+                    if (progressControls != null)
+                        progressControls.HideProgress();
+
+                    // On failure the merge view is not opened.
                     if (waiter.Exception != null)
                     {
                         ExceptionsHandler.DisplayException(waiter.Exception);
                         return;
                     }
-
-                    if (progressControls != null)
-                        progressControls.HideProgress();
 
                     mergeViewLauncher.MergeFrom(
                         branchInfo,

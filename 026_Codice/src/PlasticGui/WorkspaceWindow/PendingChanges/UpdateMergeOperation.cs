@@ -109,14 +109,14 @@ namespace PlasticGui.WorkspaceWindow.PendingChanges
                 },
                 delegate
                 {
+                    if (mProgressControls != null)
+                        mProgressControls.HideProgress();
+
                     if (waiter.Exception != null)
                     {
                         ExceptionsHandler.DisplayException(waiter.Exception);
                         return;
                     }
-
-                    if (mProgressControls != null)
-                        mProgressControls.HideProgress();
 
                     // Either value missing means the latest changes could not be loaded, so no
                     // merge view is opened.

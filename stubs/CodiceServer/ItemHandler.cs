@@ -446,7 +446,15 @@ namespace CodiceServer
         public ChangesetWalkResult GetUnlinkedFromBaseChangesets(RepId repId, IList<long> baseCsets, IList<long> heads, ChangesetWalkOptions options) { throw new NotSupportedException(); }
         public IList<MergeLink> GetMergeLinks(RepId repId, ulong fromUtcTicks) { throw new NotSupportedException(); }
         public SerializedTreeNode GetChangesetTreeForVirtualRevision(MergeSource mergeSource, long itemId) { throw new NotSupportedException(); }
-        public Guid[] GetObjectGuids(RepId repId, LongArray objIds) { throw new NotSupportedException(); }
+        // The guids of items, in the order of their ids, as the locks list them.
+        public Guid[] GetObjectGuids(RepId repId, LongArray objIds)
+        {
+            lock (mStore)
+            {
+                Repository repository = mStore.Get(repId);
+                return objIds.Data.Select(itemId => LockHandler.ItemGuid(repository, itemId)).ToArray();
+            }
+        }
         public void AddLockRule(RepId repId, string newRule, bool dryRun) { new LockHandler(mStore).AddLockRule(repId, newRule, dryRun); }
         public void LockItems(RepId repId, LockRepSource lockSource) { throw new NotSupportedException(); }
         public void LockExtendedItems(RepId repId, ExtendedLockRepSource lockSource, LockOptions options) { new LockHandler(mStore).LockExtendedItems(repId, lockSource); }

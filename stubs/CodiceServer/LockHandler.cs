@@ -114,7 +114,7 @@ namespace CodiceServer
         public void UnLock(LockItem[] locks) { throw new NotSupportedException(); }
 
         // An item is known by the guid of its first revision.
-        static Guid ItemGuid(Repository repository, long itemId)
+        internal static Guid ItemGuid(Repository repository, long itemId)
         {
             return repository.Revisions.Values.Where(rev => rev.ItemId == itemId).OrderBy(rev => rev.Id).First().GUID;
         }

@@ -79,11 +79,15 @@ public class PendingChangesTests
     }
 
     [Fact]
-    public void UndoOfThePendingPathsBeforeGoingBackUndoesTheEditBesideARemovedFile()
+    public void UndoOfThePendingPathsBeforeGoingBackUndoesARemovedFileAndKeepsAnotherWorkspacesLock()
     {
         WorkspaceInfo wkInfo = mFixture.NewWorkspace("undopaths");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
         string player = StandInFixture.PathOf(wkInfo, "Player.cs");
         string enemy = StandInFixture.PathOf(wkInfo, "Enemy.cs");
+        Plastic.API.AddLockRule(repSpec, "Player.cs", false);
+        WorkspaceInfo other = mFixture.OtherWorkspace(wkInfo, "undopaths2");
+        Plastic.API.Checkout(new[] { StandInFixture.PathOf(other, "Player.cs") }, CheckoutModifiers.ProcessSymlinks);
         File.WriteAllText(player, "class Player { int health; }\n");
         Plastic.API.DeleteControlled(enemy, DeleteModifiers.DeleteOnDisk | DeleteModifiers.CheckOutParent);
 
@@ -91,9 +95,9 @@ public class PendingChangesTests
         new RevertToChangesetOperation.UndoCheckout().UndoPaths(
             StandInFixture.Status(wkInfo).Select(change => change.Path).ToList(), new PlasticNotifier());
 
-        Assert.Empty(StandInFixture.Status(wkInfo));
-        Assert.Equal("class Player { }\n", File.ReadAllText(player));
+        Assert.Equal(new[] { player }, StandInFixture.Status(wkInfo).Select(change => change.Path));
         Assert.Equal("class Enemy { }\n", File.ReadAllText(enemy));
+        Assert.StartsWith("undopaths2:", Plastic.API.ListLocks(repSpec).Single().WkName);
     }
 
     [Fact]

@@ -6,9 +6,11 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Common.Threading;
 using Codice.CM.Common;
+using Codice.CM.Common.Merge;
 using PlasticGui.Configuration.CloudEdition;
 using PlasticGui.Diff;
 using PlasticGui.Help.NewVersions;
+using PlasticGui.WorkspaceWindow.Diff;
 using PlasticGui.WorkspaceWindow.Home.Repositories;
 using PlasticGui.WorkspaceWindow.PendingChanges;
 using Xunit;
@@ -119,12 +121,33 @@ public class GuiTests
         }
     }
 
+    [Fact]
+    public void MergedAndReplacedDiffsOfOneMergeAreFiledUnderTheirOwnCategories()
+    {
+        MergeCategory mergeCategory = new MergeCategory("cs:3@/main/task1");
+        mergeCategory.AddDiff(null, BuildChangedDiff("/Assets/Player.cs"),
+            new RevisionMerge { Type = MergeChangeType.Replaced });
+        mergeCategory.AddDiff(null, BuildChangedDiff("/Assets/Enemy.cs"),
+            new RevisionMerge { Type = MergeChangeType.Merged });
+
+        Assert.Equal(2, mergeCategory.Children.Count);
+        Assert.Equal(ChangeCategoryType.Merged, mergeCategory.Children[0].Type);
+        Assert.Equal(1, mergeCategory.Children[0].GetChildrenCount());
+        Assert.Equal(ChangeCategoryType.Changed, mergeCategory.Children[1].Type);
+        Assert.Equal(1, mergeCategory.Children[1].GetChildrenCount());
+    }
+
     static ChangeInfo BuildChange(string path, ChangeTypes types)
     {
         ChangeInfo change = new ChangeInfo();
         change.Path = path;
         change.ChangeTypes = types;
         return change;
+    }
+
+    static Difference BuildChangedDiff(string path)
+    {
+        return new DiffChanged(new RevisionInfo(), 0, path, 1, Difference.DiffNodeStatus.Changed);
     }
 
     static List<string> GetPaths(IPendingChangesNode category)

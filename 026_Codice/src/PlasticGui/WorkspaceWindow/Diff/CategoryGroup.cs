@@ -20,10 +20,10 @@ namespace PlasticGui.WorkspaceWindow.Diff
         public enum Type { MergeCategory, RefactorGroup }
 
         /// <summary>
-        /// Keyed by the diff's node status, not by MergeChangeType, so the first type seen for a
-        /// status decides that category's name and type.
+        /// Keyed by the category type that the MergeChangeType gives, not by the diff's node
+        /// status, which a merged and a replaced diff share.
         /// </summary>
-        Dictionary<Difference.DiffNodeStatus, ChangeCategory> mCategoriesHash;
+        Dictionary<ChangeCategoryType, ChangeCategory> mCategoriesHash;
         List<ChangeCategory> mCategories;
         List<ChangeCategory> mFilteredCategories;
 
@@ -36,7 +36,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
         {
             mCategoryName = categoryName;
             mType = type;
-            mCategoriesHash = new Dictionary<Difference.DiffNodeStatus, ChangeCategory>();
+            mCategoriesHash = new Dictionary<ChangeCategoryType, ChangeCategory>();
             mCategories = new List<ChangeCategory>();
 
             mFilteredCategories = null;
@@ -87,10 +87,10 @@ namespace PlasticGui.WorkspaceWindow.Diff
         public void AddDiff(DiffViewEntry diffViewEntry, MergeChangeType type)
         {
             ChangeCategory category;
-            if (!mCategoriesHash.TryGetValue(diffViewEntry.Difference.Status, out category))
+            if (!mCategoriesHash.TryGetValue(GetDiffType(type), out category))
             {
                 category = new ChangeCategory(this, GetCategoryName(type), GetDiffType(type));
-                mCategoriesHash.Add(diffViewEntry.Difference.Status, category);
+                mCategoriesHash.Add(category.Type, category);
                 mCategories.Add(category);
                 mCategories.Sort(new ChangeCategoryComparer());
             }
@@ -100,7 +100,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
 
         /// <summary>
         /// Neither sorts the list nor registers the category in mCategoriesHash, so a later AddDiff
-        /// with the same status creates a separate category.
+        /// with the same type creates a separate category.
         /// </summary>
         public void AddCategory(ChangeCategory category)
         {

@@ -7,8 +7,8 @@ using PlasticGui.WorkspaceWindow.QueryViews.Labels;
 namespace PlasticGui.WorkspaceWindow.Diff
 {
     /// <summary>
-    /// Top-level node of a merge diff tree; groups differences into child categories keyed by node
-    /// status, with an optional filtered view over them.
+    /// Top-level node of a merge diff tree; groups differences into child categories keyed by merge
+    /// type, with an optional filtered view over them.
     /// </summary>
     public class MergeCategory : IDiffCategory, Codice.Utils.ITreeViewNode, IPlasticTreeNode
     {
@@ -26,7 +26,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
         {
             mCategoryName = categoryName;
 
-            mCategoriesHash = new Dictionary<Codice.CM.Common.Merge.Difference.DiffNodeStatus, ChangeCategory>();
+            mCategoriesHash = new Dictionary<ChangeCategoryType, ChangeCategory>();
             mCategories = new List<ChangeCategory>();
             // Null means no filter is active, so the full category list is what the tree shows.
             mFilteredCategories = null;
@@ -76,19 +76,18 @@ namespace PlasticGui.WorkspaceWindow.Diff
             Codice.CM.Common.RevisionMerge merge)
         {
             ChangeCategory category;
-            // Categories are keyed by diff.Status, but a new category takes its name and type from
-            // merge.Type; later diffs with the same status join that first category whatever their
-            // merge type.
-            if (!mCategoriesHash.TryGetValue(diff.Status, out category))
+            // Categories are keyed by the type that merge.Type gives, as their name and type are;
+            // a merged and a replaced diff share a node status but not a category.
+            if (!mCategoriesHash.TryGetValue(GetDiffType(merge.Type), out category))
             {
                 category = new ChangeCategory(this,
                     GetCategoryName(merge.Type), GetDiffType(merge.Type));
 
-                mCategoriesHash.Add(diff.Status, category);
+                mCategoriesHash.Add(category.Type, category);
                 mCategories.Add(category);
 
                 // Re-sorted on every insertion so the children order stays stable no matter which
-                // status arrives first.
+                // type arrives first.
                 mCategories.Sort(new ChangeCategoryComparer());
             }
 
@@ -236,7 +235,7 @@ namespace PlasticGui.WorkspaceWindow.Diff
             return ChangeCategoryType.Changed;
         }
 
-        readonly Dictionary<Codice.CM.Common.Merge.Difference.DiffNodeStatus, ChangeCategory>
+        readonly Dictionary<ChangeCategoryType, ChangeCategory>
             mCategoriesHash;
         readonly List<ChangeCategory> mCategories;
         List<ChangeCategory> mFilteredCategories;

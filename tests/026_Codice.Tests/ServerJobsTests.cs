@@ -11,6 +11,7 @@ using Codice.Client.BaseCommands;
 using Codice.Client.Commands;
 using Codice.Client.Commands.WkTree;
 using Codice.Client.Common;
+using Codice.Client.Common.OAuth;
 using Codice.Client.GameUI.Checkin;
 using Codice.CM.Common;
 using Codice.Utils.Buffers;
@@ -20,6 +21,7 @@ using PlasticPipe.PlasticProtocol.Server;
 using PlasticPipe.Server;
 using PlasticGui;
 using PlasticGui.Configuration;
+using PlasticGui.Configuration.OAuth;
 using PlasticGui.Configuration.TeamEdition;
 using PlasticGui.WorkspaceWindow.Home.Workspaces;
 using PlasticGui.WorkspaceWindow.PendingChanges;
@@ -252,6 +254,30 @@ public class ServerJobsTests
         Assert.Equal(new CmInvalidPasswordException("alice").Message, CheckCredentials("wrong"));
     }
 
+    // As the single sign-on dialog signs in on a server: the client config it saves is in that sign-on's working mode.
+    [Fact]
+    public void SingleSignOnSavesTheClientConfigInTheSingleSignOnWorkingMode()
+    {
+        SignedInAtBrowser user = new SignedInAtBrowser();
+        try
+        {
+            new OAuthSignIn().SignInForProvider(mFixture.Server, SEIDWorkingMode.SSOWorkingMode,
+                new Uri("http://127.0.0.1/sign-in"), Guid.NewGuid(), string.Empty, string.Empty,
+                OAuthSignIn.Mode.SingleSignOn, user, user, user, new OAuthSignIn.SaveConfiguration(),
+                CmConnection.Get(), user, null);
+
+            Assert.Equal(mFixture.Server, user.SignedOnServer);
+            Assert.Equal("SSOWorkingMode", ClientConfig.Get().GetClientConfigData().WorkingMode);
+            Assert.Equal("alice", ClientConfig.Get().GetClientConfigData().SecurityConfig);
+        }
+        finally
+        {
+            ConfigurationActions.SaveClientConfig(mFixture.Server, SEIDWorkingMode.UPWorkingMode, "alice", "s3cret");
+            CmConnection.Reset();
+            ClientHandlers.Register();
+        }
+    }
+
     // As the partial (Gluon) workspace's views do it: the selected changes go through the local changes applier, then
     // its paths are checked in or undone.
     [Fact]
@@ -364,6 +390,34 @@ public class ServerJobsTests
             Name = name, Type = EnumTriggerType.checkin, EventType = EnumTriggerEventType.before,
             Path = "echo " + name, Position = position
         };
+    }
+
+    // The user at the browser, signed in at once: the sign-in's first poll gets the token.
+    class SignedInAtBrowser : OAuthSignIn.INotify, OAuthSignIn.IOpenBrowser, IGetOauthToken, IProgressControls
+    {
+        internal string SignedOnServer;
+
+        public bool TryGetFromState(string server, string state, out OauthTokenInfo tokenInfo)
+        {
+            tokenInfo = new OauthTokenInfo("alice", "token-of-alice");
+            return true;
+        }
+
+        public void TryOpen(string url) { }
+        public void SuccessForSSO(string server) { SignedOnServer = server; }
+        public void SuccessForConfigure(List<string> servers, bool canCreateAnOrganization,
+            string userName, string accessToken) { }
+        public void SuccessForProfile(string email) { }
+        public void SuccessForCredentials(string email, string accessToken) { }
+        public void SuccessForHomeView(string user) { }
+        public void Cancel(string errorMessage) { }
+
+        public void ShowProgress(string message) { }
+        public void HideProgress() { }
+        public void ShowNotification(string message) { }
+        public void ShowError(string message) { }
+        public void ShowWarning(string message) { }
+        public void ShowSuccess(string message) { }
     }
 
     readonly StandInFixture mFixture;

@@ -73,7 +73,7 @@ namespace PlasticGui.Configuration.OAuth
             {
                 ConfigurationActions.SaveClientConfig(
                     server,
-                    SEIDWorkingMode.OIDCWorkingMode,
+                    SEIDWorkingMode.SSOWorkingMode,
                     user,
                     string.Empty);
             }

@@ -233,6 +233,27 @@ public class MergeAndShelveTests
             EnumMergeType.BranchLabelMerge, false, new PlasticNotifier(), null).IsPendingChangesInWorkspaceCheckNeeded());
     }
 
+    [Fact]
+    public void MergeWhoseOnlyProtectionChangeIsOnAnItemNotLoadedIsStillCheckedInAsMerged()
+    {
+        WorkspaceInfo wkInfo = mFixture.NewWorkspace("fsprotnotloaded");
+        RepositorySpec repSpec = Plastic.API.GetRepositorySpec(wkInfo);
+        BranchInfo task = Plastic.API.MkBranch(repSpec, "/main/task", 1, "task");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, task, null, null, null, null);
+        File.WriteAllText(StandInFixture.PathOf(wkInfo, "Enemy.cs"), "class Enemy { int speed; }\n");
+        StandInFixture.CheckIn(wkInfo, "speed");
+        Plastic.API.SwitchToBranch(wkInfo, repSpec, Plastic.API.GetBranchInfo(repSpec, "/main"), null, null, null, null);
+
+        MergeController merge = Calculate(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task"));
+        merge.MergeResult.ResultConflicts.FSProtectionsToApply.Add(new DiffChanged(
+            new RevisionInfo { ItemId = 9999 }, 493, "/Assets/Tools/run.sh", 9998, Difference.DiffNodeStatus.Changed));
+        merge.ProcessMerges(new List<string>(), MergeContributorType.Merge);
+        StandInFixture.CheckIn(wkInfo, "merge task");
+
+        Assert.Equal(MergeResultStatus.MergeNotNeededAlreadyConnected,
+            Calculate(wkInfo, Plastic.API.GetBranchInfo(repSpec, "/main/task")).MergeResult.ResultStatus);
+    }
+
     // As the merge view calculates a merge into the workspace from the object the user picked.
     static MergeController Calculate(
         WorkspaceInfo wkInfo, ObjectInfo source, EnumMergeType type = EnumMergeType.BranchLabelMerge)

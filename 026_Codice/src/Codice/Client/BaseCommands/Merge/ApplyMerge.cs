@@ -1663,10 +1663,10 @@ namespace Codice.Client.BaseCommands.Merge
                         mergeChangesStorer.ReplacedItem(diff.ItemId, -1);
                     }
 
-                    // When no loaded item was applied an empty list is returned. Discarded items
-                    // are then missing from the saved differences as well.
+                    // When no loaded item was applied only the discarded items are returned, so
+                    // they are still saved as handled.
                     if (paths.Count == 0)
-                        return new List<Codice.CM.Common.Merge.DiffChanged>();
+                        return appliedDifferences;
 
                     string[] pathsArray = paths.ToArray();
 

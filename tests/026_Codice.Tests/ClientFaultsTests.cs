@@ -21,6 +21,7 @@ using Codice.CM.Common.Merge;
 using Codice.CM.Common.Serialization;
 using Codice.CM.Common.Tree;
 using Codice.CM.Interfaces;
+using Codice.CM.WorkspaceServer;
 using Codice.Utils.Buffers;
 using Mono.Unix;
 using PlasticPipe.PlasticProtocol.Messages;
@@ -230,6 +231,23 @@ public class ClientFaultsTests : IDisposable
     {
         return new DiffChanged(
             new RevisionInfo { ItemId = itemId }, 0, path, 1, Difference.DiffNodeStatus.Added);
+    }
+
+    [Fact]
+    public void WorkspaceLockedByAnotherWhoseOperationIsNotWrittenYetIsRefused()
+    {
+        WorkspaceInfo wkInfo = new WorkspaceInfo("locked", NewFolder());
+        string operationFile = WorkspaceConfigFile.InitPlasticWkConfigFile(wkInfo, "plastic.lck.operation");
+        WorkspaceOperationLock other = new WorkspaceOperationLock(wkInfo);
+        other.Lock(LockingOperationType.Checkin);
+        // As just after the other locks, before it writes the name of its operation.
+        File.WriteAllText(operationFile, "");
+
+        CmException error = Record.Exception(() => WorkspaceLock.LockWorkspace(
+            wkInfo, WorkspaceLockTypes.SingleOperation, LockingOperationType.Update)) as CmException;
+        other.Unlock();
+
+        Assert.Equal("WORKSPACE_LOCKED", error?.KeyMessage);
     }
 
     string NewFolder()

@@ -91,7 +91,10 @@ namespace Codice.CM.WorkspaceServer
                     // Ignoring exception
                 }
 
-                return LockingOperationType.None;
+                // An empty or unknown name still means the lock is held (the holder may not have
+                // written its operation yet). None would read as the lock taken, so the workspace
+                // tree operation is named instead.
+                return LockingOperationType.WorkspaceTree;
             }
         }
 

@@ -288,7 +288,7 @@ public class CoreTests
         Assert.Equal("5 bytes", shown);
     }
 
-    class NoProgress : IProgressControls
+    internal class NoProgress : IProgressControls
     {
         public void ShowProgress(string message) { }
         public void HideProgress() { }

@@ -263,7 +263,7 @@ public class ServerJobsTests
         {
             new OAuthSignIn().SignInForProvider(mFixture.Server, SEIDWorkingMode.SSOWorkingMode,
                 new Uri("http://127.0.0.1/sign-in"), Guid.NewGuid(), string.Empty, string.Empty,
-                OAuthSignIn.Mode.SingleSignOn, user, user, user, new OAuthSignIn.SaveConfiguration(),
+                OAuthSignIn.Mode.SingleSignOn, new CoreTests.NoProgress(), user, user, new OAuthSignIn.SaveConfiguration(),
                 CmConnection.Get(), user, null);
 
             Assert.Equal(mFixture.Server, user.SignedOnServer);
@@ -393,7 +393,7 @@ public class ServerJobsTests
     }
 
     // The user at the browser, signed in at once: the sign-in's first poll gets the token.
-    class SignedInAtBrowser : OAuthSignIn.INotify, OAuthSignIn.IOpenBrowser, IGetOauthToken, IProgressControls
+    class SignedInAtBrowser : OAuthSignIn.INotify, OAuthSignIn.IOpenBrowser, IGetOauthToken
     {
         internal string SignedOnServer;
 
@@ -411,13 +411,6 @@ public class ServerJobsTests
         public void SuccessForCredentials(string email, string accessToken) { }
         public void SuccessForHomeView(string user) { }
         public void Cancel(string errorMessage) { }
-
-        public void ShowProgress(string message) { }
-        public void HideProgress() { }
-        public void ShowNotification(string message) { }
-        public void ShowError(string message) { }
-        public void ShowWarning(string message) { }
-        public void ShowSuccess(string message) { }
     }
 
     readonly StandInFixture mFixture;
